@@ -1,0 +1,82 @@
+namespace ESRI.Solutions.AdvancedLRS.UI
+{
+  partial class EventBehaviorRulesPropertyPage
+  {
+      /// <summary> 
+      /// Required designer variable.
+      /// </summary>
+      private System.ComponentModel.IContainer components = null;
+      private ESRI.Solutions.AdvancedLRS.UI.Controls.WizardPages wizardPages1;
+      private System.Windows.Forms.TabPage tabPage1;
+      private Controls.EventBehaviorRulesControl eventBehaviorRulesControl1;
+
+      /// <summary> 
+      /// Clean up any resources being used.
+      /// </summary>
+      /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+      protected override void Dispose(bool disposing)
+      {
+          if (disposing && (components != null))
+          {
+              components.Dispose();
+          }
+          base.Dispose(disposing);
+      }
+
+      #region Component Designer generated code
+
+      /// <summary> 
+      /// Required method for Designer support - do not modify 
+      /// the contents of this method with the code editor.
+      /// </summary>
+      private void InitializeComponent()
+      {
+          System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EventBehaviorRulesPropertyPage));
+          this.wizardPages1 = new ESRI.Solutions.AdvancedLRS.UI.Controls.WizardPages();
+          this.tabPage1 = new System.Windows.Forms.TabPage();
+          this.eventBehaviorRulesControl1 = new ESRI.Solutions.AdvancedLRS.UI.Controls.EventBehaviorRulesControl();
+          this.wizardPages1.SuspendLayout();
+          this.tabPage1.SuspendLayout();
+          this.SuspendLayout();
+          // 
+          // wizardPages1
+          // 
+          this.wizardPages1.Controls.Add(this.tabPage1);
+          resources.ApplyResources(this.wizardPages1, "wizardPages1");
+          this.wizardPages1.Name = "wizardPages1";
+          this.wizardPages1.SelectedIndex = 0;
+          this.wizardPages1.TabStop = false;
+          // 
+          // tabPage1
+          // 
+          this.tabPage1.Controls.Add(this.eventBehaviorRulesControl1);
+          resources.ApplyResources(this.tabPage1, "tabPage1");
+          this.tabPage1.Name = "tabPage1";
+          this.tabPage1.UseVisualStyleBackColor = true;
+          // 
+          // eventBehaviorRulesControl1
+          // 
+          resources.ApplyResources(this.eventBehaviorRulesControl1, "eventBehaviorRulesControl1");
+          this.eventBehaviorRulesControl1.EventName = null;
+          this.eventBehaviorRulesControl1.EventTableId = new System.Guid("00000000-0000-0000-0000-000000000000");
+          this.eventBehaviorRulesControl1.IsEventLayerVisible = true;
+          this.eventBehaviorRulesControl1.LRS = null;
+          this.eventBehaviorRulesControl1.Name = "eventBehaviorRulesControl1";
+          this.eventBehaviorRulesControl1.NetworkId = ((short)(0));
+          this.eventBehaviorRulesControl1.StoreReferentEvents = false;
+          // 
+          // EventBehaviorRulesPropertyPage
+          // 
+          resources.ApplyResources(this, "$this");
+          this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+          this.Controls.Add(this.wizardPages1);
+          this.Name = "EventBehaviorRulesPropertyPage";
+          this.wizardPages1.ResumeLayout(false);
+          this.tabPage1.ResumeLayout(false);
+          this.ResumeLayout(false);
+
+      }
+
+      #endregion
+  }
+}

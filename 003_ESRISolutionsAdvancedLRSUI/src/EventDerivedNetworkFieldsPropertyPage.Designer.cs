@@ -1,0 +1,82 @@
+namespace ESRI.Solutions.AdvancedLRS.UI
+{
+    partial class EventDerivedNetworkFieldsPropertyPage
+    {
+        /// <summary> 
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary> 
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EventDerivedNetworkFieldsPropertyPage));
+            this.wizardPages1 = new ESRI.Solutions.AdvancedLRS.UI.Controls.WizardPages();
+            this.tabPage1 = new System.Windows.Forms.TabPage();
+            this.eventDerivedNetworkFieldsControl1 = new ESRI.Solutions.AdvancedLRS.UI.EventDerivedNetworkFieldsControl();
+            this.wizardPages1.SuspendLayout();
+            this.tabPage1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // wizardPages1
+            // 
+            this.wizardPages1.Controls.Add(this.tabPage1);
+            resources.ApplyResources(this.wizardPages1, "wizardPages1");
+            this.wizardPages1.Name = "wizardPages1";
+            this.wizardPages1.SelectedIndex = 0;
+            this.wizardPages1.TabStop = false;
+            // 
+            // tabPage1
+            // 
+            this.tabPage1.Controls.Add(this.eventDerivedNetworkFieldsControl1);
+            resources.ApplyResources(this.tabPage1, "tabPage1");
+            this.tabPage1.Name = "tabPage1";
+            this.tabPage1.UseVisualStyleBackColor = true;
+            // 
+            // eventDerivedNetworkFieldsControl1
+            // 
+            resources.ApplyResources(this.eventDerivedNetworkFieldsControl1, "eventDerivedNetworkFieldsControl1");
+            this.eventDerivedNetworkFieldsControl1.IsLineEvent = false;
+            this.eventDerivedNetworkFieldsControl1.IsNewEvent = false;
+            this.eventDerivedNetworkFieldsControl1.Name = "eventDerivedNetworkFieldsControl1";
+            this.eventDerivedNetworkFieldsControl1.ParentLrs = null;
+            this.eventDerivedNetworkFieldsControl1.ParentNetwork = null;
+            this.eventDerivedNetworkFieldsControl1.ResultedEvent = null;
+            // 
+            // EventDerivedNetworkFieldsPropertyPage
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.wizardPages1);
+            this.Name = "EventDerivedNetworkFieldsPropertyPage";
+            this.wizardPages1.ResumeLayout(false);
+            this.tabPage1.ResumeLayout(false);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+
+        private ESRI.Solutions.AdvancedLRS.UI.Controls.WizardPages wizardPages1;
+        private System.Windows.Forms.TabPage tabPage1;
+        private EventDerivedNetworkFieldsControl eventDerivedNetworkFieldsControl1;
+    }
+}

@@ -1,0 +1,12 @@
+namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
+{
+    /// <summary>
+    /// Output formats for exported event relocation results.
+    /// </summary>
+    public enum EventRelocationExportFormat
+    {
+        CSV,
+        JSON,
+        FeatureClass
+    }
+}

@@ -1,0 +1,53 @@
+using ESRI.ArcGIS.Geometry;
+using System;
+using System.Runtime.InteropServices;
+
+namespace ESRI.Solutions.AdvancedLRS.Core
+{
+    /// <summary>
+    /// A fixed COM GUID keeps this class's COM identity stable across builds.
+    /// </summary>
+    [Guid("2F364C39-03AC-4BDC-BB3A-891E036E3B77")]
+    [ComVisibleAttribute(true)]
+    public class RouteMultiMeasurePointLocation : ESRI.ArcGIS.Location.RouteMeasurePointLocationClass, IComparable<RouteMultiMeasurePointLocation>
+    {
+        #region Constructor
+        public RouteMultiMeasurePointLocation() : base() { }
+        #endregion
+
+        #region Properties
+        public NetworkMeasures NetworkMeasure { get; internal set; }
+        public int NetworkId { get; set; }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// A null other returns -1, so this instance comes first. When this NetworkMeasure is null,
+        /// it returns 0 if the other's is also null, and otherwise 1. Equal network measures return
+        /// 0, and every other case returns 1.
+        /// </summary>
+        public int CompareTo(RouteMultiMeasurePointLocation other)
+        {
+            if (other == null)
+            {
+                return -1;
+            }
+            if (this.NetworkMeasure == null)
+            {
+                if (other.NetworkMeasure != null)
+                {
+                    return 1;
+                }
+                return 0;
+            }
+            if (this.NetworkMeasure.Equals(other.NetworkMeasure))
+            {
+                return 0;
+            }
+            return 1;
+        } 
+        #endregion
+
+
+    }   
+}
