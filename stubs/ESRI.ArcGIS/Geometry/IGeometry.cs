@@ -1,0 +1,11 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geometry
+{
+    public interface IGeometry
+    {
+        esriGeometryType GeometryType { get; }
+        bool IsEmpty { get; }
+        ISpatialReference SpatialReference { get; set; }
+        void SetEmpty();
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geometry
+{
+    public class UnknownCoordinateSystemClass : IUnknownCoordinateSystem
+    {
+        public string Name
+        {
+            get { return "Unknown"; }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Geodatabase;
+
+namespace ESRI.ArcGIS.Geoprocessing
+{
+    public interface IGPUtilities
+    {
+    }
+}
