@@ -7,6 +7,7 @@ using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 
 namespace ESRI.Solutions.RoadsAndHighways.Core
 {
@@ -157,7 +158,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core
         /// <param name="stepCount"> </param>
         /// <param name="cancelEnabled"> </param>
         /// <returns></returns>
-        ProgDialogObjects CreateProg(string activityName, int stepCount, bool cancelEnabled);
+        ProgDialogObjects CreateProg(string activityName, int stepCount, bool cancelEnabled = false);
 
         /// <summary>
         /// Get the Z domain for the redline layer

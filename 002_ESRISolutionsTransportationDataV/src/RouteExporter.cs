@@ -4,7 +4,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 	using System.Collections.Generic;
 	using System.Runtime.InteropServices;
 	using ESRI.ArcGIS.Carto;
-
+	using ESRI.ArcGIS.Geodatabase;
 	using ESRI.ArcGIS.Geoprocessing;
 	using ESRI.ArcGIS.esriSystem;
 	using ESRI.Solutions.AdvancedLRS.Core;

@@ -5,7 +5,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
     using System.Runtime.InteropServices;
 
     using ESRI.ArcGIS.Carto;
-
+    using ESRI.ArcGIS.Geodatabase;
     using ESRI.ArcGIS.Geoprocessing;
     using ESRI.ArcGIS.esriSystem;
     using ESRI.Solutions.AdvancedLRS.Core;

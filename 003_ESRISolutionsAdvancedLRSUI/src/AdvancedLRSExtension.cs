@@ -19,7 +19,6 @@ using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.UI.Controls;
 using ESRI.Solutions.AdvancedLRS.UI.Forms;
-using ESRI.Solutions.AdvancedLRS.UI.ViewModels;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.UI.Utils;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;

@@ -39,7 +39,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             public readonly List<FieldDefinition> FieldNames = new List<FieldDefinition>();
         }
 
-        private FieldNames.LrsEntitiesFieldNames FieldNames { get; set; }
+        private Core.FieldNames.LrsEntitiesFieldNames FieldNames { get; set; }
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
         private readonly IFeatureWorkspace _featureWorkspace;
         private string _validationErrorMsg;
@@ -1521,19 +1521,19 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 {
                     IField pField = new FieldClass();
                     IFieldEdit pFieldEdit = pField as IFieldEdit;
-                    pFieldEdit.Name = fieldNames[i];
-                    pFieldEdit.Type = fieldTypes[i];
+                    pFieldEdit.Name_2 = fieldNames[i];
+                    pFieldEdit.Type_2 = fieldTypes[i];
                     if (fieldTypes[i] == esriFieldType.esriFieldTypeString)
                     {
                         // In the minimal schema, RouteName is 38 characters long and every other
                         // string field is 255.
                         if (fieldNames[i].Equals("RouteName"))
                         {
-                            pFieldEdit.Length = 38;
+                            pFieldEdit.Length_2 = 38;
                         }
                         else
                         {
-                            pFieldEdit.Length = 255;
+                            pFieldEdit.Length_2 = 255;
                         }
                     }
                     else if (fieldTypes[i] == esriFieldType.esriFieldTypeSmallInteger && !string.IsNullOrEmpty(domains[i]))

@@ -470,15 +470,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         int shapeFieldIndex = _srcPolylineFC.FindField(_srcPolylineFC.ShapeFieldName);
         IGeometryDef geometryDef = _srcPolylineFC.Fields.get_Field(shapeFieldIndex).GeometryDef;
 
-        string calGaps = EnumCalibrationGeometryGaps.NO_GAPS_GEOMETRY.ToString();
+        string calGaps = EnumCalibrationGeometryGaps.STEPPING_INCREMENT.ToString();
 
-        if (network.GapCalibration == GapCalibrationType.USE_CURVATURE)
+        if (network.GapCalibration == GapCalibrationType.AddingIncrement)
         {
-          calGaps = EnumCalibrationGeometryGaps.EXTRAPOLATE_GEOMETRY.ToString();
+          calGaps = EnumCalibrationGeometryGaps.ADDING_INCREMENT.ToString();
         }
-        else if (network.GapCalibration == GapCalibrationType.EXTRAPOLATE_TO_MEAN)
+        else if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
         {
-          calGaps = EnumCalibrationGeometryGaps.USE_CURVATURE.ToString();
+          calGaps = EnumCalibrationGeometryGaps.ADDING_EUCLIDEAN_DISTANCE.ToString();
         }
 
         // The dates are passed as a pair or not at all. If one date field is missing, both are
@@ -1465,13 +1465,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       {
         // Records are written in batches of 100. The lists are cleared afterwards so the caller
         // can refill them.
-        cr.Add(centerlines, batchSize: 100);
+        cr.Add(centerlines, minimumProcessingTime: 100);
         centerlines.Clear();
         ProcessApplicationEvents();
       }
       if (centerlineSequences != null)
       {
-        csr.Add(centerlineSequences, batchSize: 100);
+        csr.Add(centerlineSequences, minimumProcessingTime: 100);
         centerlineSequences.Clear();
         ProcessApplicationEvents();
       }
@@ -1878,7 +1878,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       var editModel = new LoadRouteInfo {LrsId = lrs.LrsId, NetworkId = network.NetworkId, RouteIds = routeIds, DoNotApplyEventBehaviors = true};
       var editLog = new EditLog
       {
-        ActivityType = ActivityTypes.Import,
+        ActivityType = ActivityTypes.LoadRoute,
         LrsId = lrs.LrsId,
         NetworkId = network.NetworkId,
         RouteEditModel = new RouteEditModel() { RouteEditActivity = editModel },

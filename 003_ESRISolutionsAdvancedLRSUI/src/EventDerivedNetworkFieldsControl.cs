@@ -57,7 +57,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 {
                     if (ParentLrs != null && DerivedNetwork != null && _derivedNetworkFeatureClass == null)
                     {
-                        _derivedNetworkFeatureClass = ParentLrs.GetNetworkFeatureClass(DerivedNetwork);
+                        _derivedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(ParentLrs, DerivedNetwork);
                     }
                 }
                 catch (Exception extemp)
@@ -66,7 +66,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     // attempt to connect a second time
                     try
                     {
-                        _derivedNetworkFeatureClass = ParentLrs.GetNetworkFeatureClass(DerivedNetwork);
+                        _derivedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(ParentLrs, DerivedNetwork);
                     }
                     catch (Exception ex)
                     {
@@ -126,7 +126,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     // lockable, so the create option stays available.
                     try
                     {
-                        IFeatureClass eventFeatureClass = ParentLrs.GetEventFeatureClass(ParentNetwork, ResultedEvent, ResultedEvent.Name);
+                        IFeatureClass eventFeatureClass = DynamicFeatureClass.GetEventFeatureClass(ParentLrs, ParentNetwork, ResultedEvent, ResultedEvent.Name);
                         if (eventFeatureClass == null)
                         {
                             _canGetSchemaLock = true;
@@ -179,7 +179,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 {
                     if (_eventFields == null)
                     {
-                        IFeatureClass eventFeatureClass = ParentLrs.GetEventFeatureClass(ParentNetwork, ResultedEvent, ResultedEvent.Name);
+                        IFeatureClass eventFeatureClass = DynamicFeatureClass.GetEventFeatureClass(ParentLrs, ParentNetwork, ResultedEvent, ResultedEvent.Name);
                         _eventFields = eventFeatureClass.Fields;
 
                         bool hasEditorTracking, isUtc;

@@ -205,9 +205,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // choosing from existing fields, and text cells mean typing names for the None
                 // source.
                 if (dgvFields.RowCount > 0 && fields == null && EventCreationProperties != null)
-                    if ((EventCreationProperties.EventSource != EventSource.None) && (dgvFields[1, 0] is DataGridViewComboBoxCell))
+                    if ((EventCreationProperties.EventSource != EventSource.NewFeatureClass) && (dgvFields[1, 0] is DataGridViewComboBoxCell))
                         return;
-                    else if ((EventCreationProperties.EventSource == EventSource.None) && (dgvFields[1, 0] is DataGridViewTextBoxCell))
+                    else if ((EventCreationProperties.EventSource == EventSource.NewFeatureClass) && (dgvFields[1, 0] is DataGridViewTextBoxCell))
                         return;
                 
                 chkCreateLocErrorField.Checked = false;
@@ -305,7 +305,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             txtEventFCName.Text = ResultedEvent.IsFeaturized ? ResultedEvent.FeatureClassName : ResultedEvent.TableName;
             chkCreateLocErrorField.Checked = false;
-            chkCreateLocErrorField.Visible = IsNewEvent && EventCreationProperties != null && (EventCreationProperties.EventSource != EventSource.None && EventCreationProperties.EventSource != EventSource.ExternalEvent);
+            chkCreateLocErrorField.Visible = IsNewEvent && EventCreationProperties != null && (EventCreationProperties.EventSource != EventSource.NewFeatureClass && EventCreationProperties.EventSource != EventSource.ExternalEvent);
                                           
             txtEventLocation.Text = ResultedEvent.IsLocal ? Properties.Resources.ALRSEventFeatureClass : Properties.Resources.ExternalEvent;
 
@@ -489,7 +489,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // A GUID route ID is only offered for existing events on an enterprise geodatabase
             // whose network route ID field is a GUID. Every other case expects text.
-            fieldDefinition.Description = ProductEnvironment.GetProductType() == ProductType.EnterpriseGeodatabase && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent ? Properties.Resources.Guid : Properties.Resources.Text;
+            fieldDefinition.Description = ProductEnvironment.GetProductType() == ProductType.Pipelines && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent ? Properties.Resources.Guid : Properties.Resources.Text;
             initialValue = string.IsNullOrEmpty(ResultedEvent.RouteIdFieldName) ? "RouteId" : ResultedEvent.RouteIdFieldName;
             // A new event's route ID field must be at least as long as the network's route ID
             // field, so that every route ID fits. For example, a network route ID of 20 characters
@@ -498,7 +498,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             if (fields != null)
             {
-                if (ProductEnvironment.GetProductType() == ProductType.EnterpriseGeodatabase && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent)
+                if (ProductEnvironment.GetProductType() == ProductType.Pipelines && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent)
                     fieldDefinition.MappingFields = FieldNamesSelector.PopulateGuidOnlyFieldsList(fields, false, false);
                 else
                     fieldDefinition.MappingFields = FieldNamesSelector.PopulateStringFieldsList(fields, false, false, minLength);
@@ -830,7 +830,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         {
             // This only applies to new events with a real source. The checkbox is shown for other
             // sources, but it is not shown for the None or external sources.
-            if (!IsNewEvent || EventCreationProperties == null || EventCreationProperties.EventSource == EventSource.None)
+            if (!IsNewEvent || EventCreationProperties == null || EventCreationProperties.EventSource == EventSource.NewFeatureClass)
                 return;
 
             // make sure we can edit the output file path in write/edit mode
@@ -901,13 +901,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // date, 7 from route name, 8 to route name, and then the location error
                         // row when the event is local.
                         dgvFields.Rows[7].Cells[0].Value = RouteNameLabel;
-                        if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.None)
+                        if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
                             dgvFields.Rows[7].Cells[1].Value = "RouteName";
                         dgvFields.Rows.RemoveAt(8);
                     }
           
                     dgvFields.Rows[1].Cells[0].Value = RouteIdLabel;
-                    if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.None)
+                    if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
                         dgvFields.Rows[1].Cells[1].Value = "RouteId";
 
                     // Row 8 is removed before row 3 so that index 8 still points at the
@@ -980,7 +980,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             dgvFields.Rows[1].Cells[0].Value = FromRouteIdLabel;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
             {
                 dgvFields.Rows[1].Cells[1].Value = "FromRouteId";
                 newRouteIdRow.Cells[1] = new DataGridViewTextBoxCell();
@@ -1039,7 +1039,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             dgvFields.Rows[rowIndex].Cells[0].Value = FromRouteNameLabel;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
             {
                 dgvFields.Rows[rowIndex].Cells[1].Value = "FromRouteName";
                 newRouteNameRow.Cells[1] = new DataGridViewTextBoxCell();
@@ -1117,7 +1117,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             dgvFields[0, insertIndex].Style.BackColor = Color.LightGray;
             dgvFields[2, insertIndex].Style.BackColor = Color.LightGray;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
             {
                 newRouteNameRow.Cells[1] = new DataGridViewTextBoxCell();
                 newRouteNameRow.Cells[1].Value = "RouteName";

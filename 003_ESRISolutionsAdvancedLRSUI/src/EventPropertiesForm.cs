@@ -264,7 +264,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     ResultedEvent.ToReferentOffsetFieldName = string.Empty;
                 }
 
-                if (ResultedEvent.ReferenceOffsetType != EventReferenceOffsetType.StationingReferentialOffsets)
+                if (ResultedEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 {
                     ResultedEvent.AheadStationField = string.Empty;
                     ResultedEvent.BackStationField = string.Empty;

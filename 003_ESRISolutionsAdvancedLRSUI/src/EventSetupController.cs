@@ -122,7 +122,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 return true;
 
             //don't try to add date fields if ReferenceOffsetType == 1 or 2
-            if (EventTable.ReferenceOffsetType != EventReferenceOffsetType.Linear) return true;
+            if (EventTable.ReferenceOffsetType != EventReferenceOffsetType.NoOffset) return true;
 
             if (!FeaturizeExternalEvent)
             {
@@ -270,7 +270,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                 var createEventPersistenceManager = new EventPersistenceManager(ParentLrs, ParentNetwork, EventTable);
 
-                createEventPersistenceManager.RegenerateEventShapes(progressDialogObjects: progressDialogObjects);
+                createEventPersistenceManager.RegenerateEventShapes(null, progressDialogObjects: progressDialogObjects);
             }
         }
 

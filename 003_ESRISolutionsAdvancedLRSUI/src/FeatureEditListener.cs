@@ -72,6 +72,50 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
         }
 
+        /// <summary>
+        /// Reads the LRSs registered in the edit workspace and starts following the editor's
+        /// feature and operation events. Stop undoes it.
+        /// </summary>
+        public void Start()
+        {
+            GetLrsList();
+            Reset();
+
+            var version = _editor.EditWorkspace as IVersion;
+            _editVersionName = version != null ? version.VersionName : null;
+
+            var editEvents = _editor as IEditEvents_Event;
+            if (editEvents != null)
+            {
+                editEvents.OnCreateFeature += OnFeatureCreate;
+                editEvents.OnChangeFeature += OnFeatureChange;
+                editEvents.OnDeleteFeature += OnFeatureDelete;
+            }
+
+            var editEvents2 = _editor as IEditEvents2_Event;
+            if (editEvents2 != null)
+                editEvents2.BeforeStopOperation += OnOperationStopping;
+        }
+
+        public void Stop()
+        {
+            var editEvents = _editor as IEditEvents_Event;
+            if (editEvents != null)
+            {
+                editEvents.OnCreateFeature -= OnFeatureCreate;
+                editEvents.OnChangeFeature -= OnFeatureChange;
+                editEvents.OnDeleteFeature -= OnFeatureDelete;
+            }
+
+            var editEvents2 = _editor as IEditEvents2_Event;
+            if (editEvents2 != null)
+                editEvents2.BeforeStopOperation -= OnOperationStopping;
+
+            Reset();
+            _lrsPerNetwork.Clear();
+            _editVersionName = null;
+        }
+
         private void Reset()
         {
             _calibrationPointLockEnforcement.Reset();
@@ -321,7 +365,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     case LrsEntityType.Event:
                         _eventEditingLockEnforcement.ProcessEvent(lrsFeatureLayer, obj);
                         break;
-                    case LrsEntityType.CalibrationPoints:
+                    case LrsEntityType.CalibrationPoint:
                         _calibrationPointLockEnforcement.ProcessCalibrationPoint(lrsFeatureLayer, obj);
                         break;
                 }

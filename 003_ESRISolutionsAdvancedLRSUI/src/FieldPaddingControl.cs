@@ -391,7 +391,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     DataGridViewComboBoxCell comboBoxCell = new DataGridViewComboBoxCell();
                     comboBoxCell.Items.AddRange(UIResources.Left, UIResources.LeftAndRight, UIResources.Right);
                     comboBoxCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                    if (networkFieldNames[colIndex].PaddingPlace == PaddingPlace.NoPadding)
+                    if (networkFieldNames[colIndex].PaddingPlace == PaddingPlace.None)
                     {
                         // NoPadding only used for previously created Networks that don't have any variable field properties
                         comboBoxCell.Value = UIResources.Left;
@@ -964,7 +964,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                             // A table in the LRS workspace is stored by its local name with no
                             // external name object. A table elsewhere keeps its full name object
                             // so it can be reopened.
-                            if (parentWorkspace.IsSameWorkspace(lookupParentWorkspace))
+                            if (WorkspaceExtensionMethods.IsSameWorkspace(parentWorkspace, lookupParentWorkspace))
                             {
                                 string tableFullName = selGxObject.FullName;
                                 if (string.IsNullOrEmpty(tableFullName))
@@ -1131,7 +1131,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // GetPaddingPlace maps unknown text to Left, so NoPadding here only results from a
             // missing combo cell.
-            if (cell1.ReadOnly == false && enablePadding && GetPaddingPlace(columnIndex) == PaddingPlace.NoPadding)
+            if (cell1.ReadOnly == false && enablePadding && GetPaddingPlace(columnIndex) == PaddingPlace.None)
             {
                 cell2.ErrorText = PaddingPlaceIsNotSet;
                 return false;
@@ -1325,7 +1325,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private PaddingPlace GetPaddingPlace(int columnIndex)
         {
             DataGridViewComboBoxCell comboCell = dgvFieldPadding.Rows[PaddingPlaceRowIndex].Cells[columnIndex] as DataGridViewComboBoxCell;
-            if (comboCell == null) return PaddingPlace.NoPadding;
+            if (comboCell == null) return PaddingPlace.None;
 
             string paddingPlaceStr = comboCell.Value.ToNullableString();
 
@@ -1335,7 +1335,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
             if (paddingPlaceStr == UIResources.LeftAndRight)
             {
-                return PaddingPlace.LeftRight;
+                return PaddingPlace.LeftAndRight;
             }
             if (paddingPlaceStr == UIResources.Right)
             {
@@ -1353,7 +1353,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             {
                 case PaddingPlace.Left:
                     return UIResources.Left;
-                case PaddingPlace.LeftRight:
+                case PaddingPlace.LeftAndRight:
                     return UIResources.LeftAndRight;
                 case PaddingPlace.Right:
                     return UIResources.Right;

@@ -389,6 +389,17 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         }
 
         /// <summary>
+        /// Opens the browse dialog in the folder or geodatabase of the workspace. A workspace
+        /// without a path (an enterprise connection) leaves the dialog's own starting location.
+        /// </summary>
+        public static void SetGxDialogStartingLocation(IGxDialog gxDialog, IWorkspaceName workspaceName)
+        {
+            if (gxDialog == null || workspaceName == null || string.IsNullOrEmpty(workspaceName.PathName))
+                return;
+            gxDialog.set_StartingLocation(workspaceName.PathName);
+        }
+
+        /// <summary>
         /// Add gxObjects to enumerable list
         /// </summary>
         /// <typeparam name="T">GxObject</typeparam>

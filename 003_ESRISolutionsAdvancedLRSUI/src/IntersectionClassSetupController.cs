@@ -216,9 +216,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // progressor passed separately drives progress during population.
                         progressDialogObjects.TrackCancel.Progressor = null;
                     }
-                    intersectionClassManager.PopulateIntersectionFeatureClass(ftrCls, true,
-                        trackCancelObj: progressDialogObjects == null ? null : progressDialogObjects.TrackCancel,
-                        stepProgressorObj: progressDialogObjects == null ? null : progressDialogObjects.StepProgressor);
+                    intersectionClassManager.PopulateIntersectionFeatureClass(ftrCls, true, null,
+                        trackCancel: progressDialogObjects == null ? null : progressDialogObjects.TrackCancel,
+                        stepProgressor: progressDialogObjects == null ? null : progressDialogObjects.StepProgressor);
                 }
 
                 if (progressDialogObjects != null && progressDialogObjects.StepProgressor != null)

@@ -101,9 +101,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // field.
                 bool fcHasZ = _lrs.CenterlineFeatureClass.Fields.Field[fcShapeFieldIndex].GeometryDef.HasZ;
 
-                CenterlineRepository centerlineRepository = new CenterlineRepository(_lrs, throwOnFail: false);
+                CenterlineRepository centerlineRepository = new CenterlineRepository(_lrs, useAllAttributes: false);
                 CenterlineSequenceRepository centerlineSequenceRepository =
-                    new CenterlineSequenceRepository(_lrs, throwOnFail: false);
+                    new CenterlineSequenceRepository(_lrs, useAllAttributes: false);
 
                 List<string> modifiedRoutes = new List<string>();
                 

@@ -79,9 +79,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     // gets the from/to set.
                     switch (_event.ReferenceOffsetType)
                     {
-                        case EventReferenceOffsetType.StationOffsetSpecified:
-                        case EventReferenceOffsetType.StationOffsetNotSpecified:
-                        case EventReferenceOffsetType.PositiveOne:
+                        case EventReferenceOffsetType.GPSOffset:
+                        case EventReferenceOffsetType.OffsetFromEvent:
+                        case EventReferenceOffsetType.OffsetFromPointFC:
                             // Reference Offset event
                             _hEnabledSmallBitmap = _event.IsPointEvent
                                                        ? Resources.ReferenceOffsetPointFeatureClass16.GetHbitmap(Color.White)
@@ -423,7 +423,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             if (_event == null)
                 return;
 
-            if (ProductEnvironment.GetProductType() == ProductType.Engine) // ALRS runs in 'ArcGIS Engine' environment
+            if (ProductEnvironment.GetProductType() == ProductType.None) // ALRS runs in 'ArcGIS Engine' environment
                 return;
             WorkspaceEditing workspaceEditing = null;
             try

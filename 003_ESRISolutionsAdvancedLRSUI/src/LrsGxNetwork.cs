@@ -483,7 +483,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       try
       {
         // The properties dialog is never shown for the EngineDeveloper product type.
-        if (ProductEnvironment.GetProductType() == ProductType.EngineDeveloper)
+        if (ProductEnvironment.GetProductType() == ProductType.None)
           return;
         if (LrsNetwork == null || FeatureWorkspace == null)
           return;
@@ -655,7 +655,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
           {
             var featureLayer = new FeatureLayerClass();
             featureLayer.FeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(lrs, LrsNetwork);
-            var temporalWhereClause = new TemporalViewDateImplementation(LrsNetwork.FromDateFieldName, LrsNetwork.ToDateFieldName, workspace: FeatureWorkspace as IWorkspace);
+            var temporalWhereClause = new TemporalViewDateImplementation(LrsNetwork.FromDateFieldName, LrsNetwork.ToDateFieldName, temporalViewDate: null, workspace: FeatureWorkspace as IWorkspace);
             // The definition expression comes from the network's from- and to-date fields and
             // limits which features the layer shows.
             featureLayer.DefinitionExpression = temporalWhereClause.GetTemporalWhereClause(true);

@@ -66,7 +66,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             txtZFactor.Text = y;
 
             // Remove Raster tab for desktop
-            if (ProductEnvironment.GetProductType() == ProductType.Desktop)
+            if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
                 tabsLrsProperties.Controls.Remove(tabElevationRaster);
         }
 
@@ -205,7 +205,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 IsNewNetwork = true,
                 LRS = LRS,
                 SiblingNetworks = existingNetworks,
-                SiblingLrss = new LrsRepository(LRS.FeatureWorkspace, LRS.UserSchemaPrefix).GetMultipleAsList(maxItems: 100),
+                SiblingLrss = new LrsRepository(LRS.FeatureWorkspace, LRS.UserSchemaPrefix).GetMultipleAsList(minimumProcessingTime: 100),
             };
             CreateNetworkWizard f = new CreateNetworkWizard(new NetworkPropertiesController(networkPropertiesController, _workspaceEditing));
             if (f.ShowDialog(this) == DialogResult.OK)
@@ -289,7 +289,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 LRS = LRS,
                 ResultedNetwork = network,
                 SiblingNetworks = existingNetworks,
-                SiblingLrss = new LrsRepository(LRS.FeatureWorkspace, LRS.UserSchemaPrefix).GetMultipleAsList(maxItems: 100)
+                SiblingLrss = new LrsRepository(LRS.FeatureWorkspace, LRS.UserSchemaPrefix).GetMultipleAsList(minimumProcessingTime: 100)
             };
             NetworkPropertiesForm f = new NetworkPropertiesForm { Model = networkPropertiesController };
             f.ShowDialog(this);
@@ -613,7 +613,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // set at least one rule.
                         foreach (ActivityTypes activityType in Enum.GetValues(typeof(ActivityTypes)))
                         {
-                            EventBehaviorType eventBehaviorType = EventBehaviorType.MaintainSegment;
+                            EventBehaviorType eventBehaviorType = EventBehaviorType.EventMeasureChanges;
                             if (tEventSetupController.EventBehaviorRules.ContainsKey(activityType))
                                 eventBehaviorType = (EventBehaviorType)tEventSetupController.EventBehaviorRules[activityType];
 

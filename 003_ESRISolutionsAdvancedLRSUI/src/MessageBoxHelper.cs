@@ -39,7 +39,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         /// <summary>
         /// Only errorMsg is logged; contentMsg appears in the dialog only.
         /// </summary>
-        public static void ShowErrorMesssageBox(Logger logger, string errorMsg, string contentMsg, string title = null, IWin32Window handle = null)
+        public static void ShowErrorMesssageBox(Logger logger, string errorMsg, string contentMsg = null, string title = null, IWin32Window handle = null)
         {
             if (title == null)
                 title = String.Format(Resources.ValueError, ProductEnvironment.GetProductName());

@@ -161,7 +161,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
             var key = RegistryHelper.GetInstallerRegistrySubKey();
             // NotSupported is passed as the default for the registry value.
-            var routeSupport = RegistryHelper.GetRegistryStrKey(key, "RouteNameSupport").ToEnum(SupportTypes.NotSupported);
+            var routeSupport = RegistryHelper.GetRegistryStrKey(key, "RouteNameSupport").ToEnum(SupportTypes.Not_Supported);
             
             if (!Model.IsNewNetwork)
             {
@@ -182,7 +182,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 chkIncludeRouteNameColumn.Visible = false;
             }
 
-            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.NotSupported);
+            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.Not_Supported);
             // The automatic name option only makes sense with a route name column.
             // chkIncludeRouteNameColumn_CheckedChanged keeps this in step later.
             if (guidRouteSupport != SupportTypes.Optional || !chkIncludeRouteNameColumn.Checked){
@@ -202,7 +202,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private void UpdateLineSupportCheckboxVisiblity()
         {
             var key = RegistryHelper.GetInstallerRegistrySubKey();
-            var lineSupport = RegistryHelper.GetRegistryStrKey(key, "LinesSupport").ToEnum(SupportTypes.NotSupported);
+            var lineSupport = RegistryHelper.GetRegistryStrKey(key, "LinesSupport").ToEnum(SupportTypes.Not_Supported);
             // Derived networks never show the line option, whatever the registry says.
             chkIncludeLineColumns.Visible = (lineSupport == SupportTypes.Optional && !Model.ResultedNetwork.IsDerived);
         }
@@ -423,7 +423,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // For existing LRM networks the current route ID field decides the type. A GUID field
             // limits the choices to GUID fields; otherwise text fields are offered.
-            if (!Model.IsNewNetwork && fields != null && ProductEnvironment.GetProductType() == ProductType.EsriLRM) //only for LRM
+            if (!Model.IsNewNetwork && fields != null && ProductEnvironment.GetProductType() == ProductType.Pipelines) //only for LRM
             {
                 if (fields.GetField(defaultName).Type == esriFieldType.esriFieldTypeGUID)
                 {
@@ -442,7 +442,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             if (fields != null)
             {
-                if (!Model.IsNewNetwork && ProductEnvironment.GetProductType() == ProductType.EsriLRM) //only for LRM
+                if (!Model.IsNewNetwork && ProductEnvironment.GetProductType() == ProductType.Pipelines) //only for LRM
                 {
                     if (fields.GetField(defaultName).Type == esriFieldType.esriFieldTypeGUID)
                     {
@@ -551,7 +551,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             if (dgvRouteFields.Rows.Count == 0) //loading in progress?
                 return;
             var key = RegistryHelper.GetInstallerRegistrySubKey();
-            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.NotSupported);
+            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.Not_Supported);
             // Recomputed on every toggle so it matches the rule used in InitializeControls.
             chkAutomaticRouteName.Visible = chkIncludeRouteNameColumn.Checked && guidRouteSupport == SupportTypes.Optional;
 

@@ -117,7 +117,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // The derive controls stay visible only on the Server product type. This runs after
             // SetCurrentProperties, so it overrides the visibility set there.
-            if (ProductEnvironment.GetProductType() != ProductType.Server)
+            if (ProductEnvironment.GetProductType() != ProductType.RoadsAndHighways)
             {
                 lblNetworkDerivedFromThis.Visible = false;
                 chkDeriveFromNetwork.Visible = false;
@@ -552,7 +552,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                             siblingNetworks.AddRange(Model.LRS.Networks);
                         }
                         DomainManager domainManager = new DomainManager(Model.LRS.FeatureWorkspace as IWorkspaceDomains);
-                        short networkIdValue = (short)(1 + siblingNetworks.GetMaxNetworkId(domainManager));
+                        short networkIdValue = (short)(1 + HelperMethods.GetMaxNetworkId(siblingNetworks, domainManager));
                         Model.ResultedNetwork.NetworkId = networkIdValue;
                     }
                     Model.ResultedNetwork.Name = newNetworkName;

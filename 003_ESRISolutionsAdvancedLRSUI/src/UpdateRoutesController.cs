@@ -14,6 +14,7 @@ using ESRI.Solutions.AdvancedLRS.UI.Forms;
 using ESRI.ArcGIS.GeoDatabaseUI;
 using ESRI.ArcGIS.SystemUI;
 using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.UI.Properties;
@@ -192,7 +193,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     edit.AbortEditOperation();
                 }
 
-                edit.StopEditing(save: exitEditSuccessfully);
+                edit.StopEditing(saveEdits: exitEditSuccessfully);
             }
         }
 
@@ -368,8 +369,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                                         _duplicates5MismatchedRouteNames.AppendLine("Not all existing Route Name GUIDs match the Route Name GUIDs in your source polyline feature class.  A list of offending RouteID/RouteNames are available below." + Environment.NewLine);
                                     }
 
-                                    _duplicates5MismatchedRouteNames.AppendLine(routeId.Enquote(alwaysEnquote: true) + "\t" +
-                                        route.RouteName.Enquote(alwaysEnquote: true));
+                                    _duplicates5MismatchedRouteNames.AppendLine(routeId.Enquote(quote: true) + "\t" +
+                                        route.RouteName.Enquote(quote: true));
                                 }
                             }
                         }
@@ -731,7 +732,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                 var CPupdater = new CalibrationPointUpdater(_lrs, xyTol, mTol, progressDialogObjects.TrackCancel, progressDialogObjects.StepProgressor);
 
-                CPupdater.UpdateCalibrationPoints(calculationMethod, EnumCalibrationPointUpdateMethod.UseAllRoutes, polylineFC, network, routeIdField, 
+                CPupdater.UpdateCalibrationPoints(calculationMethod, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS, polylineFC, network, routeIdField, 
                     fromDateField, toDateField, fromMeasureField, toMeasureField, routes, null, sourceUom, null, calibrationDirection, gapCalibrationType, gapIncrement, network.MeasuresDisplayPrecision);
 
                 Logger.Debug("CalibrateRoutes(): execution time: " + FormatTimeElapsed(startTime));
@@ -1027,7 +1028,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             for (var j = currIter * batchSize; j < guids.Count && j < (currIter + 1) * batchSize; j++)
             {
-                var roadwayId = guids[j].ToBracketedUpperCaseString().Enquote(alwaysEnquote: true);
+                var roadwayId = guids[j].ToBracketedUpperCaseString().Enquote(quote: true);
 
                 if (j == guids.Count - 1 || j == (currIter + 1) * BATCH_SIZE - 1)
                 {

@@ -75,6 +75,12 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern IGPMessage SetAsText([In] [MarshalAs(UnmanagedType.BStr)] string text);
+        /// <summary>
+        /// IGPValue's own Clone, apart from the IClone one below that returns IClone.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        extern IGPValue IGPValue.Clone();
         #endregion
 
         #region IGPDescribe members

@@ -32,5 +32,11 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void FireOnEditListenerFlagChanged([In] bool isSuspendEditListeners);
+
+        /// <summary>
+        /// The ILocRefEvents_Event event; the runtime routes subscriptions to the connection point
+        /// through ILocRefEvents_EventProvider.
+        /// </summary>
+        public virtual extern event ILocRefEvents_OnEditListenerFlagChangedEventHandler OnEditListenerFlagChanged;
     }
 }

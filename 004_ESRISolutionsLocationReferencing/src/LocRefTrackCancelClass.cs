@@ -27,23 +27,27 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [return: MarshalAs(UnmanagedType.Bool)]
         public virtual extern bool Continue();
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_ProcessMessages();
+        public virtual extern bool ProcessMessages {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.Bool)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_ProcessMessages([In] [MarshalAs(UnmanagedType.Bool)] bool ProcessMessages);
-
         /// <summary>
         /// Sets the interval in milliseconds between cancellation checks, marshaled as a 32-bit
         /// int. It pairs with StartTimer and TimerFired.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_CheckTime([In] [MarshalAs(UnmanagedType.I4)] int Milliseconds);
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_CheckTime();
+        public virtual extern int CheckTime {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.I4)]
+            set;
+        }
         
         /// <summary>
         /// The window handle is marshaled as a 32-bit int, so it can only carry handles that fit in
@@ -52,9 +56,11 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void StartTimer([In] [MarshalAs(UnmanagedType.I4)] int hWnd, [In] [MarshalAs(UnmanagedType.I4)] int Milliseconds);
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_TimerFired();
+        public virtual extern bool TimerFired {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void StopTimer();
@@ -71,34 +77,40 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Reset();
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_CancelOnClick();
+        public virtual extern bool CancelOnClick {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.Bool)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_CancelOnClick([In] [MarshalAs(UnmanagedType.Bool)] bool pCancelOnClick);
+        public virtual extern bool CancelOnKeyPress {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.Bool)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_CancelOnKeyPress();
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_CancelOnKeyPress([In] [MarshalAs(UnmanagedType.Bool)] bool pCancelOnKeyPress);
-
         /// <summary>
         /// Attaches a separate progressor for display. This tracker also implements IProgressor
         /// itself.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_Progressor([In] [MarshalAs(UnmanagedType.Interface)] IProgressor Progressor);
-
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IProgressor get_Progressor();
+        public virtual extern IProgressor Progressor {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.Interface)]
+            set;
+        }
 
         /// <summary>
         /// Explicit IStepProgressor.Message, so it is reachable only through that interface. The
-        /// public set_Message and get_Message reach the same COM property through the class.
+        /// public Message property reaches the same COM property through the class.
         /// </summary>
         extern string ESRI.ArcGIS.esriSystem.IStepProgressor.Message {
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -110,12 +122,14 @@ namespace ESRI.Solutions.LocationReferencing.Core {
             set;
         }
 
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_Message([In] [MarshalAs(UnmanagedType.BStr)] string Message);
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string get_Message();
+        public virtual extern string Message {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Show();
@@ -143,33 +157,41 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         /// MinRange, MaxRange, StepValue and Position define the step bar. For example, with range
         /// 0 to 100 and a step of 10, ten Step calls move Position from 0 to 100.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_MinRange([In] [MarshalAs(UnmanagedType.I4)] int MinRange);
+        public virtual extern int MinRange {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.I4)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_MinRange();
+        public virtual extern int MaxRange {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.I4)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_MaxRange([In] [MarshalAs(UnmanagedType.I4)] int MaxRange);
+        public virtual extern int StepValue {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.I4)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_MaxRange();
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_StepValue([In] [MarshalAs(UnmanagedType.I4)] int Step);
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_StepValue();
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_Position([In] [MarshalAs(UnmanagedType.I4)] int Position);
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_Position();
+        public virtual extern int Position {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.I4)]
+            set;
+        }
         
         /// <summary>
         /// Moves Position by a relative amount, which may be negative, and returns an int.

@@ -20,40 +20,56 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         /// Name comes from storage. BrowseName is a settable display name and is not changed by
         /// Rename.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string get_Name();
+        public virtual extern string Name {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IName get_FullName();
+        public virtual extern IName FullName {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string get_BrowseName();
+        public virtual extern string BrowseName {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_BrowseName([In] [MarshalAs(UnmanagedType.BStr)] string Name);
+        public virtual extern esriDatasetType Type {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern esriDatasetType get_Type();
+        public virtual extern string Category {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string get_Category();
+        public virtual extern IEnumDataset Subsets {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IEnumDataset get_Subsets();
+        public virtual extern IWorkspace Workspace {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IWorkspace get_Workspace();
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IPropertySet get_PropertySet();
+        public virtual extern IPropertySet PropertySet {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
         /// <summary>
         /// Check CanCopy, CanDelete and CanRename before calling Copy, Delete or Rename, because
@@ -85,25 +101,35 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Rename([In] [MarshalAs(UnmanagedType.BStr)] string Name);
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern ISpatialReference get_SpatialReference();
+        public virtual extern ISpatialReference SpatialReference {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IEnvelope get_Extent();
+        public virtual extern IEnvelope Extent {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IDEDataset get_DataElement();
+        public virtual extern IDEDataset DataElement {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IDataset get_Parent();
+        public virtual extern IDataset Parent {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_ID();
+        public virtual extern int ID {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+        }
         
         /// <summary>
         /// Reports whether an edit session currently covers this dataset. The hidden CanEdit,
@@ -113,39 +139,51 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [return: MarshalAs(UnmanagedType.Bool)]
         public virtual extern bool IsBeingEdited();
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
-        public virtual extern bool get_CanEdit();
+        public virtual extern bool CanEdit {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
-        public virtual extern bool get_CanUndo();
+        public virtual extern bool CanUndo {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
-        public virtual extern bool get_CanRedo();
+        public virtual extern bool CanRedo {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IVersion get_Version();
+        public virtual extern IVersion Version {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
         /// <summary>
         /// The versioning members belong to IVersionedObject3. Use GetVersionRegistrationInfo to
         /// get both flags in one call instead of reading them separately.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_IsRegisteredAsVersioned();
+        public virtual extern bool IsRegisteredAsVersioned {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+        }
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void RegisterAsVersioned([In] [MarshalAs(UnmanagedType.Bool)] bool isVersioned);
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_HasUncompressedEdits();
+        public virtual extern bool HasUncompressedEdits {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+        }
         
         /// <summary>
         /// Only request moving edits to the base in RegisterAsVersioned3 when this returns true.
@@ -174,9 +212,11 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Analyze([In] [MarshalAs(UnmanagedType.I4)] int tableComponents);
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.I4)]
-        public virtual extern int get_AllowableComponents();
+        public virtual extern int AllowableComponents {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.I4)]
+            get;
+        }
         
         /// <summary>
         /// Switches between shared and exclusive schema locks. An exclusive lock is normally needed
@@ -192,12 +232,14 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void GetCurrentSchemaLocks([MarshalAs(UnmanagedType.Interface)] out IEnumSchemaLockInfo schemaLockInfo);
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern IPropertySet get_Metadata();
-        
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern void set_Metadata([In] [MarshalAs(UnmanagedType.Interface)] IPropertySet PropertySet);
+        public virtual extern IPropertySet Metadata {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In, MarshalAs(UnmanagedType.Interface)]
+            set;
+        }
         
         /// <summary>
         /// interval is an int passed straight to the metadata synchronizer alongside the chosen
@@ -207,14 +249,18 @@ namespace ESRI.Solutions.LocationReferencing.Core {
         public virtual extern void Synchronize([In] [MarshalAs(UnmanagedType.I4)] esriMetadataSyncAction action, [In] [MarshalAs(UnmanagedType.I4)] int interval);
         
         /// <summary>
-        /// Check this before calling set_Metadata, because metadata can be read-only.
+        /// Check this before setting Metadata, because metadata can be read-only.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public virtual extern bool get_CanEditMetadata();
+        public virtual extern bool CanEditMetadata {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            get;
+        }
         
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern INativeType get_NativeType();
+        public virtual extern INativeType NativeType {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
     }
 }

@@ -5,8 +5,6 @@ using System.Resources;
 // set of attributes. Change these attribute values to modify the information
 // associated with an assembly.
 [assembly: AssemblyTitle("ESRI.Solutions.AdvancedLRS.Core")]
-[assembly: AssemblyDescription("")]
 [assembly: AssemblyConfiguration("")]
 [assembly: AssemblyCulture("")]
-[assembly: AssemblyVersion("10.8.0.0")]
 [assembly: NeutralResourcesLanguageAttribute("en")]

@@ -116,7 +116,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// NOTE: Networkhelper C# and VB APIs may no longer rely on this type, but legacy code may still.
         /// So, do NOT remove this type.
         /// </summary>
-        None
+        None,
+        Intersection = IntersectionClass,
+        NetworkFeatureClass = Network,
+        Route = Network,
+        RouteEvent = Event,
     }
 
     /// <summary>
@@ -154,7 +158,27 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         LOCATING_E_INVALID_LINE_ID,
         LOCATING_E_DIFFERENT_LINE_IDS,
         LOCATING_E_INVALID_LINE_ORDER,
-        LOCATING_E_REVERSED_LINE_ORDER
+        LOCATING_E_REVERSED_LINE_ORDER,
+        NoLocatingError = LOCATING_OK,
+        None = LOCATING_OK,
+        NoError = LOCATING_OK,
+        InvalidMeasure,
+        InvalidRouteId,
+        PolylineIsNotMSimple,
+        ArcGisReportedNoErrors,
+        AdvancedLrsInvalidResponse,
+        AmbiguousMeasureTranslation,
+        MeasureTranslationFailed,
+        OidWithNullOrEmptyGeometry,
+        OidWithNonMawareGeometry,
+        OidWithNanMeasure,
+        OidToMeasureOutsideRoute,
+        OidMeasuresOutsideRouteFrom,
+        OidFromMeasureOutsideRoute,
+        RouteIdNotFound,
+        SourceRouteIdNotFound,
+        SourceRouteMeasureOutsideRouteExtent,
+        SourceRouteNotCalibrated,
     }
 
     /// <summary>
@@ -200,6 +224,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         None = 0,
         RoadsAndHighways = 1,
         Pipelines = 2,
+        Designer,
     }
 
     /// <summary>

@@ -384,8 +384,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             domain.FieldType = fieldType;
             // Splitting a feature copies the value to both parts; merging takes the field's
             // default value.
-            domain.SplitPolicy = esriSplitPolicyType.esriSPDuplicate;
-            domain.MergePolicy = esriMergePolicyType.esriMPDefaultValue;
+            domain.SplitPolicy = esriSplitPolicyType.esriSPTDuplicate;
+            domain.MergePolicy = esriMergePolicyType.esriMPTDefaultValue;
 
             // Throws if the name is already taken; no check is made first.
             WorkspaceDomains.AddDomain(domain);

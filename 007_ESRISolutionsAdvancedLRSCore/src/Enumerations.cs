@@ -200,7 +200,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         GEOMETRY_LENGTH_3D = 3,
         ATTRIBUTE_FIELDS_2D = 4,
         ATTRIBUTE_FIELDS_3D = 5,
-        INTERPOLATE_EXISTING = 6
+        INTERPOLATE_EXISTING = 6,
+        Geometry,
+        Attribute,
+        TotalRouteMeasure,
+        TotalCalibratedRouteMeasure,
+        TotalMeasuredDistance2D,
+        TotalMeasuredDistance3D,
+        TotalMeasuredDistance4D,
     }
 
     /// <summary>
@@ -212,6 +219,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         UPDATE_NONE = 0,
         UPDATE_END_CALIBRATION_POINTS_ONLY = 1,
         UPDATE_ALL_EXISTING_CALIBRATION_POINTS = 2,
+        MoveFeatures,
     }
 
     /// <summary>
@@ -224,6 +232,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         ADDING_INCREMENT = 0,
         ADDING_EUCLIDEAN_DISTANCE = 1,
         STEPPING_INCREMENT = 2,
+        Summation,
+        Increment,
+        Ignore,
+        Continue,
+        Stop,
+        Interpolate,
     }
 
     /// <summary>
@@ -246,6 +260,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Apply gaps using a user defined value added to the computed Euclidean distance.
         /// </summary>
         AddingEuclideanDistance = 2,
+        Overshoot,
+        Stop,
+        Interpolate,
     }
 
     /// <summary>
@@ -254,7 +271,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     public enum EnumCalibrationDirection
     {
         DIGITIZED_DIRECTION = 0,
-        MEASURE_DIRECTION = 1
+        MEASURE_DIRECTION = 1,
+        FromMeasure,
+        ToMeasure,
     }
 
     /// <summary>
@@ -288,6 +307,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Shift the event according to the value found in the measure field in the network routes table
         /// </summary>
         Station,
+        lrcsmMeasure,
+        lrcsmNormalizedMeasure,
+
+        /// <summary>
+        /// The offset method is chosen automatically; like Station, it needs the measure field
+        /// </summary>
+        Auto,
     }
 
     /// <summary>

@@ -1783,7 +1783,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 parentPoint.PutCoords(data.X, data.Y);
 
                 // Get parent measure
-                double? parentM = new MeasureIdentifier(null, MeasureIdentifier.MeasureOptions.ByMeasureValue).GetMAtPoint(
+                double? parentM = new MeasureIdentifier(null).GetMAtPoint(
                     routePolyline, parentPoint, _tempPoint);
 
                 if (double.IsNaN(parentM.Value))
@@ -2540,7 +2540,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Point struct to cache offset point geometry
         /// </summary>
-        private class XY
+        internal class XY
         {
             /// <summary>
             /// These coordinates are in the network feature class spatial reference.

@@ -29,7 +29,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// <param name="m2"></param>
 		/// <param name="tolerance"></param>
 		/// <returns></returns>
-		public static bool IsWithinTolerance(double m1, double m2, double tolerance)
+		public static bool IsWithinTolerance(this double m1, double m2, double tolerance)
 		{
 			// NaN or infinite input never counts as equal, even against itself, because the
 			// subtraction would give NaN or infinity. Example: 10.0 and 10.004 with tolerance
@@ -119,7 +119,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// <param name="dt21">From time of event #2 of row 2</param>
 		/// <param name="dt22">To time of event #2 of row 2</param>
 		/// <returns></returns>
-		public static bool TimeSpansOverlap(DateTime? dt11, DateTime? dt12, DateTime? dt21, DateTime? dt22)
+		public static bool TimeSpansOverlap(this DateTime? dt11, DateTime? dt12, DateTime? dt21, DateTime? dt22)
 		{
 			// A missing from-date means open-ended into the past and a missing to-date means
 			// open-ended into the future, so two all-null spans always overlap.
@@ -145,7 +145,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// A null from-date sorts as the earliest possible date, so it equals another null and
 		/// precedes any real date.
 		/// </summary>
-		public static int CompareFromDates(DateTime? fromDate1, DateTime? fromDate2)
+		public static int CompareFromDates(this DateTime? fromDate1, DateTime? fromDate2)
 		{
 			if (!fromDate1.HasValue) fromDate1 = DateTime.MinValue;
 			if (!fromDate2.HasValue) fromDate2 = DateTime.MinValue;
@@ -159,7 +159,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// A null to-date sorts as the latest possible date, so it equals another null and follows
 		/// any real date.
 		/// </summary>
-		public static int CompareToDates(DateTime? toDate1, DateTime? toDate2)
+		public static int CompareToDates(this DateTime? toDate1, DateTime? toDate2)
 		{
 			if (!toDate1.HasValue) toDate1 = DateTime.MaxValue;
 			if (!toDate2.HasValue) toDate2 = DateTime.MaxValue;
@@ -368,7 +368,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// </summary>
 		/// <param name="metersPerUnit"></param>
 		/// <returns></returns>
-		public static esriUnits GetEsriUnitsFromMetersPerUnit(double metersPerUnit)
+		public static esriUnits GetEsriUnitsFromMetersPerUnit(this double metersPerUnit)
 		{
 			esriUnits esriUnit;
 
@@ -405,7 +405,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// Counts how many times the tolerance must be multiplied by 10 to reach 1, capped at 15.
 		/// Example: 0.001 gives 3, and 0 hits the cap of 15; any tolerance of 1 or more gives 0.
 		/// </summary>
-		public static int DisplayDecimalDigits(double tolerance)
+		public static int DisplayDecimalDigits(this double tolerance)
 		{
 			if (tolerance.IsNaNOrInfinity()) return 0;
 			
@@ -416,7 +416,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 			return retVal;
 		}
 
-		public static IField CreateField(string name, esriFieldType fieldType, int length, IGeometryDef geometryDefinition = null, bool allowNulls=true, int precision=0)
+		public static IField CreateField(string name, esriFieldType fieldType, int length = 0, IGeometryDef geometryDefinition = null, bool bNullable=true, int precision=0, object vDefaultValue = null)
 		{
 			// The alias is always set to the name; callers needing a different alias must change
 			// it afterwards.
@@ -434,9 +434,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 			if (fieldType == esriFieldType.esriFieldTypeOID || fieldType == esriFieldType.esriFieldTypeGlobalID)
 				fieldEdit.IsNullable_2 = false;
 			else
-				fieldEdit.IsNullable_2 = allowNulls;
+				fieldEdit.IsNullable_2 = bNullable;
 
 			fieldEdit.Editable_2 = true;
+
+			if (vDefaultValue != null)
+				fieldEdit.DefaultValue_2 = vDefaultValue;
 
 			// A geometry definition is ignored unless the field type is geometry.
 			if (geometryDefinition != null && fieldType == esriFieldType.esriFieldTypeGeometry)

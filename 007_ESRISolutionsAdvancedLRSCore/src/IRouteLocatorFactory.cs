@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Location;
 
 namespace ESRI.Solutions.AdvancedLRS.Core
 {

@@ -17,7 +17,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         /// <param name="polyline"></param>
         /// <returns></returns>
-        public static bool IsLollipop(IPolyline polyline)
+        public static bool IsLollipop(this IPolyline polyline)
         {
             IPolyline polyline1, polyline2;
             bool startsOnStick;
@@ -33,7 +33,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <param name="polyline2">The second section of the lollipop (ball or stick)</param>
         /// <param name="startsOnStick"></param>
         /// <returns></returns>
-        public static bool IsLollipop(IPolyline polyline, out IPolyline polyline1, out IPolyline polyline2, out bool startsOnStick)
+        public static bool IsLollipop(this IPolyline polyline, out IPolyline polyline1, out IPolyline polyline2, out bool startsOnStick)
         {
             return IsMultiPartLollipop(polyline, out polyline1, out polyline2, out startsOnStick) ||
                    IsSinglePartLollipop(polyline, out polyline1, out polyline2, out startsOnStick);
@@ -46,7 +46,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <param name="polyline"></param>
         /// <param name="point"></param>
         /// <returns></returns>
-        public static bool IsLollipopSharedPoint(IPolyline polyline, IPoint point)
+        public static bool IsLollipopSharedPoint(this IPolyline polyline, IPoint point)
         {
             IPolyline polyline1, polyline2;
             bool startsOnStick;
@@ -343,7 +343,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         /// <param name="polyline"></param>
         /// <returns></returns>
-        public static bool IsSelfclosingLoop(IPolyline polyline)
+        public static bool IsSelfclosingLoop(this IPolyline polyline)
         {
             IPolyline singlePartLoop;
             return IsSelfclosingLoop(polyline, out singlePartLoop);
@@ -363,7 +363,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <param name="polyline"></param>
         /// <param name="singlePartLoop">A single-part polyline, if ring is such</param>
         /// <returns></returns>
-        public static bool IsSelfclosingLoop(IPolyline polyline, out IPolyline singlePartLoop)
+        public static bool IsSelfclosingLoop(this IPolyline polyline, out IPolyline singlePartLoop)
         {
             singlePartLoop = null;
 
@@ -523,7 +523,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         /// <param name="singlePartLoop"></param>
         /// <param name="use3D"></param>
-        public static void GetIntermediatePointsForSelfclosingLoop(IPolyline singlePartLoop, bool use3D,
+        public static void GetIntermediatePointsForSelfclosingLoop(this IPolyline singlePartLoop, bool use3D,
                                                                    out IPoint point13, out IPoint point23,
                                                                    out double distance13, out double distance23, out double distanceTotal)
         {

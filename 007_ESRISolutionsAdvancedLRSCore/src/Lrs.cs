@@ -290,6 +290,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       return true;
     }
 
+    /// <summary>
+    /// The network derived from the network with the given id; null when none is.
+    /// </summary>
+    public Network FindDerivedNetwork(int networkId)
+    {
+      return Networks.FirstOrDefault(network => network.IsDerived && network.DerivedFromNetwork == networkId);
+    }
+
     public bool IsLrsUpgradeRequired()
     {
       int schemaVersion;
@@ -309,8 +317,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
     internal IdFieldType GetCenterlineTableIdFieldType()
     {
-      // None means the type has not been resolved yet; after the first call the result is cached.
-      if (_centerlineTableIdFieldType == IdFieldType.None)
+      // Undefined means the type has not been resolved yet; after the first call the result is cached.
+      if (_centerlineTableIdFieldType == IdFieldType.Undefined)
         _centerlineTableIdFieldType = GetTableIdFieldType(CenterlineFeatureClass as ITable, "Centerline", FieldNames.Centerline.RoadwayId);
 
       return _centerlineTableIdFieldType;

@@ -157,7 +157,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             // The key is the value's string form, so it has to match the ToNullableString form
             // used when the cache was built.
             string value = eventRow.get_Value(_offsetTableEventIdFieldIndex).ToString();
-            ReferenceOffsetPointFeatureClassProperties.XY row = this.getRow(value);
+            EventPersistenceManager.XY row = this.getRow(value);
 
             if (row != null)
             {
@@ -318,7 +318,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 IFeature feat = null;
                 while((feat = featCursor.NextFeature()) != null)
                 {
-                    var xy = new ReferenceOffsetPointFeatureClassProperties.XY();
+                    var xy = new EventPersistenceManager.XY();
                     string key = feat.get_Value(_idFieldIndex).ToNullableString();
                     // A null parent id becomes the empty-string key, so all such features share
                     // one entry.
@@ -387,21 +387,15 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             return ft;
         }
 
-        private class XY
-        {
-            public double X;
-            public double Y;
-        }
-
         /// <summary>
         /// Returns null for an unknown key, and QueryLocation turns that into
         /// esriLocatingInvalidRID.
         /// </summary>
-        private ReferenceOffsetPointFeatureClassProperties.XY getRow(string key)
+        private EventPersistenceManager.XY getRow(string key)
         {
             if (_eventRows.ContainsKey(key))
             {
-                return (_eventRows[key] as XY);
+                return (_eventRows[key] as EventPersistenceManager.XY);
             }
             return null;
         }

@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-[assembly: AssemblyTitle("ESRI.ArcGIS.Solutions.AdvancedLRS.Core")]
 [assembly: AssemblyDescription("Advanced LRS Core Library")]
 [assembly: AssemblyProduct("Advanced LRS DLLs")]
 [assembly: AssemblyVersion("10.8.0.0")]

@@ -10,6 +10,7 @@ using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.Editors;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.RoadsAndHighways;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;

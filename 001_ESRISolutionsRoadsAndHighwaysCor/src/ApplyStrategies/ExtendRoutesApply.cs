@@ -8,6 +8,7 @@ using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.Editors;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
 using ESRI.Solutions.RoadsAndHighways.Core.Properties;

@@ -8,6 +8,7 @@ using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.Editors;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.RoadsAndHighways;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
@@ -146,7 +147,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
 
                 var ourExistingCpsOnOffAndDownstream =
                     ext.GetCalibrationPointRepository().GetMultipleByRouteId(
-                        _network.NetworkId, ext.RedlineSelected.RouteId, takeSpecificDate: activeLayerDateEqualsCurrentEditingDate);
+                        _network.NetworkId, ext.RedlineSelected.RouteId, routeHasSameFromToDates: activeLayerDateEqualsCurrentEditingDate);
                 if (!ArcGISHelper.UpdateProgressDialog(prog))
                     return EnumTransCoreApplyReturnValues.Cancelled;
 

@@ -6,6 +6,7 @@ using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.Editors;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;

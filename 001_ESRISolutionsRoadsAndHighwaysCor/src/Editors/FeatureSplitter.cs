@@ -12,6 +12,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
     using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
     using ESRI.Solutions.AdvancedLRS.Core.Utils;
     using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+    using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
     using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ALRS;
     using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS;
     using ESRI.Solutions.RoadsAndHighways.Core.Helpers;

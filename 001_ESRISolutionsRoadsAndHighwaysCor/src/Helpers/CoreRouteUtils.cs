@@ -6,12 +6,11 @@ using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
-using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods.Fields;
-using ESRI.Solutions.AdvancedLRS.Core.Geodatabase;
 using NLog;
 using PointExtensionMethods = ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS.PointExtensionMethods;
 

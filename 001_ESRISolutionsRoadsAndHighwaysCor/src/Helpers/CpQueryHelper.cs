@@ -9,7 +9,7 @@ using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
-using ESRI.Solutions.RoadsAndHighways.Core.Events;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS;
 
 namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
@@ -331,7 +331,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			return val;
 		}
 
-		public static double GetDistanceAlongRoute(IPoint calibrationPoint, IPolyline polyline)
+		public static double GetDistanceAlongRoute(this IPoint calibrationPoint, IPolyline polyline)
 		{
 			IPoint tempPoint = new PointClass();
 			double distanceAlongCurve = 0.0;
@@ -460,7 +460,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			return vals;
 		}
 
-		public static double GetMAtPoint(IPoint point, String routeId, double cpTolerance, IHighwaysToolsShared ext, DateTime? effDate)
+		public static double GetMAtPoint(this IPoint point, String routeId, double cpTolerance, IHighwaysToolsShared ext, DateTime? effDate)
 		{
 			double val = double.NaN;
 			if (point == null)
@@ -732,7 +732,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			}
 		}
 
-		public static bool ArePointsEqual(IPoint point1, IPoint point2)
+		public static bool ArePointsEqual(this IPoint point1, IPoint point2)
 		{
 			bool areEqual = false;
 			try

@@ -20,6 +20,12 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
         /// This needs both an equal measure and the same location.
         /// </summary>
         MeasureEqAndLocation = 5,
-        None = 6
+        None = 6,
+        /// <summary>
+        /// Used where an extend closes the big loop; GetDupList finds no duplicates for these, so
+        /// the point is always added.
+        /// </summary>
+        ZerEqDbFE = 7,
+        ZerEqDbFBlDbT = 8
     };
 }

@@ -14,7 +14,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			MessageBox.Show(msg, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 
-		public static void ShowExceptionMessage(Exception exception, string title)
+		public static void ShowExceptionMessage(this Exception exception, string title)
 		{
 			// The message shows the formatted exception text and then the message on a separate
 			// line.

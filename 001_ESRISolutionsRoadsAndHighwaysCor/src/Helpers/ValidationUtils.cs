@@ -1,5 +1,6 @@
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.Properties;
 
 namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers

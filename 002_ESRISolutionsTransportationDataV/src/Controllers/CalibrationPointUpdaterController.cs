@@ -507,7 +507,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 // Without a source unit, the network's units are used. If network is null here,
                 // this throws and the outer catch reports a parameter error.
                 sourceUOM = sourceMeasureUnitsGpValue == null
-                    ? network.UnitsOfMeasure
+                    ? (esriUnits)network.UnitsOfMeasure
                     : LrsUnits.GetUnitValue(sourceMeasureUnitsGpValue.GetAsText());
 
                 if (calculationMethod == EnumCalibrationPointMeasureCalculationMethod.Geometry ||
@@ -647,7 +647,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 stepProgressor.Show();
             }
 
-            var calibrationUpdater = new CalibrationPointUpdater(lrs, searchTolerance, measureTolerance, trackCancel, stepProgressor, message);            
+            var calibrationUpdater = new ESRI.Solutions.AdvancedLRS.Core.CalibrationPointUpdater(lrs, searchTolerance, measureTolerance, trackCancel, stepProgressor, message);            
             calibrationUpdater.UpdateCalibrationPoints(calculationMethod, updateMethod, routeFeatureClass, network, routeIdFieldName,
                                                        fromDateFieldName, toDateFieldName,
                                                        fromMeasureFieldName, toMeasureFieldName, routeIdsToProcess,

@@ -57,8 +57,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 // Routes are linked across networks through the centerline sequence: the route
                 // guids of this route are collected first, and then the target-network route ids
                 // that share those guids.
-                List<Guid?> mRouteGuids = _centerlineSequenceCache.Where(c => c.NetworkId == network.NetworkId && c.RouteId == routeId).Select(c => c.RouteGuid).ToList();
-                List<String> mRouteIdsLrm = _centerlineSequenceCache.Where(c => c.NetworkId == lrm.NetworkId && mRouteGuids.Contains(c.RouteGuid)).Select(c => c.RouteId).ToList();
+                List<Guid?> mRouteGuids = _centerlineSequenceCache.Where(c => c.NetworkId == network.NetworkId && c.RouteId == routeId).Select(c => c.RoadwayId).ToList();
+                List<String> mRouteIdsLrm = _centerlineSequenceCache.Where(c => c.NetworkId == lrm.NetworkId && mRouteGuids.Contains(c.RoadwayId)).Select(c => c.RouteId).ToList();
                 List<IFeature> matchingFeatures = lrmRoutes.Where(f => mRouteIdsLrm.Contains(f.get_Value(lrmRouteFieldIdx).ToString())).ToList();
 
                 // Both filters walk the list backwards so that RemoveAt does not shift the indexes

@@ -11,7 +11,7 @@ using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Plugin;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.Transportation.DataValidation.UI.ViewModels;
-using Logger = ESRI.Solutions.AdvancedLRS.Core.Utils.Logger;
+using Logger = NLog.Logger;
 using ESRI.Solutions.LocationReferencing.Core;
 using ESRI.Solutions.LocationReferencing.Core.ArcGIS;
 using Properties = ESRI.Solutions.Transportation.DataValidation.UI.Properties;

@@ -108,7 +108,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         {
             AllRoutes = 0,
             AllChangedRoutes,
-            SelectChangedRoutes
+            SelectChangedRoutes,
+            // Other names the controller's parts use for exporting all routes.
+            All = AllRoutes,
+            ExportAll = AllRoutes,
+            FeatureClassFeatures = AllRoutes
         }
         #endregion
 
@@ -237,6 +241,14 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                         Equals(other.BaseNetworkRoute.ToDate, BaseNetworkRoute.ToDate) && 
                         other.TranslatedNetworkId == TranslatedNetworkId && 
                         Equals(other.TranslatedRouteId, TranslatedRouteId);
+            }
+
+            /// <summary>
+            /// True when both records are equal (or both null).
+            /// </summary>
+            public static bool Compare(LrmTranslationRecord first, LrmTranslationRecord second)
+            {
+                return ReferenceEquals(first, null) ? ReferenceEquals(second, null) : first.Equals(second);
             }
 
             /// <summary>

@@ -60,7 +60,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Model
 
             // Workspaces are compared with IsSameWorkspace, not by reference, so separate objects
             // for one database share an entry.
-            WorkspaceLrs info = _cache.FirstOrDefault(it => it.Workspace.IsSameWorkspace(workspace));
+            WorkspaceLrs info = _cache.FirstOrDefault(it => WorkspaceExtensionMethods.IsSameWorkspace(it.Workspace, workspace));
             if (info != null)
             {
                 return info.LrsList;

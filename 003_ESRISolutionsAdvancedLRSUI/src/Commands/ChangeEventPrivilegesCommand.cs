@@ -198,9 +198,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
 
           // only enabled for databases that require this privilege change
           // (currently only the enterprise ones)
-          return ((dbmsType == DBMSType.SQLServer) || (dbmsType == DBMSType.Oracle)
-                      || (dbmsType == DBMSType.PostgreSQL) || (dbmsType == DBMSType.DB2)
-                            || (dbmsType == DBMSType.Informix) || (dbmsType == DBMSType.SAPHANA));
+          return ((dbmsType == DBMSType.SDE_SQLServer) || (dbmsType == DBMSType.SDE_Oracle)
+                      || (dbmsType == DBMSType.SDE_PostgreSQL) || (dbmsType == DBMSType.SDE_DB2)
+                            || (dbmsType == DBMSType.SDE_Informix) || (dbmsType == DBMSType.SDE_Unknown));
         }
         catch (Exception ex)
         {
@@ -371,14 +371,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
     // helper function to create a IGPParameterEdit interface for a string value
     private ESRI.ArcGIS.Geoprocessing.IGPParameterEdit CreateStringGPParameter(string paramValue)
     {
-      ESRI.ArcGIS.Geoprocessing.IGPString value = new
-        ESRI.ArcGIS.Geoprocessing.GPStringClass();
+      ESRI.ArcGIS.Geodatabase.IGPString value = new
+        ESRI.ArcGIS.Geodatabase.GPStringClass();
       value.Value = paramValue;
 
       ESRI.ArcGIS.Geoprocessing.GPParameterClass paramClass = new
         ESRI.ArcGIS.Geoprocessing.GPParameterClass();
       ((ESRI.ArcGIS.Geoprocessing.IGPParameterEdit)paramClass).DataType = new
-        ESRI.ArcGIS.Geoprocessing.GPStringTypeClass() as IGPDataType;
+        ESRI.ArcGIS.Geodatabase.GPStringTypeClass() as IGPDataType;
       ((ESRI.ArcGIS.Geoprocessing.IGPParameterEdit)paramClass).Value = value as IGPValue;
 
       return paramClass;
@@ -393,12 +393,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
       ESRI.ArcGIS.Geodatabase.IGPDataType dataType = new
         ESRI.ArcGIS.Geodatabase.DETableTypeClass();
 
-      ESRI.ArcGIS.Geoprocessing.IGPMultiValueType inputTypes = new
-        ESRI.ArcGIS.Geoprocessing.GPMultiValueTypeClass();
+      ESRI.ArcGIS.Geodatabase.IGPMultiValueType inputTypes = new
+        ESRI.ArcGIS.Geodatabase.GPMultiValueTypeClass();
       inputTypes.MemberDataType = dataType;
 
-      ESRI.ArcGIS.Geoprocessing.GPMultiValueClass values = new
-        ESRI.ArcGIS.Geoprocessing.GPMultiValueClass();
+      ESRI.ArcGIS.Geodatabase.GPMultiValueClass values = new
+        ESRI.ArcGIS.Geodatabase.GPMultiValueClass();
 
       values.MemberDataType = dataType;
 

@@ -134,7 +134,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                     // Event and bound-event layers are skipped; only network layers decide the
                     // common date.
                     if (lrsFeatureLayer.EntityType == LrsEntityType.Event ||
-                        lrsFeatureLayer.EntityType == LrsEntityType.BoundEvent)
+                        lrsFeatureLayer.EntityType == LrsEntityType.IntersectionClass)
                         continue;
 
                     // The layer's filter date is refreshed from the layer before it is compared.

@@ -195,14 +195,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                         lrs.Networks.ForEach(delegate(Network ns)
                                                         {
                                                             totalEventTableCount +=
-                                                                ns.EventTables.Count(evt => evt.ReferenceOffsetType == EventReferenceOffsetType.FromToMeasure && evt.IsLocal);
+                                                                ns.EventTables.Count(evt => evt.ReferenceOffsetType == EventReferenceOffsetType.NoOffset && evt.IsLocal);
                                                         });
                         foreach (var network in lrs.Networks)
                         {
                             foreach (
                                 var eventTable in
                                     network.EventTables.Where(
-                                        evt => evt.ReferenceOffsetType == EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
+                                        evt => evt.ReferenceOffsetType == EventReferenceOffsetType.NoOffset && evt.IsLocal))
                             {
                                 idx++;
                                 Application.DoEvents();
@@ -245,14 +245,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                         lrs.Networks.ForEach(delegate(Network ns)
                         {
                             totalEventTableCount +=
-                                ns.EventTables.Count(evt => evt.ReferenceOffsetType != EventReferenceOffsetType.FromToMeasure && evt.IsLocal);
+                                ns.EventTables.Count(evt => evt.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && evt.IsLocal);
                         });
                         foreach (var network in lrs.Networks)
                         {
                             foreach (
                                 var eventTable in
                                     network.EventTables.Where(
-                                        evt => evt.ReferenceOffsetType != EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
+                                        evt => evt.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && evt.IsLocal))
                             {
                                 idx++;
                                 Application.DoEvents();
@@ -294,10 +294,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                     // Snap stays only for activity types listed in
                                     // _activitiesWithSnapBehavior; other snap behaviors become
                                     // Default.
-                                    if (beh.BehaviorType == EventBehaviorType.Snap &&
+                                    if (beh.BehaviorType == EventBehaviorType.EventIsReassigned &&
                                         !_activitiesWithSnapBehavior.Contains(beh.ActivityType))
                                     {
-                                        beh.BehaviorType = EventBehaviorType.Default;
+                                        beh.BehaviorType = EventBehaviorType.EventMeasureChanges;
                                         evb.Update(beh);
 
                                     }
@@ -355,7 +355,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                             we.StopEditing(flag);
                             //Add field to table.
                             // Call the method that will add the field to the Lrs_Edit_Log Feature Class/Table.
-                            editLogTable.AddFieldToTable(ref newField);
+                            GdbUtil.AddFieldToTable(editLogTable, ref newField);
                             we.StartEditing(true);
                             we.StartEditOperation();
                         }

@@ -91,7 +91,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 					for (int i = behaviorRulesList.Items.Count - 1; i >= 0; i--)
 					{
 						var lvItem = behaviorRulesList.Items[i];
-						if (lvItem.Text == ActivityTypes.CartographicRepresentation.ToString())
+						if (lvItem.Text == ActivityTypes.CartoRealignRoute.ToString())
 						{
 							lvItem.SubItems[1].Text = _cartoRealignBehaviorTypes[0];
 							break;
@@ -117,14 +117,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 		/// </summary>
 		private EventBehaviorType GetBehaviorCode(string behaviorName)
 		{
-			if (behaviorName == Properties.Resources.StayPut) return EventBehaviorType.StayPut;
-			if (behaviorName == Properties.Resources.Move) return EventBehaviorType.Move;
-			if (behaviorName == Properties.Resources.Retire) return EventBehaviorType.Retire;
-			if (behaviorName == Properties.Resources.Snap) return EventBehaviorType.Snap;
-			if (behaviorName == Properties.Resources.Cover) return EventBehaviorType.Cover;
+			if (behaviorName == Properties.Resources.StayPut) return EventBehaviorType.EventMeasureChanges;
+			if (behaviorName == Properties.Resources.Move) return EventBehaviorType.EventMeasureConstant;
+			if (behaviorName == Properties.Resources.Retire) return EventBehaviorType.EventRetires;
+			if (behaviorName == Properties.Resources.Snap) return EventBehaviorType.EventIsReassigned;
+			if (behaviorName == Properties.Resources.Cover) return EventBehaviorType.EventCover;
 			if (behaviorName == Properties.Resources.HonorReferentLocation) return EventBehaviorType.HonorReferentLocation;
 			if (behaviorName == Properties.Resources.HonorRouteMeasure) return EventBehaviorType.HonorRouteMeasure;
-			return EventBehaviorType.StayPut;
+			return EventBehaviorType.EventMeasureChanges;
 		}
 
 		/// <summary>
@@ -142,7 +142,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 			if (activityTypeName == Core.Properties.Resources.RealignRoute || activityTypeName == "RealignRoute") return ActivityTypes.RealignRoute;
 
 			if (activityTypeName == Properties.Resources.RealignOverlap || activityTypeName == "RealignOverlap") return ActivityTypes.RealignOverlap;
-			if (activityTypeName == Properties.Resources.CartoRealignRoute || activityTypeName == "CartoRealignRoute") return ActivityTypes.CartographicRepresentation;
+			if (activityTypeName == Properties.Resources.CartoRealignRoute || activityTypeName == "CartoRealignRoute") return ActivityTypes.CartoRealignRoute;
 
 			//default
 			return ActivityTypes.CalibrateRoute;
@@ -171,7 +171,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 			{
 				var eventActivityType = (ActivityTypes)((DictionaryEntry)eb).Key;
 				if (eventActivityType == ActivityTypes.CreateRoute) continue;	// Hardcoded to create only so always readonly
-				if (eventActivityType == ActivityTypes.RetireEvent) continue;	//should not appear in the list
+				if (eventActivityType == ActivityTypes.LoadRoute) continue;	//should not appear in the list
 				// Enum.GetValues is sorted by value, so First and Last bound the declared range
 				// and unknown stored codes are skipped.
 				if (eventActivityType < firstActivity || eventActivityType > lastActivity) continue;
@@ -182,7 +182,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 					var listItem = behaviorRulesList.Items[i];
 					var listItemActivityType = listItem.SubItems[0].Text;
 					if (eventActivityType != GetActivityType(listItemActivityType)) continue;
-					if (eventActivityType == ActivityTypes.CartographicRepresentation)
+					if (eventActivityType == ActivityTypes.CartoRealignRoute)
 					{
 						// With one choice, the row always shows it. With two choices,
 						// HonorReferentLocation picks index 0 and every other value picks
@@ -307,7 +307,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 				cbListViewCombo.Items.Clear();
 
 				var a = GetActivityType(_lvItem.Text);
-				if (a == ActivityTypes.CartographicRepresentation)
+				if (a == ActivityTypes.CartoRealignRoute)
 				{
 					cbListViewCombo.Items.AddRange(_cartoRealignBehaviorTypes);
 				}
@@ -366,23 +366,23 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 
 			switch (eventBehaviorType)
 			{
-				case EventBehaviorType.StayPut:
+				case EventBehaviorType.EventMeasureChanges:
 					etString = BehaviorTypes[0];
 					break;
 
-				case EventBehaviorType.Move:
+				case EventBehaviorType.EventMeasureConstant:
 					etString = BehaviorTypes[1];
 					break;
 
-				case EventBehaviorType.Retire:
+				case EventBehaviorType.EventRetires:
 					etString = BehaviorTypes[2];
 					break;
 
-				case EventBehaviorType.Snap:
+				case EventBehaviorType.EventIsReassigned:
 					etString = BehaviorTypes[3];
 					break;
 
-				case EventBehaviorType.Cover:
+				case EventBehaviorType.EventCover:
 					etString = BehaviorTypes[4];
 					break;
 
@@ -426,7 +426,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 				behaviorRulesList.Columns.Add(colHdr);
 
 				// check ACE license for Indefinite routes
-				bool hasACELicense = ProductEnvironment.GetProductType() == ProductType.ArcView;
+				bool hasACELicense = ProductEnvironment.GetProductType() == ProductType.Pipelines;
 
 				// Rows follow enum order. CreateRoute and RetireEvent are never listed, and
 				// ReverseRoute and RealignOverlap are hidden for ArcView.
@@ -434,7 +434,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 				{
 					var a = (ActivityTypes)t;
 					if (a == ActivityTypes.CreateRoute) continue;	// Hardcoded to create only so readonly
-					if (a == ActivityTypes.RetireEvent) continue;	//should not appear in the list
+					if (a == ActivityTypes.LoadRoute) continue;	//should not appear in the list
 
 					// Indefinite things are only available with a higher level license
 					if (hasACELicense)
@@ -448,7 +448,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 					}
 
 					var item = new ListViewItem(a.ToString());
-					item.SubItems.Add((a == ActivityTypes.CartographicRepresentation) ? Properties.Resources.HonorReferentLocation : Properties.Resources.StayPut);
+					item.SubItems.Add((a == ActivityTypes.CartoRealignRoute) ? Properties.Resources.HonorReferentLocation : Properties.Resources.StayPut);
 					behaviorRulesList.Items.Add(item);
 				}
 
@@ -560,7 +560,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 						foreach (var t in Enum.GetValues(typeof(ActivityTypes)))
 						{
 							var a = (ActivityTypes)t;
-							EventBehaviorType eb = EventBehaviorType.StayPut;
+							EventBehaviorType eb = EventBehaviorType.EventMeasureChanges;
 							if (behaviorHashTable.ContainsKey(a))
 							{
 								eb = (EventBehaviorType)behaviorHashTable[a];
@@ -624,7 +624,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 						var a = (ActivityTypes)t;
 						if (!ebHash.ContainsKey(a))
 						{
-							var defaultBehavior = a == ActivityTypes.CartographicRepresentation ? EventBehaviorType.HonorReferentLocation : EventBehaviorType.StayPut;
+							var defaultBehavior = a == ActivityTypes.CartoRealignRoute ? EventBehaviorType.HonorReferentLocation : EventBehaviorType.EventMeasureChanges;
 							ebHash.Add(a, defaultBehavior);
 						}
 

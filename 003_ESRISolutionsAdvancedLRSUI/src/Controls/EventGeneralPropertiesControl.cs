@@ -27,10 +27,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 
 		#region Events
 
-		public delegate void EventTableChangeEventHandler(Object sender, EventTableChangedArgs e);
 		public event EventTableChangeEventHandler EventTableChanged;
 
-		public delegate void NetworkChangeEventHandler(Object sender, NetworkChangedArgs e);
 		public event NetworkChangeEventHandler NetworkChanged;
 
 		protected virtual void OnEventTableChanged(EventTableChangedArgs e)

@@ -726,7 +726,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 
                     // Browsing starts in the LRS workspace; classes from any other workspace are
                     // rejected below.
-                    gxDialog.SetGxDialogStartingLocation(((LRS.FeatureWorkspace as IDataset).FullName as IWorkspaceName));
+                    GxHelper.SetGxDialogStartingLocation(gxDialog, ((LRS.FeatureWorkspace as IDataset).FullName as IWorkspaceName));
 
                     Win32WindowWrapper windowHandle = new Win32WindowWrapper(Handle);
 

@@ -339,7 +339,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
             // common spellings are handed to ComboBoxHelper.SelectValue.
             fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.FromReferentMethodFieldName)
                                        ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField
-                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "Ref_Method", "Referent_Method", "RefMethod", "ReferentMethod");
+                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "Ref_Method", "Referent_Method", "RefMethod", "ReferentMethod" });
             result.Add(fieldDef);
 
             // Create new field def for second field
@@ -353,7 +353,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
             fieldDef.MappingFields = eventFields == null ? new List<string> { mappedField } : FieldNamesSelector.PopulateStringFieldsList(eventFields, false, false);
             fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.FromReferentLocationFieldName)
                                        ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField
-                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "Ref_Loc", "Referent_Loc", "RefLoc", "ReferentLoc");
+                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "Ref_Loc", "Referent_Loc", "RefLoc", "ReferentLoc" });
             result.Add(fieldDef);
 
             // Create new field def for third field
@@ -366,7 +366,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
             fieldDef.MappingFields = eventFields == null ? new List<string> { mappedField } : FieldNamesSelector.PopulateStringFieldsList(eventFields, false, false);
             fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.FromReferentOffsetFieldName)
                                        ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField
-                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "Ref_Offset", "Referent_Offset", "RefOffset", "ReferentOffset");   
+                                       : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "Ref_Offset", "Referent_Offset", "RefOffset", "ReferentOffset" });   
             result.Add(fieldDef);
 
             // For line events add To referent columns
@@ -382,7 +382,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                 fieldDef.MappingFields = eventFields == null ? new List<string> { mappedField } : FieldNamesSelector.PopulateFieldsList(eventFields, allowedTypes, false);
                 fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.ToReferentMethodFieldName)
                                            ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField
-                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "ToRef_Method", "ToReferent_Method", "To_Referent_Method", "To_Ref_Method", "ToRefMethod", "ToReferentMethod");
+                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "ToRef_Method", "ToReferent_Method", "To_Referent_Method", "To_Ref_Method", "ToRefMethod", "ToReferentMethod" });
                 result.Add(fieldDef);
                 
                 // Create new field def for fifth field
@@ -395,7 +395,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                 fieldDef.MappingFields = eventFields == null ? new List<string> { mappedField } : FieldNamesSelector.PopulateStringFieldsList(eventFields, false, false);
                 fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.ToReferentLocationFieldName)
                                            ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField
-                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "ToRef_Loc", "ToReferent_Loc", "To_Ref_Loc", "To_Referent_Loc", "ToRefLoc", "ToReferentLoc");  
+                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "ToRef_Loc", "ToReferent_Loc", "To_Ref_Loc", "To_Referent_Loc", "ToRefLoc", "ToReferentLoc" });  
                 result.Add(fieldDef);
 
                 // Create new field def for sixth field
@@ -408,7 +408,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                 fieldDef.MappingFields = eventFields == null ? new List<string> { mappedField } : FieldNamesSelector.PopulateStringFieldsList(eventFields, false, false);
                 fieldDef.MappedField = eventFields == null || !string.IsNullOrEmpty(ResultedEvent.ToReferentOffsetFieldName)
                                            ? IsNewEvent ? fieldDef.MappingFields.FirstOrDefault() : mappedField 
-                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, "ToRef_Offset", "ToReferent_Offset", "To_Ref_Offset", "To_Referent_Offset", "ToRefOffset", "ToReferentOffset");
+                                           : ComboBoxHelper.SelectValue(fieldDef.MappingFields, new[] { "ToRef_Offset", "ToReferent_Offset", "To_Ref_Offset", "To_Referent_Offset", "ToRefOffset", "ToReferentOffset" });
                 result.Add(fieldDef);
             }
 

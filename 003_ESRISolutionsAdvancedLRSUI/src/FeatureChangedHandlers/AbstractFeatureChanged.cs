@@ -31,7 +31,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
 
       protected void Initialize(IFeature sourceFeature, LrsFeatureLayer lrsFeatureLayer, 
                                 int ixFromDate, int ixToDate, int ixLocError, bool isFromDateNullable,
-                                bool isToDateNullable, ITable offsetTable)
+                                bool isToDateNullable, ITable offsetTable = null)
       {
          _ixFromDate = ixFromDate;
          _ixToDate = ixToDate;

@@ -98,8 +98,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                     // A blank route id records MissingInput; any other case reaching here records
                     // RouteNotFound.
                     LocatingError locError = routeId.IsNullOrWhiteSpace()
-                        ? LocatingError.MissingInput
-                        : LocatingError.RouteNotFound;
+                        ? LocatingError.LOCATING_E_INVALIDRID
+                        : LocatingError.LOCATING_E_CANT_FIND_ROUTE;
 
                     // The stored text is looked up in the Core resources by the enum name, so it
                     // follows the resource culture.
@@ -122,7 +122,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 // A routes layer counts only if it matches this layer's workspace, LRS id and
                 // network id and has a loaded feature class; otherwise the network feature class
                 // is opened directly.
-                int indexForTemporalCheck = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => lrsLayer.EntityType == LrsEntityType.RtLrsType && lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace && lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId && lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
+                int indexForTemporalCheck = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => lrsLayer.EntityType == LrsEntityType.Network && lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace && lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId && lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
 
                 //If there is no RoutesLayer in the TOC, need to retrieve standalone table of routes
                 IFeatureClass routesFeatureClass;
@@ -250,7 +250,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                     feature.Shape = null;
                     if (_ixLocError > -1)
                     {
-                        _row.set_Value(_ixLocError, Core.Properties.Resources.ResourceManager.GetString(LocatingError.NoMeasureForDateRange.ToString()));
+                        _row.set_Value(_ixLocError, Core.Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_ROUTE.ToString()));
                     }
                     return;
                 }
@@ -302,15 +302,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
             IEnumerable<EventTable> specialEventTables =
                 _lrsFeatureLayer.Network.EventTables.Where(
                     evt =>
-                        evt.ReferenceOffsetType == EventReferenceOffsetType.Special &&
+                        evt.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromEvent &&
                         evt.ReferenceOffsetParentEventId == _lrsFeatureLayer.EventTable.EventId && evt.IsFeaturized);
             foreach (EventTable eventTable in specialEventTables)
             {
                 int layerIndex =
                     _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(
                         layer =>
-                            layer.EntityType == LrsEntityType.EventType &&
-                            layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.Special &&
+                            layer.EntityType == LrsEntityType.Event &&
+                            layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromEvent &&
                             layer.EventTable.EventId == eventTable.EventId);
                 LrsFeatureLayer lrsSpecialLayer;
                 if (layerIndex > -1)
@@ -325,7 +325,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
 
                     lrsSpecialLayer = new LrsFeatureLayer
                     {
-                        EntityType = LrsEntityType.EventType,
+                        EntityType = LrsEntityType.Event,
                         EventTable = eventTable,
                         Lrs = _lrsFeatureLayer.Lrs,
                         Network = _lrsFeatureLayer.Network,

@@ -190,7 +190,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 ((IFeature)_row).Shape = null;
                 if (_ixLocError > -1)
                 {
-                    var locError = (string2.IsNullOrWhiteSpace(routeId)) ? LocatingError.GpsNoRouteId : LocatingError.GpsMissingRequiredOffset;
+                    var locError = (string2.IsNullOrWhiteSpace(routeId)) ? LocatingError.LOCATING_E_INVALIDRID : LocatingError.LOCATING_E_CANT_FIND_PARENT_EVENT;
                     _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(locError.ToString()));
                 }
                 return;
@@ -207,7 +207,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 // preferred. Otherwise the network feature class is opened through
                 // DynamicFeatureClass.
                 var ixLine = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(
-                    lrsLayer => lrsLayer.EntityType == LrsEntityType.Line && (lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace) && (lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId) && (lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId) && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
+                    lrsLayer => lrsLayer.EntityType == LrsEntityType.Network && (lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace) && (lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId) && (lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId) && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
                 IFeatureClass lineFeatureClass = (ixLine >= 0) ? _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers[ixLine].FeatureLayer.FeatureClass :
                                                                  DynamicFeatureClass.GetNetworkFeatureClass(_lrsFeatureLayer.Lrs, _lrsFeatureLayer.Network);
 
@@ -302,7 +302,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 {
                     ((IFeature)_row).Shape = null;
                     if (_ixLocError > -1)
-                        _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(LocatingError.FromEventRouteNotFound.ToString()));
+                        _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_ROUTE.ToString()));
                     return;
                 }
             }

@@ -92,12 +92,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
 
             // Items must be added in the enum's numeric order, because the handlers and the OK
             // check compare SelectedIndex with cast enum values.
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.NoMeasures.ToString());
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.Uniform.ToString());
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.CalculateFromGeometry.ToString());
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.ScaleFromGeometry.ToString());
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.MeasureAttribute.ToString());
-            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.ScaleBetweenTwoMeasureFields.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_2D.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_3D.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D.ToString());
+            cboCalculationMethod.Items.Add(EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_3D.ToString());
             cboCalculationMethod.SelectedIndex = 3;
 
             foreach (string name in LrsUnits.GetUnitNames())
@@ -108,15 +108,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             // ArgumentOutOfRangeException.
             cboUom.SelectedIndex = 5;
 
-            cboCalibrationDirection.Items.Add(EnumCalibrationDirection.From_To.ToString());
-            cboCalibrationDirection.Items.Add(EnumCalibrationDirection.To_From.ToString());
+            cboCalibrationDirection.Items.Add(EnumCalibrationDirection.DIGITIZED_DIRECTION.ToString());
+            cboCalibrationDirection.Items.Add(EnumCalibrationDirection.MEASURE_DIRECTION.ToString());
             cboCalibrationDirection.SelectedIndex = 0;
 
             // Item order must match GapCalibrationType's numbering, because that property and the
             // handlers cast SelectedIndex to it.
-            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.CalibrationPoint.ToString());
+            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.STEPPING_INCREMENT.ToString());
             cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.Interpolate.ToString());
-            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.NoCalibrationPoint.ToString());
+            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.ADDING_EUCLIDEAN_DISTANCE.ToString());
             cboGapCalibrationType.SelectedIndex = 0;
 
             ComboBoxHelper.PopulateNumericFieldsList(cboFromMeasureField, fields, false);
@@ -136,8 +136,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         {
             switch (cboCalculationMethod.SelectedIndex)
             {
-                case ((int)EnumCalibrationPointMeasureCalculationMethod.NoMeasures):
-                case ((int)EnumCalibrationPointMeasureCalculationMethod.Uniform):
+                case ((int)EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_2D):
+                case ((int)EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_3D):
                     {
                         cboUom.Enabled = true;
                         cboCalibrationDirection.Enabled = false;
@@ -147,15 +147,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                         cboToMeasureField.Enabled = false;
                         break;
                     }
-                case ((int)EnumCalibrationPointMeasureCalculationMethod.CalculateFromGeometry):
-                case ((int)EnumCalibrationPointMeasureCalculationMethod.ScaleFromGeometry):
+                case ((int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D):
+                case ((int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D):
                     {
                         cboUom.Enabled = false;
                         cboCalibrationDirection.Enabled = true;
                         cboGapCalibrationType.Enabled = true;
                         cboFromMeasureField.Enabled = false;
                         cboToMeasureField.Enabled = false;
-                        if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
+                        if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
                             txtIncrementValue.Enabled = true;
                         break;
                     }
@@ -174,7 +174,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
 
         private void cboGapCalibrationType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
+            if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
                 txtIncrementValue.Enabled = true;
             else
                 txtIncrementValue.Enabled = false;
@@ -184,9 +184,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         {
             // This relies on CalculateFromGeometry and ScaleFromGeometry being adjacent values.
             // The increment is checked only when the handlers would have enabled its box.
-            if (cboCalculationMethod.SelectedIndex >= (int)EnumCalibrationPointMeasureCalculationMethod.CalculateFromGeometry &&
-                cboCalculationMethod.SelectedIndex <= (int)EnumCalibrationPointMeasureCalculationMethod.ScaleFromGeometry &&
-                cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
+            if (cboCalculationMethod.SelectedIndex >= (int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D &&
+                cboCalculationMethod.SelectedIndex <= (int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D &&
+                cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
             {
                 double increment;
                 // Zero passes. Only unparseable or negative text stops the dialog from closing.
@@ -199,7 +199,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
 
             // Methods numbered above ScaleFromGeometry read both measure fields, so both must be
             // chosen. An empty numeric field list ends here.
-            if (cboCalculationMethod.SelectedIndex > (int)EnumCalibrationPointMeasureCalculationMethod.ScaleFromGeometry)
+            if (cboCalculationMethod.SelectedIndex > (int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D)
             {
                 if (cboFromMeasureField.SelectedItem == null)
                 {

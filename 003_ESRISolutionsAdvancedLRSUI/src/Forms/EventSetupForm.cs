@@ -71,7 +71,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             header2.Description = Properties.Resources.EventPropertiesGeometryTypeKeyFields;
 
             // External event options are hidden for the Core product type.
-            var showExtEventOpts = ProductEnvironment.GetProductType() != ProductType.Core;
+            var showExtEventOpts = ProductEnvironment.GetProductType() != ProductType.None;
             rbExternalEvent.Visible = showExtEventOpts;
             pnlExternalEvent.Visible = showExtEventOpts;
 
@@ -347,7 +347,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             bool finishPage = false;
             // Behavior rules becomes a finish page only for local events located by route or
             // station offsets. For any other offset type it is not a finish page.
-            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Route ||
+            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
                 ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
             {
                 finishPage = IsLocal;
@@ -709,7 +709,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         private void wizardPageEventBehaviorRules_CloseFromNext(object sender, ESRI.Solutions.AdvancedLRS.UI.Wizard.PageEventArgs e)
         {
             bool finishPage = false;
-            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Route ||
+            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
                 ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
             {
                 finishPage = IsLocal;

@@ -8,7 +8,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
     /// </summary>
     public static class GlobalizationHelper
     {
-        public static void SetRightToLeft(Control control)
+        public static void SetRightToLeft(this Control control)
         {
             // Direction follows the UI culture, whereas the date formats below follow
             // CurrentCulture, so the two can differ on one machine.

@@ -23,7 +23,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         public static bool IsChkEnableConflictPreventionEnabled(IVersionedWorkspace versionedWorkspace)
         {
             // Conflict prevention applies only outside ArcMap and only to versioned data.
-            return ProductEnvironment.GetProductType() != ProductType.ArcMap && versionedWorkspace != null;
+            return ProductEnvironment.GetProductType() != ProductType.None && versionedWorkspace != null;
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         public static DateTime? GetDateFilter(LrsFeatureLayer lrsLayer)
         {
             // get date of the definition query if valid 
-            if (lrsLayer == null || lrsLayer.FeatureLayer == null || lrsLayer.FeatureLayer.FeatureClass == null || lrsLayer.EntityType == LrsEntityType.DynamicSegmentation)
+            if (lrsLayer == null || lrsLayer.FeatureLayer == null || lrsLayer.FeatureLayer.FeatureClass == null || lrsLayer.EntityType == LrsEntityType.Centerline)
             {
                 return null;
             }
@@ -235,13 +235,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
                     }
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, fromDateFieldName, toDateFieldName);
                     break;
-                case LrsEntityType.PointEvent:
+                case LrsEntityType.CalibrationPoint:
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, lrsLayer.Lrs.FieldNames.CalibrationPoint.FromDate, lrsLayer.Lrs.FieldNames.CalibrationPoint.ToDate);
                     break;
-                case LrsEntityType.IntersectionEvent:
+                case LrsEntityType.IntersectionClass:
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, lrsLayer.IntersectionClass.FromDateFieldName, lrsLayer.IntersectionClass.ToDateFieldName);
                     break;
-                case LrsEntityType.DynamicSegmentation:
+                case LrsEntityType.Centerline:
                     //dynamic segmentation has this property turned off
                     break;
             }
@@ -275,15 +275,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
                     fromDateField = lrsLayer.EventTable.FromDateFieldName;
                     toDateField = lrsLayer.EventTable.ToDateFieldName;
                     break;
-                case LrsEntityType.PointEvent:
+                case LrsEntityType.CalibrationPoint:
                     fromDateField = lrsLayer.Lrs.FieldNames.CalibrationPoint.FromDate;
                     toDateField = lrsLayer.Lrs.FieldNames.CalibrationPoint.ToDate;
                     break;
-                case LrsEntityType.IntersectionEvent:
+                case LrsEntityType.IntersectionClass:
                     fromDateField = lrsLayer.IntersectionClass.FromDateFieldName;
                     toDateField = lrsLayer.IntersectionClass.ToDateFieldName;
                     break;
-                case LrsEntityType.DynamicSegmentation:
+                case LrsEntityType.Centerline:
                     //dynamic segmentation has this property turned off
                     break;
             }
@@ -315,7 +315,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         /// Tries the application window, then the Catalog view, then the map display, and finally
         /// the process main window.
         /// </summary>
-        public static int GetOwnerWindowHandle(IApplication application)
+        public static int GetOwnerWindowHandle(IApplication application = null)
         {
             if (application != null)
             {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Properties;
-using Geometry = ESRI.ArcGIS.Geometry;
 using Geodatabase = ESRI.ArcGIS.Geodatabase;
 using NLog;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
@@ -13,6 +12,9 @@ using ESRI.Solutions.AdvancedLRS.Core;
 
 namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 {
+    // Declared inside the namespace so that it is not hidden by ESRI.Solutions.AdvancedLRS.Core.Geometry.
+    using Geometry = ESRI.ArcGIS.Geometry;
+
     /// <summary>
     /// Defines an LRS Calibration Point repository
     /// </summary>

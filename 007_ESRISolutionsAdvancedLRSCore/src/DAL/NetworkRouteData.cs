@@ -272,7 +272,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 				// The route id is always quoted as text, so this lookup assumes a string route id
 				// field.
 				queryFilter.WhereClause = _fieldRouteId.Name + "=" + routeId.EscapeSingleQuotes().Enquote(true);
-				var routes = ((IGdbDataObject<NetworkRoute>)this).SelectAllAsList(queryFilter, applyTemporalViewDate);
+				var routes = ((IGdbDataObject<NetworkRoute>)this).SelectAllAsList(queryFilter, applyTemporalViewDate, null, 100);
 				if (routes == null || routes.Count == 0) return null;
 				// If several rows match, for example when no temporal filter is applied, only the
 				// first returned is used.

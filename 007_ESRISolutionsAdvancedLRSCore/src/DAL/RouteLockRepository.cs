@@ -143,7 +143,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                          .Append(" IN (")
                          .Append(routeIds.AsCommaSeparatedString(i,
                                                                     Math.Min(i + 1000, routeIds.Count),
-                                                                    escapeSingleQuotes: true, enquote: true))
+                                                                    isEscapeSingleQuotes: true, isStringType: true))
                          .Append(')');
                     queryFilter.WhereClause = builder.ToString();
 

@@ -209,7 +209,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
 
                 if (evt.IsPointEvent)
                 {
-                    isMatch = EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure, calibrateInfo.FirstM, calibrateInfo.LastM, includeFromMeasure: false, includeToMeasure: false, includeIntersectionAtBreakpoints: true, includeRoutePoints: true, routeVersionDate: edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
+                    isMatch = EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure, calibrateInfo.FirstM, calibrateInfo.LastM, false, false, true, true, edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
                 }
                 else
                 {
@@ -238,7 +238,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
 
                 if (evt.IsPointEvent)
                 {
-                    isMatch = EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure, calibrateInfo.FirstM, calibrateInfo.LastM, includeFromMeasure: false, includeToMeasure: false, includeIntersectionAtBreakpoints: true, includeRoutePoints: true, routeVersionDate: edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
+                    isMatch = EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure, calibrateInfo.FirstM, calibrateInfo.LastM, false, false, true, true, edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
                 }
                 else
                 {
@@ -267,7 +267,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             }
             if (evt.IsPointEvent)
             {
-                return EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldToMeasure, Double.PositiveInfinity, calibrateInfo.FirstM, calibrateInfo.LastM, includeFromMeasure: false, includeToMeasure: false, includeIntersectionAtBreakpoints: true, includeRoutePoints: true, routeVersionDate: edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
+                return EventRelocator.IsPointEventInMeasureRange(evt, edit.RouteId, segment.OldToMeasure, Double.PositiveInfinity, calibrateInfo.FirstM, calibrateInfo.LastM, false, false, true, true, edit.RouteEditModel.RouteEditActivity.OperationTime, mTolerance: _context.MTolerance);
             }
             return EventRelocator.IsLineEventInMeasureRange(evt, edit.RouteId, segment.OldToMeasure, Double.PositiveInfinity, true, true, calibrateInfo.FirstM, calibrateInfo.LastM, edit.RouteEditModel.RouteEditActivity.OperationTime, _context.MTolerance);
         }

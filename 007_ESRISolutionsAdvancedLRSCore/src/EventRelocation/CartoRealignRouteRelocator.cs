@@ -316,13 +316,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             if (EventRelocator.IsPointEventInMeasureRange(record, record.RouteId,
                                 fromMeasure, toMeasure,
                                 routeFromMeasure, routeToMeasure,
-                                false, false, true, true,minNonZeroToMeasure:DateTime.MinValue, mTolerance:_eventRelocationContext.MTolerance))
+                                false, false, true, true,DateTime.MinValue, mTolerance:_eventRelocationContext.MTolerance))
                                 return true;
                         }
                         else if (EventRelocator.IsLineEventInMeasureRange(record, record.RouteId,
                                 fromMeasure, toMeasure,
                                 true, true,
-                                routeFromMeasure, routeToMeasure, minNonZeroToMeasure:DateTime.MinValue, mTolerance:_eventRelocationContext.MTolerance))
+                                routeFromMeasure, routeToMeasure, DateTime.MinValue, mTolerance:_eventRelocationContext.MTolerance))
                             return true;
                     }
                 }

@@ -7,6 +7,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
     {
         CSV,
         JSON,
-        FeatureClass
+        FeatureClass,
+        FEATURE_CLASS = FeatureClass,
     }
 }

@@ -8,7 +8,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
     {
         #region Nested Types
 
-        private struct UpdatedEventRecord
+        internal struct UpdatedEventRecord
         {
             public EventRecord OriginalRecord;
             public double NewFromMeasure;
@@ -30,7 +30,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
         /// In cover mode, every route sharing an overlap with the extended route is added to the
         /// affected set, so that its events are re-evaluated. The edited route is always added.
         /// </summary>
-        public ExtendRouteRelocator(Core.EventRelocation.EventRelocationContext context, Core.Network network, Core.EventRelocation.EditLog edit, EventBehaviorType behavior, EventBehaviorType calibrateBehavior)
+        public ExtendRouteRelocator(Core.EventRelocation.EventRelocationContext context, Core.Network network, Core.EditLog edit, EventBehaviorType behavior, EventBehaviorType calibrateBehavior)
             : base(context, edit, behavior, calibrateBehavior)
         {
             _extendRouteInfo = edit.RouteEditModel.RouteEditActivity as ExtendRouteInfo;
@@ -1268,14 +1268,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                 if (evt.IsPointEvent)
                     handle = IsPointEventInMeasureRange(
                         evt, Edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure,
-                        FirstM, LastM, overlapMinMaxBehavior: false,
-                        useAnchorPointM: false, useDynSegPointM: true,
-                        useDynSegPointRouteIdPredicate: true,
+                        FirstM, LastM, false,
+                        false, true,
+                        true,
                         Edit.RouteEditModel.RouteEditActivity.OperationTime, Context.MTolerance);
                 else
                     handle = IsLineEventInMeasureRange(
                         evt, Edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure,
-                        forceOverlapsTest: true, ignoreRouteIdPredicate: true,
+                        true, true,
                         FirstM, LastM, Edit.RouteEditModel.RouteEditActivity.OperationTime, Context.MTolerance);
             }
 
@@ -1366,7 +1366,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                 }
                 else if (IsLineEventInMeasureRange(
                         evt, Edit.RouteId, segment.OldFromMeasure, segment.OldToMeasure,
-                        forceOverlapsTest: true, ignoreRouteIdPredicate: true,
+                        true, true,
                         FirstM, LastM, Edit.RouteEditModel.RouteEditActivity.OperationTime, 
                         Context.MTolerance))
                 {

@@ -19,7 +19,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
         {
             if (!m1.IsNaNOrInfinity() && !m2.IsNaNOrInfinity() && m1 > m2)
             {
-                ExtensionMethods.Swap(ref m1, ref m2);
+                Utils.ExtensionMethods.Swap(ref m1, ref m2);
                 return true;
             }
             return false;
@@ -50,18 +50,18 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
         {
             if (!record.IsPointEvent)
             {
-                ExtensionMethods.Swap(ref record.FromReferentMethod, ref record.ToReferentMethod);
-                ExtensionMethods.Swap(ref record.FromReferentLocation, ref record.ToReferentLocation);
-                ExtensionMethods.Swap(ref record.FromReferentOffset, ref record.ToReferentOffset);
+                Utils.ExtensionMethods.Swap(ref record.FromReferentMethod, ref record.ToReferentMethod);
+                Utils.ExtensionMethods.Swap(ref record.FromReferentLocation, ref record.ToReferentLocation);
+                Utils.ExtensionMethods.Swap(ref record.FromReferentOffset, ref record.ToReferentOffset);
             }
         }
-        public static void ResetFromReferent(EventRecord record)
+        public static void ResetFromReferent(this EventRecord record)
         {
             record.FromReferentMethod = null;
             record.FromReferentLocation = null;
             record.FromReferentOffset = null;
         }
-        public static void ResetToReferent(EventRecord record)
+        public static void ResetToReferent(this EventRecord record)
         {
             record.ToReferentMethod = null;
             record.ToReferentLocation = null;
@@ -92,7 +92,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             }
             return offset;
         }
-    public static void TimeSlice(EventRecord record, EditLog edit)
+    public static void TimeSlice(this EventRecord record, EditLog edit)
     {
       EventRecord beforeSlice, afterSlice;
       TimeSlice(record, edit, out beforeSlice, out afterSlice);
@@ -127,7 +127,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
     /// Retires at the edit start when that falls after the record's start; otherwise the record
     /// ends on its own start date, and a record with no start date is left unchanged.
     /// </summary>
-    public static void SetRetireDate(EventRecord record, DateTime? editFromDate)
+    public static void SetRetireDate(this EventRecord record, DateTime? editFromDate)
     {
       if (GenericUtils.CompareFromDates(editFromDate, record.FromDate) > 0)
         record.ToDate = editFromDate;

@@ -116,7 +116,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
             return field is null ? null : ToJsonField(field.Name, field.Type, field.AliasName, field.Length);
         }
 
-        public static IJSONObject ToJsonField(string name, esriFieldType type, string alias = null, int length = 0)
+        public static IJSONObject ToJsonField(this string name, esriFieldType type, string alias = null, int length = 0)
         {
             IJSONObject jsonObj = new JSONObjectClass();
             jsonObj.AddString("name", name);

@@ -110,7 +110,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
 
         /// <summary>Constructs a comma separated values string from a list</summary>
         /// <remarks>Useful for building the 'IN' part of SQL queries</remarks>
-        public static string AsCommaSeparatedString<T>( this IList<T> list, int startIndex, int endIndex, bool isStringType, bool isEscapeSingleQuotes = true )
+        public static string AsCommaSeparatedString<T>( this IList<T> list, int startIndex, int endIndex, bool isStringType = true, bool isEscapeSingleQuotes = true )
         {
             // Only endIndex is clamped; startIndex is not checked.
             if( endIndex > list.Count ) { endIndex = list.Count; }

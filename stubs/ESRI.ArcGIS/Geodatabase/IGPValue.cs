@@ -3,6 +3,10 @@ namespace ESRI.ArcGIS.Geodatabase
 {
     public interface IGPValue
     {
+        IGPValue Clone();
+        IGPDataType DataType { get; }
+        IGPMessage SetAsText(string text);
+        void Empty();
         bool IsEmpty();
         string GetAsText();
     }

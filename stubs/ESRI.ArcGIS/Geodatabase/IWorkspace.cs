@@ -3,6 +3,16 @@ namespace ESRI.ArcGIS.Geodatabase
 {
     public interface IWorkspace
     {
+        ESRI.ArcGIS.esriSystem.IPropertySet ConnectionProperties { get; }
+        esriWorkspaceType Type { get; }
+        IWorkspaceFactory WorkspaceFactory { get; }
+        IEnumDatasetName get_DatasetNames(esriDatasetType DatasetType);
+        IEnumDataset get_Datasets(esriDatasetType DatasetType);
+        void ExecuteSQL(string sqlStmt);
+        bool Exists();
+        bool IsDirectory();
         string PathName { get; }
+        IndexedProperty<esriDatasetType, IEnumDatasetName> DatasetNames { get; }
+        IndexedProperty<esriDatasetType, IEnumDataset> Datasets { get; }
     }
 }

@@ -8,5 +8,10 @@ namespace ESRI.ArcGIS.Geometry
         IPoint ToPoint { get; set; }
         bool IsClosed { get; }
         void ReverseOrientation();
+        void QueryPoint(esriSegmentExtension extension, double distanceAlongCurve, bool asRatio, IPoint outPoint);
+        void QueryPointAndDistance(esriSegmentExtension extension, IPoint inPoint, bool asRatio, IPoint outPoint, ref double distanceAlongCurve, ref double distanceFromCurve, ref bool bRightSide);
+        void GetSubcurve(double fromDistance, double toDistance, bool asRatio, out ICurve outSubcurve);
+        void QueryFromPoint(IPoint from);
+        void QueryToPoint(IPoint to);
     }
 }

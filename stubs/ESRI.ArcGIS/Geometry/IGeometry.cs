@@ -7,5 +7,10 @@ namespace ESRI.ArcGIS.Geometry
         bool IsEmpty { get; }
         ISpatialReference SpatialReference { get; set; }
         void SetEmpty();
+        IEnvelope Envelope { get; }
+        esriGeometryDimension Dimension { get; }
+        void QueryEnvelope(IEnvelope outEnvelope);
+        void Project(ISpatialReference newReferenceSystem);
+        void SnapToSpatialReference();
     }
 }

@@ -3,5 +3,6 @@ namespace ESRI.ArcGIS.Geometry
 {
     public interface IPolycurve : ICurve
     {
+        void SplitAtPoint(IPoint splitPoint, bool projectOnto, bool createPart, out bool splitHappened, out int newPartIndex, out int newSegmentIndex);
     }
 }

@@ -3,5 +3,6 @@ namespace ESRI.ArcGIS.Geometry
 {
     public interface IPolyline : IPolycurve
     {
+        void SimplifyNetwork();
     }
 }

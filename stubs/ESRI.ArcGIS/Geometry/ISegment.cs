@@ -3,5 +3,6 @@ namespace ESRI.ArcGIS.Geometry
 {
     public interface ISegment : ICurve
     {
+        void PutVertexAttributes(esriGeometryAttributes attributeType, double fromValue, double toValue);
     }
 }

@@ -5,6 +5,16 @@ namespace ESRI.ArcGIS.Geometry
     {
         int SegmentCount { get; }
         ISegment get_Segment(int index);
+        IndexedProperty<int, ISegment> Segment { get; }
+        void ReplaceSegmentCollection(int index, int goingAway, ISegmentCollection newSegments);
+        void SegmentsChanged();
+        void AddSegment(ISegment inSegment);
+        void HasNonLinearSegments(ref bool nonLinearSegments);
         void AddSegment(ISegment inSegment, ref object before, ref object after);
+        void AddSegmentCollection(ISegmentCollection segments);
+        void InsertSegmentCollection(int index, ISegmentCollection newSegments);
+        void RemoveSegments(int index, int count, bool closeGap);
+        void SetRectangle(IEnvelope inEnvelope);
+        IEnumSegment EnumSegments { get; }
     }
 }

@@ -5,7 +5,7 @@ using ESRI.ArcGIS.esriSystem;
 namespace ESRI.ArcGIS.Geometry
 {
     /// <summary>A straight segment between two points.</summary>
-    public class LineClass : GeometryBase, ILine
+    public partial class LineClass : GeometryBase, ILine
     {
         private IPoint _from = new PointClass();
         private IPoint _to = new PointClass();
@@ -53,6 +53,11 @@ namespace ESRI.ArcGIS.Geometry
             IPoint from = _from;
             _from = _to;
             _to = from;
+        }
+
+        public void QueryPointAndDistance(esriSegmentExtension extension, IPoint inPoint, bool asRatio, IPoint outPoint, ref double distanceAlongCurve, ref double distanceFromCurve, ref bool bRightSide)
+        {
+            QueryPointAndDistance(new[] { new[] { _from, _to } }, inPoint, asRatio, outPoint, ref distanceAlongCurve, ref distanceFromCurve, ref bRightSide);
         }
 
         public override void SetEmpty()

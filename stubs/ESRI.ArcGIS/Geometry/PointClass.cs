@@ -4,7 +4,7 @@ using ESRI.ArcGIS.esriSystem;
 namespace ESRI.ArcGIS.Geometry
 {
     /// <summary>A point with x, y, z and m; NaN coordinates mean an empty point.</summary>
-    public class PointClass : GeometryBase, IPoint
+    public partial class PointClass : GeometryBase, IPoint
     {
         public double X { get; set; } = double.NaN;
         public double Y { get; set; } = double.NaN;

@@ -1,11 +1,15 @@
 // Stand-in for the host application's API (not the real library): only what the parts call.
 namespace ESRI.ArcGIS.Geometry
 {
-    public class UnknownCoordinateSystemClass : IUnknownCoordinateSystem
+    /// <summary>
+    /// A coordinate system without units or well-known id, with the default high-precision domain
+    /// and resolution of such a system.
+    /// </summary>
+    public class UnknownCoordinateSystemClass : CoordinateSystemBase, IUnknownCoordinateSystem
     {
-        public string Name
+        public UnknownCoordinateSystemClass()
+            : base(0, "Unknown", -450359962737.049, -450359962737.049, 10000)
         {
-            get { return "Unknown"; }
         }
     }
 }

@@ -11,6 +11,17 @@ namespace ESRI.ArcGIS.Geometry
         esriGeometryEnvelope = 5,
         esriGeometryPath = 6,
         esriGeometryAny = 7,
-        esriGeometryLine = 13
+        esriGeometryLine = 13,
+        esriGeometryMultiPatch = 9,
+        esriGeometryRing = 11,
+        esriGeometryCircularArc = 14,
+        esriGeometryBezier3Curve = 15,
+        esriGeometryEllipticArc = 16,
+        esriGeometryBag = 17,
+        esriGeometryTriangleStrip = 18,
+        esriGeometryTriangleFan = 19,
+        esriGeometryRay = 20,
+        esriGeometrySphere = 21,
+        esriGeometryTriangles = 22
     }
 }

@@ -4,5 +4,6 @@ namespace ESRI.ArcGIS.esriSystem
     public interface IClone
     {
         IClone Clone();
+        void Assign(IClone src);
     }
 }

@@ -1,0 +1,110 @@
+using ESRI.ArcGIS.Geoprocessing;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.Transportation.DataValidation.UI.Controllers;
+using ESRI.Solutions.Transportation.DataValidation.UI.Properties;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+
+namespace ESRI.Solutions.Transportation.DataValidation.UI
+{
+    /// <summary>
+    /// The geoprocessing tool over LinearEventOverlapController: it reports the overlaps of the linear events of an event layer
+    /// along the routes of its network.
+    /// </summary>
+    [Guid("916E3C22-0EEE-46F0-9FA4-C9D59794247F")]
+    [ClassInterface(ClassInterfaceType.None)]
+    [ProgId("ESRI.Solutions.AdvancedLRS.UI.LinearEventOverlapDetector")]
+    [ComVisible(true)]
+    public class LinearEventOverlapDetector : BaseGPFunction, IGPFunction2
+    {
+        public static string GPName = "DetectOverlapsForLinearEvents";
+        public static string GPDisplayName = Resources.DetectOverlapsForLinearEvents;
+
+        public LinearEventOverlapDetector() : base(GPName, GPDisplayName, 23000006)
+        {
+
+        }
+
+        #region "IGPFunction2 Implementation"
+        public static string Description { get { return Resources.DetectOverlapsForLinearEventsDescription; } }
+
+        public IArray ParameterInfo
+        {
+            get
+            {
+                var controller = new LinearEventOverlapController();
+                return controller.CreateParameterInfo();
+            }
+        }
+
+        /// <summary>
+        /// Licence, parse, then run the check; each failure adds an error and returns, so RunCheck
+        /// only ever gets a fully parsed set of inputs.
+        /// </summary>
+        public void Execute(IArray paramvalues, ITrackCancel trackCancel, IGPEnvironmentManager envMgr, IGPMessages message)
+        {
+            if (!IsLicensed())
+            {
+                message.AddError(0, string.Format(Resources.ToolNameNotLicensedToRun, DisplayName));
+                return;
+            }
+            var checker = new LinearEventOverlapController();
+            IWorkspace eventWorkspace;
+            Lrs eventLrs;
+            Network inputNetwork;
+            // Nullable values let an absent date or threshold stay distinct from zero; they are
+            // passed through to RunCheck unchanged.
+            DateTime? asOfDate;
+            double? fromMeasureThreshold, toMeasureThreshold, maxGap;
+            EventTable eventTable;
+            bool requireFromMeasure;
+            List<string> attributes;
+            HashSet<int> errorsToCheck;
+            IWorkspace outputDetailWorkspace;
+            IFeatureDataset outputDetailFeatureDataset;
+            string outputDetailWithXYLocation;
+            // All fourteen outputs are used only when this returns true.
+            if (!checker.ParseParameters(paramvalues, message,
+                                         out eventWorkspace, out eventLrs, out inputNetwork, out asOfDate,
+                                         out fromMeasureThreshold, out toMeasureThreshold, out maxGap,
+                                         out eventTable, out requireFromMeasure, out attributes,
+                                         out errorsToCheck,
+                                         out outputDetailWorkspace,
+                                         out outputDetailFeatureDataset, out outputDetailWithXYLocation))
+            {
+                message.AddError(0, Resources.CannotParseParameters);
+                return;
+            }
+
+            // Arguments keep the ParseParameters order; the two signatures must change together.
+            var success = checker.RunCheck(message, trackCancel,
+                                           eventWorkspace, eventLrs, inputNetwork, asOfDate,
+                                           fromMeasureThreshold, toMeasureThreshold, maxGap,
+                                           eventTable, requireFromMeasure, attributes, 
+                                           errorsToCheck,
+                                           outputDetailWorkspace, 
+                                           outputDetailFeatureDataset, outputDetailWithXYLocation);
+            if (!success)
+            {
+                message.AddError(0, Resources.CannotDetectOverlaps);
+                return;
+            }
+
+            message.AddMessage(Resources.ToolCompletedSuccessfully);
+        }
+
+        /// <summary>
+        /// Parameter updates go to a new controller each time; envMgr is not forwarded.
+        /// </summary>
+        public override void UpdateParameters(IArray paramValues, IGPEnvironmentManager envMgr)
+        {
+            var checker = new LinearEventOverlapController();
+            checker.UpdateParameters(paramValues);
+        }
+        #endregion
+    }
+}

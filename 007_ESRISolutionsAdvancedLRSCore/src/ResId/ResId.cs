@@ -1,0 +1,4 @@
+// Resource identifiers. The files that import this namespace use none of its members.
+namespace ESRI.Solutions.AdvancedLRS.Core.ResId
+{
+}

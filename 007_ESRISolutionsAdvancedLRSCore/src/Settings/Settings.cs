@@ -1,0 +1,4 @@
+// Settings. The files that import this namespace use none of its members.
+namespace ESRI.Solutions.AdvancedLRS.Core.Settings
+{
+}

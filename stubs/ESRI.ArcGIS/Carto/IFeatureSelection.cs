@@ -1,0 +1,12 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Geodatabase;
+namespace ESRI.ArcGIS.Carto
+{
+
+    public interface IFeatureSelection
+    {
+        ISelectionSet SelectionSet { get; set; }
+        void Clear();
+        void SelectionChanged();
+    }
+}

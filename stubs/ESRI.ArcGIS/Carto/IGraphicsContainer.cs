@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Carto
+{
+    public interface IGraphicsContainer
+    {
+        void AddElement(IElement element, int zorder);
+        void DeleteElement(IElement element);
+        void DeleteAllElements();
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Carto
+{
+    public interface ILayerExtensions
+    {
+        int ExtensionCount { get; }
+        object get_Extension(int index);
+    }
+}

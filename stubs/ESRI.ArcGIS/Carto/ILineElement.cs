@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Display;
+
+namespace ESRI.ArcGIS.Carto
+{
+    public interface ILineElement
+    {
+        ILineSymbol Symbol { get; set; }
+    }
+}

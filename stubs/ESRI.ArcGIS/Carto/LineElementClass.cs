@@ -1,0 +1,13 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Display;
+using ESRI.ArcGIS.Geometry;
+
+namespace ESRI.ArcGIS.Carto
+{
+    /// <summary>A graphic element drawing a line with a line symbol.</summary>
+    public class LineElementClass : ILineElement, IElement
+    {
+        public ILineSymbol Symbol { get; set; }
+        public IGeometry Geometry { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Catalog;
+namespace ESRI.ArcGIS.CatalogUI
+{
+
+    public interface IGxApplication
+    {
+        IGxCatalog Catalog { get; }
+        IGxObject SelectedObject { get; }
+        IGxView View { get; }
+    }
+}

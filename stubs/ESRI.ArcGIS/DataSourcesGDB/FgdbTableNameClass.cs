@@ -1,0 +1,8 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.DataSourcesGDB
+{
+    /// <summary>The name of a table in a file geodatabase.</summary>
+    public class FgdbTableNameClass : ESRI.ArcGIS.Geodatabase.TableNameClass
+    {
+    }
+}

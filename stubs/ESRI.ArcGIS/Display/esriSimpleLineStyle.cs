@@ -1,0 +1,14 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Display
+{
+    public enum esriSimpleLineStyle
+    {
+        esriSLSSolid = 0,
+        esriSLSDash = 1,
+        esriSLSDot = 2,
+        esriSLSDashDot = 3,
+        esriSLSDashDotDot = 4,
+        esriSLSNull = 5,
+        esriSLSInsideFrame = 6
+    }
+}

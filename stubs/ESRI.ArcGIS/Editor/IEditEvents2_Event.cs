@@ -1,0 +1,14 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Editor
+{
+    public delegate void IEditEvents2_BeforeStopOperationEventHandler();
+    public delegate void IEditEvents2_OnStartOperationEventHandler();
+    public delegate void IEditEvents2_OnStopOperationEventHandler();
+
+    public interface IEditEvents2_Event
+    {
+        event IEditEvents2_BeforeStopOperationEventHandler BeforeStopOperation;
+        event IEditEvents2_OnStartOperationEventHandler OnStartOperation;
+        event IEditEvents2_OnStopOperationEventHandler OnStopOperation;
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Geodatabase;
+namespace ESRI.ArcGIS.Editor
+{
+
+    public delegate void IEditEvents_OnStartEditingEventHandler();
+    public delegate void IEditEvents_OnStopEditingEventHandler(bool save);
+    public delegate void IEditEvents_OnChangeFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents_OnCreateFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents_OnDeleteFeatureEventHandler(IObject obj);
+
+    public interface IEditEvents_Event
+    {
+        event IEditEvents_OnStartEditingEventHandler OnStartEditing;
+        event IEditEvents_OnStopEditingEventHandler OnStopEditing;
+        event IEditEvents_OnChangeFeatureEventHandler OnChangeFeature;
+        event IEditEvents_OnCreateFeatureEventHandler OnCreateFeature;
+        event IEditEvents_OnDeleteFeatureEventHandler OnDeleteFeature;
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Framework
+{
+    public interface IDocument
+    {
+        ICommandBars CommandBars { get; }
+        string Title { get; set; }
+        IApplication Parent { get; }
+    }
+}

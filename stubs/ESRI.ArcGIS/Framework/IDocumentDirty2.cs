@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Framework
+{
+    public interface IDocumentDirty2
+    {
+        void SetDirty();
+        void SetClean();
+        bool IsDirty { get; }
+    }
+}

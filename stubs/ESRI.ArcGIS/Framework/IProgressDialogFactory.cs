@@ -1,0 +1,8 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Framework
+{
+    public interface IProgressDialogFactory
+    {
+        ESRI.ArcGIS.esriSystem.IStepProgressor Create(ESRI.ArcGIS.esriSystem.ITrackCancel trackCancel, int hWnd);
+    }
+}

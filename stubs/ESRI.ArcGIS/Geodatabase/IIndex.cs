@@ -1,0 +1,11 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public interface IIndex
+    {
+        string Name { get; }
+        IFields Fields { get; }
+        bool IsAscending { get; }
+        bool IsUnique { get; }
+    }
+}

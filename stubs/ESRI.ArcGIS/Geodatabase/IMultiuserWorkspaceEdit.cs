@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public interface IMultiuserWorkspaceEdit
+    {
+        esriMultiuserEditSessionMode MultiuserEditSessionMode { get; }
+        bool SupportsMultiuserEditSessionMode(esriMultiuserEditSessionMode mode);
+        void StartMultiuserEditing(esriMultiuserEditSessionMode mode);
+    }
+}

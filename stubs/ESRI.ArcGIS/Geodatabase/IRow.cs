@@ -1,0 +1,12 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public interface IRow : IRowBuffer
+    {
+        bool HasOID { get; }
+        int OID { get; }
+        ITable Table { get; }
+        void Store();
+        void Delete();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public enum esriSelectionOption
+    {
+        esriSelectionOptionNormal = 1,
+        esriSelectionOptionOnlyOne = 2,
+        esriSelectionOptionEmpty = 3
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public enum esriSpatialRelEnum
+    {
+        esriSpatialRelUndefined = 0,
+        esriSpatialRelIntersects = 1,
+        esriSpatialRelEnvelopeIntersects = 2,
+        esriSpatialRelIndexIntersects = 3,
+        esriSpatialRelTouches = 4,
+        esriSpatialRelOverlaps = 5,
+        esriSpatialRelCrosses = 6,
+        esriSpatialRelWithin = 7,
+        esriSpatialRelContains = 8,
+        esriSpatialRelRelation = 9
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geometry
+{
+    public interface IConstructPoint
+    {
+        void ConstructOffset(ICurve curve, esriSegmentExtension extension, double distance, bool asRatio, double offset);
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geometry
+{
+    public interface ILinearUnit
+    {
+        string Name { get; }
+        int FactoryCode { get; }
+        double MetersPerUnit { get; }
+    }
+}

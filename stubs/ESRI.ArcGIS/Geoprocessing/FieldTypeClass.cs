@@ -1,0 +1,18 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Geodatabase;
+
+namespace ESRI.ArcGIS.Geoprocessing
+{
+    public class FieldTypeClass : GPDataTypeBase
+    {
+        public override string Name
+        {
+            get { return "Field"; }
+        }
+
+        protected override IGPValue NewValue()
+        {
+            return new GPFieldInfoClass();
+        }
+    }
+}

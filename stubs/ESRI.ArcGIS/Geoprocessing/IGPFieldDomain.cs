@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using ESRI.ArcGIS.Geodatabase;
+
+namespace ESRI.ArcGIS.Geoprocessing
+{
+    public interface IGPFieldDomain
+    {
+        void AddType(esriFieldType type);
+    }
+}

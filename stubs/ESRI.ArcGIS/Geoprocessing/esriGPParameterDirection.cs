@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geoprocessing
+{
+    public enum esriGPParameterDirection
+    {
+        esriGPParameterDirectionInput = 0,
+        esriGPParameterDirectionOutput = 1
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+using System;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geoprocessing;
+namespace ESRI.ArcGIS.Geoprocessor
+{
+
+    /// <summary>
+    /// Runs geoprocessing tools. The tools belong to the host, which does not run here: Execute
+    /// reports the tool as failed by throwing, as the host does for a failing tool.
+    /// </summary>
+    public class Geoprocessor
+    {
+        public bool AddOutputsToMap { get; set; }
+        public bool OverwriteOutput { get; set; }
+        public bool TemporaryMapLayers { get; set; }
+
+        public event EventHandler<ToolExecutingEventArgs> ToolExecuting;
+        public event EventHandler<ToolExecutedEventArgs> ToolExecuted;
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+        public event EventHandler<MessagesCreatedEventArgs> MessagesCreated;
+
+        public object Execute(IGPProcess process, ITrackCancel trackCancel)
+        {
+            if (process == null)
+                throw new ArgumentNullException("process");
+            throw new System.Runtime.InteropServices.COMException("The geoprocessing tool " + process.ToolName + " is not available.");
+        }
+
+        /// <summary>Runs a tool by name ("Tool_alias") with its arguments in order.</summary>
+        public IGeoProcessorResult Execute(string name, IVariantArray parameters, ITrackCancel trackCancel)
+        {
+            throw new System.Runtime.InteropServices.COMException("The geoprocessing tool " + name + " is not available.");
+        }
+
+        /// <summary>
+        /// The given name made valid as a field name: characters other than letters, digits and
+        /// underscores become underscores, a leading digit gets an underscore before it, and the
+        /// name is cut to 64 characters.
+        /// </summary>
+        public object ValidateFieldName(string fieldName, string workspacePath)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in fieldName ?? string.Empty)
+                sb.Append(char.IsLetterOrDigit(c) || c == '_' ? c : '_');
+            if (sb.Length == 0 || char.IsDigit(sb[0])) sb.Insert(0, '_');
+            string name = sb.ToString();
+            return name.Length > 64 ? name.Substring(0, 64) : name;
+        }
+    }
+}

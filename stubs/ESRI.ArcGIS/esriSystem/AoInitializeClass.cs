@@ -1,0 +1,47 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    /// <summary>
+    /// Licence initialisation of the host. The stand-in never holds a licence: no product is
+    /// initialised, so the product code it reports is 0, which is none of the product codes.
+    /// </summary>
+    public class AoInitializeClass : IAoInitialize
+    {
+        public esriLicenseProductCode InitializedProduct()
+        {
+            return (esriLicenseProductCode)0;
+        }
+
+        /// <summary>
+        /// No extension is ever checked out.
+        /// </summary>
+        public bool IsExtensionCheckedOut(esriLicenseExtensionCode extensionCode)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// No extension is available.
+        /// </summary>
+        public esriLicenseStatus IsExtensionCodeAvailable(esriLicenseProductCode productCode, esriLicenseExtensionCode extensionCode)
+        {
+            return esriLicenseStatus.esriLicenseUnavailable;
+        }
+
+        /// <summary>
+        /// A checkout always fails.
+        /// </summary>
+        public esriLicenseStatus CheckOutExtension(esriLicenseExtensionCode extensionCode)
+        {
+            return esriLicenseStatus.esriLicenseUnavailable;
+        }
+
+        /// <summary>
+        /// Nothing is held, so nothing is checked in.
+        /// </summary>
+        public esriLicenseStatus CheckInExtension(esriLicenseExtensionCode extensionCode)
+        {
+            return esriLicenseStatus.esriLicenseNotInitialized;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    public interface IExtensionManager
+    {
+        int ExtensionCount { get; }
+        IExtension get_Extension(int index);
+        IExtension FindExtension(object nameOrID);
+    }
+}

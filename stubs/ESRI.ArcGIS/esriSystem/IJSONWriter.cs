@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    public interface IJSONWriter
+    {
+        void WriteToString();
+        byte[] GetStringBuffer();
+        void WriteRaw(string text);
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    public interface ISet
+    {
+        int Count { get; }
+        void Add(object unk);
+        object Next();
+        void Reset();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    public struct WKSPointZ
+    {
+        public double X;
+        public double Y;
+        public double Z;
+    }
+}

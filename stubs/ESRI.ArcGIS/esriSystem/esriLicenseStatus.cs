@@ -1,0 +1,15 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.esriSystem
+{
+    public enum esriLicenseStatus
+    {
+        esriLicenseAvailable = 10,
+        esriLicenseNotLicensed = 20,
+        esriLicenseUnavailable = 30,
+        esriLicenseFailure = 40,
+        esriLicenseAlreadyInitialized = 50,
+        esriLicenseNotInitialized = 60,
+        esriLicenseCheckedOut = 70,
+        esriLicenseCheckedIn = 80
+    }
+}
