@@ -22,7 +22,6 @@ using ESRI.Solutions.AdvancedLRS.UI.Forms;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.UI.Utils;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
-using ESRI.Solutions.AdvancedLRS.Core.Geoprocessing;
 using NLog;
 
 namespace ESRI.Solutions.AdvancedLRS.UI

@@ -726,7 +726,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             NamedFeatureClass redlineNamedFeatureClass, NamedTable centerlineNamedSequenceTable, ComboBox cboMappedTable)
         {
             // FieldNames is rebuilt on every visit to page 5, so earlier mappings are dropped.
-            FieldNames = new FieldNames.LrsEntitiesFieldNames();
+            FieldNames = new Core.FieldNames.LrsEntitiesFieldNames();
 
             _mappedTables = new List<MappedTable>();
             // The combo box shows tables in this order.
@@ -933,8 +933,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // saved LRS use them.
                 if (pField.Type != esriFieldType.esriFieldTypeGUID && pField.Type != esriFieldType.esriFieldTypeGlobalID)
                 {
-                    string cfRoadwayField = new FieldNames.CenterlineFieldNames().RoadwayId;
-                    string cpsRoadwayField = new FieldNames.CenterlineSequenceFieldNames().RoadwayId;
+                    string cfRoadwayField = new Core.FieldNames.CenterlineFieldNames().RoadwayId;
+                    string cpsRoadwayField = new Core.FieldNames.CenterlineSequenceFieldNames().RoadwayId;
                     // The field names are passed by ref because the registration may settle on
                     // different names than the defaults. Progress reports from this call advance
                     // the overall step through UpdateProgress.

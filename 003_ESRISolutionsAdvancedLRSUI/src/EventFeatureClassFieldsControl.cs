@@ -12,7 +12,6 @@ using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
-using ESRI.Solutions.AdvancedLRS.Core.Utils.DataAccess;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.UI.Properties;
 using ESRI.Solutions.AdvancedLRS.UI.Utils;

@@ -112,6 +112,59 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             _lrsReferenceOffsetLayerList = _controller.GetReferenceOffsetLayerList();
         }
 
+        /// <summary>
+        /// Builds the controller for the current focus map, listens to the document and to the
+        /// map's added and removed layers, and fills the layer lists. Another document or focus
+        /// map marks the control uninitialized, so the next identify initializes it again.
+        /// </summary>
+        private void initialize()
+        {
+            if (HookHelper == null)
+                return;
+
+            var application = HookHelper.Hook as IApplication;
+
+            if (_unitConverter == null)
+                _unitConverter = new UnitConverterClass();
+
+            if (_identifyDialogOptions == null)
+                _identifyDialogOptions = new IdentifyDialogOptions { ReferenceOffsetIdentifyProperties = new ReferenceOffsetIdentifyProperties() };
+
+            if (_documentEvents == null && application != null)
+            {
+                _documentEvents = application.Document as IDocumentEvents_Event;
+                if (_documentEvents != null)
+                {
+                    _documentEvents.NewDocument += documentEvents_DocumentChanged;
+                    _documentEvents.OpenDocument += documentEvents_DocumentChanged;
+                    _documentEvents.ActiveViewChanged += documentEvents_DocumentChanged;
+                }
+            }
+
+            if (_activeViewEvents != null)
+            {
+                _activeViewEvents.ItemAdded -= activeViewEvents_ItemAdded;
+                _activeViewEvents.ItemDeleted -= activeViewEvents_ItemDeleted;
+            }
+            _activeViewEvents = Map as IActiveViewEvents_Event;
+            if (_activeViewEvents != null)
+            {
+                _activeViewEvents.ItemAdded += activeViewEvents_ItemAdded;
+                _activeViewEvents.ItemDeleted += activeViewEvents_ItemDeleted;
+            }
+
+            _controller = application == null ? null : new IdentifyMeasuresController(application, Map);
+            _featureLayers = null;
+            populateControls();
+
+            _initialized = _controller != null;
+        }
+
+        private void documentEvents_DocumentChanged()
+        {
+            _initialized = false;
+        }
+
         #endregion
 
         public IMap Map

@@ -6,7 +6,6 @@ using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
-using ESRI.Solutions.AdvancedLRS.Core.Utils.Forms;
 using ESRI.Solutions.AdvancedLRS.UI.Properties;
 using ESRI.Solutions.AdvancedLRS.UI.Utils;
 using NLog;

@@ -54,6 +54,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             _messages = messages;
         }
 
+        /// <summary>
+        /// Creates an updater that reports no tool messages.
+        /// </summary>
+        public CalibrationPointUpdater(Lrs lrs, double searchTolerance, double measureTolerance, ITrackCancel trackCancel, IStepProgressor stepProgressor)
+            : this(lrs, searchTolerance, measureTolerance, trackCancel, stepProgressor, null)
+        {
+        }
+
         #endregion
 
         #region Public Methods

@@ -117,6 +117,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// So, do NOT remove this type.
         /// </summary>
         None,
+        /// <summary>
+        /// Identifies a static route feature class; counted together with Route where route locks apply.
+        /// </summary>
+        StaticRoute,
         Intersection = IntersectionClass,
         NetworkFeatureClass = Network,
         Route = Network,
@@ -179,6 +183,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         SourceRouteIdNotFound,
         SourceRouteMeasureOutsideRouteExtent,
         SourceRouteNotCalibrated,
+        RouteGeometryUnavailable,
+        PartialMatchWithGaps,
+        PartialMatchForFromMeasure = LOCATING_E_FROM_PARTIAL_MATCH,
+        PartialMatchForToMeasure = LOCATING_E_TO_PARTIAL_MATCH,
+        PartialMatchForFromAndToMeasures = LOCATING_E_FROM_TO_PARTIAL_MATCH,
     }
 
     /// <summary>

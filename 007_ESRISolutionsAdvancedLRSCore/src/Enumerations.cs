@@ -69,7 +69,41 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Load routes from a source geometry (SegmentFeatureClass, what) and an alignment route id field (IdRelateField, where)
         /// </summary>
-        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute
+        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute,
+
+        /// <summary>
+        /// Applying the pending centerline and calibration point edits to the routes
+        /// </summary>
+        ApplyEditsToRoute,
+
+        // Short names of the route activities; each is the same value as its full name.
+        Create = CreateRoute,
+        Extend = ExtendRoute,
+        Retire = RetireRoute,
+        Realign = RealignRoute,
+        Reassign = ReassignRoute,
+        Reverse = ReverseRoute,
+
+        /// <summary>
+        /// A route realigned by a centerline edit, that is a cartographic realignment
+        /// </summary>
+        RouteRealigned = CartoRealignRoute,
+        Recalibrate = CalibrateRoute,
+        RouteRealignment = RealignRoute,
+
+        /// <summary>
+        /// Activities the route parameters control tells apart: adding a route or a range,
+        /// editing centerlines, retiring a range, changing direction, splitting a route and
+        /// adding route events.
+        /// </summary>
+        AddRoute = CartoRealignRoute + 3,
+        Add = AddRoute,
+        AddRange,
+        Centerline,
+        RetireRange,
+        Direction,
+        SplitRoute,
+        AddRouteEvents,
     }
 
     // Retyped manually because ITable.DBMS was marked as deprecated, and 
@@ -184,7 +218,23 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Cover represents an event behavior for geojson
         /// </summary>
-        EventCover
+        EventCover,
+
+        // Behaviors of events when edits are applied to the routes (ActivityTypes.ApplyEditsToRoute).
+        /// <summary>
+        /// Event measures are modified and the events are realigned to their stored referent locations.
+        /// </summary>
+        ModifyMAndRealign,
+
+        /// <summary>
+        /// Event measures are modified and the events are clipped to the route.
+        /// </summary>
+        ModifyMAndClip,
+
+        /// <summary>
+        /// Events that undershoot or overshoot the edited route are clipped to it.
+        /// </summary>
+        ClipUndershotAndOvershot
     }
 
     /// <summary>
@@ -263,6 +313,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         Overshoot,
         Stop,
         Interpolate,
+        Active,
+        AdjustExistingMeasures,
+        KeepExistingMeasures,
+        Fixed,
+        Proportional,
+        EuclideanDistance = AddingEuclideanDistance,
     }
 
     /// <summary>
@@ -314,6 +370,16 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// The offset method is chosen automatically; like Station, it needs the measure field
         /// </summary>
         Auto,
+
+        // Other names of the same offset types.
+        None = NoOffset,
+        LineAndOffset = Station,
+        FeatureClass = OffsetFromPointFC,
+
+        /// <summary>
+        /// Plain line event, not shifted by any offset
+        /// </summary>
+        LineEvent = Auto + 1,
     }
 
     /// <summary>

@@ -223,7 +223,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 		/// </summary>
 		/// <param name="text"></param>
 		/// <returns></returns>
-		public static bool ShowInNotepad(string text)
+		public static bool ShowInNotepad(this string text)
 		{
 			var tempFileName = string.Empty;
 			try

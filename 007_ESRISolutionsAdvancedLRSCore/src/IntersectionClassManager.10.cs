@@ -337,7 +337,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 				var currentVersionName = ((IVersion2)_lrs.FeatureWorkspace).VersionName;
 				// Any lock held by another user or version on these routes blocks the operation
 				// with errorCode 2.
-				if (allRouteLockStates.ConflictLockExists(_lrs, currentVersionName, out var existingLocks))
+				if (allRouteLockStates.ConflictLockExists(_lrs, currentVersionName, out List<RouteLock> existingLocks))
 				{
 					errorCode = 2;
 					var sb = string.Empty;

@@ -23,7 +23,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if ((allCurrentIntersections.IsEmpty() && allUpdatedIntersections.IsEmpty()) || startDate == null)
                 return;
 
-            var intersectingLayers = getIntersectingLayers(_intersectionClass.IntersectingFeatureClassNames);
+            var intersectingLayers = getIntersectingLayers(_intersectionClass.IntersectingFeatureClassNames, null);
             // Layers without editor tracking have no edit dates to test, so all their intersection
             // points are kept whatever the start date.
             var intersectingLayersWithoutEditorTracking = intersectingLayers.Where(obj => obj.IsEditorTrackingEnabled == false).Select(obj => obj.FeatureClassProperties.FeatureClassName).ToList();

@@ -272,7 +272,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     // check whether there are any features newer than startDate in network or not
                     var queryFilter = new QueryFilterClass();
                     queryFilter.WhereClause = GetTemporalWhereClauseForStartDate(
-                        startDate, networkLayer.IsTimeInUTC, networkLayer.CreationDateFieldName, networkLayer.EditDateFieldName, _lrs.FeatureWorkspace as IWorkspace, useEndDate: false);
+                        startDate, networkLayer.IsTimeInUTC, networkLayer.CreationDateFieldName, networkLayer.EditDateFieldName, _lrs.FeatureWorkspace as IWorkspace, selectRecordsLessThanTemporalDate: false);
                     if (NetworkFeatureClass.FeatureCount(queryFilter) == 0) // no network features are newer than the last process time so do not do anything.
                         return results;
                 }

@@ -315,6 +315,49 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       return ObjectId == -1;
     }
 
+    /// <summary>
+    /// Reloads this LRS from its metadata row, e.g. after a failed save left the in-memory copy out
+    /// of step, and takes over the stored state; the networks are new objects afterwards, and the
+    /// cached tables are opened again on their next read. Returns this LRS, or null when its row
+    /// no longer exists (this object is then left as it was).
+    /// </summary>
+    public Lrs RefreshLrs()
+    {
+      var stored = DAL.LrsRepository.GetSingleByObjectId(FeatureWorkspace, LrsId, UserSchemaPrefix);
+      if (stored == null)
+        return null;
+
+      ObjectId = stored.ObjectId;
+      Name = stored.Name;
+      Description = stored.Description;
+      UserSchemaPrefix = stored.UserSchemaPrefix;
+      SchemaVersion = stored.SchemaVersion;
+      _calibrationPointFCName = stored._calibrationPointFCName;
+      _centerlineFCName = stored._centerlineFCName;
+      _redlineFCName = stored._redlineFCName;
+      _centerlineSequenceTableName = stored._centerlineSequenceTableName;
+      Networks = stored.Networks;
+      FieldNames = stored.FieldNames;
+      ConflictPreventionEnabled = stored.ConflictPreventionEnabled;
+      DefaultVersionName = stored.DefaultVersionName;
+      AllowLockTransfer = stored.AllowLockTransfer;
+      NotificationSMTPServerName = stored.NotificationSMTPServerName;
+      NotificationSenderEmailId = stored.NotificationSenderEmailId;
+      NotificationEmailHeader = stored.NotificationEmailHeader;
+      NotificationEmailText = stored.NotificationEmailText;
+      UseElevationDataset = stored.UseElevationDataset;
+      ZFactor = stored.ZFactor;
+      ElevationRasterName = stored.ElevationRasterName;
+
+      _centerlineTableIdFieldType = IdFieldType.Undefined;
+      _centerlineSequenceTable = null;
+      _calibrationPointFeatureClass = null;
+      _centerlineFeatureClass = null;
+      _redlineFeatureClass = null;
+      _elevationSurface = null;
+      return this;
+    }
+
     internal IdFieldType GetCenterlineTableIdFieldType()
     {
       // Undefined means the type has not been resolved yet; after the first call the result is cached.

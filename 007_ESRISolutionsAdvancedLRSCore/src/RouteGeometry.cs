@@ -234,9 +234,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return routePolyline;
             }
 
-            // At most 100 calibration points are read for the route.
+            // All calibration points of the route are read (100 is the minimum processing time).
             var calibrationPoints = new CalibrationPointRepository(lrs) { TemporalViewDate = temporalViewDate }
-                        .GetMultipleByRouteId(networkId, routeId, maximumRecordCount: 100, routeHasSameFromToDates: routeHasSameFromToDates);
+                        .GetMultipleByRouteId(networkId, routeId, minimumProcessingTime: 100, routeHasSameFromToDates: routeHasSameFromToDates);
 
             if (calibrationPoints == null)
                 calibrationPoints = new List<CalibrationPoint>();
@@ -999,7 +999,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             // The shared vertex is written once. Example: arrays of 3 and 4 points give 3 + 4 - 1
             // = 6 points, and secondArray[0] is skipped.
             var length = firstArray.Length - 1;
-            Array.Resize(ref firstArray, firstArray.Length + secondArray.Length - 1);
+            System.Array.Resize(ref firstArray, firstArray.Length + secondArray.Length - 1);
 
             // if the second array needs to be reversed while appending
             if (reverseSecond)

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Location;
 using ESRI.Solutions.AdvancedLRS.Core.ResId;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using NLog;

@@ -19,7 +19,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     [ComVisible(true)]
     [Guid("A92859FA-84EC-492D-A215-6C61A5F5DA87")]
     public class RouteMultiMeasurePointProperties : IRouteMultiMeasureEventProperties,
-            ESRI.ArcGIS.Geodatabase.IRouteEventProperties2, ESRI.ArcGIS.esriSystem.IClone, ESRI.ArcGIS.esriSystem.IPersistStream, ESRI.ArcGIS.esriSystem.ISupportErrorInfo,
+            ESRI.ArcGIS.Location.IRouteEventProperties2, ESRI.ArcGIS.esriSystem.IClone, ESRI.ArcGIS.esriSystem.IPersistStream, ESRI.ArcGIS.esriSystem.ISupportErrorInfo,
             ESRI.Solutions.AdvancedLRS.Core.IREPropertiesImpl, ESRI.ArcGIS.Location.IRouteMeasurePointProperties, ESRI.ArcGIS.Location.IRouteMeasurePointProperties2
     {
         /// <summary>

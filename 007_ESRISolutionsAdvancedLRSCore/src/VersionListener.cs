@@ -11,7 +11,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     /// Listens for post and delete events on one version and releases route locks that version
     /// holds in the Lrs_Locks tables of every schema that has them.
     /// </summary>
-    public class VersionListener
+    public partial class VersionListener
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
@@ -166,7 +166,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     try
                     {
                         RouteLockRepository repLock = new RouteLockRepository(workspace, userPrefix);
-                        repLock.ReleaseLocks(versionName);
+                        repLock.ReleaseLocks(versionName, null);
                     }
                     catch (Exception e)
                     {

@@ -237,9 +237,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 // For a gap before the old start: concatenated ends the new piece at the old first
                 // measure, overlapped pushes it past by the selected length, otherwise the gap is
                 // left open below it. E.g. from 10, length 4, gap 2 gives 10, 14 or 8 as the end.
-                if (network.GapCalibration == GapCalibrationType.Concatenated)
+                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
                     toPoint = routeFromMeasure;
-                else if (network.GapCalibration == GapCalibrationType.Overlapped)
+                else if (network.GapCalibration == GapCalibrationType.AddingIncrement)
                     toPoint = routeFromMeasure + totalSgLength;
                 else
                     toPoint = routeFromMeasure - gapLength;
@@ -253,7 +253,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 // then takes the gap back off the end. E.g. last 50, gap 2, length 6 gives 52 to
                 // 56, or 52 to 58 otherwise.
                 fromPoint = routeLastMeasure + gapLength;
-                if (network.GapCalibration == GapCalibrationType.Concatenated)
+                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
                     toPoint = fromPoint + totalLength - gapLength;
                 else
                     toPoint = fromPoint + totalLength;

@@ -269,7 +269,7 @@ public sealed class RealignRouteApply : ITransCoreApply
             // the first CP.
             downstreamRealignCpValues.NewToMeasure = CpQueryHelper.GetLastMeasure(ext, _rl.RouteId, true);
 
-            if (ext.ActivityType == ActivityTypes.RealignRouteAttributeChange)
+            if (ext.ActivityType == ActivityTypes.CartoRealignRoute)
             {
                 if (dataObject.CartoRealignExistingPoints == CartoRealignExistingPoints.TransferProportionally)
                 {
@@ -435,7 +435,7 @@ public sealed class RealignRouteApply : ITransCoreApply
         _subtractStep = false;
         // The step is only considered when the network uses no gap calibration; every other
         // setting leaves it false.
-        if (_network.GapCalibration != GapCalibrationType.None)
+        if (_network.GapCalibration != GapCalibrationType.SteppingIncrement)
         {
             return;
         }

@@ -78,7 +78,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
         /// </summary>
         public void SwapMsToOrigForRealign(ActivityTypes activityType)
         {
-            if (activityType == ActivityTypes.Realign &&
+            if (activityType == ActivityTypes.RealignRoute &&
                 !double.IsNaN(_origFromMeasure) && !double.IsNaN(_origToMeasure))
             {
                 FromMeasure = _origFromMeasure;
@@ -120,7 +120,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
         /// </summary>
         public void SwapFromToWithSplitFromIfRealign(ActivityTypes activityType)
         {
-            if (activityType == ActivityTypes.Realign)
+            if (activityType == ActivityTypes.RealignRoute)
             {
                 _origFromMeasure = FromMeasure;
                 _origToMeasure = ToMeasure;

@@ -52,6 +52,10 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
         public List<Guid> ToReplaceList;
         public List<Guid> ToReplaceListThisRoute;
         public Guid ToUp;
+        /// <summary>
+        /// The pieces of the route downstream of SplitToPt; filled by SetDownstreamFeatures.
+        /// </summary>
+        public readonly List<DownstreamFeature> DownstreamFeatures;
 
         public bool HasErrors;
 
@@ -110,7 +114,39 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
             ToNotReplaceListThisRoute = new List<Guid>();
             SplitCenterlinesList = new Dictionary<Guid, List<Guid>>();
             RealignList = new List<Guid>();
+            DownstreamFeatures = new List<DownstreamFeature>();
             _clRepository = clRepository;
+        }
+
+        /// <summary>
+        /// Cuts the route at SplitToPt and keeps each part of the rest of the route, in route
+        /// order, that has a length. When the split point ends a part, the first piece thus starts
+        /// beyond the gap that follows it.
+        /// </summary>
+        public void SetDownstreamFeatures(IPolyline routePolyline)
+        {
+            DownstreamFeatures.Clear();
+            if (routePolyline == null || routePolyline.IsEmpty || SplitToPt == null || SplitToPt.IsEmpty)
+                return;
+
+            IPoint nearestPoint = new PointClass();
+            double distanceAlong = 0;
+            double distanceFrom = 0;
+            bool rightSide = false;
+            routePolyline.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, SplitToPt, false, nearestPoint,
+                                                ref distanceAlong, ref distanceFrom, ref rightSide);
+            ICurve downstream;
+            routePolyline.GetSubcurve(distanceAlong, routePolyline.Length, false, out downstream);
+
+            var parts = downstream as IGeometryCollection;
+            if (parts == null)
+                return;
+            for (int i = 0; i < parts.GeometryCount; i++)
+            {
+                var path = parts.get_Geometry(i) as IPath;
+                if (path != null && !path.IsEmpty && path.Length > 0)
+                    DownstreamFeatures.Add(new DownstreamFeature(path));
+            }
         }
 
         public List<Centerline> GetCenterlinesForReassign()

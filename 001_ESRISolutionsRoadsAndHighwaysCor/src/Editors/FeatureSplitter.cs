@@ -76,6 +76,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
 
             _splitInfo.SplitFromPt = fromPnt;
             _splitInfo.SplitToPt = toPnt;
+            _splitInfo.SetDownstreamFeatures(routePolyline);
 
             if (_dataObject.SameCl)
             {

@@ -44,7 +44,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             return retValue;
         }
 
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             // Looks up the public field that holds the value, so a flags combination or an
             // undefined number gives no field and GetCustomAttributes fails on null.

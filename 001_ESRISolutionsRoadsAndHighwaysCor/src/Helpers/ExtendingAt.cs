@@ -10,6 +10,13 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
         /// </summary>
         AtBeginning,
         AtEnd,
-        Unknown
+        Unknown,
+        Middle,
+        Cancelled,
+        Routeevent,
+        ToM,
+        Beginning = AtBeginning,
+        AtBegin = AtBeginning,
+        End = AtEnd
     }
 }

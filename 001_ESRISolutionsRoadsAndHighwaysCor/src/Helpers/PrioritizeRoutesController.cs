@@ -262,8 +262,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 return null;
             }
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.EventMeasures &&
-                lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.ReferenceMeasures)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset &&
+                lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 return null;
             }
@@ -509,7 +509,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                                  where T : IComparable, IEquatable<T>
         {
             bool isRecalc = tieRouteIds.Count > 0;
-            bool isMinOperator = (routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Minimum);
+            bool isMinOperator = (routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Lesser);
 
             bool hasValue = false;
             T computedValue = default(T);

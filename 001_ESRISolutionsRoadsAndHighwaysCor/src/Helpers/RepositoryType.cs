@@ -8,6 +8,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
   {
     Centerline,
     CenterlineSequence,
-    CalibrationPoint
+    CalibrationPoint,
+    // Other names of the centerline and centerline sequence repositories.
+    CenterlineRoute = Centerline,
+    CenterlineSegment = CenterlineSequence
   }
 }

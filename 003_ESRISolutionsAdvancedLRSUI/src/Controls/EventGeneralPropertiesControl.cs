@@ -917,8 +917,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 						if (selected.Parent != null && // if parent is null, then InternalTableName is problably already set to the group lyr, not the parent table
 							selected.Parent.InternalObjectName is IWorkspaceName)
 						{
-							((_resultedEvent.InternalTableName as IDatasetName).WorkspaceName =
-								selected.Parent.InternalObjectName as IWorkspaceName);
+							(_resultedEvent.InternalTableName as IDatasetName).WorkspaceName =
+								selected.Parent.InternalObjectName as IWorkspaceName;
 						}
 					}
 

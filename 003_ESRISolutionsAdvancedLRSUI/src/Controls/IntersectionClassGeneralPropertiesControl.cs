@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
-using ESRI.Solutions.AdvancedLRS.Core.RNHExtension;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.UI.Properties;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;

@@ -17,6 +17,7 @@ using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.AdvancedLRS.UI.Utils;
 using ESRI.Solutions.RoadsAndHighways.Core;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 using ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;

@@ -7,7 +7,6 @@ using ESRI.ArcGIS.Geometry;
 using NLog;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
-using ESRI.Solutions.RoadsAndHighways.Core.Models;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using System;
 using ESRI.ArcGIS.Catalog;

@@ -23,6 +23,8 @@ using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 {
@@ -199,14 +201,14 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     txtFromMeasure.Text = Math.Round(selectedRedline.FromMeasure, _network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero).ToString();
                     // Marking the source keeps this value when the centerline selection later
                     // changes.
-                    _fromMSource = MeasureSource.FromEditSketchCenterline;
+                    _fromMSource = MeasureSource.FmMFromRl;
                 }
                 if (selectedRedline.ToMeasure.IsNaNOrInfinity())
                     txtToMeasure.Text = null;
                 else
                 {
                     txtToMeasure.Text = Math.Round(selectedRedline.ToMeasure, _network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero).ToString();
-                    _toMSource = MeasureSource.ToEditSketchCenterline;
+                    _toMSource = MeasureSource.ToMFromRl;
                 }
             }
 
@@ -571,7 +573,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 _ext.RedlineSelected.EffectiveDate = txtStartDate.Text.ToNullableDateTime();
 
             if (_network.Name != null)
-                _ext.PersistedNetworkFeatureClass = _lrs.GetNetworkFeatureClass(_network, null);
+                _ext.PersistedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(_lrs, _network, null);
 
             SetStatusMsg((TextBox)sender, string.Empty);
         }
@@ -668,6 +670,29 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
         #region event handler methods
 
+        /// <summary>
+        /// Attaches (true) or detaches (false) the handlers of the editor's stop editing and of the
+        /// extension's centerline and redline selection changes. Detaching twice does no harm.
+        /// </summary>
+        private void InitEventListeners(bool attach)
+        {
+            var editEvents = _application.GetEditor() as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (attach)
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing += OnStopEditing;
+                _ext.CenterlineSelectionChanged += CenterlineSelectionChg;
+                _ext.RedlineSelectionChanged += RedlineSelectionChanged;
+            }
+            else
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing -= OnStopEditing;
+                _ext.CenterlineSelectionChanged -= CenterlineSelectionChg;
+                _ext.RedlineSelectionChanged -= RedlineSelectionChanged;
+            }
+        }
+
         private void OnStopEditing(bool save)
         {
             InitEventListeners(false);
@@ -702,15 +727,15 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _formLoading = true;
             // Only measures not from the sketch and not typed are blanked, so the recalculation
             // below refills just those.
-            if (_fromMSource != MeasureSource.FromEditSketchCenterline && _fromMSource != MeasureSource.FromUserInput)
+            if (_fromMSource != MeasureSource.FmMFromRl && _fromMSource != MeasureSource.FmMUserInput)
             {
                 txtFromMeasure.Text = string.Empty;
-                _fromMSource = MeasureSource.NoSource;
+                _fromMSource = MeasureSource.Unk;
             }
-            if (_toMSource != MeasureSource.ToEditSketchCenterline && _toMSource != MeasureSource.ToUserInput)
+            if (_toMSource != MeasureSource.ToMFromRl && _toMSource != MeasureSource.ToMUserInput)
             {
                 txtToMeasure.Text = string.Empty;
-                _toMSource = MeasureSource.NoSource;
+                _toMSource = MeasureSource.Unk;
             }
             SetMsBasedOnSelectedCenterlines(); // preset From and To Measures if possible based on the selected centerlines
             _formLoading = false;
@@ -743,19 +768,19 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtFromMeasure.Text) && string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
+                    _fromMSource = MeasureSource.FmMCalcedFromSg;
                     CalcToBasedOnFrom(length);
-                    _toMSource = MeasureSource.CalcToBasedOnFrom;
+                    _toMSource = MeasureSource.ToMCalcedFromSg;
                 }
                 else if (!string.IsNullOrEmpty(txtFromMeasure.Text) && string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     CalcToBasedOnFrom(length);
-                    _toMSource = MeasureSource.CalcToBasedOnFrom;
+                    _toMSource = MeasureSource.ToMCalcedFromSg;
                 }
                 else if (string.IsNullOrEmpty(txtFromMeasure.Text) && !string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     CalcFromBasedOnTo(length);
-                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
+                    _fromMSource = MeasureSource.FmMCalcedFromSg;
                 }
             }
         }
@@ -774,12 +799,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.FromSetToZero;
+                    _fromMSource = MeasureSource.FmMCalced;
                 }
                 else
                 {
                     CalcFromBasedOnTo(length);
-                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
+                    _fromMSource = MeasureSource.FmMCalcedFromSg;
                 }
             }
         }
@@ -798,10 +823,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtFromMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.FromSetToZero; // set FromM to zero because it was not set before.
+                    _fromMSource = MeasureSource.FmMCalced; // set FromM to zero because it was not set before.
                 }
                 CalcToBasedOnFrom(length);
-                _toMSource = MeasureSource.CalcToBasedOnFrom;
+                _toMSource = MeasureSource.ToMCalcedFromSg;
             }
         }
 
@@ -809,12 +834,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         {
             // Any key press, including one that leaves the value unchanged, marks the measure as
             // user input so later selection changes keep it.
-            _fromMSource = MeasureSource.FromUserInput;
+            _fromMSource = MeasureSource.FmMUserInput;
         }
 
         private void txtToMeasure_KeyPress(object sender, KeyPressEventArgs e)
         {
-            _toMSource = MeasureSource.ToUserInput;
+            _toMSource = MeasureSource.ToMUserInput;
         }
 
         private void txtFromMeasure_MouseEnter(object sender, EventArgs e)
@@ -822,7 +847,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             var msg = _fromMSource.GetEnumDescription();
             // The length source is added only for calculated values, since only those depend on
             // it.
-            if (_fromMSource == MeasureSource.CalcFromBasedOnTo || _fromMSource == MeasureSource.FromSetToZero)
+            if (_fromMSource == MeasureSource.FmMCalcedFromSg || _fromMSource == MeasureSource.FmMCalced)
                 msg += " (" + _shapeLengthType.GetEnumDescription() + ")";
 
             SetStatusMsg(null, msg);
@@ -831,7 +856,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         private void txtToMeasure_MouseEnter(object sender, EventArgs e)
         {
             var msg = _toMSource.GetEnumDescription();
-            if (_toMSource == MeasureSource.CalcToBasedOnFrom || _toMSource == MeasureSource.ToSetToZero)
+            if (_toMSource == MeasureSource.ToMCalcedFromSg || _toMSource == MeasureSource.ToMCalced)
                 msg += " (" + _shapeLengthType.GetEnumDescription() + ")";
 
             SetStatusMsg(null, msg);

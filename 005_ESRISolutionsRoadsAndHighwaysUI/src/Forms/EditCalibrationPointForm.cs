@@ -19,6 +19,7 @@ using ESRI.Solutions.RoadsAndHighways.UI.Utils;
 using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;
 using LrsUIResources = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
 
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
@@ -564,6 +565,22 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 // Empty, non-numeric, NaN or infinite text leaves an error on the measure box.
                 SetStatusMsg(sender as TextBox, Resources.FromMeasureNotSetOrNotNumber);
             }
+        }
+
+        /// <summary>
+        /// Attaches (true) or detaches (false) the handler of the editor's stop editing. Detaching
+        /// twice does no harm.
+        /// </summary>
+        private void InitEventListeners(bool attach)
+        {
+            var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (editEvents == null)
+                return;
+
+            if (attach)
+                editEvents.OnStopEditing += OnStopEditing;
+            else
+                editEvents.OnStopEditing -= OnStopEditing;
         }
 
         /// <summary>

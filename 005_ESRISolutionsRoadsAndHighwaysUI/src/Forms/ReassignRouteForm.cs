@@ -111,6 +111,37 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         private FlowLayoutPanel flowLayoutPanel1;
         private TableLayoutPanel tableLayoutPanel2;
 
+        /// <summary>
+        /// Wires (true) or unwires (false) the source control and model handlers, and the editor's
+        /// stop editing, which closes the form.
+        /// </summary>
+        private void ManageSourceEventListeners(bool attach)
+        {
+            var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (attach)
+            {
+                sourceRouteParametersControl.ValidationChangedEvent += SourceRouteParametersControl_ValidationChangedEvent;
+                sourceRouteParametersControl.RouteLockChangedEvent += SourceRouteParametersControl_RouteLockChangedEvent;
+
+                if (_sourceRouteParametersModel != null)
+                    _sourceRouteParametersModel.PropertyChanged += SourceRouteParametersModel_PropertyChanged;
+
+                if (editEvents != null)
+                    editEvents.OnStopEditing += OnStopEditing;
+            }
+            else
+            {
+                sourceRouteParametersControl.ValidationChangedEvent -= SourceRouteParametersControl_ValidationChangedEvent;
+                sourceRouteParametersControl.RouteLockChangedEvent -= SourceRouteParametersControl_RouteLockChangedEvent;
+
+                if (_sourceRouteParametersModel != null)
+                    _sourceRouteParametersModel.PropertyChanged -= SourceRouteParametersModel_PropertyChanged;
+
+                if (editEvents != null)
+                    editEvents.OnStopEditing -= OnStopEditing;
+            }
+        }
+
         private void ManageTargetEventListeners(bool attach)
         {
             // Wire up the events with the specific UI elements
@@ -941,7 +972,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             RouteParametersController.RouteParametersModelErrors errors;
 
             errors = _sourceRouteParametersController.ValidateModel();
-            if (errors != RouteParametersController.RouteParametersModelErrors.Undefined)
+            if (errors != RouteParametersController.RouteParametersModelErrors.None)
             {
                 toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(errors);
                 return false;
@@ -959,7 +990,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 }
             }
             errors = _targetRouteParametersController.ValidateModel();
-            if (errors != RouteParametersController.RouteParametersModelErrors.Undefined)
+            if (errors != RouteParametersController.RouteParametersModelErrors.None)
             {
                 toolStripStatusLabel1.Text =
                     RouteParametersController.GetErrorMessage(errors);
@@ -1176,7 +1207,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                         (_targetRouteParametersModel.ToMeasure >= targetFrom && _targetRouteParametersModel.ToMeasure < targetTo))
                     {
                         bool hasCps = false;
-                        foreach (var curCalibrationPoint in ext.GetCalibrationPointRepository().GetMultipleByRouteId(network.NetworkId, _targetRouteParametersModel.RouteId, null, ignoreTemporalView: true))
+                        foreach (var curCalibrationPoint in ext.GetCalibrationPointRepository().GetMultipleByRouteId(network.NetworkId, _targetRouteParametersModel.RouteId, null, applyTemporalViewDate: false))
                         {
                             double roundedOverlapM = Math.Round(curCalibrationPoint.LRMMeasure.Value, network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero);
 
@@ -1207,10 +1238,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // Yes.
             if (cbxTransferCps.Checked)
             {
-                foreach (var curCalibrationPoint in ext.GetCalibrationPointRepository().GetMultipleByRouteId(network.NetworkId, _sourceRouteParametersModel.RouteId, null, ignoreTemporalView: true))
+                foreach (var curCalibrationPoint in ext.GetCalibrationPointRepository().GetMultipleByRouteId(network.NetworkId, _sourceRouteParametersModel.RouteId, null, applyTemporalViewDate: false))
                 {
                     var targetPoint = curCalibrationPoint.Shape as ESRI.ArcGIS.Geometry.IPoint;
-                    if (targetPoint.TouchesPolyline(_targetRouteParametersModel.SourcePolyline) && !targetPoint.TouchesPoint((_targetRouteParametersModel.SourcePolyline as ICurve).FromPoint) && !targetPoint.TouchesPoint((_targetRouteParametersModel.SourcePolyline as ICurve).ToPoint))
+                    if (targetPoint.TouchesPolyline(_targetRouteParametersModel.SourcePolyline, 0) && !targetPoint.TouchesPoint((_targetRouteParametersModel.SourcePolyline as ICurve).FromPoint) && !targetPoint.TouchesPoint((_targetRouteParametersModel.SourcePolyline as ICurve).ToPoint))
                     {
                         double m = _targetRouteParametersModel.FromMeasure + (curCalibrationPoint.LRMMeasure.Value - _sourceRouteParametersModel.FromMeasure);
                         if (m < _targetRouteParametersModel.FromMeasure - tolerance ||

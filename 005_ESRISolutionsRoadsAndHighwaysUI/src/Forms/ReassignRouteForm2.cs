@@ -152,6 +152,27 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             this.Close();
         }
 
+        /// <summary>
+        /// Attaches (true) or detaches (false) the handlers of the editor's stop editing and of the
+        /// extension's route selection change. Detaching twice does no harm.
+        /// </summary>
+        private void ManageEventListeners(bool attach)
+        {
+            var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (attach)
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing += OnStopEditing;
+                _ext.RouteSelectionChanged += RouteSelectionChanged;
+            }
+            else
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing -= OnStopEditing;
+                _ext.RouteSelectionChanged -= RouteSelectionChanged;
+            }
+        }
+
         #region Overrides
 
         protected override void Dispose(bool disposing)

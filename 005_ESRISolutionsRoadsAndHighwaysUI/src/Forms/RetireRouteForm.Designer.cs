@@ -2,7 +2,6 @@ using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
-using ESRI.Solutions.RoadsAndHighways.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
 using ESRI.Solutions.LocationReferencing.Core;
 using System;
@@ -18,6 +17,7 @@ using ESRI.Solutions.RoadsAndHighways.Core;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 {
@@ -469,6 +469,40 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
       btnOK.Enabled = true;
     }
 
+    /// <summary>
+    /// Attaches (true) or detaches (false) the handlers of the editor's start and stop editing,
+    /// of the extension's centerline selection change and of the control's route lock change.
+    /// Detaching twice does no harm.
+    /// </summary>
+    private void ManageEventListeners(bool attach)
+    {
+      var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+      var ext = _application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
+      if (attach)
+      {
+        if (editEvents != null)
+        {
+          editEvents.OnStartEditing += OnStartEditing;
+          editEvents.OnStopEditing += OnStopEditing;
+        }
+        if (ext != null)
+          ext.CenterlineSelectionChanged += CenterlineSelectionChanged;
+        routeParametersControl.RouteLockChangedEvent += RouteParametersControl_RouteLockChangedEvent;
+      }
+      else
+      {
+        if (editEvents != null)
+        {
+          editEvents.OnStartEditing -= OnStartEditing;
+          editEvents.OnStopEditing -= OnStopEditing;
+        }
+        if (ext != null)
+          ext.CenterlineSelectionChanged -= CenterlineSelectionChanged;
+        if (routeParametersControl != null)
+          routeParametersControl.RouteLockChangedEvent -= RouteParametersControl_RouteLockChangedEvent;
+      }
+    }
+
     private bool ValidateInputRouteId()
     {
       string errorMessage;
@@ -565,7 +599,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
       }
 
       RouteParametersController.RouteParametersModelErrors retVal = _routeParametersController.ValidateModel();
-      if (retVal != RouteParametersController.RouteParametersModelErrors.NoError)
+      if (retVal != RouteParametersController.RouteParametersModelErrors.None)
       {
         toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(retVal);
         return false;

@@ -20,6 +20,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 {
@@ -416,6 +418,29 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			// Today at midnight, matching what the date picker writes.
 			todayDate = new DateTime(todayDate.Year, todayDate.Month, todayDate.Day);
 			txtStartDate.Text = todayDate.ToString();
+		}
+
+		/// <summary>
+		/// Attaches (true) or detaches (false) the handlers of the editor's stop editing and of the
+		/// extension's redline and route selection changes. Detaching twice does no harm.
+		/// </summary>
+		private void InitEventListeners(bool attach)
+		{
+			var editEvents = _application.GetEditor() as ESRI.ArcGIS.Editor.IEditEvents_Event;
+			if (attach)
+			{
+				if (editEvents != null)
+					editEvents.OnStopEditing += OnStopEditing;
+				_ext.RedlineSelectionChanged += RedlineSelectionChanged;
+				_ext.RouteSelectionChanged += RouteSelectionChanged;
+			}
+			else
+			{
+				if (editEvents != null)
+					editEvents.OnStopEditing -= OnStopEditing;
+				_ext.RedlineSelectionChanged -= RedlineSelectionChanged;
+				_ext.RouteSelectionChanged -= RouteSelectionChanged;
+			}
 		}
 
 		/// <summary>

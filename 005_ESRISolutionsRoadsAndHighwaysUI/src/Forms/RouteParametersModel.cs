@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
-using ESRI.Solutions.AdvancedLRS.Core.DataModels;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms

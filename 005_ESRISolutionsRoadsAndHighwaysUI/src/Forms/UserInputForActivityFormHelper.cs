@@ -26,6 +26,7 @@ using ESRI.Solutions.RoadsAndHighways.UI.Forms;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;
 using LrsCoreResources = ESRI.Solutions.AdvancedLRS.Core.Properties.Resources;
 using LrsUiResources = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources;
+using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 {

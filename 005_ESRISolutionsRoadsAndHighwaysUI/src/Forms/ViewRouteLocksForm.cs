@@ -125,6 +125,58 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         #region Initialize Map Event Listeners
 
         /// <summary>
+        /// The map and document whose events are listened to; kept so that detaching reaches the
+        /// same objects that were attached.
+        /// </summary>
+        private ESRI.ArcGIS.Carto.IActiveViewEvents_Event _activeViewEvents;
+        private ESRI.ArcGIS.ArcMapUI.IDocumentEvents_Event _documentEvents;
+
+        /// <summary>
+        /// Attaches (true) or detaches (false) the handlers of the focus map's selection and
+        /// content changes, of the document closing and of the route lock tool's envelope.
+        /// Outside ArcMap there is no map document, so only the extension is listened to.
+        /// </summary>
+        private void InitEventListeners(bool attach)
+        {
+            if (attach)
+            {
+                var mxDocument = _application.Document as ESRI.ArcGIS.ArcMapUI.IMxDocument;
+                _documentEvents = mxDocument as ESRI.ArcGIS.ArcMapUI.IDocumentEvents_Event;
+                _activeViewEvents = mxDocument == null ? null : mxDocument.FocusMap as ESRI.ArcGIS.Carto.IActiveViewEvents_Event;
+
+                if (_activeViewEvents != null)
+                {
+                    _activeViewEvents.SelectionChanged += MapSelectionChanged;
+                    _activeViewEvents.ContentsChanged += ContentsChanged;
+                    _activeViewEvents.ItemAdded += ItemAdded;
+                    _activeViewEvents.ItemDeleted += ItemDeleted;
+                }
+                if (_documentEvents != null)
+                    _documentEvents.BeforeCloseDocument += BeforeMxDocumentClosed;
+                if (_ext != null)
+                    _ext.RouteLockSelectionChanged += RouteLockSelectionChanged;
+            }
+            else
+            {
+                if (_activeViewEvents != null)
+                {
+                    _activeViewEvents.SelectionChanged -= MapSelectionChanged;
+                    _activeViewEvents.ContentsChanged -= ContentsChanged;
+                    _activeViewEvents.ItemAdded -= ItemAdded;
+                    _activeViewEvents.ItemDeleted -= ItemDeleted;
+                    _activeViewEvents = null;
+                }
+                if (_documentEvents != null)
+                {
+                    _documentEvents.BeforeCloseDocument -= BeforeMxDocumentClosed;
+                    _documentEvents = null;
+                }
+                if (_ext != null)
+                    _ext.RouteLockSelectionChanged -= RouteLockSelectionChanged;
+            }
+        }
+
+        /// <summary>
         /// Set when the map selection changes for route selectability.
         /// </summary>
         private void MapSelectionChanged()

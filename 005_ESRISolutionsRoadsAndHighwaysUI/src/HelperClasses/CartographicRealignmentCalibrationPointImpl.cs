@@ -109,11 +109,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                     {
                         var form = new CartoRealignmentCPForm(string.Format(Resources.CartoRealign_UpdateCalibrationPointsFormText, routeId, network.Name));
                         form.ShowDialog(new Win32WindowWrapper(new IntPtr(_application.hWnd)));
-                        this.CalibrationPointUpdateMethod = form.ProportionalSnapCalibrationPoints ? CartoRealignmentCalibrationPointUpdateMethod.UpdateCalibrationPointLocation : CartoRealignmentCalibrationPointUpdateMethod.RetireCalibrationPoint;
+                        this.CalibrationPointUpdateMethod = form.ProportionalSnapCalibrationPoints ? CartoRealignmentCalibrationPointUpdateMethod.ProportionalSnap : CartoRealignmentCalibrationPointUpdateMethod.Delete;
                         this.UseSameCalibrationPointUpdateMethodForAll = form.DontPromptAgain;
                     }
 
-                    if (this.CalibrationPointUpdateMethod == CartoRealignmentCalibrationPointUpdateMethod.UpdateCalibrationPointLocation)
+                    if (this.CalibrationPointUpdateMethod == CartoRealignmentCalibrationPointUpdateMethod.ProportionalSnap)
                     {
                         proportionallySnapRemainingAffectedCPs(modifiedCenterline.Shape as IPolyline, originalCenterlineShape, cpsOnModifiedPortionOfCenterline, allCalibrationPointsOnRoute, calibrationPointRepository, centerlineGeometryFlipped);
                     }
@@ -583,7 +583,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 });
 
                 var cpsToBeDeleted = new List<CalibrationPoint>();
-                var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, ProcessingMode.FromDatabase, false);
+                var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, 9, false);
                 foreach (var matchingPair in matchingPairs)
                 {
                     var doDeleteFromBeginning = true;
@@ -672,7 +672,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
         #region Handle CPs at the newly created gaps
         private void handleCPsAtNewlyCreatedGap(Network network, string routeId, Centerline modifiedCenterline, IPolyline originalCenterlineShape, IPolyline modifiedRouteShape, IPolyline originalRouteShape, DateTime? routeFromDate, DateTime? routeToDate, List<CalibrationPoint> allCalibrationPointsOnRoute, List<CalibrationPoint> newlyAddedCPs, CalibrationPointRepository calibrationPointRepository, bool isCenterlineGeometryFlipped)
         {
-            var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, ProcessingMode.FromDatabase, false);
+            var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, 9, false);
             var originalRouteShapeGeomCollection = originalRouteShape as IGeometryCollection;
             var originalCenterlineShapeGeomCollection = originalCenterlineShape as IGeometryCollection;
             var modifiedRouteShapeGeomCollection = modifiedRouteShape as IGeometryCollection;
@@ -1323,7 +1323,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             try
             {
                 var intersectionOfOldAndNewCenterline = (originalCenterlineShape as ITopologicalOperator2).Intersect(modifiedCenterlineShape, esriGeometryDimension.esriGeometry1Dimension);
-                var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, ProcessingMode.FromDatabase, false);
+                var lrsMeasureIdentifier = new MeasureIdentifier(_lrs, 9, false);
 
                 var doSwapVertices = true;
 

@@ -9,7 +9,6 @@ using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
-using ESRI.Solutions.AdvancedLRS.Core.Events;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;

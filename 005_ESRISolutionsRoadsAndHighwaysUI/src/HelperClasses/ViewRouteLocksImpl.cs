@@ -17,7 +17,6 @@ using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
-using ESRI.Solutions.RoadsAndHighways.Core.Utils;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;
@@ -932,7 +931,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 // are listed for the user and nothing is locked.
                 if (!_centerlineConflictingLocks.IsEmpty())
                 {
-                    var locksForm = new LockListForm(Resources.RoutesAssociatedToCenterlineLockedByOtherOrDifferentVersion, _centerlineConflictingLocks.Distinct().ToList());
+                    var locksForm = new LockListForm(Resources.RoutesAssociatedToCenterlineLockedByOtherOrDifferentVersion, _centerlineConflictingLocks.Distinct().ToList(), false);
                     locksForm.ShowDialog();
                     return;
                 }
@@ -2040,7 +2039,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 IQueryFilter queryFilter = new QueryFilterClass();
                 // Lock deletes are split into chunks of at most 1000 object ids. For example, 1001
                 // ids need 2 deletes.
-                queryFilter.WhereClause = chunk.BuildSqlInClause("ObjectId");
+                queryFilter.WhereClause = chunk.BuildSqlInClause("ObjectId", false);
 
                 rlRepository.Delete(queryFilter);
                 Application.DoEvents();

@@ -12,7 +12,6 @@ using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.Core;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
-using ESRI.Solutions.RoadsAndHighways.Core.Helpers.Misc;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;

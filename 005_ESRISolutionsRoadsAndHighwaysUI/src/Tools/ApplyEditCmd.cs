@@ -195,7 +195,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             // operation is started.
             if (dialogResult != DialogResult.OK)
             {
-                UtilsCleanup.CleanUp(_application, clearFeatureSelection: true, keepUnedited: _ext.KeepCenterlinesSelected);    // Cancel
+                UtilsCleanup.CleanUp(_application, removeGraphics: true, userExtObjectsCleanup: true, lrsExtObjectsCleanup: false, keepCenterlinesSelected: _ext.KeepCenterlinesSelected);    // Cancel
                 return;
             }
 
@@ -361,7 +361,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 // Cleanup runs after every outcome of the apply: success, failure, or exception.
                 // It refreshes the measured line and keeps the centerline selection only when the
                 // extension setting asks for it.
-                UtilsCleanup.CleanUp(_application, refreshMeasuredLine: true, keepUnedited: _ext.KeepCenterlinesSelected);
+                UtilsCleanup.CleanUp(_application, removeGraphics: true, userExtObjectsCleanup: true, lrsExtObjectsCleanup: false, keepCenterlinesSelected: _ext.KeepCenterlinesSelected);
 
                 CenterlineEditListener.PauseListening = false;
                 AdvancedLRS.UI.Extension.MxEditorEventsHandler.PauseListening = false;

@@ -332,7 +332,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
                         // OIDs are listed in the where clause, e.g. "OBJECTID in (12,15,40)"; the
                         // batch size keeps each clause to at most 500 ids.
-                        oidQueryFilter.WhereClause = lrs.CenterlineFeatureClass.OIDFieldName + " in (" + objIds.ToList().AsCommaSeparatedString(isNumberType: false) + ")";
+                        oidQueryFilter.WhereClause = lrs.CenterlineFeatureClass.OIDFieldName + " in (" + objIds.ToList().AsCommaSeparatedString(isStringType: false) + ")";
 
                         ((ITable)lrs.CenterlineFeatureClass).DeleteSearchedRows(oidQueryFilter);
                         objIds.Clear();

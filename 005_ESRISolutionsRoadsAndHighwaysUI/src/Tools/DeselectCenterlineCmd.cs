@@ -5,7 +5,6 @@ using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.RoadsAndHighways.Core;
-using ESRI.Solutions.RoadsAndHighways.Core.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;

@@ -8,7 +8,6 @@ using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.Core;
-using ESRI.Solutions.RoadsAndHighways.Core.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Forms;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;

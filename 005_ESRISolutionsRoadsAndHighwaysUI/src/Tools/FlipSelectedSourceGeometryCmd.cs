@@ -11,7 +11,6 @@ using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.Core;
-using ESRI.Solutions.RoadsAndHighways.Core.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Listeners;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;

@@ -20,6 +20,7 @@ using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
+using FieldNames = ESRI.Solutions.AdvancedLRS.Core.FieldNames;
 using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
@@ -233,7 +234,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         private void mergeCenterlines( LrsFeatureLayer centerlineFeatureLayer, ISelectionSet selectionSet )
         {
             ProgressDialogObjects progressDialogObjects = new ProgressDialogObjects( Properties.Resources.MergingStatus, "", -1, false,
-                this._application.GetOwnerWindowHandle(), esriProgressAnimationTypes.esriProgressGlobe );
+                HelperMethods.GetOwnerWindowHandle(this._application), esriProgressAnimationTypes.esriProgressGlobe );
             progressDialogObjects.StepProgressor.MinRange = 0;
             // Five steps cover fetching, the attribute check, the sequence fetch, the analysis and
             // the update. findRoadwayIdsToMerge also steps the same progressor.

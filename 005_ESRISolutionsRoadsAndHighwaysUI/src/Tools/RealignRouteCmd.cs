@@ -4,7 +4,6 @@ using ESRI.ArcGIS.ADF.CATIDs;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Framework;
 using ESRI.Solutions.RoadsAndHighways.Core;
-using ESRI.Solutions.RoadsAndHighways.Core.Extension;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Properties;

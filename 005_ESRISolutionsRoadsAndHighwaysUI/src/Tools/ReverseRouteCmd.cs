@@ -10,8 +10,6 @@ using ESRI.Solutions.AdvancedLRS.Core.Properties;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.Core;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
-using ESRI.Solutions.RoadsAndHighways.Core.ReverseRoute;
-using ESRI.Solutions.RoadsAndHighways.UI.Adapter;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.UI.Utils;
 

@@ -499,8 +499,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                             intersectionClassManager.UpdateIntersections(null,
                                 lrsRoutesHash[lrsId][networkId].ToList(),
                                 trackCancel: progressDialogObjects.TrackCancel,
-                                progressor: progressDialogObjects.StepProgressor
-                                , messages: null);
+                                stepProgressor: progressDialogObjects.StepProgressor
+                                , gpMessages: null);
                         }
                     }
                 }

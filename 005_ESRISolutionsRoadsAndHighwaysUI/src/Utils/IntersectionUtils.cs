@@ -182,7 +182,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
         /// Returns a copy of the first non-empty route shape valid at the given view date, or null
         /// when none matches.
         /// </summary>
-        public static IPolyline GetRoutePolyline(IHighwaysToolsShared ext, string routeId, DateTime? tvd)
+        public static IPolyline GetRoutePolyline(this IHighwaysToolsShared ext, string routeId, DateTime? tvd)
         {
             using (ComReleaser comReleaser = new ComReleaser())
             {

@@ -6,6 +6,7 @@ namespace ESRI.ArcGIS.ArcMapUI
     public delegate void IDocumentEvents_CloseDocumentEventHandler();
     public delegate void IDocumentEvents_ActiveViewChangedEventHandler();
     public delegate void IDocumentEvents_MapsChangedEventHandler();
+    public delegate bool IDocumentEvents_BeforeCloseDocumentEventHandler();
 
     public interface IDocumentEvents_Event
     {
@@ -14,5 +15,6 @@ namespace ESRI.ArcGIS.ArcMapUI
         event IDocumentEvents_CloseDocumentEventHandler CloseDocument;
         event IDocumentEvents_ActiveViewChangedEventHandler ActiveViewChanged;
         event IDocumentEvents_MapsChangedEventHandler MapsChanged;
+        event IDocumentEvents_BeforeCloseDocumentEventHandler BeforeCloseDocument;
     }
 }

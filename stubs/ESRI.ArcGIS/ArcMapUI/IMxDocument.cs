@@ -14,5 +14,7 @@ namespace ESRI.ArcGIS.ArcMapUI
         void UpdateContents();
         object ContextItem { get; set; }
         double SearchTolerance { get; set; }
+        int SearchTolerancePixels { get; set; }
+        ESRI.ArcGIS.SystemUI.IOperationStack OperationStack { get; }
     }
 }

@@ -8,7 +8,7 @@ namespace ESRI.ArcGIS.Carto
     /// A map layer drawing a feature class: keeps its feature class, name, visibility, definition
     /// query, selection and layer extensions.
     /// </summary>
-    public class FeatureLayerClass : IGeoFeatureLayer, IFeatureLayerDefinition, IFeatureSelection, IDataLayer2, ILayerExtensions, ITableDefinition
+    public class FeatureLayerClass : IGeoFeatureLayer, IFeatureLayerDefinition2, IFeatureSelection, IDataLayer2, ILayerExtensions, ITableDefinition, IDisplayString
     {
         private readonly List<object> _extensions = new List<object>();
 
@@ -22,6 +22,7 @@ namespace ESRI.ArcGIS.Carto
         public bool Valid { get { return FeatureClass != null; } }
         public bool Visible { get; set; }
         public string DefinitionExpression { get; set; }
+        public bool Selectable { get; set; } = true;
         public ISelectionSet SelectionSet { get; set; }
         public void Clear() { SelectionSet = null; }
         public void SelectionChanged() { }
@@ -30,9 +31,37 @@ namespace ESRI.ArcGIS.Carto
         public object get_Extension(int index) { return _extensions[index]; }
         public void AddExtension(object extension) { _extensions.Add(extension); }
         public string DisplayField { get; set; }
+
+        /// <summary>
+        /// The value of the layer's display field for the object, as text; empty when the object
+        /// has no such field or the value is null.
+        /// </summary>
+        public string FindDisplayString(ESRI.ArcGIS.Geodatabase.IObject pObject)
+        {
+            if (pObject == null || string.IsNullOrEmpty(DisplayField))
+                return string.Empty;
+            int index = pObject.Fields.FindField(DisplayField);
+            object value = index < 0 ? null : pObject.get_Value(index);
+            return value == null || value is System.DBNull ? string.Empty : value.ToString();
+        }
         public double MinimumScale { get; set; }
         public double MaximumScale { get; set; }
         public bool Connect(ESRI.ArcGIS.esriSystem.IName pOptRepairName) { if (pOptRepairName != null) { DataSourceName = pOptRepairName; FeatureClass = pOptRepairName.Open() as IFeatureClass; } return FeatureClass != null; }
         public void Disconnect() { FeatureClass = null; }
+
+        /// <summary>
+        /// The features the layer shows that meet the filter: the filter's where clause is joined
+        /// with the layer's definition query (on a copy, so the caller's filter stays as it is).
+        /// </summary>
+        public IFeatureCursor SearchDisplayFeatures(IQueryFilter queryFilter, bool recycling)
+        {
+            if (string.IsNullOrEmpty(DefinitionExpression))
+                return FeatureClass.Search(queryFilter, recycling);
+            IQueryFilter filter = queryFilter is ESRI.ArcGIS.esriSystem.IClone clone ? (IQueryFilter)clone.Clone() : new QueryFilterClass();
+            filter.WhereClause = string.IsNullOrEmpty(filter.WhereClause)
+                ? DefinitionExpression
+                : "(" + filter.WhereClause + ") AND (" + DefinitionExpression + ")";
+            return FeatureClass.Search(filter, recycling);
+        }
     }
 }

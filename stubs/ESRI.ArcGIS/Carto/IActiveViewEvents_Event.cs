@@ -5,6 +5,7 @@ namespace ESRI.ArcGIS.Carto
     public delegate void IActiveViewEvents_ItemDeletedEventHandler(object Item);
     public delegate void IActiveViewEvents_ContentsChangedEventHandler();
     public delegate void IActiveViewEvents_SelectionChangedEventHandler();
+    public delegate void IActiveViewEvents_ViewRefreshedEventHandler(IActiveView view, esriViewDrawPhase phase, object data, ESRI.ArcGIS.Geometry.IEnvelope envelope);
 
     public interface IActiveViewEvents_Event
     {
@@ -12,5 +13,6 @@ namespace ESRI.ArcGIS.Carto
         event IActiveViewEvents_ItemDeletedEventHandler ItemDeleted;
         event IActiveViewEvents_ContentsChangedEventHandler ContentsChanged;
         event IActiveViewEvents_SelectionChangedEventHandler SelectionChanged;
+        event IActiveViewEvents_ViewRefreshedEventHandler ViewRefreshed;
     }
 }

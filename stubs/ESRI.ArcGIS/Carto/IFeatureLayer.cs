@@ -7,5 +7,6 @@ namespace ESRI.ArcGIS.Carto
     {
         IFeatureClass FeatureClass { get; set; }
         string DisplayField { get; set; }
+        bool Selectable { get; set; }
     }
 }

@@ -3,5 +3,6 @@ namespace ESRI.ArcGIS.Carto
 {
     public interface IGeoFeatureLayer : IFeatureLayer
     {
+        ESRI.ArcGIS.Geodatabase.IFeatureCursor SearchDisplayFeatures(ESRI.ArcGIS.Geodatabase.IQueryFilter queryFilter, bool recycling);
     }
 }

@@ -6,5 +6,8 @@ namespace ESRI.ArcGIS.Carto
         void AddElement(IElement element, int zorder);
         void DeleteElement(IElement element);
         void DeleteAllElements();
+        IEnumElement LocateElements(ESRI.ArcGIS.Geometry.IPoint point, double tolerance);
+        void Reset();
+        IElement Next();
     }
 }

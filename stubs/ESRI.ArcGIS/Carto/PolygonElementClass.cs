@@ -5,9 +5,11 @@ using ESRI.ArcGIS.Geometry;
 namespace ESRI.ArcGIS.Carto
 {
     /// <summary>A graphic element drawing a polygon with a fill symbol.</summary>
-    public class PolygonElementClass : IFillShapeElement, IElement
+    public class PolygonElementClass : IFillShapeElement, IElement, IElementProperties3
     {
         public IFillSymbol Symbol { get; set; }
         public IGeometry Geometry { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
     }
 }

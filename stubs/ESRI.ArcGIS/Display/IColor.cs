@@ -4,5 +4,6 @@ namespace ESRI.ArcGIS.Display
     public interface IColor
     {
         int RGB { get; set; }
+        bool UseWindowsDithering { get; set; }
     }
 }

@@ -12,5 +12,6 @@ namespace ESRI.ArcGIS.Display
         void DrawMultipoint(ESRI.ArcGIS.Geometry.IGeometry Multipoint);
         void DrawPolyline(ESRI.ArcGIS.Geometry.IGeometry Polyline);
         void DrawPolygon(ESRI.ArcGIS.Geometry.IGeometry Polygon);
+        void DrawText(ESRI.ArcGIS.Geometry.IGeometry Geometry, string Text);
     }
 }

@@ -7,5 +7,6 @@ namespace ESRI.ArcGIS.Display
     {
         IPoint ToMapPoint(int x, int y);
         void FromMapPoint(IPoint mapPoint, out int x, out int y);
+        void TransformRect(IEnvelope mapRect, ref tagRECT deviceRect, int options);
     }
 }

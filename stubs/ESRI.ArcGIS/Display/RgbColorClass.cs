@@ -6,6 +6,7 @@ namespace ESRI.ArcGIS.Display
         public int Red { get; set; }
         public int Green { get; set; }
         public int Blue { get; set; }
+        public bool UseWindowsDithering { get; set; }
         public int RGB
         {
             get { return Red | (Green << 8) | (Blue << 16); }

@@ -4,11 +4,13 @@ namespace ESRI.ArcGIS.Editor
     public delegate void IEditEvents2_BeforeStopOperationEventHandler();
     public delegate void IEditEvents2_OnStartOperationEventHandler();
     public delegate void IEditEvents2_OnStopOperationEventHandler();
+    public delegate void IEditEvents2_OnSaveEditsEventHandler();
 
     public interface IEditEvents2_Event
     {
         event IEditEvents2_BeforeStopOperationEventHandler BeforeStopOperation;
         event IEditEvents2_OnStartOperationEventHandler OnStartOperation;
         event IEditEvents2_OnStopOperationEventHandler OnStopOperation;
+        event IEditEvents2_OnSaveEditsEventHandler OnSaveEdits;
     }
 }

@@ -8,6 +8,8 @@ namespace ESRI.ArcGIS.Editor
     public delegate void IEditEvents_OnChangeFeatureEventHandler(IObject obj);
     public delegate void IEditEvents_OnCreateFeatureEventHandler(IObject obj);
     public delegate void IEditEvents_OnDeleteFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents_OnUndoEventHandler();
+    public delegate void IEditEvents_OnRedoEventHandler();
 
     public interface IEditEvents_Event
     {
@@ -16,5 +18,7 @@ namespace ESRI.ArcGIS.Editor
         event IEditEvents_OnChangeFeatureEventHandler OnChangeFeature;
         event IEditEvents_OnCreateFeatureEventHandler OnCreateFeature;
         event IEditEvents_OnDeleteFeatureEventHandler OnDeleteFeature;
+        event IEditEvents_OnUndoEventHandler OnUndo;
+        event IEditEvents_OnRedoEventHandler OnRedo;
     }
 }

@@ -10,5 +10,9 @@ namespace ESRI.ArcGIS.Editor
         void StartOperation();
         void StopOperation(string menuText);
         void AbortOperation();
+        ESRI.ArcGIS.Display.IScreenDisplay Display { get; }
+        int SelectionCount { get; }
+        ESRI.ArcGIS.Geodatabase.IEnumFeature EditSelection { get; }
+        void InvertAgent(ESRI.ArcGIS.Geometry.IPoint location, int hdc);
     }
 }

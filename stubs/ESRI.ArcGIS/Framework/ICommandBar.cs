@@ -5,5 +5,6 @@ namespace ESRI.ArcGIS.Framework
     {
         ICommandItem Add(object identifier, ref object index);
         ICommandItem Find(object identifier, bool noRecurse = false);
+        ICommandItem Popup(int x = 0, int y = 0);
     }
 }

@@ -4,5 +4,6 @@ namespace ESRI.ArcGIS.Framework
     public interface ICommandBars
     {
         ICommandItem Find(object identifier, bool noRecurse = false, bool noCreate = false);
+        ICommandBar Create(string name, esriCmdBarType barType);
     }
 }

@@ -5,5 +5,6 @@ namespace ESRI.ArcGIS.Framework
     {
         string get_Message(int pane);
         void set_Message(int pane, string message);
+        ESRI.ArcGIS.IndexedProperty<int, string> Message { get; }
     }
 }

@@ -73,6 +73,11 @@ namespace ESRI.ArcGIS.Geodatabase
         int IFieldEdit.Length { get { return Length; } set { Length_2 = value; } }
         IGeometryDef IFieldEdit.GeometryDef { get { return GeometryDef; } set { GeometryDef_2 = value; } }
         IDomain IFieldEdit.Domain { get { return Domain; } set { Domain_2 = value; } }
+        string IFieldEdit.AliasName { get { return AliasName; } set { AliasName_2 = value; } }
+        int IFieldEdit.Precision { get { return Precision; } set { Precision_2 = value; } }
+        int IFieldEdit.Scale { get { return Scale; } set { Scale_2 = value; } }
+        bool IFieldEdit.IsNullable { get { return IsNullable; } set { IsNullable_2 = value; } }
+        bool IFieldEdit.Editable { get { return Editable; } set { Editable_2 = value; } }
 
         /// <summary>
         /// Whether the value can be stored in the field: null only where the field is nullable,

@@ -23,5 +23,10 @@ namespace ESRI.ArcGIS.Geodatabase
         new int Length { get; set; }
         new IGeometryDef GeometryDef { get; set; }
         new IDomain Domain { get; set; }
+        new string AliasName { get; set; }
+        new int Precision { get; set; }
+        new int Scale { get; set; }
+        new bool IsNullable { get; set; }
+        new bool Editable { get; set; }
     }
 }

@@ -5,6 +5,8 @@ namespace ESRI.ArcGIS.Geodatabase
     {
         void ParseTableName(string FullName, out string dbName, out string ownerName, out string TableName);
         string QualifyTableName(string dbName, string ownerName, string TableName);
+        void ParseColumnName(string FullName, out string dbName, out string ownerName, out string TableName, out string columnName);
+        string QualifyColumnName(string TableName, string ColumnName);
         int GetSupportedClauses();
         string GetSpecialCharacter(esriSQLSpecialCharacters sqlSC);
         string GetFunctionName(esriSQLFunctionName sqlFunc);

@@ -12,6 +12,7 @@ namespace ESRI.ArcGIS.Geodatabase
         void DeleteSubtype(int SubtypeCode);
         string get_SubtypeName(int SubtypeCode);
         IDomain get_Domain(int SubtypeCode, string FieldName);
+        IndexedProperty<int, string, IDomain> Domain { get; }
         void set_Domain(int SubtypeCode, string FieldName, IDomain Domain);
         object get_DefaultValue(int SubtypeCode, string FieldName);
         void set_DefaultValue(int SubtypeCode, string FieldName, object Value);

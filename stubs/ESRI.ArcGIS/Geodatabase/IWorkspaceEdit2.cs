@@ -4,5 +4,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IWorkspaceEdit2 : IWorkspaceEdit
     {
         bool IsInEditOperation { get; }
+        object get_EditDataChanges(esriEditDataChangesType editChangeType);
     }
 }

@@ -940,6 +940,11 @@ namespace ESRI.ArcGIS.Geodatabase
             return index < 0 ? null : _fields.get_Field(index).Domain;
         }
 
+        public IndexedProperty<int, string, IDomain> Domain
+        {
+            get { return new IndexedProperty<int, string, IDomain>(get_Domain); }
+        }
+
         public void set_Domain(int SubtypeCode, string FieldName, IDomain Domain)
         {
             _subtypeDomains[SubtypeCode + "|" + FieldName] = Domain;

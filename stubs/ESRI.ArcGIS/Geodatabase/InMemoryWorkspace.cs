@@ -209,6 +209,13 @@ namespace ESRI.ArcGIS.Geodatabase
             get { return _isInEditOperation; }
         }
 
+        /// <summary>The changes of the current edit session (none outside a session); an IDataChangesEx.</summary>
+        public object get_EditDataChanges(esriEditDataChangesType editChangeType)
+        {
+            var changes = editChangeType == esriEditDataChangesType.esriEditDataChangesWithinOperation ? _operationChanges : _sessionChanges;
+            return new InMemoryDataChanges(changes);
+        }
+
         /// <summary>Only aborting is supported: there is no undo history in memory.</summary>
         public void UndoEditOperation()
         {
@@ -438,13 +445,29 @@ namespace ESRI.ArcGIS.Geodatabase
             return string.Join(".", new[] { dbName, ownerName, TableName }.Where(p => !string.IsNullOrEmpty(p)));
         }
 
+        /// <summary>Splits "database.owner.table.column" (the leading parts may be missing).</summary>
+        public void ParseColumnName(string FullName, out string dbName, out string ownerName, out string TableName, out string columnName)
+        {
+            string[] parts = (FullName ?? string.Empty).Split('.');
+            columnName = parts[parts.Length - 1];
+            TableName = parts.Length > 1 ? parts[parts.Length - 2] : string.Empty;
+            ownerName = parts.Length > 2 ? parts[parts.Length - 3] : string.Empty;
+            dbName = parts.Length > 3 ? parts[parts.Length - 4] : string.Empty;
+        }
+
+        /// <summary>"table.column", or the column alone without a table name.</summary>
+        public string QualifyColumnName(string TableName, string ColumnName)
+        {
+            return string.IsNullOrEmpty(TableName) ? ColumnName : TableName + "." + ColumnName;
+        }
+
         /// <summary>Queries of the in-memory workspace take DISTINCT prefixes and ORDER BY postfixes.</summary>
         public int GetSupportedClauses()
         {
             return (int)esriSQLClauses.esriSQLClause_Distinct | (int)esriSQLClauses.esriSQLClause_OrderBy;
         }
 
-        /// <summary>Standard SQL wildcards.</summary>
+        /// <summary>Standard SQL wildcards and identifier quotes.</summary>
         public string GetSpecialCharacter(esriSQLSpecialCharacters sqlSC)
         {
             switch (sqlSC)
@@ -453,6 +476,9 @@ namespace ESRI.ArcGIS.Geodatabase
                     return "%";
                 case esriSQLSpecialCharacters.esriSQL_WildcardSingleMatch:
                     return "_";
+                case esriSQLSpecialCharacters.esriSQL_DelimitedIdentifierPrefix:
+                case esriSQLSpecialCharacters.esriSQL_DelimitedIdentifierSuffix:
+                    return "\"";
                 default:
                     return string.Empty;
             }

@@ -4,6 +4,8 @@ namespace ESRI.ArcGIS.Geodatabase
     public enum esriSQLSpecialCharacters
     {
         esriSQL_WildcardManyMatch = 1,
-        esriSQL_WildcardSingleMatch = 2
+        esriSQL_WildcardSingleMatch = 2,
+        esriSQL_DelimitedIdentifierPrefix = 3,
+        esriSQL_DelimitedIdentifierSuffix = 4
     }
 }

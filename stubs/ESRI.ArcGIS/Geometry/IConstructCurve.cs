@@ -4,5 +4,6 @@ namespace ESRI.ArcGIS.Geometry
     public interface IConstructCurve
     {
         void ConstructOffset(IPolycurve inCurve, double offset, ref object constructOffsetEnum, object bevelRatio);
+        void ConstructOffset(IPolycurve inCurve, double offset, object constructOffsetEnum, object bevelRatio);
     }
 }

@@ -14,6 +14,20 @@ namespace ESRI.ArcGIS.Geoprocessor
         public bool AddOutputsToMap { get; set; }
         public bool OverwriteOutput { get; set; }
         public bool TemporaryMapLayers { get; set; }
+        public bool LogHistory { get; set; }
+
+        private readonly System.Collections.Generic.Dictionary<string, object> _environment = new System.Collections.Generic.Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Sets the value of a geoprocessing environment setting by its name.</summary>
+        public void SetEnvironmentValue(string environmentName, object value)
+        {
+            _environment[environmentName] = value;
+        }
+
+        /// <summary>Clears the messages of the tools run so far. No tool runs here, so none are kept.</summary>
+        public void ClearMessages()
+        {
+        }
 
         public event EventHandler<ToolExecutingEventArgs> ToolExecuting;
         public event EventHandler<ToolExecutedEventArgs> ToolExecuted;

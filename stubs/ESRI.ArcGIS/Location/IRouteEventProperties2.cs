@@ -3,5 +3,7 @@ namespace ESRI.ArcGIS.Location
 {
     public interface IRouteEventProperties2 : IRouteEventProperties
     {
+        bool AddErrorField { get; set; }
+        string ErrorFieldName { get; set; }
     }
 }

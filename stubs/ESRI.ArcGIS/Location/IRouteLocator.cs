@@ -6,7 +6,7 @@ namespace ESRI.ArcGIS.Location
     public interface IRouteLocator
     {
         IFeatureClass RouteFeatureClass { get; }
-        string RouteIDFieldName { get; set; }
+        string RouteIDFieldName { get; }
         string RouteWhereClause { get; set; }
     }
 }

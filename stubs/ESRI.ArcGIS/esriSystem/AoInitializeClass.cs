@@ -2,14 +2,16 @@
 namespace ESRI.ArcGIS.esriSystem
 {
     /// <summary>
-    /// Licence initialisation of the host. The stand-in never holds a licence: no product is
-    /// initialised, so the product code it reports is 0, which is none of the product codes.
+    /// Licence initialisation of the host. The stand-in never holds a licence: it always refuses.
     /// </summary>
     public class AoInitializeClass : IAoInitialize
     {
+        /// <summary>
+        /// No product is ever initialised, so asking for it fails as it does before initialisation.
+        /// </summary>
         public esriLicenseProductCode InitializedProduct()
         {
-            return (esriLicenseProductCode)0;
+            throw new System.Runtime.InteropServices.COMException("No product is initialized: the licence is refused.");
         }
 
         /// <summary>

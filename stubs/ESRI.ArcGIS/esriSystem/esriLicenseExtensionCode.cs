@@ -5,6 +5,7 @@ namespace ESRI.ArcGIS.esriSystem
     {
         esriLicenseExtensionCodeLocation = 1,
         esriLicenseExtensionCodeLocationReferencing = 2,
-        esriLicenseExtensionCodeDataInteroperabilitySupport = 3
+        esriLicenseExtensionCodeDataInteroperabilitySupport = 3,
+        esriLicenseExtensionCode3DAnalyst = 4
     }
 }

@@ -52,6 +52,21 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS
       return relationalOperator != null && relationalOperator.Equals(otherPoint);
     }
 
+    /// <summary>
+    /// Determines whether this point is empty (or null), or else equal to the other point by location.
+    /// An empty point has no location worth keeping, so it counts as a match.
+    /// </summary>
+    /// <param name="thisPoint">This point.</param>
+    /// <param name="otherPoint">The other point.</param>
+    /// <returns></returns>
+    public static bool IsEmptyOrEqualByLocation(this IPoint thisPoint, IPoint otherPoint)
+    {
+      if (thisPoint == null || thisPoint.IsEmpty)
+        return true;
+
+      return thisPoint.IsEqualByLocation(otherPoint);
+    }
+
     #endregion
 
     #region Return Euclidean Distance to other point

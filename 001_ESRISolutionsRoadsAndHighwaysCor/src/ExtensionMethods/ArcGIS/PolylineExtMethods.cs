@@ -1,3 +1,4 @@
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
 
@@ -142,6 +143,67 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS
       IPoint pNewPoint = new PointClass();
       curve3.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, point, asRatio, pNewPoint, ref distanceAlong, ref distFromPt, ref bRightSide);
       return distanceAlong;
+    }
+
+    /// <summary>
+    /// Makes the measures of the line from point onward start at point's measure: the location
+    /// on the line nearest to point takes point.M, and every vertex from there to the end of the
+    /// line is shifted by the same amount, so the measure differences along that stretch are
+    /// kept. firstMeasureEndPt is that location with its new measure. dirIndicator is 1 when the
+    /// measures grow from there to the end of the line, -1 when they fall and 0 when they stay or
+    /// are unknown. geomChanged tells whether any measure changed; a point (or location) without a
+    /// measure changes nothing.
+    /// </summary>
+    public static void ApplyFirstMeasures(this IPolyline polyline, IPoint point, out IPoint firstMeasureEndPt,
+      out int dirIndicator, out bool geomChanged)
+    {
+      firstMeasureEndPt = null;
+      dirIndicator = 0;
+      geomChanged = false;
+      if (polyline == null || polyline.IsEmpty || point == null || point.IsEmpty)
+        return;
+
+      double distanceAlong = 0;
+      double distFromPt = 0;
+      bool bRightSide = false;
+      IPoint nearestPoint = new PointClass();
+      polyline.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, point, false, nearestPoint, ref distanceAlong, ref distFromPt, ref bRightSide);
+      firstMeasureEndPt = nearestPoint;
+
+      double shift = double.IsNaN(point.M) || double.IsNaN(nearestPoint.M) ? 0.0 : point.M - nearestPoint.M;
+      if (shift != 0.0)
+      {
+        // Vertices are walked part by part; the distance along the line runs over the parts only,
+        // not across the gaps between them.
+        var parts = (IGeometryCollection)polyline;
+        var vertices = (IPointCollection)polyline;
+        int vertexIndex = 0;
+        double along = 0.0;
+        for (int i = 0; i < parts.GeometryCount; i++)
+        {
+          var partPoints = (IPointCollection)parts.get_Geometry(i);
+          IPoint previous = null;
+          for (int j = 0; j < partPoints.PointCount; j++, vertexIndex++)
+          {
+            IPoint vertex = vertices.get_Point(vertexIndex);
+            if (previous != null)
+              along += System.Math.Sqrt((vertex.X - previous.X) * (vertex.X - previous.X) + (vertex.Y - previous.Y) * (vertex.Y - previous.Y));
+            previous = vertex;
+            if (along >= distanceAlong && !double.IsNaN(vertex.M))
+            {
+              IPoint shifted = (IPoint)((IClone)vertex).Clone();
+              shifted.M = vertex.M + shift;
+              vertices.UpdatePoint(vertexIndex, shifted);
+              geomChanged = true;
+            }
+          }
+        }
+        nearestPoint.M = point.M;
+      }
+
+      double lastM = polyline.ToPoint.M;
+      if (!double.IsNaN(lastM) && !double.IsNaN(nearestPoint.M) && lastM != nearestPoint.M)
+        dirIndicator = lastM > nearestPoint.M ? 1 : -1;
     }
 
   }

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.Editor;
+using ESRI.ArcGIS.Framework;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
+using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using ESRI.Solutions.RoadsAndHighways.UI.Listeners;
+
+namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
+{
+    public sealed partial class HighwayDataManagementExtension
+    {
+        private bool _disposed;
+
+        /// <summary>
+        /// The shared object of the Roads and Highways extension, made once per application. It
+        /// starts with empty edit lists and no selected centerline, creates the two edit
+        /// listeners, refreshes the attribute tables on undo and redo, and follows the focus map
+        /// of every new or opened document to redraw the selected centerlines.
+        /// </summary>
+        internal HighwayDataManagementExtension(ref IApplication application)
+        {
+            _application = application;
+            _editor = application.GetEditor();
+
+            EditOperations = new List<RouteEditActivityInfo>();
+            EditLogs = new List<EditLog>();
+            ProcessedEditOperations = new Dictionary<int, List<RouteEditActivityInfo>>();
+            ProcessedEditLogs = new Dictionary<int, List<EditLog>>();
+            _centerlinesSelected = new List<Centerline>();
+
+            CalibrationPointEditListener = new CalibrationPointEditListener(_editor, application, this);
+            CenterlineEditListener = new CenterlineEditListener(_editor, application, this);
+
+            _editEvents = _editor as IEditEvents_Event;
+            if (_editEvents != null)
+            {
+                _editEvents.OnUndo += Events_OnUndoRedo;
+                _editEvents.OnRedo += Events_OnUndoRedo;
+            }
+
+            _documentEvents = application.Document as IDocumentEvents_Event;
+            if (_documentEvents != null)
+            {
+                _documentEvents.NewDocument += DocumentChanged;
+                _documentEvents.OpenDocument += DocumentChanged;
+            }
+
+            DocumentChanged();
+        }
+
+        /// <summary>
+        /// Listens to the view refreshes of the document's focus map only, dropping the map
+        /// listened to before.
+        /// </summary>
+        private void WireUpAvEvents(IMxDocument mxDocument)
+        {
+            UnwireAvEvents();
+            _avEvent = mxDocument.FocusMap as IActiveViewEvents_Event;
+            if (_avEvent != null)
+                _avEvent.ViewRefreshed += AvEvents_ViewRefreshed;
+        }
+
+        private void UnwireAvEvents()
+        {
+            if (_avEvent != null)
+                _avEvent.ViewRefreshed -= AvEvents_ViewRefreshed;
+            _avEvent = null;
+        }
+
+        /// <summary>
+        /// Only the first call acts. The event handlers are removed only on Dispose(), not from
+        /// the finalizer, when the event sources may already be gone.
+        /// </summary>
+        private void Dispose(bool disposing)
+        {
+            if (_disposed)
+                return;
+            _disposed = true;
+
+            if (!disposing)
+                return;
+
+            UnwireAvEvents();
+
+            if (_editEvents != null)
+            {
+                _editEvents.OnUndo -= Events_OnUndoRedo;
+                _editEvents.OnRedo -= Events_OnUndoRedo;
+                _editEvents = null;
+            }
+
+            if (_documentEvents != null)
+            {
+                _documentEvents.NewDocument -= DocumentChanged;
+                _documentEvents.OpenDocument -= DocumentChanged;
+                _documentEvents = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Display
+{
+    public interface ISimpleTextSymbol : ITextSymbol
+    {
+        double XOffset { get; set; }
+        double YOffset { get; set; }
+    }
+}

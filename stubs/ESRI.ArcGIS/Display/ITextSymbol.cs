@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Display
+{
+    public interface ITextSymbol
+    {
+        double Size { get; set; }
+        IColor Color { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Display
+{
+    public enum esriArrowMarkerStyle
+    {
+        esriAMSPlain = 0
+    }
+}

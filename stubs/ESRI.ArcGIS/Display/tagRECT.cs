@@ -1,0 +1,11 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Display
+{
+    public struct tagRECT
+    {
+        public int left;
+        public int top;
+        public int right;
+        public int bottom;
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public delegate void IVersionEvents2_OnPostEventHandler(string targetVersionName);
+    public delegate void IVersionEvents2_OnDeleteVersionEventHandler(string VersionName);
+
+    public interface IVersionEvents2_Event
+    {
+        event IVersionEvents2_OnPostEventHandler OnPost;
+        event IVersionEvents2_OnDeleteVersionEventHandler OnDeleteVersion;
+    }
+}

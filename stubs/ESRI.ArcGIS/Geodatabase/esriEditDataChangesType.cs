@@ -1,0 +1,9 @@
+// Stand-in for the host application's API (not the real library): only what the parts call.
+namespace ESRI.ArcGIS.Geodatabase
+{
+    public enum esriEditDataChangesType
+    {
+        esriEditDataChangesWithinSession = 0,
+        esriEditDataChangesWithinOperation = 1
+    }
+}

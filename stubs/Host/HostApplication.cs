@@ -1,0 +1,242 @@
+// Stand-in for the host application (not the real program): the application object that the
+// host hands its extensions and commands, with one empty document and map.
+using System;
+using System.Collections.Generic;
+using ESRI.ArcGIS;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.Display;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.SystemUI;
+
+namespace Host
+{
+    /// <summary>The application: its document, status bar, started extensions, commands and current tool.</summary>
+    public class HostApplication : IApplication, IMxApplication, IStatusBar
+    {
+        private readonly Dictionary<int, string> _messages = new Dictionary<int, string>();
+        private ICommandItem _currentTool;
+
+        public HostApplication()
+        {
+            Document = new HostDocument(this);
+            Caption = "Host (stand-in)";
+        }
+
+        public readonly List<IExtension> Extensions = new List<IExtension>();
+        public readonly List<ICommandItem> Commands = new List<ICommandItem>();
+        public Func<int> WindowHandle = () => 0;
+        public event Action Changed;
+
+        public IDocument Document { get; private set; }
+        public int hWnd { get { return WindowHandle(); } }
+        public string Caption { get; set; }
+        public IStatusBar StatusBar { get { return this; } }
+        public IAppDisplay Display { get { return null; } }
+
+        public IExtension FindExtensionByCLSID(UID extensionCLSID)
+        {
+            Guid id;
+            if (extensionCLSID == null || !Guid.TryParse(Convert.ToString(extensionCLSID.Value), out id)) return FindExtensionByName(Convert.ToString(extensionCLSID?.Value));
+            return Extensions.Find(e => e.GetType().GUID == id);
+        }
+
+        public IExtension FindExtensionByName(string extensionName)
+        {
+            return Extensions.Find(e => { try { return e.Name == extensionName; } catch { return false; } });
+        }
+
+        /// <summary>A new current tool deactivates the one before it.</summary>
+        public ICommandItem CurrentTool
+        {
+            get { return _currentTool; }
+            set
+            {
+                var old = _currentTool?.Command as ITool;
+                if (old != null && value != _currentTool) old.Deactivate();
+                _currentTool = value;
+                Changed?.Invoke();
+            }
+        }
+
+        public string get_Message(int pane)
+        {
+            string text;
+            return _messages.TryGetValue(pane, out text) ? text : string.Empty;
+        }
+
+        public void set_Message(int pane, string message)
+        {
+            _messages[pane] = message;
+            Changed?.Invoke();
+        }
+
+        public IndexedProperty<int, string> Message
+        {
+            get { return new IndexedProperty<int, string>(get_Message, set_Message); }
+        }
+
+        /// <summary>A command by its name, ProgID or class id (a UID or a string).</summary>
+        public ICommandItem Find(object identifier)
+        {
+            var uid = identifier as UID;
+            var id = Convert.ToString(uid != null ? uid.Value : identifier);
+            return Commands.Find(c => c.Name == id || Plugins.ProgId(c.Command.GetType()) == id
+                || string.Equals(c.Command.GetType().GUID.ToString("B"), id, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    /// <summary>The one document: one empty map, which is also the active view.</summary>
+    public class HostDocument : IMxDocument, ICommandBars
+    {
+        private readonly HostApplication _app;
+        private readonly HostMap _map = new HostMap();
+
+        public HostDocument(HostApplication app)
+        {
+            _app = app;
+            Title = "Untitled";
+            SearchTolerance = 1;
+        }
+
+        public ICommandBars CommandBars { get { return this; } }
+        public string Title { get; set; }
+        public IApplication Parent { get { return _app; } }
+        public IMap FocusMap { get { return _map; } set { } }
+        public IActiveView ActiveView { get { return _map; } set { } }
+        public IMaps Maps { get { return _map; } }
+        public ILayer SelectedLayer { get { return null; } }
+        public object SelectedItem { get { return null; } }
+        public object ContextItem { get; set; }
+        public double SearchTolerance { get; set; }
+        public int SearchTolerancePixels { get; set; } = 3;
+        /// <summary>The host keeps no undo history, so there is no operation stack.</summary>
+        public IOperationStack OperationStack { get { return null; } }
+        public void UpdateContents() { }
+
+        /// <summary>A new, empty command bar; only shortcut menus can be shown (Popup).</summary>
+        public ICommandBar Create(string name, esriCmdBarType barType)
+        {
+            return new HostCommandBar(_app, name);
+        }
+
+        public ICommandItem Find(object identifier, bool noRecurse = false, bool noCreate = false)
+        {
+            return _app.Find(identifier);
+        }
+    }
+
+    /// <summary>A map that holds the layers added to it and draws nothing; it is its own view and map list.</summary>
+    public class HostMap : IMap, IActiveView, IMaps
+    {
+        private readonly List<ILayer> _layers = new List<ILayer>();
+
+        public HostMap()
+        {
+            Name = "Layers";
+            MapUnits = esriUnits.esriUnknownUnits;
+            FullExtent = new EnvelopeClass();
+            FullExtent.PutCoords(0, 0, 1000, 1000);
+            Extent = new EnvelopeClass();
+            Extent.PutCoords(0, 0, 1000, 1000);
+        }
+
+        public string Name { get; set; }
+        public int LayerCount { get { return _layers.Count; } }
+        public ILayer get_Layer(int index) { return _layers[index]; }
+        public IndexedProperty<int, ILayer> Layer { get { return new IndexedProperty<int, ILayer>(get_Layer); } }
+        public IndexedProperty<UID, bool, IEnumLayer> Layers { get { return new IndexedProperty<UID, bool, IEnumLayer>(get_Layers); } }
+        public void AddLayer(ILayer layer) { _layers.Insert(0, layer); }
+        public void DeleteLayer(ILayer layer) { _layers.Remove(layer); }
+        public ISpatialReference SpatialReference { get; set; }
+        public esriUnits MapUnits { get; set; }
+
+        /// <summary>All the layers: the stand-in's layers carry no interface ids to filter by.</summary>
+        public IEnumLayer get_Layers(UID uid, bool recursive)
+        {
+            return new LayerEnum(new List<ILayer>(_layers));
+        }
+
+        public IScreenDisplay ScreenDisplay { get { return null; } }
+        public IMap FocusMap { get { return this; } set { } }
+        public IEnvelope Extent { get; set; }
+        public IEnvelope FullExtent { get; set; }
+        public void Refresh() { }
+        public void PartialRefresh(esriViewDrawPhase phase, object data, IEnvelope envelope) { }
+
+        public int Count { get { return 1; } }
+        IMap IMaps.this[int index] { get { return get_Item(index); } }
+        public IMap get_Item(int index) { if (index != 0) throw new ArgumentOutOfRangeException("index"); return this; }
+
+        private class LayerEnum : IEnumLayer
+        {
+            private readonly List<ILayer> _list;
+            private int _next;
+            public LayerEnum(List<ILayer> list) { _list = list; }
+            public ILayer Next() { return _next < _list.Count ? _list[_next++] : null; }
+            public void Reset() { _next = 0; }
+        }
+    }
+
+    /// <summary>A command bar made at run time: the application's commands added to it, shown as a shortcut menu.</summary>
+    public class HostCommandBar : ICommandBar
+    {
+        private readonly HostApplication _app;
+        private readonly List<ICommandItem> _items = new List<ICommandItem>();
+
+        public HostCommandBar(HostApplication app, string name)
+        {
+            _app = app;
+            Name = name;
+            Caption = name;
+        }
+
+        public ICommand Command { get { return null; } }
+        public string Caption { get; set; }
+        public string Name { get; private set; }
+        public void Execute() { }
+        public void Refresh() { }
+
+        /// <summary>Adds the application's command of that id (nothing if there is none).</summary>
+        public ICommandItem Add(object identifier, ref object index)
+        {
+            var item = _app.Find(identifier);
+            if (item != null)
+                _items.Add(item);
+            return item;
+        }
+
+        public ICommandItem Find(object identifier, bool noRecurse = false)
+        {
+            var item = _app.Find(identifier);
+            return item != null && _items.Contains(item) ? item : null;
+        }
+
+        /// <summary>Shows the items as a shortcut menu at the screen point; a chosen item runs when clicked.</summary>
+        public ICommandItem Popup(int x = 0, int y = 0)
+        {
+            var menu = new System.Windows.Forms.ContextMenuStrip();
+            foreach (var item in _items)
+            {
+                var commandItem = item;
+                menu.Items.Add(commandItem.Caption, null, (s, e) => commandItem.Execute());
+            }
+            menu.Show(x, y);
+            return null;
+        }
+    }
+
+    /// <summary>A command as the application holds it (commands that are their own item stand for themselves).</summary>
+    public class CommandItem : ICommandItem
+    {
+        public CommandItem(ICommand command) { Command = command; }
+        public ICommand Command { get; private set; }
+        private string _caption;
+        public string Caption { get { return _caption ?? Command.Caption; } set { _caption = value; } }
+        public string Name { get { return Command.Name; } }
+        public void Execute() { Command.OnClick(); }
+        public void Refresh() { }
+    }
+}

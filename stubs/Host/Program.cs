@@ -1,0 +1,102 @@
+// Stand-in for the host application (not the real program): starts the parts as the host does.
+//   Host.exe                     the main window: a toolbar with the registered commands and tools
+//   Host.exe --close-after N     the same window, closed by itself after N seconds (for CI)
+//   Host.exe --list              what the toolbar would show, printed, without a window
+//   Host.exe gp                  the tools that the function factories hand out
+//   Host.exe gp TOOL name=value  runs one tool and prints its messages
+// The licence stays in force: the stand-in's licence service refuses every request.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.SystemUI;
+
+namespace Host
+{
+    public static class Program
+    {
+        /// <summary>What the host reported while starting; the window shows it too.</summary>
+        public static readonly List<string> Lines = new List<string>();
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            Action<string> log = line => { Console.WriteLine(line); Lines.Add(line); };
+            Plugins.LoadAndRegister(log);
+            if (args.Length > 0 && args[0] == "gp")
+                return GpRunner.Run(args.Skip(1).ToArray(), log);
+
+            var app = new HostApplication();
+            var menus = Start(app, log);
+            if (args.Length > 0 && args[0] == "--list")
+            {
+                foreach (var extension in app.Extensions)
+                    log(string.Format("extension {0}: \"{1}\"", extension.GetType().Assembly.GetName().Name, Safe(() => extension.Name)));
+                foreach (var item in app.Commands)
+                    log(string.Format("{0,-8} {1}: \"{2}\" Enabled={3}", item.Command is ITool ? "tool" : "command",
+                        item.Command.GetType().Assembly.GetName().Name, Safe(() => item.Command.Caption), Safe(() => item.Command.Enabled)));
+                foreach (var menu in menus)
+                    log(string.Format("menu     {0}: \"{1}\" {2} items", menu.GetType().Assembly.GetName().Name, Safe(() => menu.Caption), Safe(() => menu.ItemCount)));
+                Shutdown(app, log);
+                return 0;
+            }
+            int closeAfter = 0;
+            if (args.Length > 1 && args[0] == "--close-after") int.TryParse(args[1], out closeAfter);
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm(app, menus, closeAfter));
+            Shutdown(app, log);
+            return 0;
+        }
+
+        /// <summary>As the host does on closing: each started extension shuts down.</summary>
+        private static void Shutdown(HostApplication app, Action<string> log)
+        {
+            foreach (var extension in app.Extensions)
+            {
+                try { extension.Shutdown(); }
+                catch (Exception ex) { log("extension " + extension.GetType().FullName + " failed to shut down: " + ex.Message); }
+            }
+        }
+
+        /// <summary>Starts the registered extensions, then creates the registered commands, tools and menus.</summary>
+        public static List<IMenuDef> Start(HostApplication app, Action<string> log)
+        {
+            foreach (var type in Plugins.Registered(Plugins.ExtensionCategories))
+            {
+                var extension = Plugins.Create(type, log) as IExtension;
+                if (extension == null) continue;
+                try
+                {
+                    object initializationData = app;
+                    extension.Startup(ref initializationData);
+                    app.Extensions.Add(extension);
+                    log("started extension " + type.FullName);
+                }
+                catch (Exception ex) { log("extension " + type.FullName + " failed to start: " + ex.Message); }
+            }
+            foreach (var type in Plugins.Registered(Plugins.CommandCategories))
+            {
+                var command = Plugins.Create(type, log) as ICommand;
+                if (command == null) continue;
+                try
+                {
+                    command.OnCreate(app);
+                    app.Commands.Add(command as ICommandItem ?? new CommandItem(command));
+                }
+                catch (Exception ex) { log("command " + type.FullName + " failed in OnCreate: " + ex.Message); }
+            }
+            var menus = Plugins.Registered(Plugins.CommandBarCategories).Select(t => Plugins.Create(t, log) as IMenuDef).Where(m => m != null).ToList();
+            foreach (var type in Plugins.Registered(Plugins.OtherCategories))
+                log("registered (not opened by the stand-in): " + type.FullName);
+            return menus;
+        }
+
+        public static string Safe<T>(Func<T> get)
+        {
+            try { return Convert.ToString(get()); }
+            catch (Exception ex) { return "error (" + ex.GetType().Name + ": " + ex.Message + ")"; }
+        }
+    }
+}
