@@ -88,8 +88,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// A route realigned by a centerline edit, that is a cartographic realignment
         /// </summary>
         RouteRealigned = CartoRealignRoute,
-        Recalibrate = CalibrateRoute,
-        RouteRealignment = RealignRoute,
 
         /// <summary>
         /// Activities the route parameters control tells apart: adding a route or a range,
@@ -97,7 +95,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// adding route events.
         /// </summary>
         AddRoute = CartoRealignRoute + 3,
-        Add = AddRoute,
         AddRange,
         Centerline,
         RetireRange,
@@ -318,7 +315,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         KeepExistingMeasures,
         Fixed,
         Proportional,
-        EuclideanDistance = AddingEuclideanDistance,
     }
 
     /// <summary>

@@ -14,9 +14,6 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
         Middle,
         Cancelled,
         Routeevent,
-        ToM,
-        Beginning = AtBeginning,
-        AtBegin = AtBeginning,
-        End = AtEnd
+        ToM
     }
 }

@@ -25,11 +25,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         {
             if (optionExtendingRouteAtBeginning.Checked)
             {
-                _extendDirection = ExtendingAt.Beginning;
+                _extendDirection = ExtendingAt.AtBeginning;
             }
             else if (optionExtendingRouteAtEnd.Checked)
             {
-                _extendDirection = ExtendingAt.End;
+                _extendDirection = ExtendingAt.AtEnd;
             }
             else
             {

@@ -535,7 +535,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // The source is placed before the target's start, so measures are worked backwards
             // from firstM. Example: firstM 10, gap 2, source length 5, non-fixed and
             // non-proportional mode gives ToMeasure 8 and FromMeasure 3.
-            if (extendingWithGapAt == ExtendingAt.AtBegin)
+            if (extendingWithGapAt == ExtendingAt.AtBeginning)
             {
                 if (network.GapCalibration == GapCalibrationType.Fixed)
                 {
@@ -1392,7 +1392,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             var network = ext.Network;
             // Only Euclidean gap calibration measures the real gap. Every other mode uses the
             // network's fixed offset, whatever the distance is.
-            if (network.GapCalibration == GapCalibrationType.EuclideanDistance)
+            if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
             {
                 // When the target's first point is closest, the gap is measured from the source's
                 // ToPoint, because the source runs into the target's start. Otherwise it is
@@ -1413,7 +1413,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // target's end. Any other index leaves the result as Middle.
             if (closestIndex == 0)
             {
-                extendingWithGapAt = ExtendingAt.AtBegin;
+                extendingWithGapAt = ExtendingAt.AtBeginning;
                 return;
             }
 

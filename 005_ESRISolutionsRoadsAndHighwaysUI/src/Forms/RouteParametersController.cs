@@ -139,7 +139,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			if (string.IsNullOrEmpty(_routeParametersModel.RouteId))
 				return RouteParametersModelErrors.RouteIdIsNotSet;
 			// Measures may stay unset only when adding a route with the whole-route option on.
-			if ((_activityType != ActivityTypes.Add) || (!_routeParametersModel.IsUseWholeRoute))
+			if ((_activityType != ActivityTypes.AddRoute) || (!_routeParametersModel.IsUseWholeRoute))
 			{
 				if (_routeParametersModel.FromMeasure.IsNaNOrInfinity())
 					return RouteParametersModelErrors.FromMeasureIsNotSet;
@@ -332,7 +332,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 				return Math.Round(tlInNet, ext.Network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero);
 			}
 
-			if ((_activityType == ActivityTypes.RouteRealignment) ||
+			if ((_activityType == ActivityTypes.RealignRoute) ||
 				(_activityType == ActivityTypes.SplitRoute))
 			{
 				double tlInNet, tlInCdu;

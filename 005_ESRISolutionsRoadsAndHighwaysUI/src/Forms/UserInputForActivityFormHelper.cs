@@ -818,7 +818,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
             // Recalibrate stores the lower and higher measures, so From is never greater than To
             // regardless of how the user typed them.
-            if(activityType == ActivityTypes.Recalibrate)
+            if(activityType == ActivityTypes.CalibrateRoute)
             {
                 
                 selectedRedline.FromMeasure = sourceRouteParametersModel.LowerMeasure;
