@@ -69,38 +69,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Load routes from a source geometry (SegmentFeatureClass, what) and an alignment route id field (IdRelateField, where)
         /// </summary>
-        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute,
-
-        /// <summary>
-        /// Applying the pending centerline and calibration point edits to the routes
-        /// </summary>
-        ApplyEditsToRoute,
-
-        // Short names of the route activities; each is the same value as its full name.
-        Create = CreateRoute,
-        Extend = ExtendRoute,
-        Retire = RetireRoute,
-        Realign = RealignRoute,
-        Reassign = ReassignRoute,
-        Reverse = ReverseRoute,
-
-        /// <summary>
-        /// A route realigned by a centerline edit, that is a cartographic realignment
-        /// </summary>
-        RouteRealigned = CartoRealignRoute,
-
-        /// <summary>
-        /// Activities the route parameters control tells apart: adding a route or a range,
-        /// editing centerlines, retiring a range, changing direction, splitting a route and
-        /// adding route events.
-        /// </summary>
-        AddRoute = CartoRealignRoute + 3,
-        AddRange,
-        Centerline,
-        RetireRange,
-        Direction,
-        SplitRoute,
-        AddRouteEvents,
+        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute
     }
 
     // Retyped manually because ITable.DBMS was marked as deprecated, and 
@@ -217,7 +186,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         EventCover,
 
-        // Behaviors of events when edits are applied to the routes (ActivityTypes.ApplyEditsToRoute).
+        // Behaviors of events when edits are applied to the routes.
         /// <summary>
         /// Event measures are modified and the events are realigned to their stored referent locations.
         /// </summary>

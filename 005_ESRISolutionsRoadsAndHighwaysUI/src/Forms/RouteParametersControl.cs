@@ -49,7 +49,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 		private string _toMeasureError;
 		private string _selectFromMeasureToolError;
 		private string _validationError;
-		private ActivityTypes _activityType = ActivityTypes.AddRoute;
+		private ActivityTypes _activityType = RouteParametersActivities.AddRoute;
 		private bool _effectiveDatePanelVisible = true;
 		private bool _retiredDatePanelVisible;
 		private bool _routeIdPanelVisible = true;
@@ -348,26 +348,26 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 					// checked and visible default.
 					switch (_activityType)
 					{
-						case ActivityTypes.AddRoute:
+						case RouteParametersActivities.AddRoute:
 							cbxRecalibrateRouteDownstream.Checked = false;
 							RecalibrateRouteDownstreamVisible = false;
 							break;
-						case ActivityTypes.AddRange:
+						case RouteParametersActivities.AddRange:
 							cbxRecalibrateRouteDownstream.Checked = false;
 							RecalibrateRouteDownstreamVisible = false;
 							break;
-						case ActivityTypes.Centerline:
+						case RouteParametersActivities.Centerline:
 							cbxRecalibrateRouteDownstream.Checked = true;
 							RecalibrateRouteDownstreamVisible = true;
 							break;
-						case ActivityTypes.RetireRange:
+						case RouteParametersActivities.RetireRange:
 							cbxRecalibrateRouteDownstream.Checked = true;
 							RecalibrateRouteDownstreamVisible = true;
 							break;
 						case ActivityTypes.RetireRoute:
 							cbxUseWholeRoute.Checked = false;
 							break;
-						case ActivityTypes.Direction:
+						case RouteParametersActivities.Direction:
 							cbxRecalibrateRouteDownstream.Checked = false;
 							RecalibrateRouteDownstreamVisible = true;
 							cbxUseWholeRoute.Checked = false;
@@ -1326,7 +1326,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 		{
 			// Centerline activity never draws the point graphics while typing, whatever
 			// IsDisplayMeasureGraphics says.
-			if (_activityType == ActivityTypes.Centerline) return;
+			if (_activityType == RouteParametersActivities.Centerline) return;
 			if (!IsDisplayMeasureGraphics) return;
 
 			string errorMessage;
@@ -1341,7 +1341,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 		private void UpdateToMeasureGraphic()
 		{
-			if (_activityType == ActivityTypes.Centerline) return;
+			if (_activityType == RouteParametersActivities.Centerline) return;
 			if (!IsDisplayMeasureGraphics) return;
 
 			string errorMessage;
@@ -1820,10 +1820,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 			switch (_activityType)
 			{
-				case ActivityTypes.AddRange:
+				case RouteParametersActivities.AddRange:
 				case ActivityTypes.RetireRoute:
-				case ActivityTypes.Direction:
-				case ActivityTypes.RetireRange:
+				case RouteParametersActivities.Direction:
+				case RouteParametersActivities.RetireRange:
 					// With no To value the range starts at zero. For example, a length of 2.5
 					// gives From 0 and To 2.5. Otherwise From is derived from To and the length.
 					if (string.IsNullOrEmpty(txtToMeasure.Text))
@@ -1836,7 +1836,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 						Controller.CalculateFromBasedOnTo(length);
 					}
 					break;
-				case ActivityTypes.Centerline:
+				case RouteParametersActivities.Centerline:
 					// Centerline only calculates when the other measure exists. Without it the
 					// click does nothing.
 					if (!string.IsNullOrEmpty(txtToMeasure.Text))
@@ -1874,10 +1874,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 			switch (_activityType)
 			{
-				case ActivityTypes.AddRange:
+				case RouteParametersActivities.AddRange:
 				case ActivityTypes.RetireRoute:
-				case ActivityTypes.Direction:
-				case ActivityTypes.RetireRange:
+				case RouteParametersActivities.Direction:
+				case RouteParametersActivities.RetireRange:
 					// Mirror of the From button. With an empty From the range is 0 to the length;
 					// otherwise To is derived from From and the length.
 					if (string.IsNullOrEmpty(txtFromMeasure.Text))
@@ -1890,7 +1890,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 						Controller.CalculateToBasedOnFrom(length);
 					}
 					break;
-				case ActivityTypes.Centerline:
+				case RouteParametersActivities.Centerline:
 					// Centerline calculates To only when From exists.
 					if (!string.IsNullOrEmpty(txtFromMeasure.Text))
 					{

@@ -139,7 +139,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			if (string.IsNullOrEmpty(_routeParametersModel.RouteId))
 				return RouteParametersModelErrors.RouteIdIsNotSet;
 			// Measures may stay unset only when adding a route with the whole-route option on.
-			if ((_activityType != ActivityTypes.AddRoute) || (!_routeParametersModel.IsUseWholeRoute))
+			if ((_activityType != RouteParametersActivities.AddRoute) || (!_routeParametersModel.IsUseWholeRoute))
 			{
 				if (_routeParametersModel.FromMeasure.IsNaNOrInfinity())
 					return RouteParametersModelErrors.FromMeasureIsNotSet;
@@ -206,7 +206,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 		{
 			// Only SplitRoute draws. Other activities leave the map and errorMessage untouched.
 			errorMessage = null;
-			if (_activityType == ActivityTypes.SplitRoute)
+			if (_activityType == RouteParametersActivities.SplitRoute)
 			{
 				// Each end has its own fixed graphic ID, so redrawing replaces that end's previous
 				// marker. From is light green and to is green.
@@ -304,7 +304,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			if (_routeParametersModel.SourcePolyline.IsEmpty)
 				return 0;
 
-			if (_activityType == ActivityTypes.AddRouteEvents)
+			if (_activityType == RouteParametersActivities.AddRouteEvents)
 			{
 				double tlInNet, tlInCdu;
 				ShapeLengthType errorCode;
@@ -333,7 +333,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			}
 
 			if ((_activityType == ActivityTypes.RealignRoute) ||
-				(_activityType == ActivityTypes.SplitRoute))
+				(_activityType == RouteParametersActivities.SplitRoute))
 			{
 				double tlInNet, tlInCdu;
 				ShapeLengthType errorCode;

@@ -46,8 +46,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         public static bool IsSourcGeoSet(IHighwaysToolsShared ext)
         {
             var sourceGeoSet = true;
-            if (ext.ActivityType == ActivityTypes.Create || ext.ActivityType == ActivityTypes.Extend ||
-                ext.ActivityType == ActivityTypes.Realign)
+            if (ext.ActivityType == ActivityTypes.CreateRoute || ext.ActivityType == ActivityTypes.ExtendRoute ||
+                ext.ActivityType == ActivityTypes.RealignRoute)
             {
                 if (ext.SelectedCenterlines == null || ext.SelectedCenterlines.Count == 0)
                 {
@@ -864,7 +864,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             }
             selectedRedline.SetRouteIdAsList(routeIds);
 
-            if (activityType == ActivityTypes.Reassign)
+            if (activityType == ActivityTypes.ReassignRoute)
             {
                 // Reassign dereferences the target model without a null check, so a target model
                 // is required for this activity type.

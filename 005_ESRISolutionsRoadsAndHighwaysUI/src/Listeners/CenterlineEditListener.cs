@@ -537,7 +537,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
                         RouteEditActivityInfoWriter.AddToTheEditLog(_extension,
                                                                     rtLayer.Lrs,
                                                                     cartoRealignInfo,
-                                                                    ActivityTypes.RouteRealigned,
+                                                                    ActivityTypes.CartoRealignRoute,
                                                                     editEventGuid);
                     }
                 }

@@ -132,22 +132,22 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 // shown.
                 switch (_application.GetHighwaysToolsSharedExt().ActivityType)
                 {
-                    case AdvancedLRS.Core.ActivityTypes.Create:
+                    case AdvancedLRS.Core.ActivityTypes.CreateRoute:
                         activityInputForm = new CreateRouteForm(_application);
                         break;
-                    case AdvancedLRS.Core.ActivityTypes.Extend:
+                    case AdvancedLRS.Core.ActivityTypes.ExtendRoute:
                         activityInputForm = new ExtendRouteForm(_application);
                         break;
-                    case AdvancedLRS.Core.ActivityTypes.Retire:
+                    case AdvancedLRS.Core.ActivityTypes.RetireRoute:
                         activityInputForm = new RetireRouteForm(_application);
                         break;
-                    case AdvancedLRS.Core.ActivityTypes.Realign:
+                    case AdvancedLRS.Core.ActivityTypes.RealignRoute:
                         activityInputForm = new RealignRouteForm(_application);
                         break;
-                    case AdvancedLRS.Core.ActivityTypes.Reassign:
+                    case AdvancedLRS.Core.ActivityTypes.ReassignRoute:
                         activityInputForm = new ReassignRouteForm(_application);
                         break;
-                    case AdvancedLRS.Core.ActivityTypes.Reverse:
+                    case AdvancedLRS.Core.ActivityTypes.ReverseRoute:
                         activityInputForm = new ReverseRouteForm(_application);
                         break;
                 }

@@ -132,8 +132,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             // Type, key and name must describe the same activity and be set before Apply runs,
             // because the apply step reads them from the shared extension. The key is the enum
             // value cast to short.
-            HighwaysToolsExtension.ActivityType = ActivityTypes.Reverse;
-            HighwaysToolsExtension.ActivityKey = (short)ActivityTypes.Reverse;
+            HighwaysToolsExtension.ActivityType = ActivityTypes.ReverseRoute;
+            HighwaysToolsExtension.ActivityKey = (short)ActivityTypes.ReverseRoute;
             HighwaysToolsExtension.ActivityValue = CorePublicConsts.ActivityNameReverseRoute;
             // A new instance per click, so no state carries over from an earlier apply.
             var applyCmd = new ApplyEditCmd(_application);

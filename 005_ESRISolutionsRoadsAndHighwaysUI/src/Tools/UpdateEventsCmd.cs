@@ -50,6 +50,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         private IApplication _application;
         private IHighwaysToolsShared _ext;
 
+        // Applying the pending centerline and calibration point edits to the routes. Its event
+        // behavior is looked up like an activity's, but it is no member of ActivityTypes, so the
+        // event behavior rules never list it and findEventBehavior falls back to its default.
+        private const ActivityTypes ApplyEditsToRoute = ActivityTypes.LoadRoute + 1;
+
         class NetworkRouteInfo
         {
             public AdvancedLRS.Core.Lrs Lrs { get; set; }
@@ -524,7 +529,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 if (eventTable.ReferenceOffsetType == EventReferenceOffsetType.None &&
                     eventTable.StoreReferentLocationWithEventRecords)
                 {
-                    if (findEventBehavior(eventTable, eventBehaviors, ActivityTypes.ApplyEditsToRoute) == EventBehaviorType.ModifyMAndRealign)
+                    if (findEventBehavior(eventTable, eventBehaviors, ApplyEditsToRoute) == EventBehaviorType.ModifyMAndRealign)
                         return true;
                 }
                 else if (eventTable.ReferenceOffsetType == EventReferenceOffsetType.FeatureClass)
@@ -564,7 +569,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             if (eventBehavior != null)
                 return eventBehavior.BehaviorType;
 
-            if (activityType != ActivityTypes.ApplyEditsToRoute)
+            if (activityType != ApplyEditsToRoute)
                 return EventBehaviorType.ModifyMAndClip;
 
             return !eventInfo.StoreReferentLocationWithEventRecords ?

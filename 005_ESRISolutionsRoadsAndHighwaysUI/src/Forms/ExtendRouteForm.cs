@@ -1,0 +1,510 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.Geometry;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.Utils;
+using ESRI.Solutions.AdvancedLRS.UI.Utils;
+using ESRI.Solutions.LocationReferencing.Core;
+using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
+using ESRI.Solutions.RoadsAndHighways.UI.Extension;
+using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
+using ESRI.Solutions.RoadsAndHighways.UI.Properties;
+using ESRI.Solutions.RoadsAndHighways.UI.Utils;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
+
+namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
+{
+    /// <summary>
+    /// User inputs to extend an existing route with the chosen centerlines: the route, the
+    /// effective date, the measures of the added part and whether the route is recalibrated
+    /// downstream. On OK the redline and the activity data for the extend apply are filled.
+    /// </summary>
+    public class ExtendRouteForm : Form, IRouteEditForm
+    {
+        private readonly IApplication _application;
+        private readonly HighwayDataManagementExtension _ext;
+        private readonly HashSet<string> _lockedRoutes = new HashSet<string>();
+        private RouteParametersModel _routeParametersModel;
+        private readonly RouteParametersController _routeParametersController;
+        /// <summary>
+        /// The end the user picked when the geometry cannot tell; reset when the route or the
+        /// chosen centerlines change.
+        /// </summary>
+        private ExtendingAt _chosenExtendingAt = ExtendingAt.Unknown;
+
+        private RouteParametersControl routeParametersControl;
+        private CheckBox cbxDoNotApplyEventBehaviors;
+        private FlowLayoutPanel flowLayoutPanelButtons;
+        private Button btnOK;
+        private Button btnCancel;
+        private TableLayoutPanel tableLayoutPanel;
+        private StatusStrip statusStripStatus;
+        private ToolStripStatusLabel toolStripStatusLabel1;
+
+        public ActivityDataObject EditActivityData { get; set; }
+
+        public ExtendRouteForm(IApplication application)
+        {
+            InitializeComponent();
+            GlobalizationHelper.SetRightToLeft(this);
+            // Only a fully successful OK sets OK.
+            DialogResult = DialogResult.Cancel;
+            _application = application;
+            _ext = application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
+
+            _routeParametersModel = new RouteParametersModel { PrecisionDigits = _ext.Network.MeasuresDisplayPrecision };
+            _routeParametersController = new RouteParametersController(_routeParametersModel, _application);
+
+            routeParametersControl.EffectiveDateLabel = Resources.EffectiveDateLabel;
+            routeParametersControl.LockedRoutes = _lockedRoutes;
+            routeParametersControl.Model = _routeParametersModel;
+            routeParametersControl.Controller = _routeParametersController;
+            routeParametersControl.Application = _application;
+            routeParametersControl.ClearModelAndUI();
+
+            ManageEventListeners(true);
+            SetControlsEnabled(false);
+            toolStripStatusLabel1.Text = "";
+            routeParametersControl.DateError = "";
+        }
+
+        private void ManageEventListeners(bool attach)
+        {
+            var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (attach)
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing += OnStopEditing;
+                _ext.CenterlineSelectionChanged += CenterlineSelectionChanged;
+                routeParametersControl.ValidationChangedEvent += RouteParametersControl_ValidationChangedEvent;
+                routeParametersControl.RouteLockChangedEvent += RouteParametersControl_RouteLockChangedEvent;
+                routeParametersControl.MeasureCalculate += RouteParametersControl_MeasureCalculate;
+                _routeParametersModel.PropertyChanged += RouteParametersModel_PropertyChanged;
+            }
+            else
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing -= OnStopEditing;
+                _ext.CenterlineSelectionChanged -= CenterlineSelectionChanged;
+                routeParametersControl.ValidationChangedEvent -= RouteParametersControl_ValidationChangedEvent;
+                routeParametersControl.RouteLockChangedEvent -= RouteParametersControl_RouteLockChangedEvent;
+                routeParametersControl.MeasureCalculate -= RouteParametersControl_MeasureCalculate;
+                if (_routeParametersModel != null)
+                    _routeParametersModel.PropertyChanged -= RouteParametersModel_PropertyChanged;
+            }
+        }
+
+        private void OnStopEditing(bool save)
+        {
+            Close();
+        }
+
+        private void CenterlineSelectionChanged(object sender, CenterlineSelectionChangedEventArgs e)
+        {
+            _chosenExtendingAt = ExtendingAt.Unknown;
+            toolStripStatusLabel1.Text = "";
+        }
+
+        private void RouteParametersControl_ValidationChangedEvent(object sender, EventArgs e)
+        {
+            string error = routeParametersControl.ValidationError;
+            toolStripStatusLabel1.Text = error;
+            SetControlsEnabled(string.IsNullOrEmpty(error) && !string.IsNullOrEmpty(_routeParametersModel.RouteId));
+        }
+
+        private void RouteParametersControl_RouteLockChangedEvent(object sender, RouteParametersControl.RouteLockChangedEventArgs e)
+        {
+            SetControlsEnabled(e.RouteLocked);
+        }
+
+        /// <summary>
+        /// Both calculate buttons place the added part after or before the route from the length
+        /// of the chosen centerlines.
+        /// </summary>
+        private void RouteParametersControl_MeasureCalculate(object sender, RouteParametersControl.MeasureCalculateEventArgs e)
+        {
+            e.Handled = true;
+            CalculateExtensionMeasures(true);
+        }
+
+        private void RouteParametersModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "EffectiveDate":
+                    SetControlsEnabled(false);
+                    if (_ext.RedlineSelected != null)
+                        _ext.RedlineSelected.EffectiveDate = null;
+                    if (!_routeParametersModel.EffectiveDate.HasValue)
+                    {
+                        toolStripStatusLabel1.Text = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.InvalidDate;
+                        return;
+                    }
+                    SetControlsEnabled(true);
+                    if (_ext.RedlineSelected != null)
+                        _ext.RedlineSelected.EffectiveDate = _routeParametersModel.EffectiveDate;
+                    if (_ext.Network.Name != null)
+                        _ext.PersistedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(_ext.Lrs, _ext.Network, null);
+                    toolStripStatusLabel1.Text = "";
+                    break;
+                case "RouteId":
+                    _chosenExtendingAt = ExtendingAt.Unknown;
+                    // Measures are only filled in when none are set yet, so typed values survive.
+                    if (_routeParametersModel.FromMeasure.IsNaNOrInfinity() && _routeParametersModel.ToMeasure.IsNaNOrInfinity())
+                        CalculateExtensionMeasures(false);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Works out which end of the route the chosen centerlines extend. A touching end gives no
+        /// gap length (null); an end reached across a gap gives the gap in network units. When the
+        /// geometry cannot tell, the user is asked once if askUser is set.
+        /// </summary>
+        private ExtendingAt GetExtendingAt(string routeId, bool askUser, out double? gapLength)
+        {
+            gapLength = null;
+            ExtendingAt extendingWithGapAt;
+            double gap;
+            var extendingAt = GeometryHelper.DoesSourceGeoTouch(_ext, routeId, _routeParametersModel.EffectiveDate, out extendingWithGapAt, out gap);
+            if (extendingAt == ExtendingAt.AtBeginning || extendingAt == ExtendingAt.AtEnd)
+                return extendingAt;
+            if (extendingWithGapAt == ExtendingAt.AtBeginning || extendingWithGapAt == ExtendingAt.AtEnd)
+            {
+                gapLength = gap;
+                return extendingWithGapAt;
+            }
+
+            if (_chosenExtendingAt == ExtendingAt.Unknown && askUser)
+            {
+                using (var extendingRouteForm = new ExtendingRouteForm())
+                {
+                    extendingRouteForm.ShowDialog(this);
+                    _chosenExtendingAt = extendingRouteForm.ExtendDirection;
+                }
+            }
+            return _chosenExtendingAt;
+        }
+
+        /// <summary>
+        /// Places the added part at the route end it extends. At the end it starts a gap after the
+        /// last measure; at the beginning it ends a gap before the first measure, or starts at the
+        /// first measure when the route is recalibrated downstream. With the stepping gap
+        /// calibration the gap is taken off the added length, as the extend apply does.
+        /// </summary>
+        private bool CalculateExtensionMeasures(bool askUser)
+        {
+            string routeId = _routeParametersModel.RouteId;
+            if (string.IsNullOrEmpty(routeId) || !_routeParametersModel.EffectiveDate.HasValue)
+                return false;
+
+            double length, totalGapLength;
+            ShapeLengthType shapeLengthType;
+            if (!GeometryHelper.GetSgTotalLengthInNetworkUnits3(_ext, out length, out totalGapLength, out shapeLengthType))
+            {
+                toolStripStatusLabel1.Text = Resources.NoCenterlinesSelected;
+                return false;
+            }
+
+            double? gapLength;
+            var extendingAt = GetExtendingAt(routeId, askUser, out gapLength);
+            if (extendingAt != ExtendingAt.AtBeginning && extendingAt != ExtendingAt.AtEnd)
+            {
+                toolStripStatusLabel1.Text = Resources.ExtendingDirectionNotSet;
+                return false;
+            }
+
+            double firstM, lastM;
+            CoreRouteUtils.GetRouteStartEndMeasures(_ext.PersistedNetworkFeatureClass, _ext.Lrs, _ext.Network, routeId, _ext.TemporalDate, out firstM, out lastM);
+            double gap = gapLength ?? 0.0;
+            bool stepping = _ext.Network.GapCalibration == GapCalibrationType.SteppingIncrement;
+
+            double fromM, toM;
+            if (extendingAt == ExtendingAt.AtEnd)
+            {
+                fromM = lastM + gap;
+                toM = stepping ? fromM + length - gap : fromM + length;
+            }
+            else if (_routeParametersModel.IsRecalibrateRouteDownstream)
+            {
+                fromM = firstM;
+                toM = firstM + length;
+            }
+            else
+            {
+                toM = stepping ? firstM : firstM - gap;
+                fromM = toM - length;
+            }
+
+            if (fromM.IsNaNOrInfinity() || toM.IsNaNOrInfinity())
+                return false;
+
+            // The model rounds to the display precision.
+            _routeParametersModel.FromMeasure = fromM;
+            _routeParametersModel.ToMeasure = toM;
+            return true;
+        }
+
+        private void SetControlsEnabled(bool value)
+        {
+            value = value && _lockedRoutes.Contains(_routeParametersModel.RouteId);
+            routeParametersControl.RouteStartEndEnabled = value;
+            btnOK.Enabled = value;
+            cbxDoNotApplyEventBehaviors.Enabled = value;
+        }
+
+        private bool InputValidationOnOk(out ExtendingAt extendingAt, out double? gapLength)
+        {
+            extendingAt = ExtendingAt.Unknown;
+            gapLength = null;
+
+            if (_ext.PersistedNetworkFeatureClass == null || _ext.Network == null)
+            {
+                toolStripStatusLabel1.Text = Resources.NoNetworkSelected;
+                return false;
+            }
+
+            string errorMessage;
+            if (!RouteUtils.ValidateInputRouteId(_ext, _routeParametersModel.RouteId, out errorMessage))
+            {
+                toolStripStatusLabel1.Text = errorMessage;
+                return false;
+            }
+
+            var modelError = _routeParametersController.ValidateModel();
+            if (modelError != RouteParametersController.RouteParametersModelErrors.None)
+            {
+                toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(modelError);
+                return false;
+            }
+
+            if (_routeParametersModel.FromMeasure >= _routeParametersModel.ToMeasure)
+            {
+                toolStripStatusLabel1.Text = Resources.FromMeasureMustBeLessThanToMeasure;
+                routeParametersControl.FromMeasureError = toolStripStatusLabel1.Text;
+                return false;
+            }
+
+            if (!string.IsNullOrEmpty(routeParametersControl.ValidationError))
+                return false;
+
+            if (!UserInputForActivityFormHelper.IsSourcGeoSet(_ext))
+            {
+                toolStripStatusLabel1.Text = Resources.NoCenterlinesSelected;
+                return false;
+            }
+
+            if (_ext.WarnAboutGaps)
+            {
+                var polylines = GeometryHelper.GetSelectedCenterlinesAsPolylines(_ext);
+                if (new RouteGeometryCheckerClass().HasGaps(polylines.ToArray()) &&
+                    MessageBox.Show(this, Resources.GapsPrompt, _ext.ActivityValue, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+                    return false;
+            }
+
+            extendingAt = GetExtendingAt(_routeParametersModel.RouteId, true, out gapLength);
+            if (extendingAt != ExtendingAt.AtBeginning && extendingAt != ExtendingAt.AtEnd)
+            {
+                toolStripStatusLabel1.Text = Resources.ExtendingDirectionNotSet;
+                return false;
+            }
+
+            return true;
+        }
+
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            ExtendingAt extendingAt;
+            double? gapLength;
+            if (!InputValidationOnOk(out extendingAt, out gapLength))
+                return;
+
+            var lrs = _ext.Lrs;
+            var network = _ext.Network;
+            var networkFeatureClass = _ext.PersistedNetworkFeatureClass;
+            string routeId = _routeParametersModel.RouteId;
+
+            if (!UserInputForActivityFormHelper.UserHasRouteLock(this, lrs, network, routeId))
+            {
+                btnCancel_Click(sender, null);
+                return;
+            }
+
+            UserInputForActivityFormHelper.SaveInputValuesInTheRedline(_application, _routeParametersModel, null, routeParametersControl.RouteIdValues, ActivityTypes.ExtendRoute);
+            var redline = _ext.RedlineSelected;
+
+            var dataObject = new ActivityDataObject
+            {
+                ExtendingAt = extendingAt,
+                GapLength = gapLength,
+                DoNotApplyEventBehaviors = cbxDoNotApplyEventBehaviors.Checked
+            };
+
+            // Start and end of each connected group of the added centerlines, read back on the
+            // rebuilt route for the edit log.
+            var polylines = GeometryHelper.GetSelectedCenterlinesAsPolylines(_ext);
+            var connectedGroups = new RouteGeometryCheckerClass().GetConnectedGroups(polylines.ToArray());
+            dataObject.ConnectedGroups = (connectedGroups ?? new IPolyline[0])
+                .Where(group => group != null && !group.IsEmpty)
+                .Select(group => new[] { group.FromPoint, group.ToPoint })
+                .ToList();
+
+            dataObject.OrigFromPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.FromMeasure, false, _ext.TemporalDate);
+            dataObject.OrigToPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.ToMeasure, true, _ext.TemporalDate);
+            if (CpQueryHelper.FlipGapEndpoints(_ext, dataObject.OrigFromPnt, dataObject.OrigToPnt))
+            {
+                var tempPoint = dataObject.OrigToPnt;
+                dataObject.OrigToPnt = dataObject.OrigFromPnt;
+                dataObject.OrigFromPnt = tempPoint;
+            }
+            dataObject.FirstSgIntersectsRoute = false;
+            dataObject.LastSgIntersectsRoute = false;
+            dataObject.FirstSgIntersectsRoutePnt = null;
+            dataObject.LastSgIntersectsRoutePnt = null;
+
+            // The route's measures before the extension, for the downstream recalibration and
+            // the edit log.
+            double firstM, lastM;
+            CoreRouteUtils.GetRouteStartEndMeasures(networkFeatureClass, lrs, network, routeId, _ext.TemporalDate, out firstM, out lastM);
+            _ext.FirstM = firstM;
+            _ext.LastM = lastM;
+
+            EditActivityData = dataObject;
+            DialogResult = DialogResult.OK;
+            Close();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void ExtendRouteForm_Load(object sender, EventArgs e)
+        {
+            _ext.ActivityFormShow(true);
+        }
+
+        private void ExtendRouteForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            _ext.ActivityFormShow(false);
+            ManageEventListeners(false);
+            SafeNativeMethods.SetFocus(new IntPtr(_application.hWnd));
+        }
+
+        private void InitializeComponent()
+        {
+            this.routeParametersControl = new RouteParametersControl();
+            this.cbxDoNotApplyEventBehaviors = new CheckBox();
+            this.flowLayoutPanelButtons = new FlowLayoutPanel();
+            this.btnOK = new Button();
+            this.btnCancel = new Button();
+            this.tableLayoutPanel = new TableLayoutPanel();
+            this.statusStripStatus = new StatusStrip();
+            this.toolStripStatusLabel1 = new ToolStripStatusLabel();
+            this.flowLayoutPanelButtons.SuspendLayout();
+            this.tableLayoutPanel.SuspendLayout();
+            this.statusStripStatus.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // routeParametersControl
+            // 
+            this.routeParametersControl.ActivityType = ActivityTypes.ExtendRoute;
+            this.routeParametersControl.AutoSize = true;
+            this.routeParametersControl.CalculateFromMVisible = true;
+            this.routeParametersControl.CalculateToMVisible = true;
+            this.routeParametersControl.Dock = DockStyle.Fill;
+            // The added part lies off the route, so its measures have no location to mark.
+            this.routeParametersControl.IsDisplayMeasureGraphics = false;
+            this.routeParametersControl.TreatMissingMeasureGraphicsAsError = false;
+            this.routeParametersControl.Name = "routeParametersControl";
+            this.routeParametersControl.NoSelectedGeometryError = Resources.NoCenterlinesSelected;
+            this.routeParametersControl.RouteStartEndVisible = true;
+            this.routeParametersControl.UseWholeRouteVisible = false;
+            // 
+            // cbxDoNotApplyEventBehaviors
+            // 
+            this.cbxDoNotApplyEventBehaviors.AutoSize = true;
+            this.cbxDoNotApplyEventBehaviors.Name = "cbxDoNotApplyEventBehaviors";
+            this.cbxDoNotApplyEventBehaviors.Text = "Do not apply event behaviors";
+            this.cbxDoNotApplyEventBehaviors.UseVisualStyleBackColor = true;
+            // 
+            // btnOK
+            // 
+            this.btnOK.Name = "btnOK";
+            this.btnOK.Text = "OK";
+            this.btnOK.UseVisualStyleBackColor = true;
+            this.btnOK.Click += new EventHandler(this.btnOK_Click);
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.DialogResult = DialogResult.Cancel;
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
+            // 
+            // flowLayoutPanelButtons
+            // 
+            this.flowLayoutPanelButtons.AutoSize = true;
+            this.flowLayoutPanelButtons.Dock = DockStyle.Fill;
+            this.flowLayoutPanelButtons.FlowDirection = FlowDirection.RightToLeft;
+            this.flowLayoutPanelButtons.Controls.Add(this.btnCancel);
+            this.flowLayoutPanelButtons.Controls.Add(this.btnOK);
+            this.flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
+            // 
+            // tableLayoutPanel
+            // 
+            this.tableLayoutPanel.AutoSize = true;
+            this.tableLayoutPanel.ColumnCount = 1;
+            this.tableLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
+            this.tableLayoutPanel.Controls.Add(this.routeParametersControl, 0, 0);
+            this.tableLayoutPanel.Controls.Add(this.cbxDoNotApplyEventBehaviors, 0, 1);
+            this.tableLayoutPanel.Controls.Add(this.flowLayoutPanelButtons, 0, 2);
+            this.tableLayoutPanel.Dock = DockStyle.Fill;
+            this.tableLayoutPanel.Name = "tableLayoutPanel";
+            this.tableLayoutPanel.RowCount = 3;
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
+            // 
+            // statusStripStatus
+            // 
+            this.statusStripStatus.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabel1 });
+            this.statusStripStatus.Name = "statusStripStatus";
+            // 
+            // toolStripStatusLabel1
+            // 
+            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
+            this.toolStripStatusLabel1.Spring = true;
+            this.toolStripStatusLabel1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            // 
+            // ExtendRouteForm
+            // 
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.CancelButton = this.btnCancel;
+            this.ClientSize = new System.Drawing.Size(420, 330);
+            this.Controls.Add(this.tableLayoutPanel);
+            this.Controls.Add(this.statusStripStatus);
+            this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
+            this.Name = "ExtendRouteForm";
+            this.ShowIcon = false;
+            this.ShowInTaskbar = false;
+            this.Text = CorePublicConsts.ActivityNameExtendRoute;
+            this.FormClosed += new FormClosedEventHandler(this.ExtendRouteForm_FormClosed);
+            this.Load += new EventHandler(this.ExtendRouteForm_Load);
+            this.flowLayoutPanelButtons.ResumeLayout(false);
+            this.flowLayoutPanelButtons.PerformLayout();
+            this.tableLayoutPanel.ResumeLayout(false);
+            this.tableLayoutPanel.PerformLayout();
+            this.statusStripStatus.ResumeLayout(false);
+            this.statusStripStatus.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}

@@ -1,0 +1,526 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using ESRI.ArcGIS.Framework;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
+using ESRI.Solutions.AdvancedLRS.Core.Utils;
+using ESRI.Solutions.AdvancedLRS.UI.Utils;
+using ESRI.Solutions.LocationReferencing.Core;
+using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
+using ESRI.Solutions.RoadsAndHighways.UI.Extension;
+using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
+using ESRI.Solutions.RoadsAndHighways.UI.Properties;
+using ESRI.Solutions.RoadsAndHighways.UI.Utils;
+using SafeNativeMethods = ESRI.Solutions.RoadsAndHighways.UI.HelperClasses.SafeNativeMethods;
+
+namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
+{
+    /// <summary>
+    /// User inputs to realign a route: the route, the effective date, the section of the route
+    /// (from and to measure) that the chosen centerlines replace, the measures of the realigned
+    /// part and whether the route is recalibrated downstream. On OK the redline and the activity
+    /// data for the realign apply are filled.
+    /// </summary>
+    public class RealignRouteForm : Form, IRouteEditForm
+    {
+        private readonly IApplication _application;
+        private readonly HighwayDataManagementExtension _ext;
+        private readonly HashSet<string> _lockedRoutes = new HashSet<string>();
+        private readonly RouteParametersModel _routeParametersModel;
+        private readonly RouteParametersController _routeParametersController;
+
+        private RouteParametersControl routeParametersControl;
+        private GroupBox gbxNewMeasures;
+        private TableLayoutPanel tableLayoutPanelNewMeasures;
+        private Label lblNewFromMeasure;
+        private TextBox txtNewFromMeasure;
+        private Label lblNewToMeasure;
+        private TextBox txtNewToMeasure;
+        private CheckBox cbxDoNotApplyEventBehaviors;
+        private FlowLayoutPanel flowLayoutPanelButtons;
+        private Button btnOK;
+        private Button btnCancel;
+        private TableLayoutPanel tableLayoutPanel;
+        private StatusStrip statusStripStatus;
+        private ToolStripStatusLabel toolStripStatusLabel1;
+
+        public ActivityDataObject EditActivityData { get; set; }
+
+        public RealignRouteForm(IApplication application)
+        {
+            InitializeComponent();
+            GlobalizationHelper.SetRightToLeft(this);
+            // Only a fully successful OK sets OK.
+            DialogResult = DialogResult.Cancel;
+            _application = application;
+            _ext = application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
+
+            _routeParametersModel = new RouteParametersModel { PrecisionDigits = _ext.Network.MeasuresDisplayPrecision };
+            _routeParametersController = new RouteParametersController(_routeParametersModel, _application);
+
+            routeParametersControl.EffectiveDateLabel = Resources.EffectiveDateLabel;
+            routeParametersControl.LockedRoutes = _lockedRoutes;
+            routeParametersControl.Model = _routeParametersModel;
+            routeParametersControl.Controller = _routeParametersController;
+            routeParametersControl.Application = _application;
+            routeParametersControl.ClearModelAndUI();
+
+            ManageEventListeners(true);
+            SetControlsEnabled(false);
+            toolStripStatusLabel1.Text = "";
+            routeParametersControl.DateError = "";
+        }
+
+        private void ManageEventListeners(bool attach)
+        {
+            var editEvents = ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods.ApplicationExtensionMethods.GetEditor(_application) as ESRI.ArcGIS.Editor.IEditEvents_Event;
+            if (attach)
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing += OnStopEditing;
+                _ext.CenterlineSelectionChanged += CenterlineSelectionChanged;
+                routeParametersControl.ValidationChangedEvent += RouteParametersControl_ValidationChangedEvent;
+                routeParametersControl.RouteLockChangedEvent += RouteParametersControl_RouteLockChangedEvent;
+                _routeParametersModel.PropertyChanged += RouteParametersModel_PropertyChanged;
+            }
+            else
+            {
+                if (editEvents != null)
+                    editEvents.OnStopEditing -= OnStopEditing;
+                _ext.CenterlineSelectionChanged -= CenterlineSelectionChanged;
+                routeParametersControl.ValidationChangedEvent -= RouteParametersControl_ValidationChangedEvent;
+                routeParametersControl.RouteLockChangedEvent -= RouteParametersControl_RouteLockChangedEvent;
+                _routeParametersModel.PropertyChanged -= RouteParametersModel_PropertyChanged;
+            }
+        }
+
+        private void OnStopEditing(bool save)
+        {
+            Close();
+        }
+
+        private void CenterlineSelectionChanged(object sender, CenterlineSelectionChangedEventArgs e)
+        {
+            toolStripStatusLabel1.Text = "";
+            CalculateNewMeasures();
+        }
+
+        private void RouteParametersControl_ValidationChangedEvent(object sender, EventArgs e)
+        {
+            string error = routeParametersControl.ValidationError;
+            toolStripStatusLabel1.Text = error;
+            SetControlsEnabled(string.IsNullOrEmpty(error) && !string.IsNullOrEmpty(_routeParametersModel.RouteId));
+        }
+
+        private void RouteParametersControl_RouteLockChangedEvent(object sender, RouteParametersControl.RouteLockChangedEventArgs e)
+        {
+            SetControlsEnabled(e.RouteLocked);
+        }
+
+        private void RouteParametersModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "EffectiveDate":
+                    SetControlsEnabled(false);
+                    if (_ext.RedlineSelected != null)
+                        _ext.RedlineSelected.EffectiveDate = null;
+                    if (!_routeParametersModel.EffectiveDate.HasValue)
+                    {
+                        toolStripStatusLabel1.Text = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.InvalidDate;
+                        return;
+                    }
+                    SetControlsEnabled(true);
+                    if (_ext.RedlineSelected != null)
+                        _ext.RedlineSelected.EffectiveDate = _routeParametersModel.EffectiveDate;
+                    if (_ext.Network.Name != null)
+                        _ext.PersistedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(_ext.Lrs, _ext.Network, null);
+                    toolStripStatusLabel1.Text = "";
+                    break;
+                case "FromMeasure":
+                    CalculateNewMeasures();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The realigned part starts at the from measure of the replaced section and runs for the
+        /// length of the chosen centerlines. Nothing changes while either is unknown.
+        /// </summary>
+        private void CalculateNewMeasures()
+        {
+            double fromM = _routeParametersModel.FromMeasure;
+            if (fromM.IsNaNOrInfinity())
+                return;
+
+            double length, totalGapLength;
+            ShapeLengthType shapeLengthType;
+            if (!GeometryHelper.GetSgTotalLengthInNetworkUnits3(_ext, out length, out totalGapLength, out shapeLengthType))
+                return;
+
+            txtNewFromMeasure.Text = fromM.ToString(_ext.Network.GetMeasureFormat());
+            txtNewToMeasure.Text = (fromM + length).ToString(_ext.Network.GetMeasureFormat());
+        }
+
+        private void SetControlsEnabled(bool value)
+        {
+            value = value && _lockedRoutes.Contains(_routeParametersModel.RouteId);
+            routeParametersControl.RouteStartEndEnabled = value;
+            txtNewFromMeasure.Enabled = value;
+            txtNewToMeasure.Enabled = value;
+            btnOK.Enabled = value;
+            cbxDoNotApplyEventBehaviors.Enabled = value;
+        }
+
+        private bool InputValidationOnOk(out double newFromM, out double newToM)
+        {
+            newFromM = double.NaN;
+            newToM = double.NaN;
+
+            if (_ext.PersistedNetworkFeatureClass == null || _ext.Network == null)
+            {
+                toolStripStatusLabel1.Text = Resources.NoNetworkSelected;
+                return false;
+            }
+
+            string errorMessage;
+            if (!RouteUtils.ValidateInputRouteId(_ext, _routeParametersModel.RouteId, out errorMessage))
+            {
+                toolStripStatusLabel1.Text = errorMessage;
+                return false;
+            }
+
+            var modelError = _routeParametersController.ValidateModel();
+            if (modelError != RouteParametersController.RouteParametersModelErrors.None)
+            {
+                toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(modelError);
+                return false;
+            }
+
+            if (_routeParametersModel.FromMeasure == _routeParametersModel.ToMeasure)
+            {
+                toolStripStatusLabel1.Text = Resources.FromEqualToMeasure;
+                routeParametersControl.FromMeasureError = toolStripStatusLabel1.Text;
+                return false;
+            }
+
+            // The chosen centerlines run from the from measure to the to measure of the section.
+            if (_routeParametersModel.FromMeasure > _routeParametersModel.ToMeasure)
+            {
+                toolStripStatusLabel1.Text = Resources.SplitFromGreaterThanSplitToMeasure;
+                routeParametersControl.FromMeasureError = toolStripStatusLabel1.Text;
+                return false;
+            }
+
+            if (!string.IsNullOrEmpty(routeParametersControl.ValidationError))
+                return false;
+
+            if (!double.TryParse(txtNewFromMeasure.Text, out newFromM) || newFromM.IsNaNOrInfinity())
+            {
+                toolStripStatusLabel1.Text = Resources.FromMeasureNotSetOrNotNumber;
+                txtNewFromMeasure.Focus();
+                return false;
+            }
+
+            if (!double.TryParse(txtNewToMeasure.Text, out newToM) || newToM.IsNaNOrInfinity())
+            {
+                toolStripStatusLabel1.Text = Resources.ToMeasureIsNotSetOrNotANumber;
+                txtNewToMeasure.Focus();
+                return false;
+            }
+
+            if (newFromM >= newToM)
+            {
+                toolStripStatusLabel1.Text = Resources.FromMeasureMustBeLessThanToMeasure;
+                txtNewFromMeasure.Focus();
+                return false;
+            }
+
+            if (!UserInputForActivityFormHelper.IsSourcGeoSet(_ext))
+            {
+                toolStripStatusLabel1.Text = Resources.NoCenterlinesSelected;
+                return false;
+            }
+
+            if (_ext.WarnAboutGaps)
+            {
+                var polylines = GeometryHelper.GetSelectedCenterlinesAsPolylines(_ext);
+                if (new RouteGeometryCheckerClass().HasGaps(polylines.ToArray()) &&
+                    MessageBox.Show(this, Resources.GapsPrompt, _ext.ActivityValue, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+                    return false;
+            }
+
+            return true;
+        }
+
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            double newFromM, newToM;
+            if (!InputValidationOnOk(out newFromM, out newToM))
+                return;
+
+            var lrs = _ext.Lrs;
+            var network = _ext.Network;
+            var networkFeatureClass = _ext.PersistedNetworkFeatureClass;
+            string routeId = _routeParametersModel.RouteId;
+
+            if (!UserInputForActivityFormHelper.UserHasRouteLock(this, lrs, network, routeId))
+            {
+                btnCancel_Click(sender, null);
+                return;
+            }
+
+            // The redline takes the measures of the realigned part; the section of the route it
+            // replaces goes into the split measures.
+            var realignedPartModel = new RouteParametersModel
+            {
+                PrecisionDigits = _routeParametersModel.PrecisionDigits,
+                EffectiveDate = _routeParametersModel.EffectiveDate,
+                RouteId = routeId,
+                FromMeasure = newFromM,
+                ToMeasure = newToM,
+                IsRecalibrateRouteDownstream = _routeParametersModel.IsRecalibrateRouteDownstream
+            };
+            UserInputForActivityFormHelper.SaveInputValuesInTheRedline(_application, realignedPartModel, _routeParametersModel, routeParametersControl.RouteIdValues, ActivityTypes.RealignRoute);
+
+            // The apply first works on the replaced section and swaps the realigned part's
+            // measures back once the route is split.
+            var redline = _ext.RedlineSelected;
+            redline.SwapFromToWithSplitFromIfRealign(_ext.ActivityType);
+
+            var dataObject = new ActivityDataObject();
+            if (!UserInputForActivityFormHelper.PreProcHelperGetXyAtMVals(dataObject, CorePublicConsts.ActivityNameRealignRoute, _ext, networkFeatureClass, lrs, network, redline))
+                return;
+
+            if (!UserInputForActivityFormHelper.GetOverlapsForRealign(this, _ext, _application, dataObject))
+                return;
+
+            if (!UserInputForActivityFormHelper.PreProcHelperFindCenterlinesAtXy(dataObject, _ext))
+                return;
+
+            dataObject.OrigFromPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.FromMeasure, false, _ext.TemporalDate);
+            dataObject.OrigToPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.ToMeasure, true, _ext.TemporalDate);
+            if (CpQueryHelper.FlipGapEndpoints(_ext, dataObject.OrigFromPnt, dataObject.OrigToPnt))
+            {
+                var tempPoint = dataObject.OrigToPnt;
+                dataObject.OrigToPnt = dataObject.OrigFromPnt;
+                dataObject.OrigFromPnt = tempPoint;
+            }
+            dataObject.FirstSgIntersectsRoute = false;
+            dataObject.LastSgIntersectsRoute = false;
+            dataObject.FirstSgIntersectsRoutePnt = null;
+            dataObject.LastSgIntersectsRoutePnt = null;
+
+            // Whether the chosen centerlines start and end on the route or across a gap from it.
+            var sourceGeometries = _ext.ConvertSelectedCenterlines();
+            var routePolyline = _ext.GetRoutePolyline(routeId, _ext.TemporalDate);
+            double xyTolerance = _ext.GetCpXyTolerance();
+            dataObject.IsFirstPointTouches = sourceGeometries.First().FromPointShpCopy().TouchesPolyline(routePolyline, xyTolerance);
+            dataObject.IsLastPointTouches = sourceGeometries.Last().ToPointShpCopy().TouchesPolyline(routePolyline, xyTolerance);
+
+            double firstM, lastM;
+            CoreRouteUtils.GetRouteStartEndMeasures(networkFeatureClass, lrs, network, routeId, _ext.TemporalDate, out firstM, out lastM);
+            _ext.FirstM = firstM;
+            _ext.LastM = lastM;
+
+            dataObject.DoNotApplyEventBehaviors = cbxDoNotApplyEventBehaviors.Checked;
+
+            EditActivityData = dataObject;
+            DialogResult = DialogResult.OK;
+            Close();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void RealignRouteForm_Load(object sender, EventArgs e)
+        {
+            _ext.ActivityFormShow(true);
+        }
+
+        private void RealignRouteForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            _ext.ActivityFormShow(false);
+            ManageEventListeners(false);
+            SafeNativeMethods.SetFocus(new IntPtr(_application.hWnd));
+        }
+
+        private void InitializeComponent()
+        {
+            this.routeParametersControl = new RouteParametersControl();
+            this.gbxNewMeasures = new GroupBox();
+            this.tableLayoutPanelNewMeasures = new TableLayoutPanel();
+            this.lblNewFromMeasure = new Label();
+            this.txtNewFromMeasure = new TextBox();
+            this.lblNewToMeasure = new Label();
+            this.txtNewToMeasure = new TextBox();
+            this.cbxDoNotApplyEventBehaviors = new CheckBox();
+            this.flowLayoutPanelButtons = new FlowLayoutPanel();
+            this.btnOK = new Button();
+            this.btnCancel = new Button();
+            this.tableLayoutPanel = new TableLayoutPanel();
+            this.statusStripStatus = new StatusStrip();
+            this.toolStripStatusLabel1 = new ToolStripStatusLabel();
+            this.gbxNewMeasures.SuspendLayout();
+            this.tableLayoutPanelNewMeasures.SuspendLayout();
+            this.flowLayoutPanelButtons.SuspendLayout();
+            this.tableLayoutPanel.SuspendLayout();
+            this.statusStripStatus.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // routeParametersControl
+            // 
+            this.routeParametersControl.ActivityType = ActivityTypes.RealignRoute;
+            this.routeParametersControl.AutoSize = true;
+            this.routeParametersControl.CalculateFromMVisible = false;
+            this.routeParametersControl.CalculateToMVisible = false;
+            this.routeParametersControl.Dock = DockStyle.Fill;
+            this.routeParametersControl.IsDisplayMeasureGraphics = true;
+            this.routeParametersControl.TreatMissingMeasureGraphicsAsError = true;
+            this.routeParametersControl.Name = "routeParametersControl";
+            this.routeParametersControl.NoSelectedGeometryError = Resources.NoCenterlinesSelected;
+            this.routeParametersControl.RouteStartEndVisible = true;
+            this.routeParametersControl.UseWholeRouteVisible = false;
+            // 
+            // lblNewFromMeasure
+            // 
+            this.lblNewFromMeasure.Anchor = AnchorStyles.Left;
+            this.lblNewFromMeasure.AutoSize = true;
+            this.lblNewFromMeasure.Name = "lblNewFromMeasure";
+            this.lblNewFromMeasure.Text = "From Measure:";
+            // 
+            // txtNewFromMeasure
+            // 
+            this.txtNewFromMeasure.Dock = DockStyle.Fill;
+            this.txtNewFromMeasure.Name = "txtNewFromMeasure";
+            // 
+            // lblNewToMeasure
+            // 
+            this.lblNewToMeasure.Anchor = AnchorStyles.Left;
+            this.lblNewToMeasure.AutoSize = true;
+            this.lblNewToMeasure.Name = "lblNewToMeasure";
+            this.lblNewToMeasure.Text = "To Measure:";
+            // 
+            // txtNewToMeasure
+            // 
+            this.txtNewToMeasure.Dock = DockStyle.Fill;
+            this.txtNewToMeasure.Name = "txtNewToMeasure";
+            // 
+            // tableLayoutPanelNewMeasures
+            // 
+            this.tableLayoutPanelNewMeasures.AutoSize = true;
+            this.tableLayoutPanelNewMeasures.ColumnCount = 2;
+            this.tableLayoutPanelNewMeasures.ColumnStyles.Add(new ColumnStyle());
+            this.tableLayoutPanelNewMeasures.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
+            this.tableLayoutPanelNewMeasures.Controls.Add(this.lblNewFromMeasure, 0, 0);
+            this.tableLayoutPanelNewMeasures.Controls.Add(this.txtNewFromMeasure, 1, 0);
+            this.tableLayoutPanelNewMeasures.Controls.Add(this.lblNewToMeasure, 0, 1);
+            this.tableLayoutPanelNewMeasures.Controls.Add(this.txtNewToMeasure, 1, 1);
+            this.tableLayoutPanelNewMeasures.Dock = DockStyle.Fill;
+            this.tableLayoutPanelNewMeasures.Name = "tableLayoutPanelNewMeasures";
+            this.tableLayoutPanelNewMeasures.RowCount = 2;
+            this.tableLayoutPanelNewMeasures.RowStyles.Add(new RowStyle());
+            this.tableLayoutPanelNewMeasures.RowStyles.Add(new RowStyle());
+            // 
+            // gbxNewMeasures
+            // 
+            this.gbxNewMeasures.AutoSize = true;
+            this.gbxNewMeasures.Controls.Add(this.tableLayoutPanelNewMeasures);
+            this.gbxNewMeasures.Dock = DockStyle.Fill;
+            this.gbxNewMeasures.Name = "gbxNewMeasures";
+            this.gbxNewMeasures.Text = "Measures of the realigned part";
+            // 
+            // cbxDoNotApplyEventBehaviors
+            // 
+            this.cbxDoNotApplyEventBehaviors.AutoSize = true;
+            this.cbxDoNotApplyEventBehaviors.Name = "cbxDoNotApplyEventBehaviors";
+            this.cbxDoNotApplyEventBehaviors.Text = "Do not apply event behaviors";
+            this.cbxDoNotApplyEventBehaviors.UseVisualStyleBackColor = true;
+            // 
+            // btnOK
+            // 
+            this.btnOK.Name = "btnOK";
+            this.btnOK.Text = "OK";
+            this.btnOK.UseVisualStyleBackColor = true;
+            this.btnOK.Click += new EventHandler(this.btnOK_Click);
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.DialogResult = DialogResult.Cancel;
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
+            // 
+            // flowLayoutPanelButtons
+            // 
+            this.flowLayoutPanelButtons.AutoSize = true;
+            this.flowLayoutPanelButtons.Dock = DockStyle.Fill;
+            this.flowLayoutPanelButtons.FlowDirection = FlowDirection.RightToLeft;
+            this.flowLayoutPanelButtons.Controls.Add(this.btnCancel);
+            this.flowLayoutPanelButtons.Controls.Add(this.btnOK);
+            this.flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
+            // 
+            // tableLayoutPanel
+            // 
+            this.tableLayoutPanel.AutoSize = true;
+            this.tableLayoutPanel.ColumnCount = 1;
+            this.tableLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
+            this.tableLayoutPanel.Controls.Add(this.routeParametersControl, 0, 0);
+            this.tableLayoutPanel.Controls.Add(this.gbxNewMeasures, 0, 1);
+            this.tableLayoutPanel.Controls.Add(this.cbxDoNotApplyEventBehaviors, 0, 2);
+            this.tableLayoutPanel.Controls.Add(this.flowLayoutPanelButtons, 0, 3);
+            this.tableLayoutPanel.Dock = DockStyle.Fill;
+            this.tableLayoutPanel.Name = "tableLayoutPanel";
+            this.tableLayoutPanel.RowCount = 4;
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
+            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
+            // 
+            // statusStripStatus
+            // 
+            this.statusStripStatus.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabel1 });
+            this.statusStripStatus.Name = "statusStripStatus";
+            // 
+            // toolStripStatusLabel1
+            // 
+            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
+            this.toolStripStatusLabel1.Spring = true;
+            this.toolStripStatusLabel1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            // 
+            // RealignRouteForm
+            // 
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.CancelButton = this.btnCancel;
+            this.ClientSize = new System.Drawing.Size(420, 410);
+            this.Controls.Add(this.tableLayoutPanel);
+            this.Controls.Add(this.statusStripStatus);
+            this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
+            this.Name = "RealignRouteForm";
+            this.ShowIcon = false;
+            this.ShowInTaskbar = false;
+            this.Text = CorePublicConsts.ActivityNameRealignRoute;
+            this.FormClosed += new FormClosedEventHandler(this.RealignRouteForm_FormClosed);
+            this.Load += new EventHandler(this.RealignRouteForm_Load);
+            this.tableLayoutPanelNewMeasures.ResumeLayout(false);
+            this.tableLayoutPanelNewMeasures.PerformLayout();
+            this.gbxNewMeasures.ResumeLayout(false);
+            this.gbxNewMeasures.PerformLayout();
+            this.flowLayoutPanelButtons.ResumeLayout(false);
+            this.flowLayoutPanelButtons.PerformLayout();
+            this.tableLayoutPanel.ResumeLayout(false);
+            this.tableLayoutPanel.PerformLayout();
+            this.statusStripStatus.ResumeLayout(false);
+            this.statusStripStatus.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}
