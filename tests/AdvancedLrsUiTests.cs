@@ -9,7 +9,17 @@ using Xunit;
 
 namespace ESRI.Solutions.Tests
 {
+    /// <summary>
+    /// Parts 003 and 005 keep their resources preserialized; under Mono, reading them from two
+    /// threads at once for the first time can fail to load the reader, so these tests run one at a time.
+    /// </summary>
+    public static class PreserializedResources
+    {
+        public const string Name = "Preserialized resources";
+    }
+
     /// <summary>Part 003: the route location commands, given the stand-in host's application as the host does.</summary>
+    [Collection(PreserializedResources.Name)]
     public class AdvancedLrsUiTests
     {
         private static IPolyline Polyline(double x1, double y1, double x2, double y2)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Geoprocessing;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.Transportation.DataValidation.Core;
@@ -212,6 +213,31 @@ namespace ESRI.Solutions.Tests
 
             SetEvents(controller, "R2", new List<PointEvent> { new PointEvent { EventId = "p", Measure = 50 }, new PointEvent { EventId = "q", Measure = 40 } });
             Assert.Equal("p:50-50", Ranges((List<SegmentHelper>)Call(controller, "GetInvalidPointEvents", "R2", routeGaps)));
+        }
+
+        private static IPolyline RouteWithMs(params double[] ms)
+        {
+            var route = new PolylineClass();
+            ((IMAware)route).MAware = true;
+            object missing = Type.Missing;
+            for (int i = 0; i < ms.Length; i++)
+                ((IPointCollection)route).AddPoint(new PointClass { X = 10 * i, Y = 0, M = ms[i] }, ref missing, ref missing);
+            return route;
+        }
+
+        /// <summary>
+        /// Non-monotonic routes: with no direction required, the first change of M sets it and
+        /// adjoining segments against it form one stretch; a required direction flags the others;
+        /// a route whose Ms never change is bad as a whole.
+        /// </summary>
+        [Fact]
+        public void NonMonotonicControllerFindsTheStretchesAgainstTheDirection()
+        {
+            var controller = new NonMonotonicRouteController();
+            IPolyline route = RouteWithMs(0, 10, 5, 3, 20, 30);
+            Assert.Equal("10-3", Ranges((List<SegmentHelper>)Call(controller, "GetAllBadSegments", route, "Any")));
+            Assert.Equal("0-10 3-30", Ranges((List<SegmentHelper>)Call(controller, "GetAllBadSegments", route, "Decreasing")));
+            Assert.Equal("4-4", Ranges((List<SegmentHelper>)Call(controller, "GetAllBadSegments", RouteWithMs(4, 4, 4), "Any")));
         }
 
         #endregion

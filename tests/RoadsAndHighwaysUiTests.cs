@@ -7,6 +7,7 @@ using Xunit;
 namespace ESRI.Solutions.Tests
 {
     /// <summary>Part 005: the extension as the host starts it. The licence service refuses, so it cannot be enabled.</summary>
+    [Collection(PreserializedResources.Name)]
     public class RoadsAndHighwaysUiTests
     {
         [Fact]

@@ -17,6 +17,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 {
 	public partial class EventBehaviorRulesControl : UserControl
 	{
+		public EventBehaviorRulesControl()
+		{
+			InitializeComponent();
+		}
+
 		public event EventHandler RulesChanged;
 		protected void OnRulesChanged(EventArgs e)
 		{

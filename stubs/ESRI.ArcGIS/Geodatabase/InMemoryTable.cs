@@ -274,6 +274,8 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             if (geometry == null || geometry.IsEmpty)
                 return null;
+            if (geometry is IEnvelope envelope)
+                return new[] { envelope.XMin, envelope.YMin, envelope.XMax, envelope.YMax };
             List<IPoint> points = new List<IPoint>();
             if (geometry is IPoint point)
                 points.Add(point);

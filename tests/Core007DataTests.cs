@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.DAL;
+using ESRI.Solutions.AdvancedLRS.Core.EventRelocation;
+using Xunit;
+
+namespace ESRI.Solutions.Tests
+{
+    /// <summary>Builds feature classes and tables in a fresh in-memory workspace for the data tests.</summary>
+    public abstract class GdbTestBase
+    {
+        protected static readonly DateTime Y2000 = new DateTime(2000, 1, 1), Y2010 = new DateTime(2010, 1, 1), Y2020 = new DateTime(2020, 1, 1);
+        protected InMemoryWorkspace _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
+
+        protected IFeatureClass CreateFeatureClass(string name, esriGeometryType type, params IField[] extra)
+        {
+            var geometryDef = new GeometryDefClass();
+            geometryDef.GeometryType_2 = type;
+            geometryDef.HasM_2 = true;
+            var fields = Fields(extra);
+            fields.AddField(GenericUtils.CreateField("SHAPE", esriFieldType.esriFieldTypeGeometry, 0, geometryDef));
+            return _ws.CreateFeatureClass(name, fields, null, null, esriFeatureType.esriFTSimple, "SHAPE", "");
+        }
+
+        protected static IFieldsEdit Fields(params IField[] extra)
+        {
+            IFieldsEdit fields = new FieldsClass();
+            fields.AddField(GenericUtils.CreateField("OBJECTID", esriFieldType.esriFieldTypeOID));
+            foreach (var field in extra) fields.AddField(field);
+            return fields;
+        }
+
+        protected static IField Text(string name) { return GenericUtils.CreateField(name, esriFieldType.esriFieldTypeString, 50); }
+        protected static IField Date(string name) { return GenericUtils.CreateField(name, esriFieldType.esriFieldTypeDate); }
+
+        protected static void Insert(IFeatureClass fc, IGeometry shape, params object[] nameValues)
+        {
+            var feature = fc.CreateFeature();
+            feature.Shape = shape;
+            for (int i = 0; i < nameValues.Length; i += 2)
+                feature.set_Value(fc.Fields.FindField((string)nameValues[i]), nameValues[i + 1] ?? DBNull.Value);
+            feature.Store();
+        }
+
+        protected static void Row(ITable table, params object[] nameValues)
+        {
+            var row = table.CreateRow();
+            for (int i = 0; i < nameValues.Length; i += 2)
+                row.set_Value(table.FindField((string)nameValues[i]), nameValues[i + 1] ?? DBNull.Value);
+            row.Store();
+        }
+
+        protected IFeatureClass Routes(params object[] routeShapeFromTo)
+        {
+            var fc = CreateFeatureClass("Routes", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Date("FromDate"), Date("ToDate"));
+            for (int i = 0; i < routeShapeFromTo.Length; i += 4)
+                Insert(fc, (IGeometry)routeShapeFromTo[i + 1], "RouteId", routeShapeFromTo[i], "FromDate", routeShapeFromTo[i + 2], "ToDate", routeShapeFromTo[i + 3]);
+            return fc;
+        }
+
+        protected static IPolyline Measured(double m0, double x0, double x1)
+        {
+            var line = Core007Tests.Polyline(new[] { x0, 0, x1, 0 });
+            ((IMAware)line).MAware = true;
+            var pc = (IPointCollection)line;
+            pc.UpdatePoint(0, new PointClass { X = x0, Y = 0, M = m0 });
+            pc.UpdatePoint(1, new PointClass { X = x1, Y = 0, M = m0 + x1 - x0 });
+            return line;
+        }
+
+        protected IFeatureClass CalibrationPoints()
+        {
+            return CreateFeatureClass("CalibrationPoint", esriGeometryType.esriGeometryPoint,
+                GenericUtils.CreateField("NetworkId", esriFieldType.esriFieldTypeInteger), Text("RouteId"),
+                GenericUtils.CreateField("Measure", esriFieldType.esriFieldTypeDouble), Date("FromDate"), Date("ToDate"));
+        }
+
+        protected static List<Tuple<string, double, DateTime?>> ReadPoints(IFeatureClass fc)
+        {
+            var result = new List<Tuple<string, double, DateTime?>>();
+            var cursor = fc.Search(null, false);
+            IFeature f;
+            while ((f = cursor.NextFeature()) != null)
+                result.Add(Tuple.Create((string)f.get_Value(fc.Fields.FindField("RouteId")), (double)f.get_Value(fc.Fields.FindField("Measure")),
+                    f.get_Value(fc.Fields.FindField("FromDate")) as DateTime?));
+            return result.OrderBy(t => t.Item3).ThenBy(t => t.Item2).ToList();
+        }
+    }
+
+    /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point generation and reads, event relocation.</summary>
+    public class Core007DataTests : GdbTestBase
+    {
+        [Fact]
+        public void IdentifyMeasureFindsTheRouteActiveAtTheViewDate()
+        {
+            // R2 lies on R1 and comes first, but was retired in 2010.
+            var routes = Routes("R2", Measured(1000, 0, 100), Y2000, Y2010, "R1", Measured(0, 0, 100), Y2000, null);
+            var network = new Network { PersistedFeatureClassRouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate" };
+            var envelope = new EnvelopeClass();
+            envelope.PutCoords(29, -1, 31, 1);
+
+            string routeId;
+            double measure;
+            CreateFeatureClass("Centerline", esriGeometryType.esriGeometryPolyline);
+            new MeasureIdentifier(new Lrs { FeatureWorkspace = _ws, CenterlineFCName = "Centerline" }).IdentifyMeasure(network, routes, envelope, Y2020, out routeId, out measure);
+
+            Assert.Equal("R1", routeId);
+            Assert.Equal(30, measure, 6);
+        }
+
+        private IFeatureClass Generate(GapCalibrationType gapType, params object[] routes)
+        {
+            _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
+            var cps = CalibrationPoints();
+            new CalibrationPointGenerator().CreateCalibrationPointsUsingGeometryLengthOrMs(EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
+                Routes(routes), cps, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null,
+                esriUnits.esriMeters, esriUnits.esriMeters, EnumCalibrationDirection.DIGITIZED_DIRECTION, gapType, 2, 5);
+            return cps;
+        }
+
+        [Fact]
+        public void GeneratorWritesCalibrationPointsAtRouteEndsByLength()
+        {
+            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null));
+
+            Assert.Equal(new[] { 0.0, 70.0 }, cps.Select(c => c.Item2));
+            Assert.All(cps, c => Assert.Equal("R1", c.Item1));
+        }
+
+        [Fact]
+        public void GeneratorCarriesMeasuresAcrossGapsPerGapRule()
+        {
+            var twoParts = Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }, new double[] { 110, 0, 160, 0 });
+            Assert.Equal(new[] { 0.0, 100, 110, 160 }, ReadPoints(Generate(GapCalibrationType.AddingEuclideanDistance, "R1", twoParts, null, null)).Select(c => c.Item2));
+            Assert.Equal(new[] { 0.0, 100, 105, 155 }, ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", twoParts, null, null)).Select(c => c.Item2));
+        }
+
+        [Fact]
+        public void GeneratorCalibratesEachTimeRangeOfTheRouteSeparately()
+        {
+            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement,
+                "R1", Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), Y2000, Y2010,
+                "R1", Core007Tests.Polyline(new double[] { 0, 0, 150, 0 }), Y2010, null));
+
+            Assert.Equal(new[] { 0.0, 100, 0, 150 }, cps.Select(c => c.Item2));
+            Assert.Equal(new DateTime?[] { Y2000, Y2000, Y2010, Y2010 }, cps.Select(c => c.Item3));
+        }
+
+        [Fact]
+        public void CalibrationPointsOfARouteAreReadAtTheViewDate()
+        {
+            var fc = CalibrationPoints();
+            var p = new PointClass { X = 0, Y = 0 };
+            Insert(fc, p, "NetworkId", 1, "RouteId", "R1", "Measure", 1.0, "FromDate", Y2000, "ToDate", null);
+            Insert(fc, p, "NetworkId", 1, "RouteId", "R1", "Measure", 2.0, "FromDate", Y2000, "ToDate", Y2010);   // retired
+            Insert(fc, p, "NetworkId", 1, "RouteId", "R1", "Measure", 3.0, "FromDate", Y2020.AddYears(5), "ToDate", null); // future
+            Insert(fc, p, "NetworkId", 2, "RouteId", "R1", "Measure", 4.0, "FromDate", null, "ToDate", null);   // other network
+            Insert(fc, p, "NetworkId", 1, "RouteId", "R1", "Measure", 5.0, "FromDate", Y2010, "ToDate", Y2010); // zero span
+            var repository = new CalibrationPointRepository(new Lrs { FeatureWorkspace = _ws, CalibrationPointFCName = "CalibrationPoint" });
+
+            repository.TemporalViewDate = Y2020;
+            Assert.Equal(new double?[] { 1 }, repository.GetMultipleByRouteId(1, "R1").Select(c => c.LRMMeasure));
+            Assert.Equal(new double?[] { 1, 2, 3 }, repository.GetMultipleByRouteId(1, "R1", null, false).Select(c => c.LRMMeasure).OrderBy(m => m));
+            Assert.Throws<ArgumentNullException>(() => repository.GetMultipleByRouteId(1, ""));
+        }
+
+        [Fact]
+        public void ReversingARouteFlipsTheMeasuresOfItsLineEventsFromTheEditDateOn()
+        {
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var events = _ws.CreateTable("Events", Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble)), null, null, "");
+            Row(events, "RouteId", "R1", "FromDate", Y2000, "FromM", 0.0, "ToM", 20.0);
+            Row(events, "RouteId", "R2", "FromDate", Y2000, "FromM", 0.0, "ToM", 20.0);
+            var eventInfo = new EventTable { EventId = Guid.NewGuid(), Name = "Events", TableName = "Events", IsLocal = true, IsPointEvent = false,
+                RouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM" };
+            var network = new Network { NetworkId = 1, Name = "N", PersistedFeatureClassName = "Routes", PersistedFeatureClassRouteIdFieldName = "RouteId",
+                FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", MeasuresDisplayPrecision = 3, EventTables = new List<EventTable> { eventInfo },
+                RouteFieldNames = new List<NetworkFieldName> { new NetworkFieldName { Name = "RouteId" } } };
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "2", Networks = { network } };
+            var edit = new EditLog { ActivityType = ActivityTypes.ReverseRoute, RouteId = "R1", FromDate = Y2010, TransactionDate = Y2010,
+                RouteEditModel = new RouteEditModel { SchemaVersion = "2", RouteEditActivity = new ReverseRouteInfo { ReversedPortion = new ModifiedSegment(0, 100, 100, 0) } } };
+
+            new EventRelocationController(lrs, network, new List<EditLog> { edit }).Execute(eventInfo);
+
+            var rows = new List<string>();
+            var cursor = events.Search(null, false);
+            IRow e;
+            while ((e = cursor.NextRow()) != null)
+                rows.Add(string.Format("{0} {1:yyyy}-{2:yyyy} {3}-{4}", e.get_Value(1), e.get_Value(2), e.get_Value(3) as DateTime?, e.get_Value(4), e.get_Value(5)));
+            rows.Sort();
+            Assert.Equal(new[] { "R1 2000-2010 0-20", "R1 2010- 80-100", "R2 2000- 0-20" }, rows);
+        }
+    }
+}
