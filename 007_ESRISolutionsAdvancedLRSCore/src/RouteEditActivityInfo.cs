@@ -256,20 +256,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         protected void PointEventRetire(List<PointEvent> pointEvents, Guid eventTableId, PointEventRepository pointEventRepository,
             IProgressDialogObjects progressDialogObjects = null)
         {
-            if (pointEvents == null)
-                return;
-
-            progressDialogObjects.Reset(0, pointEvents.Count, 0);
-            foreach (var pointEvent in pointEvents)
-            {
-                progressDialogObjects.Step();
-                if (IsInProcessedEvents(eventTableId, pointEvent.ObjectId))
-                    continue;
-
-                pointEvent.ToDate = OperationTime;
-                pointEventRepository.Update(pointEvent);
-                AddToProcessedEvents(eventTableId, pointEvent.ObjectId);
-            }
+            RetireEvents(pointEvents, eventTableId, pointEventRepository, progressDialogObjects);
         }
 
         /// <summary>
@@ -329,8 +316,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return;
 
             var pointEvents = GetPointEvents(routeId, lrsEvent, pointEventRepository,
-                MinOf(modifiedSegment.OldFromMeasure, modifiedSegment.OldToMeasure, modifiedSegment.NewFromMeasure, modifiedSegment.NewToMeasure),
-                MaxOf(modifiedSegment.OldFromMeasure, modifiedSegment.OldToMeasure, modifiedSegment.NewFromMeasure, modifiedSegment.NewToMeasure),
+                MinOf(OldAndNewMeasures(modifiedSegment)), MaxOf(OldAndNewMeasures(modifiedSegment)),
                 mTolerance);
             if (pointEvents.Count == 0)
                 return;
@@ -349,9 +335,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var newLocError = locatingError.ToString();
 
                 bool measureChanged = !SameMeasure(pointEvent.Measure, newMeasure, mTolerance);
-                bool errorChanged = pointEvent.LocError != newLocError;
-                bool shapeChanged = !SameShape(pointEvent.Shape, newPoint);
-                if (!measureChanged && !errorChanged && (doIgnoreShapeChange || !shapeChanged))
+                if (!IsRelocated(measureChanged, pointEvent.LocError, newLocError, pointEvent.Shape, newPoint, doIgnoreShapeChange))
                     continue;
 
                 var updatedEvent = RetireAndCopy(pointEvent, pointEventRepository, operationTime);
@@ -450,17 +434,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (lineEvents == null)
                 return;
 
-            progressDialogObjects.Reset(0, lineEvents.Count, 0);
-            foreach (var lineEvent in lineEvents)
-            {
-                progressDialogObjects.Step();
-                if (IsInProcessedEvents(lrsEvent.EventId, lineEvent.ObjectId))
-                    continue;
-
-                lineEvent.ToDate = OperationTime;
-                lineEventRepository.Update(lineEvent);
-                AddToProcessedEvents(lrsEvent.EventId, lineEvent.ObjectId);
-            }
+            RetireEvents(lineEvents, lrsEvent.EventId, lineEventRepository, progressDialogObjects);
         }
 
         /// <summary>
@@ -474,8 +448,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return;
 
             var lineEvents = GetLineEvents(routeId, lrsEvent, lineEventRepository,
-                MinOf(modifiedSegment.OldFromMeasure, modifiedSegment.OldToMeasure, modifiedSegment.NewFromMeasure, modifiedSegment.NewToMeasure),
-                MaxOf(modifiedSegment.OldFromMeasure, modifiedSegment.OldToMeasure, modifiedSegment.NewFromMeasure, modifiedSegment.NewToMeasure),
+                MinOf(OldAndNewMeasures(modifiedSegment)), MaxOf(OldAndNewMeasures(modifiedSegment)),
                 mTolerance);
             if (lineEvents.Count == 0)
                 return;
@@ -502,9 +475,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var newLocError = locatingError.ToString();
 
                 bool measureChanged = !SameMeasure(lineEvent.FromMeasure, newFromMeasure, mTolerance) || !SameMeasure(lineEvent.ToMeasure, newToMeasure, mTolerance);
-                bool errorChanged = lineEvent.LocError != newLocError;
-                bool shapeChanged = !SameShape(lineEvent.Shape, newLine);
-                if (!measureChanged && !errorChanged && (doIgnoreShapeChange || !shapeChanged))
+                if (!IsRelocated(measureChanged, lineEvent.LocError, newLocError, lineEvent.Shape, newLine, doIgnoreShapeChange))
                     continue;
 
                 var updatedEvent = RetireAndCopy(lineEvent, lineEventRepository, operationTime);
@@ -550,6 +521,28 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
         #region Helpers
         /// <summary>
+        /// Each event not yet processed is retired at OperationTime (point and line events alike).
+        /// </summary>
+        private void RetireEvents<T>(List<T> lrsEvents, Guid eventTableId, TableBasedRepository<T> repository,
+            IProgressDialogObjects progressDialogObjects) where T : LrsEvent
+        {
+            if (lrsEvents == null)
+                return;
+
+            progressDialogObjects.Reset(0, lrsEvents.Count, 0);
+            foreach (var lrsEvent in lrsEvents)
+            {
+                progressDialogObjects.Step();
+                if (IsInProcessedEvents(eventTableId, lrsEvent.ObjectId))
+                    continue;
+
+                lrsEvent.ToDate = OperationTime;
+                repository.Update(lrsEvent);
+                AddToProcessedEvents(eventTableId, lrsEvent.ObjectId);
+            }
+        }
+
+        /// <summary>
         /// Measure of the point of route nearest to point.
         /// </summary>
         protected static double GetMeasure(IPolyline route, IPoint point)
@@ -580,6 +573,18 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             return Math.Abs(a.Value - b.Value) <= Math.Abs(mTolerance);
         }
 
+        /// <summary>
+        /// Whether an event located again is written: its measure or location error changed, or
+        /// (unless doIgnoreShapeChange) its shape.
+        /// </summary>
+        private static bool IsRelocated(bool measureChanged, string oldLocError, string newLocError, IGeometry oldShape, IGeometry newShape,
+            bool doIgnoreShapeChange)
+        {
+            bool errorChanged = oldLocError != newLocError;
+            bool shapeChanged = !SameShape(oldShape, newShape);
+            return measureChanged || errorChanged || (!doIgnoreShapeChange && shapeChanged);
+        }
+
         private static bool SameShape(IGeometry a, IGeometry b)
         {
             if (a == null || a.IsEmpty)
@@ -587,6 +592,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (b == null || b.IsEmpty)
                 return false;
             return ((IRelationalOperator)a).Equals(b);
+        }
+
+        private static double[] OldAndNewMeasures(ModifiedSegment modifiedSegment)
+        {
+            return new[] { modifiedSegment.OldFromMeasure, modifiedSegment.OldToMeasure, modifiedSegment.NewFromMeasure, modifiedSegment.NewToMeasure };
         }
 
         private static double MinOf(params double[] values)

@@ -13,7 +13,7 @@ namespace Host
     public class MainForm : Form
     {
         private readonly HostApplication _app;
-        private readonly ToolStrip _toolbar = new ToolStrip();
+        private readonly ToolStrip _toolbar = new ToolStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
         private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 220 };
         private readonly Panel _map = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };

@@ -27,14 +27,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
         /// </summary>
         public static void Create(IHighwaysToolsShared ext, Redline redline)
         {
-            var createRouteInfo = new CreateRouteInfo
-            {
-                LrsId = ext.Lrs.LrsId,
-                NetworkId = ext.Network.NetworkId,
-                RouteId = redline.RouteId,
-                NewRouteId = redline.RouteId,
-                OperationTime = GetOperationTime(redline)
-            };
+            var createRouteInfo = SetRouteAndTime(new CreateRouteInfo(), ext, redline, redline.RouteId);
 
             AddToEditOperationsAndEditLog(ext, createRouteInfo, ActivityTypes.CreateRoute, redline.RetireDate);
         }
@@ -60,18 +53,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
         public static void Reverse(IHighwaysToolsShared ext, bool doNotApplyEventBehaviors)
         {
             var redline = ext.RedlineSelected;
-            var reverseRouteInfo = new ReverseRouteInfo
-            {
-                LrsId = ext.Lrs.LrsId,
-                NetworkId = ext.Network.NetworkId,
-                RouteId = redline.RouteId,
-                NewRouteId = redline.RouteId,
-                OperationTime = GetOperationTime(redline),
-                FirstM = ext.FirstM,
-                LastM = ext.LastM,
-                ReversedPortion = new ModifiedSegment(ext.FirstM, ext.LastM, ext.LastM, ext.FirstM),
-                DoNotApplyEventBehaviors = doNotApplyEventBehaviors
-            };
+            var reverseRouteInfo = SetRouteTimeAndMeasures(new ReverseRouteInfo(), ext, redline, redline.RouteId);
+            reverseRouteInfo.ReversedPortion = new ModifiedSegment(ext.FirstM, ext.LastM, ext.LastM, ext.FirstM);
+            reverseRouteInfo.DoNotApplyEventBehaviors = doNotApplyEventBehaviors;
 
             AddToEditOperationsAndEditLog(ext, reverseRouteInfo, ActivityTypes.ReverseRoute, redline.RetireDate);
         }
@@ -86,22 +70,13 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             bool noDownstreamPortion, bool doNotApplyEventBehaviors, bool isUseWholeRoute)
         {
             var redline = ext.RedlineSelected;
-            var retireRouteInfo = new RetireRouteInfo
-            {
-                LrsId = ext.Lrs.LrsId,
-                NetworkId = ext.Network.NetworkId,
-                RouteId = redline.RouteId,
-                NewRouteId = redline.RouteId,
-                OperationTime = GetOperationTime(redline),
-                FirstM = ext.FirstM,
-                LastM = ext.LastM,
-                // The retired range has no measures after the edit; only its old measures are kept.
-                RetiredPortion = new ModifiedSegment { OldFromMeasure = redline.FromMeasure, OldToMeasure = redline.ToMeasure },
-                DownStreamPortion = ToModifiedSegment(downstreamCpValues),
-                IsPerformDownstreamCalibration = redline.UpdateDownstream && !noDownstreamPortion,
-                IsUseWholeRoute = isUseWholeRoute,
-                DoNotApplyEventBehaviors = doNotApplyEventBehaviors
-            };
+            var retireRouteInfo = SetRouteTimeAndMeasures(new RetireRouteInfo(), ext, redline, redline.RouteId);
+            // The retired range has no measures after the edit; only its old measures are kept.
+            retireRouteInfo.RetiredPortion = new ModifiedSegment { OldFromMeasure = redline.FromMeasure, OldToMeasure = redline.ToMeasure };
+            retireRouteInfo.DownStreamPortion = ToModifiedSegment(downstreamCpValues);
+            retireRouteInfo.IsPerformDownstreamCalibration = redline.UpdateDownstream && !noDownstreamPortion;
+            retireRouteInfo.IsUseWholeRoute = isUseWholeRoute;
+            retireRouteInfo.DoNotApplyEventBehaviors = doNotApplyEventBehaviors;
             if (overlappedPortions != null)
                 retireRouteInfo.OverlappedPortions = overlappedPortions;
 
@@ -116,23 +91,14 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
         public static void Reassign(IHighwaysToolsShared ext, Redline redline, OldNewCpMValues downstreamCpValues,
             OldNewCpMValues reassignCpValues, bool doNotApplyEventBehaviors)
         {
-            var reassignRouteInfo = new ReassignRouteInfo
-            {
-                LrsId = ext.Lrs.LrsId,
-                NetworkId = ext.Network.NetworkId,
-                RouteId = redline.RouteId,
-                NewRouteId = redline.ReassignToRouteId,
-                OperationTime = GetOperationTime(redline),
-                FirstM = ext.FirstM,
-                LastM = ext.LastM,
-                ReassignedPortion = new ModifiedSegment(redline.FromMeasure, redline.ToMeasure,
-                                                        redline.FromReassignMeasure, redline.ToReassignMeasure),
-                DownStreamPortion = ToModifiedSegment(downstreamCpValues),
-                DownStreamReassignedPortion = ToModifiedSegment(reassignCpValues),
-                IsPerformDownstreamCalibration = redline.UpdateDownstream,
-                IsPerformDownstreamReassignedCalibration = redline.UpdateDownstreamRealign,
-                DoNotApplyEventBehaviors = doNotApplyEventBehaviors
-            };
+            var reassignRouteInfo = SetRouteTimeAndMeasures(new ReassignRouteInfo(), ext, redline, redline.ReassignToRouteId);
+            reassignRouteInfo.ReassignedPortion = new ModifiedSegment(redline.FromMeasure, redline.ToMeasure,
+                                                                      redline.FromReassignMeasure, redline.ToReassignMeasure);
+            reassignRouteInfo.DownStreamPortion = ToModifiedSegment(downstreamCpValues);
+            reassignRouteInfo.DownStreamReassignedPortion = ToModifiedSegment(reassignCpValues);
+            reassignRouteInfo.IsPerformDownstreamCalibration = redline.UpdateDownstream;
+            reassignRouteInfo.IsPerformDownstreamReassignedCalibration = redline.UpdateDownstreamRealign;
+            reassignRouteInfo.DoNotApplyEventBehaviors = doNotApplyEventBehaviors;
 
             AddToEditOperationsAndEditLog(ext, reassignRouteInfo, ActivityTypes.ReassignRoute, redline.RetireDate);
         }
@@ -174,13 +140,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 ? new RealignOverlapRouteInfo { OverlappedPortions = modRouteSegments }
                 : new RealignRouteInfo();
 
-            realignRouteInfo.LrsId = ext.Lrs.LrsId;
-            realignRouteInfo.NetworkId = network.NetworkId;
-            realignRouteInfo.RouteId = redline.RouteId;
-            realignRouteInfo.NewRouteId = redline.RouteId;
-            realignRouteInfo.OperationTime = GetOperationTime(redline);
-            realignRouteInfo.FirstM = ext.FirstM;
-            realignRouteInfo.LastM = ext.LastM;
+            SetRouteTimeAndMeasures(realignRouteInfo, ext, redline, redline.RouteId);
             realignRouteInfo.RealignedPortion = realignedPortion;
             realignRouteInfo.UpStreamPortion = upStreamPortion;
             realignRouteInfo.DownStreamPortion = downStreamPortion;
@@ -249,6 +209,33 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             editLogRepository.Add(editLog);
             ext.EditLogs.Add(editLog);
             Logger.Debug("Edit log written: " + activityType + " on route " + editLog.RouteId + " " + routeEditActivityInfo);
+        }
+
+        /// <summary>
+        /// What every activity info holds: the LRS, the network, the redline's route, the route it
+        /// moves to (newRouteId) and the time of the edit.
+        /// </summary>
+        private static T SetRouteAndTime<T>(T routeEditActivityInfo, IHighwaysToolsShared ext, Redline redline, string newRouteId)
+            where T : RouteEditActivityInfo
+        {
+            routeEditActivityInfo.LrsId = ext.Lrs.LrsId;
+            routeEditActivityInfo.NetworkId = ext.Network.NetworkId;
+            routeEditActivityInfo.RouteId = redline.RouteId;
+            routeEditActivityInfo.NewRouteId = newRouteId;
+            routeEditActivityInfo.OperationTime = GetOperationTime(redline);
+            return routeEditActivityInfo;
+        }
+
+        /// <summary>
+        /// As SetRouteAndTime, and also the route's first and last measure before the edit.
+        /// </summary>
+        private static T SetRouteTimeAndMeasures<T>(T routeEditActivityInfo, IHighwaysToolsShared ext, Redline redline, string newRouteId)
+            where T : RouteEditActivityInfo
+        {
+            SetRouteAndTime(routeEditActivityInfo, ext, redline, newRouteId);
+            routeEditActivityInfo.FirstM = ext.FirstM;
+            routeEditActivityInfo.LastM = ext.LastM;
+            return routeEditActivityInfo;
         }
 
         private static DateTime GetOperationTime(Redline redline)

@@ -128,29 +128,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             this.flowLayoutPanelOptions.Controls.Add(this.cbxDoNotUpdateCPsInCartoRealign);
             this.flowLayoutPanelOptions.Name = "flowLayoutPanelOptions";
             // 
-            // btnOK
+            // btnOK, btnCancel, flowLayoutPanelButtons
             // 
-            this.btnOK.Name = "btnOK";
-            this.btnOK.Text = "OK";
-            this.btnOK.UseVisualStyleBackColor = true;
-            this.btnOK.Click += new EventHandler(this.btnOK_Click);
-            // 
-            // btnCancel
-            // 
-            this.btnCancel.DialogResult = DialogResult.Cancel;
-            this.btnCancel.Name = "btnCancel";
-            this.btnCancel.Text = "Cancel";
-            this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
-            // 
-            // flowLayoutPanelButtons
-            // 
-            this.flowLayoutPanelButtons.AutoSize = true;
-            this.flowLayoutPanelButtons.Dock = DockStyle.Bottom;
-            this.flowLayoutPanelButtons.FlowDirection = FlowDirection.RightToLeft;
-            this.flowLayoutPanelButtons.Controls.Add(this.btnCancel);
-            this.flowLayoutPanelButtons.Controls.Add(this.btnOK);
-            this.flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
+            RouteEditFormHelper.LayOutOkCancelButtons(this.flowLayoutPanelButtons, DockStyle.Bottom,
+                this.btnOK, new EventHandler(this.btnOK_Click), this.btnCancel, new EventHandler(this.btnCancel_Click));
             // 
             // EditingOptionsForm
             // 

@@ -62,12 +62,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _routeParametersModel = new RouteParametersModel { PrecisionDigits = _ext.Network.MeasuresDisplayPrecision };
             _routeParametersController = new RouteParametersController(_routeParametersModel, _application);
 
-            routeParametersControl.EffectiveDateLabel = Resources.EffectiveDateLabel;
-            routeParametersControl.LockedRoutes = _lockedRoutes;
-            routeParametersControl.Model = _routeParametersModel;
-            routeParametersControl.Controller = _routeParametersController;
-            routeParametersControl.Application = _application;
-            routeParametersControl.ClearModelAndUI();
+            RouteEditFormHelper.BindRouteParametersControl(routeParametersControl, _application, _lockedRoutes, _routeParametersModel, _routeParametersController);
 
             ManageEventListeners(true);
             SetControlsEnabled(false);
@@ -126,20 +121,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             switch (e.PropertyName)
             {
                 case "EffectiveDate":
-                    SetControlsEnabled(false);
-                    if (_ext.RedlineSelected != null)
-                        _ext.RedlineSelected.EffectiveDate = null;
-                    if (!_routeParametersModel.EffectiveDate.HasValue)
-                    {
-                        toolStripStatusLabel1.Text = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.InvalidDate;
-                        return;
-                    }
-                    SetControlsEnabled(true);
-                    if (_ext.RedlineSelected != null)
-                        _ext.RedlineSelected.EffectiveDate = _routeParametersModel.EffectiveDate;
-                    if (_ext.Network.Name != null)
-                        _ext.PersistedNetworkFeatureClass = DynamicFeatureClass.GetNetworkFeatureClass(_ext.Lrs, _ext.Network, null);
-                    toolStripStatusLabel1.Text = "";
+                    RouteEditFormHelper.EffectiveDateChanged(_ext, _routeParametersModel, toolStripStatusLabel1, SetControlsEnabled);
                     break;
                 case "FromMeasure":
                     CalculateNewMeasures();
@@ -181,25 +163,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             newFromM = double.NaN;
             newToM = double.NaN;
 
-            if (_ext.PersistedNetworkFeatureClass == null || _ext.Network == null)
-            {
-                toolStripStatusLabel1.Text = Resources.NoNetworkSelected;
+            if (!RouteEditFormHelper.ValidateNetworkRouteIdAndModel(_ext, _routeParametersModel, _routeParametersController, toolStripStatusLabel1))
                 return false;
-            }
-
-            string errorMessage;
-            if (!RouteUtils.ValidateInputRouteId(_ext, _routeParametersModel.RouteId, out errorMessage))
-            {
-                toolStripStatusLabel1.Text = errorMessage;
-                return false;
-            }
-
-            var modelError = _routeParametersController.ValidateModel();
-            if (modelError != RouteParametersController.RouteParametersModelErrors.None)
-            {
-                toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(modelError);
-                return false;
-            }
 
             if (_routeParametersModel.FromMeasure == _routeParametersModel.ToMeasure)
             {
@@ -240,19 +205,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 return false;
             }
 
-            if (!UserInputForActivityFormHelper.IsSourcGeoSet(_ext))
-            {
-                toolStripStatusLabel1.Text = Resources.NoCenterlinesSelected;
+            if (!RouteEditFormHelper.ValidateSelectedCenterlines(this, _ext, toolStripStatusLabel1))
                 return false;
-            }
-
-            if (_ext.WarnAboutGaps)
-            {
-                var polylines = GeometryHelper.GetSelectedCenterlinesAsPolylines(_ext);
-                if (new RouteGeometryCheckerClass().HasGaps(polylines.ToArray()) &&
-                    MessageBox.Show(this, Resources.GapsPrompt, _ext.ActivityValue, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
-                    return false;
-            }
 
             return true;
         }
@@ -302,18 +256,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             if (!UserInputForActivityFormHelper.PreProcHelperFindCenterlinesAtXy(dataObject, _ext))
                 return;
 
-            dataObject.OrigFromPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.FromMeasure, false, _ext.TemporalDate);
-            dataObject.OrigToPnt = CpQueryHelper.GetPointAtM(lrs, networkFeatureClass, network, routeId, redline.ToMeasure, true, _ext.TemporalDate);
-            if (CpQueryHelper.FlipGapEndpoints(_ext, dataObject.OrigFromPnt, dataObject.OrigToPnt))
-            {
-                var tempPoint = dataObject.OrigToPnt;
-                dataObject.OrigToPnt = dataObject.OrigFromPnt;
-                dataObject.OrigFromPnt = tempPoint;
-            }
-            dataObject.FirstSgIntersectsRoute = false;
-            dataObject.LastSgIntersectsRoute = false;
-            dataObject.FirstSgIntersectsRoutePnt = null;
-            dataObject.LastSgIntersectsRoutePnt = null;
+            RouteEditFormHelper.SetOriginalEndPoints(dataObject, _ext, lrs, networkFeatureClass, network, routeId, redline);
 
             // Whether the chosen centerlines start and end on the route or across a gap from it.
             var sourceGeometries = _ext.ConvertSelectedCenterlines();
@@ -322,10 +265,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             dataObject.IsFirstPointTouches = sourceGeometries.First().FromPointShpCopy().TouchesPolyline(routePolyline, xyTolerance);
             dataObject.IsLastPointTouches = sourceGeometries.Last().ToPointShpCopy().TouchesPolyline(routePolyline, xyTolerance);
 
-            double firstM, lastM;
-            CoreRouteUtils.GetRouteStartEndMeasures(networkFeatureClass, lrs, network, routeId, _ext.TemporalDate, out firstM, out lastM);
-            _ext.FirstM = firstM;
-            _ext.LastM = lastM;
+            RouteEditFormHelper.StoreRouteStartEndMeasures(_ext, networkFeatureClass, lrs, network, routeId);
 
             dataObject.DoNotApplyEventBehaviors = cbxDoNotApplyEventBehaviors.Checked;
 
@@ -438,34 +378,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // 
             // cbxDoNotApplyEventBehaviors
             // 
-            this.cbxDoNotApplyEventBehaviors.AutoSize = true;
-            this.cbxDoNotApplyEventBehaviors.Name = "cbxDoNotApplyEventBehaviors";
-            this.cbxDoNotApplyEventBehaviors.Text = "Do not apply event behaviors";
-            this.cbxDoNotApplyEventBehaviors.UseVisualStyleBackColor = true;
+            RouteEditFormHelper.SetUpDoNotApplyEventBehaviors(this.cbxDoNotApplyEventBehaviors);
             // 
-            // btnOK
+            // btnOK, btnCancel, flowLayoutPanelButtons
             // 
-            this.btnOK.Name = "btnOK";
-            this.btnOK.Text = "OK";
-            this.btnOK.UseVisualStyleBackColor = true;
-            this.btnOK.Click += new EventHandler(this.btnOK_Click);
-            // 
-            // btnCancel
-            // 
-            this.btnCancel.DialogResult = DialogResult.Cancel;
-            this.btnCancel.Name = "btnCancel";
-            this.btnCancel.Text = "Cancel";
-            this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
-            // 
-            // flowLayoutPanelButtons
-            // 
-            this.flowLayoutPanelButtons.AutoSize = true;
-            this.flowLayoutPanelButtons.Dock = DockStyle.Fill;
-            this.flowLayoutPanelButtons.FlowDirection = FlowDirection.RightToLeft;
-            this.flowLayoutPanelButtons.Controls.Add(this.btnCancel);
-            this.flowLayoutPanelButtons.Controls.Add(this.btnOK);
-            this.flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
+            RouteEditFormHelper.LayOutOkCancelButtons(this.flowLayoutPanelButtons, DockStyle.Fill,
+                this.btnOK, new EventHandler(this.btnOK_Click), this.btnCancel, new EventHandler(this.btnCancel_Click));
             // 
             // tableLayoutPanel
             // 
@@ -484,16 +402,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             this.tableLayoutPanel.RowStyles.Add(new RowStyle());
             this.tableLayoutPanel.RowStyles.Add(new RowStyle());
             // 
-            // statusStripStatus
+            // statusStripStatus, toolStripStatusLabel1
             // 
-            this.statusStripStatus.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabel1 });
-            this.statusStripStatus.Name = "statusStripStatus";
-            // 
-            // toolStripStatusLabel1
-            // 
-            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
-            this.toolStripStatusLabel1.Spring = true;
-            this.toolStripStatusLabel1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            RouteEditFormHelper.SetUpStatusStrip(this.statusStripStatus, this.toolStripStatusLabel1);
             // 
             // RealignRouteForm
             // 

@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Reflection;
-using System.Resources;
 
 namespace ESRI.Solutions.AdvancedLRS.Core.Utils
 {
@@ -12,17 +10,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
     [AttributeUsage(AttributeTargets.All)]
     public class LocalizedDefaultValueAttribute : DefaultValueAttribute
     {
-        private readonly string _resourceKey;
-        private readonly ResourceManager _resourceManager;
+        // The look-up is the one of LocalizedDescriptionAttribute: the generated class's static
+        // ResourceManager, or else the type taken as the base name of its resources.
+        private readonly LocalizedDescriptionAttribute _localizedText;
 
         public LocalizedDefaultValueAttribute(Type resourceType, string resourceKey)
             : base(resourceKey)
         {
-            _resourceKey = resourceKey;
-            // Same look-up as LocalizedDescriptionAttribute: the generated class's static
-            // ResourceManager, or else the type taken as the base name of its resources.
-            var property = resourceType.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            _resourceManager = (property != null ? property.GetValue(null, null) as ResourceManager : null) ?? new ResourceManager(resourceType);
+            _localizedText = new LocalizedDescriptionAttribute(resourceKey, resourceType);
         }
 
         /// <summary>
@@ -30,11 +25,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         /// </summary>
         public override object Value
         {
-            get
-            {
-                string text = _resourceManager.GetString(_resourceKey);
-                return string.IsNullOrEmpty(text) ? _resourceKey : text;
-            }
+            get { return _localizedText.Description; }
         }
     }
 }

@@ -1,0 +1,171 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using ESRI.ArcGIS.Catalog;
+using ESRI.ArcGIS.CatalogUI;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.SystemUI;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.UI;
+using ESRI.Solutions.AdvancedLRS.UI.Commands;
+using ESRI.Solutions.AdvancedLRS.UI.Extension;
+using ESRI.Solutions.AdvancedLRS.UI.Forms;
+using ESRI.Solutions.RoadsAndHighways.UI.Extension;
+using Xunit;
+
+namespace ESRI.Solutions.Tests
+{
+    /// <summary>Part 003: catalog commands, the setup forms and wizard, and event lock tracking.</summary>
+    [Collection(PreserializedResources.Name)]
+    public class AdvancedLrsCommandTests : GdbTestBase
+    {
+        // The catalog items free their bitmap handles through gdi32 when finalized, which Mono lacks;
+        // the tests keep them from being finalized.
+
+        /// <summary>The stand-in host as a catalog application that lists its extensions.</summary>
+        private class CatalogHost : Host.HostApplication, IGxApplication, IExtensionManager
+        {
+            public IGxObject Selected;
+            public IGxCatalog Catalog { get { return null; } }
+            public IGxObject SelectedObject { get { return Selected; } }
+            public IGxView View { get { return null; } }
+            public int ExtensionCount { get { return Extensions.Count; } }
+            public IExtension get_Extension(int index) { return Extensions[index]; }
+            public IExtension FindExtension(object nameOrID) { return null; }
+        }
+
+        /// <summary>
+        /// The LRS commands that need the extension stay disabled in a catalog host whose LRS
+        /// extension is started but unlicensed, even with a base network selected.
+        /// </summary>
+        [Fact]
+        public void ExtensionGatedCommandsStayDisabledWhileTheLicenceIsRefused()
+        {
+            var app = new CatalogHost();
+            IExtension extension = new RoadsAndHighwaysExtension();
+            object initializationData = app;
+            extension.Startup(ref initializationData);
+            app.Extensions.Add(extension);
+            app.Selected = new LrsGxNetwork { LrsNetwork = new Network { NetworkId = 1 } };
+            GC.SuppressFinalize(app.Selected);
+            try
+            {
+                foreach (ICommand command in new ICommand[] { new NewLrsCommand(), new NewAlrsNetworkCommand(), new NewLrsEventCommand(),
+                    new NewIntersectionFeatureClassCommand(), new LoadRoutesCommand(), new RegenerateShapesCommand(),
+                    new IdentifyMeasuresTool(), new SetDateTimeFilterCommand() })
+                {
+                    command.OnCreate(app);
+                    Assert.False(command.Enabled, command.GetType().Name);
+                }
+            }
+            finally { extension.Shutdown(); }
+        }
+
+        /// <summary>Regenerate Event Shapes is offered for a selected event that cannot span routes, and only for that.</summary>
+        [Fact]
+        public void RegenerateEventShapesIsEnabledOnlyForAnEventThatCannotSpanRoutes()
+        {
+            var app = new CatalogHost();
+            var command = new RegenerateEventShapesCommand();
+            command.OnCreate(app);
+            Assert.False(command.Enabled);
+
+            var gxEvent = new LrsGxEvent { LrsEventTable = new EventTable { Name = "Pavement", IsLocal = true } };
+            GC.SuppressFinalize(gxEvent);
+            app.Selected = gxEvent;
+            Assert.True(command.Enabled);
+            gxEvent.LrsEventTable.CanSpanRoutes = true;
+            Assert.False(command.Enabled);
+
+            command = new RegenerateEventShapesCommand();
+            command.OnCreate(new Host.HostApplication());
+            Assert.False(command.Enabled);
+        }
+
+        /// <summary>
+        /// The 003 setup forms and pages build from their designer code and per-form resources
+        /// (a missing .resx entry throws MissingManifestResourceException here).
+        /// </summary>
+        [Fact]
+        public void SetupFormsConstructWithTheirResources()
+        {
+            var types = new[] { typeof(NetworkPropertiesForm), typeof(EditLogPropertiesForm),
+                typeof(RouteDuplicatesForm), typeof(DynSegLayerWarningForm), typeof(FieldMappingForm),
+                typeof(EventBehaviorRulesPropertyPage), typeof(EventDefinitionNamePropertyPage), typeof(EventDerivedNetworkFieldsPropertyPage),
+                typeof(EventFeatureClassFieldsPropertyPage), typeof(EventLateralOffsetPropertyPage), typeof(EventReferentLocationFieldsPropertyPage),
+                typeof(EventStationingFieldsPropertyPage), typeof(IntersectionClassGeneralPropertyPage), typeof(IntersectionIntersectionPropertyPage) };
+            foreach (var type in types)
+                using ((IDisposable)Activator.CreateInstance(type)) { }
+
+            using (new AlrsSetupForm(new AlrsSetupController(_ws))) { }
+            using (new SetDateFilterForm(new System.Collections.Generic.List<LrsFeatureLayer>(), null)) { }
+            var wizardType = typeof(AlrsSetupForm).Assembly.GetType("ESRI.Solutions.AdvancedLRS.UI.CreateNetworkWizard");
+            using ((IDisposable)Activator.CreateInstance(wizardType, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { null }, null)) { }
+        }
+
+        private static T Find<T>(Control form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// LRS setup wizard: in an empty geodatabase the general page ticks "create minimal schema";
+        /// a valid name then leads to the minimal schema page with default names, numbered step 2 of 7.
+        /// </summary>
+        [Fact]
+        public void LrsSetupWizardGoesFromGeneralPropertiesToTheMinimalSchemaPage()
+        {
+            using (var form = new AlrsSetupForm(new AlrsSetupController(_ws)))
+            {
+                var wizard = Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard>(form, "wizard1");
+                wizard.Next();
+                Assert.Equal(0, wizard.PageIndex);
+                wizard.Next();
+                Assert.Equal(1, wizard.PageIndex);
+                Assert.True(Find<CheckBox>(form, "chkCreateMinimalSchema").Checked);
+
+                Find<TextBox>(form, "txtName").Text = "Roads-A 1";
+                wizard.Next();
+                Assert.Equal(2, wizard.PageIndex);
+                Assert.Equal("Centerline", Find<TextBox>(form, "txtCenterlineFeatureClass").Text);
+                Assert.Equal("Step 2 of 7", Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Header>(form, "header3").Title);
+
+                wizard.Back();
+                Assert.Equal(1, wizard.PageIndex);
+            }
+        }
+
+        /// <summary>
+        /// An edited event is tracked under its own event table for the route it is on; a lock of
+        /// the current user in the current version covers it only if it is for that event table
+        /// (or the whole route).
+        /// </summary>
+        [Fact]
+        public void EventEditTracksItsRouteAndNeedsALockForItsEventTable()
+        {
+            var events = CreateFeatureClass("Pavement", ESRI.ArcGIS.Geometry.esriGeometryType.esriGeometryPolyline, Text("RouteId"));
+            var lrs = new Lrs();
+            var network = new Network { NetworkId = 3 };
+            network.EventTables.Add(new EventTable { FeatureClassName = "PAVEMENT", RouteIdFieldName = "RouteId" });
+            lrs.Networks.Add(network);
+            var feature = events.CreateFeature();
+            feature.set_Value(events.FindField("RouteId"), "R1");
+            feature.Store();
+
+            var enforcement = new EventEditingLockEnforcement();
+            Assert.False(enforcement.EditExists());
+            enforcement.ProcessEvent(new LrsFeatureLayer { Lrs = lrs }, feature);
+            Assert.True(enforcement.EditExists());
+            Assert.Equal(new[] { new RouteIdentity(3, "R1") }, enforcement.RoutesToLock);
+
+            Func<string, string, RouteLockState[]> lockFor = (eventClass, version) => new[] { new RouteLockState(new RouteIdentity(3, "R1"),
+                new[] { new RouteLock { NetworkId = 3, RouteId = "R1", LockUser = RouteLockState.GetWindowsUser(), LockVersion = version, EventFeatureClass = eventClass } }) };
+            Assert.True(enforcement.IsUserOwnsAllRequiredLocks(lockFor("Pavement", "v1"), "v1"));
+            Assert.True(enforcement.IsUserOwnsAllRequiredLocks(lockFor(null, "v1"), "v1"));
+            Assert.False(enforcement.IsUserOwnsAllRequiredLocks(lockFor("Signs", "v1"), "v1"));
+            Assert.False(enforcement.IsUserOwnsAllRequiredLocks(lockFor("Pavement", "v2"), "v1"));
+        }
+    }
+}
