@@ -33,6 +33,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
             _centerlinesSelected = new List<Centerline>();
 
             CalibrationPointEditListener = new CalibrationPointEditListener(_editor, application, this);
+            // Made while an edit session already runs, it follows that session at once.
+            if (_editor != null && _editor.EditState != esriEditState.esriStateNotEditing)
+                CalibrationPointEditListener.Start();
             CenterlineEditListener = new CenterlineEditListener(_editor, application, this);
 
             _editEvents = _editor as IEditEvents_Event;
@@ -40,6 +43,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
             {
                 _editEvents.OnUndo += Events_OnUndoRedo;
                 _editEvents.OnRedo += Events_OnUndoRedo;
+                _editEvents.OnStartEditing += OnStartEditing;
+                _editEvents.OnStopEditing += OnStopEditing;
             }
 
             _documentEvents = application.Document as IDocumentEvents_Event;
@@ -50,6 +55,21 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
             }
 
             DocumentChanged();
+        }
+
+        /// <summary>
+        /// Each edit session gets a calibration point listener of its own: it reads the LRSs of the
+        /// edit workspace and follows the version being edited until editing stops.
+        /// </summary>
+        private void OnStartEditing()
+        {
+            CalibrationPointEditListener = new CalibrationPointEditListener(_editor, _application, this);
+            CalibrationPointEditListener.Start();
+        }
+
+        private void OnStopEditing(bool save)
+        {
+            CalibrationPointEditListener.Stop();
         }
 
         /// <summary>
@@ -90,8 +110,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
             {
                 _editEvents.OnUndo -= Events_OnUndoRedo;
                 _editEvents.OnRedo -= Events_OnUndoRedo;
+                _editEvents.OnStartEditing -= OnStartEditing;
+                _editEvents.OnStopEditing -= OnStopEditing;
                 _editEvents = null;
             }
+
+            CalibrationPointEditListener.Stop();
+            CenterlineEditListener.Stop();
 
             if (_documentEvents != null)
             {

@@ -89,6 +89,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
     /// calibration points count as changes.
     /// </summary>
     private bool IsPosting;
+    /// <summary>
+    /// The version events Start listened to, kept so Stop unhooks the same version.
+    /// </summary>
+    private IVersionEvents2_Event _versionEvents;
     
     public CalibrationPointEditListener(IEditor editor, IApplication application, HighwayDataManagementExtension extension)
     {
@@ -97,6 +101,48 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
       _extension = extension;
 
       GetAllLrs();
+    }
+
+    /// <summary>
+    /// Follows the editor's undo, redo and stop-editing events and the reconcile and post events
+    /// of the version being edited. Stop undoes it.
+    /// </summary>
+    internal void Start()
+    {
+      var editEvents = _editor as IEditEvents_Event;
+      if (editEvents != null)
+      {
+        editEvents.OnUndo += OnUndo;
+        editEvents.OnRedo += OnRedo;
+      }
+      var editEvents2 = _editor as IEditEvents2_Event;
+      if (editEvents2 != null)
+        editEvents2.BeforeStopEditing += BeforeStopEditing;
+      _versionEvents = _editor?.EditWorkspace as IVersionEvents2_Event;
+      if (_versionEvents != null)
+      {
+        _versionEvents.OnBeginReconcile += OnBeginReconcile;
+        _versionEvents.OnPost += OnPost;
+      }
+    }
+
+    internal void Stop()
+    {
+      var editEvents = _editor as IEditEvents_Event;
+      if (editEvents != null)
+      {
+        editEvents.OnUndo -= OnUndo;
+        editEvents.OnRedo -= OnRedo;
+      }
+      var editEvents2 = _editor as IEditEvents2_Event;
+      if (editEvents2 != null)
+        editEvents2.BeforeStopEditing -= BeforeStopEditing;
+      if (_versionEvents != null)
+      {
+        _versionEvents.OnBeginReconcile -= OnBeginReconcile;
+        _versionEvents.OnPost -= OnPost;
+        _versionEvents = null;
+      }
     }
 
     /// <summary>

@@ -137,6 +137,37 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
             // reused for every 3D Analyst license query instead of being re-created on each edit.
             _aoInit = new AoInitializeClass();
             _initializedProduct = _aoInit.InitializedProduct();
+
+            // The handlers stay hooked for the listener's lifetime; PauseListening silences them.
+            var editEvents = _editor as IEditEvents_Event;
+            if (editEvents != null)
+            {
+                editEvents.OnChangeFeature += FeatureChanged;
+                editEvents.OnCreateFeature += FeatureCreated;
+                editEvents.OnDeleteFeature += FeatureDeleted;
+                editEvents.OnSelectionChanged += SelectionChanged;
+            }
+            var editEvents2 = _editor as IEditEvents2_Event;
+            if (editEvents2 != null)
+                editEvents2.OnVertexMoved += vertexModified;
+        }
+
+        /// <summary>
+        /// Unhooks the editor events the constructor hooked.
+        /// </summary>
+        internal void Stop()
+        {
+            var editEvents = _editor as IEditEvents_Event;
+            if (editEvents != null)
+            {
+                editEvents.OnChangeFeature -= FeatureChanged;
+                editEvents.OnCreateFeature -= FeatureCreated;
+                editEvents.OnDeleteFeature -= FeatureDeleted;
+                editEvents.OnSelectionChanged -= SelectionChanged;
+            }
+            var editEvents2 = _editor as IEditEvents2_Event;
+            if (editEvents2 != null)
+                editEvents2.OnVertexMoved -= vertexModified;
         }
 
         #endregion Constructor

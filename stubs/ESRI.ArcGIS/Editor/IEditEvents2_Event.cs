@@ -5,6 +5,8 @@ namespace ESRI.ArcGIS.Editor
     public delegate void IEditEvents2_OnStartOperationEventHandler();
     public delegate void IEditEvents2_OnStopOperationEventHandler();
     public delegate void IEditEvents2_OnSaveEditsEventHandler();
+    public delegate void IEditEvents2_BeforeStopEditingEventHandler(bool save);
+    public delegate void IEditEvents2_OnVertexMovedEventHandler(ESRI.ArcGIS.Geometry.IPoint point);
 
     public interface IEditEvents2_Event
     {
@@ -12,5 +14,7 @@ namespace ESRI.ArcGIS.Editor
         event IEditEvents2_OnStartOperationEventHandler OnStartOperation;
         event IEditEvents2_OnStopOperationEventHandler OnStopOperation;
         event IEditEvents2_OnSaveEditsEventHandler OnSaveEdits;
+        event IEditEvents2_BeforeStopEditingEventHandler BeforeStopEditing;
+        event IEditEvents2_OnVertexMovedEventHandler OnVertexMoved;
     }
 }

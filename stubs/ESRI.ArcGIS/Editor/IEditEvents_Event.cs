@@ -10,6 +10,7 @@ namespace ESRI.ArcGIS.Editor
     public delegate void IEditEvents_OnDeleteFeatureEventHandler(IObject obj);
     public delegate void IEditEvents_OnUndoEventHandler();
     public delegate void IEditEvents_OnRedoEventHandler();
+    public delegate void IEditEvents_OnSelectionChangedEventHandler();
 
     public interface IEditEvents_Event
     {
@@ -20,5 +21,6 @@ namespace ESRI.ArcGIS.Editor
         event IEditEvents_OnDeleteFeatureEventHandler OnDeleteFeature;
         event IEditEvents_OnUndoEventHandler OnUndo;
         event IEditEvents_OnRedoEventHandler OnRedo;
+        event IEditEvents_OnSelectionChangedEventHandler OnSelectionChanged;
     }
 }
