@@ -305,7 +305,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         if (routeId != null)
                             routeIds.Add(routeId);
                     }
-                    Marshal.ReleaseComObject(cursor);
+                    cursor.ReleaseComObject();
                 }
             }
         }

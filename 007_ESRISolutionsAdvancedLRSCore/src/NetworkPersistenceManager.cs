@@ -386,7 +386,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
             finally
             {
-                Marshal.ReleaseComObject(cursor);
+                cursor.ReleaseComObject();
             }
             return routeIds;
         }

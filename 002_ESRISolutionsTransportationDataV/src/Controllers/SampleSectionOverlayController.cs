@@ -525,6 +525,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             // clone row and adjust from/to measures to match overlapping sample section
             IRow clonedRow = eventRow.Table.CreateRow();
             CopyRowAttributes(eventRow, clonedRow);
+            // The original row is already cut to the first section, so the clone starts again
+            // from the event's own measures.
+            clonedRow.set_Value(_indexFromMeasure, eventFromMeasure);
+            clonedRow.set_Value(_indexToMeasure, eventToMeasure);
             clonedRow.Store();
             // This records the OID of the first inserted row so that DoOverlay can skip inserted
             // rows while scanning.

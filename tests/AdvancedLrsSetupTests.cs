@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.DAL;
+using ESRI.Solutions.AdvancedLRS.UI;
+using Xunit;
+
+namespace ESRI.Solutions.Tests
+{
+    /// <summary>Part 003: the setup controllers' creation jobs (minimal schema, intersection class, event feature class).</summary>
+    [Collection(PreserializedResources.Name)]
+    public class AdvancedLrsSetupTests : GdbTestBase
+    {
+        private bool Exists(string name, esriDatasetType type)
+        {
+            return ((IWorkspace2)_ws).get_NameExists(type, name);
+        }
+
+        private bool CreateSchema(AlrsSetupController controller)
+        {
+            return controller.CreateMinimalSchema(new UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+        }
+
+        /// <summary>
+        /// Network setup: the minimal schema is a Z-enabled centerline with a GUID CenterlineId, calibration
+        /// points with measures, a redline class and a plain centerline sequence table, plus the two LRS domains.
+        /// </summary>
+        [Fact]
+        public void MinimalSchemaCreatesTheFourLrsDatasetsAndDomains()
+        {
+            Assert.True(CreateSchema(new AlrsSetupController(_ws)));
+
+            var centerline = _ws.OpenFeatureClass("Centerline");
+            Assert.Equal(esriFieldType.esriFieldTypeGUID, centerline.Fields.get_Field(centerline.FindField("CenterlineId")).Type);
+            Assert.True(centerline.Fields.get_Field(centerline.FindField(centerline.ShapeFieldName)).GeometryDef.HasZ);
+            var calibration = _ws.OpenFeatureClass("CalibrationPoint");
+            Assert.Equal(esriGeometryType.esriGeometryPoint, calibration.ShapeType);
+            Assert.True(calibration.FindField("Measure") >= 0);
+            Assert.True(_ws.OpenFeatureClass("Redline").FindField("ActivityType") >= 0);
+            Assert.True(Exists("CenterlineSequence", esriDatasetType.esriDTTable));
+            var domains = new DomainManager((IFeatureWorkspace)_ws);
+            Assert.True(domains.IsDomainExists("dLRSNetworks"));
+            Assert.True(domains.IsDomainExists("dActivityType"));
+        }
+
+        /// <summary>Undoing the minimal schema deletes only what it created: a centerline class that was there before stays.</summary>
+        [Fact]
+        public void DeletingTheMinimalSchemaKeepsAPreexistingDataset()
+        {
+            CreateFeatureClass("Centerline", esriGeometryType.esriGeometryPolyline);
+            var controller = new AlrsSetupController(_ws);
+            Assert.True(CreateSchema(controller));
+
+            Assert.True(controller.DeleteMinimalSchema());
+            Assert.True(Exists("Centerline", esriDatasetType.esriDTFeatureClass));
+            Assert.False(Exists("CalibrationPoint", esriDatasetType.esriDTFeatureClass));
+            Assert.False(Exists("CenterlineSequence", esriDatasetType.esriDTTable));
+            Assert.False(new DomainManager((IFeatureWorkspace)_ws).IsDomainExists("dLRSNetworks"));
+        }
+
+        private Network RoutesNetwork(Lrs lrs)
+        {
+            var network = new Network { NetworkId = 1, Name = "Roads", PersistedFeatureClassName = "Routes", PersistedFeatureClassRouteIdFieldName = "RouteId",
+                FromDateFieldName = "FromDate", ToDateFieldName = "ToDate",
+                RouteFieldNames = new List<NetworkFieldName> { new NetworkFieldName { Name = "RouteId" } } };
+            lrs.Networks.Add(network);
+            return network;
+        }
+
+        /// <summary>
+        /// Intersection class setup with deferred generation: the point feature class is created under the
+        /// validated class name with the default field names (and a measure field), and left empty.
+        /// </summary>
+        [Fact]
+        public void IntersectionClassSetupCreatesAnEmptyPointClassWithDefaultFields()
+        {
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
+            RoutesNetwork(lrs);
+            var controller = new IntersectionClassSetupController(lrs, null, null) { DeferIntersectionPointGeneration = true };
+            controller.IntersectionClass.Name = "Crossings";
+
+            Assert.True(controller.CreateIntersectionFeatureClass(true, null));
+
+            var ic = controller.IntersectionClass;
+            var fc = _ws.OpenFeatureClass(ic.FeatureClassName);
+            Assert.Equal(esriGeometryType.esriGeometryPoint, fc.ShapeType);
+            Assert.Equal(0, fc.FeatureCount(null));
+            foreach (var name in new[] { ic.IntersectionIdFieldName, ic.RouteIdFieldName, ic.FromDateFieldName, ic.ToDateFieldName, ic.MeasureFieldName })
+                Assert.True(fc.FindField(name) >= 0, name);
+            Assert.Equal("Measure", ic.MeasureFieldName);
+            Assert.Equal(esriFieldType.esriFieldTypeString, fc.Fields.get_Field(fc.FindField(ic.RouteIdFieldName)).Type);
+        }
+
+        /// <summary>An intersection feature class name already taken is not overwritten: a name is derived from the class name instead.</summary>
+        [Fact]
+        public void IntersectionClassSetupDoesNotReuseATakenFeatureClassName()
+        {
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
+            RoutesNetwork(lrs);
+            var controller = new IntersectionClassSetupController(lrs, null, null) { DeferIntersectionPointGeneration = true };
+            controller.IntersectionClass.Name = "Crossings";
+            controller.IntersectionClass.FeatureClassName = "Routes";
+
+            Assert.True(controller.CreateIntersectionFeatureClass(false, null));
+
+            Assert.NotEqual("Routes", controller.IntersectionClass.FeatureClassName);
+            Assert.Equal("", controller.IntersectionClass.MeasureFieldName);
+            Assert.Equal(1, _ws.OpenFeatureClass("Routes").FeatureCount(null));
+        }
+
+        /// <summary>
+        /// Event setup of a new local line event importing the schema of a records table: the event feature
+        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty.
+        /// </summary>
+        [Fact]
+        public void EventSetupCreatesTheEventFeatureClassFromAnImportedSchema()
+        {
+            // A registered workspace, so the schema table's name opens it again.
+            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var schema = _ws.CreateTable("PavementSchema", Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble),
+                Text("Surface")), null, null, "");
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
+            RoutesNetwork(lrs);
+            var controller = new EventSetupController(lrs, null, null);
+            var e = controller.EventTable;
+            e.EventId = Guid.NewGuid(); e.Name = "Pavement"; e.FeatureClassName = "LRSE_Pavement"; e.IsLocal = true; e.IsPointEvent = false;
+            e.RouteIdFieldName = "RouteId"; e.FromDateFieldName = "FromDate"; e.ToDateFieldName = "ToDate"; e.FromMeasureFieldName = "FromM"; e.ToMeasureFieldName = "ToM"; e.LocErrorFieldName = "LOC_ERROR";
+            const System.Reflection.BindingFlags nonPublic = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var ui = typeof(EventSetupController).Assembly;
+            var creation = Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.EventCreationProperties"), true);
+            creation.GetType().GetField("EventSource").SetValue(creation, Enum.Parse(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.EventSource"), "ImportSchema"));
+            creation.GetType().GetField("SchemaTableName").SetValue(creation, ((IDataset)schema).FullName);
+            typeof(EventSetupController).GetProperty("EventCreationProperties", nonPublic).SetValue(controller, creation);
+
+            Assert.True((bool)typeof(EventSetupController).GetMethod("CreateOrUpdateEventTable", nonPublic).Invoke(controller, new object[] { null }));
+
+            var fc = _ws.OpenFeatureClass("LRSE_Pavement");
+            Assert.Equal(0, fc.FeatureCount(null));
+            Assert.True(fc.FindField("Surface") >= 0);
+            Assert.True(fc.FindField("LOC_ERROR") >= 0);
+            Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
+            Assert.Equal(esriGeometryType.esriGeometryPolyline, fc.ShapeType);
+        }
+        /// <summary>The source polyline class a user picks in the load routes dialog.</summary>
+        private class PickedSourceLoadRoutes : LoadRoutesController
+        {
+            public PickedSourceLoadRoutes(Lrs lrs, IFeatureClass source) : base(lrs) { _srcPolylineFC = source; }
+        }
+
+        private IFeatureClass ZRoutesClass(string name)
+        {
+            var geometryDef = new GeometryDefClass();
+            geometryDef.GeometryType_2 = esriGeometryType.esriGeometryPolyline;
+            geometryDef.HasM_2 = true;
+            geometryDef.HasZ_2 = true;
+            var fields = Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"));
+            fields.AddField(GenericUtils.CreateField("SHAPE", esriFieldType.esriFieldTypeGeometry, 0, geometryDef));
+            return _ws.CreateFeatureClass(name, fields, null, null, esriFeatureType.esriFTSimple, "SHAPE", "");
+        }
+
+        private PickedSourceLoadRoutes LoadRoutesSetup(out Network network, params object[] routeIdAndShape)
+        {
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
+            Assert.True(CreateSchema(new AlrsSetupController(_ws)));
+            ZRoutesClass("Routes");
+            var source = ZRoutesClass("Source");
+            for (int i = 0; i < routeIdAndShape.Length; i += 2)
+                Insert(source, (IGeometry)routeIdAndShape[i + 1], "RouteId", routeIdAndShape[i], "FromDate", Y2000);
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
+            network = RoutesNetwork(lrs);
+            return new PickedSourceLoadRoutes(lrs, source);
+        }
+
+        /// <summary>
+        /// Load routes: each source polyline becomes a network route (with its dates), a centerline and a
+        /// centerline sequence row tying the two together.
+        /// </summary>
+        [Fact]
+        public void LoadRoutesWritesRoutesCenterlinesAndSequences()
+        {
+            Network network;
+            var controller = LoadRoutesSetup(out network, "R1", Measured(0, 0, 100), "R2", Measured(0, 0, 50));
+
+            Assert.True(controller.LoadRoutes(network, "RouteId", "FromDate", "ToDate", new string[0, 2], false, false, null, null), controller.ErrorMsg);
+
+            var routes = _ws.OpenFeatureClass("Routes");
+            Assert.Equal(2, routes.FeatureCount(null));
+            Assert.Equal(Y2000, routes.Search(null, false).NextFeature().get_Value(routes.FindField("FromDate")));
+            Assert.Equal(2, _ws.OpenFeatureClass("Centerline").FeatureCount(null));
+            Assert.Equal(2, _ws.OpenTable("CenterlineSequence").RowCount(null));
+        }
+
+        /// <summary>A source polyline without a route id stops the load before anything is written, and the error names it.</summary>
+        [Fact]
+        public void LoadRoutesRefusesASourceWithANullRouteId()
+        {
+            Network network;
+            var controller = LoadRoutesSetup(out network, "R1", Measured(0, 0, 100), null, Measured(0, 0, 50));
+
+            Assert.False(controller.LoadRoutes(network, "RouteId", "FromDate", "ToDate", new string[0, 2], false, false, null, null));
+
+            Assert.Contains("2", controller.ErrorMsg);
+            Assert.Equal(0, _ws.OpenFeatureClass("Routes").FeatureCount(null));
+            Assert.Equal(0, _ws.OpenFeatureClass("Centerline").FeatureCount(null));
+        }
+    }
+}

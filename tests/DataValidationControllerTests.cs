@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.Geoprocessing;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.Transportation.DataValidation.UI.Controllers;
+using Xunit;
+using UiResources = ESRI.Solutions.Transportation.DataValidation.UI.Properties.Resources;
+
+namespace ESRI.Solutions.Tests
+{
+    /// <summary>
+    /// Part 002: the controllers behind the measure conversion, LRM translation and calibration
+    /// point tools (and the route shape tool's guard), called directly as the tools would after
+    /// their licence check.
+    /// </summary>
+    public class DataValidationControllerTests : GdbTestBase
+    {
+        private static IFeatureLayer Layer(IFeatureClass fc)
+        {
+            // A layer as the host gives it: no definition query, an empty selection.
+            return new FeatureLayerClass
+            {
+                FeatureClass = fc, Name = fc.AliasName, DefinitionExpression = "",
+                SelectionSet = ((ITable)fc).Select(null, esriSelectionType.esriSelectionTypeIDSet, esriSelectionOption.esriSelectionOptionEmpty, null),
+            };
+        }
+
+        private static List<double[]> Ms(IFeatureClass fc)
+        {
+            var result = new List<double[]>();
+            var cursor = fc.Search(null, false);
+            IFeature f;
+            while ((f = cursor.NextFeature()) != null)
+            {
+                var pc = (IPointCollection)f.Shape;
+                result.Add(Enumerable.Range(0, pc.PointCount).Select(i => pc.get_Point(i).M).ToArray());
+            }
+            return result;
+        }
+
+        #region M value converter
+
+        /// <summary>Every route's vertex Ms are converted from the source to the target unit and rounded to the precision.</summary>
+        [Fact]
+        public void MValueConverterConvertsTheMsOfEveryRoute()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", Measured(2, 0, 1), null, null);
+            var messages = new GPMessagesClass();
+
+            Assert.True(new MValueConverterController().ProcessShapes(messages, null, Layer(routes), esriUnits.esriMiles, esriUnits.esriKilometers, 3));
+
+            Assert.Equal(new[] { new[] { 0.0, 1.609 }, new[] { 3.219, 4.828 } }, Ms(routes));
+            Assert.Equal(0, messages.Count);
+        }
+
+        /// <summary>A route that is not M-aware stops the run with an error and the edits already made are discarded.</summary>
+        [Fact]
+        public void MValueConverterDiscardsAllEditsWhenARouteIsNotMAware()
+        {
+            var routes = Routes("R1", Measured(1, 0, 1), null, null, "R2", Core007Tests.Polyline(new double[] { 0, 0, 5, 0 }), null, null);
+            var messages = new GPMessagesClass();
+
+            Assert.False(new MValueConverterController().ProcessShapes(messages, null, Layer(routes), esriUnits.esriMiles, esriUnits.esriKilometers, 3));
+
+            Assert.Equal(new[] { 1.0, 2.0 }, Ms(routes)[0]);
+            Assert.True(messages.GetMessage(0).IsError());
+        }
+
+        #endregion
+
+        #region LRM translator
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        /// <summary>
+        /// Runs the translator's per-event step (what TranslateEventsToAnotherLRM does once the
+        /// output class has been copied, which needs the host's geoprocessing tools) over the
+        /// output line events, and returns each row as "route from-to error".
+        /// </summary>
+        private List<string> Translate(GPMessagesClass messages, params double[] eventXs)
+        {
+            var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
+            Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
+            var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble), Text("Loc_Error"));
+            for (int i = 0; i < eventXs.Length; i += 2)
+                Insert(events, Core007Tests.Polyline(new[] { eventXs[i], 0, eventXs[i + 1], 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
+
+            var controller = new LrmTranslatorController();
+            Assert.True((bool)Call(controller, "SetupFieldIndexes", events, network, "RouteId", "RouteId", "FromM", "ToM", "Loc_Error", messages));
+            var cursor = events.Update(null, false);
+            typeof(LrmTranslatorController).GetField("_updateCursor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, cursor);
+            IFeature feature;
+            while ((feature = cursor.NextFeature()) != null)
+                Assert.True((bool)Call(controller, "UpdateMeasures", feature, Layer(network), "ANY", messages));
+
+            var rows = new List<string>();
+            var read = events.Search(null, false);
+            while ((feature = read.NextFeature()) != null)
+                rows.Add(string.Format("{0} {1}-{2} {3}", feature.get_Value(1), feature.get_Value(2), feature.get_Value(3), feature.get_Value(4)));
+            return rows;
+        }
+
+        /// <summary>A line event lying on a route of the target network takes that route's id and its measures there.</summary>
+        [Fact]
+        public void LrmTranslatorGivesAnEventTheMeasuresOfTheTargetRoute()
+        {
+            var messages = new GPMessagesClass();
+            Assert.Equal(new[] { "N1 1020-1050 " + UiResources.Locating_NoError }, Translate(messages, 20, 50));
+            Assert.Equal(0, messages.Count);
+        }
+
+        /// <summary>
+        /// An event running past the route's end keeps the part on the route and is flagged, with a
+        /// warning, as a partial match. (The host's point intersection gives a multipoint, never a
+        /// point, so the code's "cut at one end" variants are not reached: both ends count as cut.)
+        /// </summary>
+        [Fact]
+        public void LrmTranslatorFlagsAnEventRunningOffTheRouteAsAPartialMatch()
+        {
+            var messages = new GPMessagesClass();
+            Assert.Equal(new[] { "N1 1080-1100 " + UiResources.Locating_PartialMatch }, Translate(messages, 80, 130));
+            Assert.Equal(1, messages.Count);
+            Assert.Contains(UiResources.Locating_PartialMatch, messages.GetMessage(0).Description);
+        }
+
+        #endregion
+
+        #region Calibration point updater
+
+        private void UpdateCalibrationPoints(Network network, IFeatureClass routes, GPMessagesClass messages)
+        {
+            var lrs = new Lrs { FeatureWorkspace = _ws, CalibrationPointFCName = "CalibrationPoint" };
+            // The controller class is internal to its part: created and called by reflection.
+            var controller = Activator.CreateInstance(typeof(MValueConverterController).Assembly.GetType(typeof(MValueConverterController).Namespace + ".CalibrationPointUpdaterController"), true);
+            controller.GetType().GetMethod("UpdateCalibrationPoints").Invoke(controller, new object[] { routes, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null, null,
+                lrs, network, EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS,
+                1.0, 0.001, null, null, esriUnits.esriUnknownUnits, EnumCalibrationDirection.DIGITIZED_DIRECTION, EnumCalibrationGeometryGaps.Stop, 0.0, null, messages });
+        }
+
+        /// <summary>
+        /// The route's calibration points are brought to its length: the point found at its start
+        /// gets the new measure, the missing one at its end is added; the point fields get indexes.
+        /// </summary>
+        [Fact]
+        public void CalibrationPointUpdaterRecalibratesTheRouteByItsLength()
+        {
+            var cps = CalibrationPoints();
+            Insert(cps, new PointClass { X = 0.5, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 7.0);
+            var routes = Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null);
+            var messages = new GPMessagesClass();
+
+            UpdateCalibrationPoints(new Network { NetworkId = 1, UnitsOfMeasure = (int)esriUnits.esriMeters, MeasuresDisplayPrecision = 3 }, routes, messages);
+
+            Assert.Equal(new[] { 0.0, 70.0 }, ReadPoints(cps).Select(c => c.Item2));
+            Assert.Equal(new[] { "ix_RouteId", "ix_NetworkId", "ix_FromDate", "ix_ToDate" }, IndexNames(cps));
+            Assert.Equal(0, messages.Count);
+        }
+
+        private static IEnumerable<string> IndexNames(IFeatureClass fc)
+        {
+            var indexes = ((ITable)fc).Indexes;
+            return Enumerable.Range(0, indexes.IndexCount).Select(i => indexes.get_Index(i).Name).Where(n => n.StartsWith("ix_")).ToList();
+        }
+
+        /// <summary>A derived network is refused with a warning and its calibration points are left as they are.</summary>
+        [Fact]
+        public void CalibrationPointUpdaterRefusesADerivedNetwork()
+        {
+            var cps = CalibrationPoints();
+            Insert(cps, new PointClass { X = 0, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 7.0);
+            var messages = new GPMessagesClass();
+
+            UpdateCalibrationPoints(new Network { NetworkId = 1, IsDerived = true }, Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0 }), null, null), messages);
+
+            Assert.Equal(new[] { 7.0 }, ReadPoints(cps).Select(c => c.Item2));
+            Assert.Equal(UiResources.InvalidNetwork, messages.GetMessage(0).Description);
+            Assert.True(messages.GetMessage(0).IsWarning());
+        }
+
+        #endregion
+
+        #region Route shape generator
+
+        /// <summary>
+        /// Without an LRS network the route shape regeneration stops with an error. (The
+        /// regeneration itself is not run here: listing the network's routes releases its cursor
+        /// with Marshal.ReleaseComObject, which throws for the stand-in's managed cursor.)
+        /// </summary>
+        [Fact]
+        public void RouteShapeGeneratorRefusesToRunWithoutANetwork()
+        {
+            var messages = new GPMessagesClass();
+            Assert.False(new RouteShapeGeneratorController().RegenerateRouteShapes(messages, null, null, null, new Lrs(), null));
+            Assert.True(messages.GetMessage(0).IsError());
+        }
+
+        #endregion
+    }
+}
