@@ -189,6 +189,43 @@ namespace ESRI.Solutions.Tests
 
         #endregion
 
+        #region Route events overlay
+
+        /// <summary>A retired overlay event is not overlaid: the input event takes the id of the overlay event in force only.</summary>
+        [Fact]
+        public void RouteEventsOverlayLeavesRetiredOverlayEventsOut()
+        {
+            IField Measure(string name) => GenericUtils.CreateField(name, esriFieldType.esriFieldTypeDouble);
+            EventTable Table(string name) => new EventTable { Name = name, RouteIdFieldName = "RouteId", EventIdFieldName = "EventId",
+                FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate" };
+            var input = CreateFeatureClass("Pavement", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Measure("FromM"), Measure("ToM"));
+            Insert(input, Measured(0, 0, 10), "RouteId", "R1", "FromM", 0.0, "ToM", 10.0);
+            var speed = CreateFeatureClass("Speed", esriGeometryType.esriGeometryPolyline, Text("EventId"), Text("RouteId"), Measure("FromM"), Measure("ToM"), Date("FromDate"), Date("ToDate"));
+            Insert(speed, Measured(0, 0, 10), "EventId", "OLD", "RouteId", "R1", "FromM", 0.0, "ToM", 10.0, "FromDate", Y2000, "ToDate", Y2010);
+            Insert(speed, Measured(0, 0, 10), "EventId", "NOW", "RouteId", "R1", "FromM", 0.0, "ToM", 10.0, "FromDate", Y2010, "ToDate", null);
+            var events = new List<EventFeatureClassLrsProperties>
+            {
+                new EventFeatureClassLrsProperties { FeatureClass = input, EventTable = Table("Pavement") },
+                new EventFeatureClassLrsProperties { FeatureClass = speed, EventTable = Table("Speed") },
+            };
+            var messages = new GPMessagesClass();
+            var controller = Activator.CreateInstance(typeof(EventFeatureClassLrsProperties).Assembly.GetType(
+                "ESRI.Solutions.Transportation.DataValidation.UI.Controllers.RouteEventsOverlayerController"), (IGPMessages)messages);
+
+            Assert.True((bool)controller.GetType().GetMethod("OverlayRouteEvents").Invoke(controller, new object[] { null, null, messages, null, input,
+                new Lrs { FeatureWorkspace = _ws }, null, null, new List<string> { "Speed" }, events, _ws, null, "Overlay", null, true }));
+
+            var output = _ws.OpenFeatureClass("Overlay");
+            var cursor = output.Search(null, false);
+            var ids = new List<object>();
+            IFeature feature;
+            while ((feature = cursor.NextFeature()) != null)
+                ids.Add(feature.get_Value(output.FindField("Speed_ID")));
+            Assert.Equal(new object[] { "NOW" }, ids);
+        }
+
+        #endregion
+
         #region Route shape generator
 
         /// <summary>

@@ -22,8 +22,9 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
     /// events of an input event layer are overlaid with other events registered on the same LRS
     /// network: each input line event is split wherever an overlay event starts or ends along the
     /// route, and every piece (or input point event) is written to the output feature class with
-    /// the input event's attributes and the event id of each overlay event covering it. Pieces
-    /// next to each other on a route that agree on all the dissolve fields are merged again.
+    /// the input event's attributes and the event id of each overlay event covering it. Only the
+    /// overlay events in force today take part (retired and future events do not). Neighbouring
+    /// pieces of one input event that agree on all the dissolve fields are merged again.
     /// </summary>
     internal class RouteEventsOverlayerController
     {
@@ -341,7 +342,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 var overlayEvents = new List<Dictionary<string, List<OverlayEvent>>>();
                 foreach (var overlay in overlays)
                 {
-                    overlayEvents.Add(ReadOverlayEvents(overlay.FeatureClass, overlay.EventTable));
+                    overlayEvents.Add(ReadOverlayEvents(overlay.FeatureClass, overlay.EventTable, (IWorkspace)lrs.FeatureWorkspace));
                 }
 
                 // An existing output is replaced only when the environment allows overwriting.
@@ -545,8 +546,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             return DataValidationUtilities.GetWorkspace(workspacePath);
         }
 
-        /// <summary>The events of an overlay feature class grouped by route id; point events have from equal to to.</summary>
-        private static Dictionary<string, List<OverlayEvent>> ReadOverlayEvents(IFeatureClass featureClass, EventTable eventTable)
+        /// <summary>
+        /// The events of an overlay feature class that are in force today, grouped by route id;
+        /// point events have from equal to to.
+        /// </summary>
+        private static Dictionary<string, List<OverlayEvent>> ReadOverlayEvents(IFeatureClass featureClass, EventTable eventTable, IWorkspace lrsWorkspace)
         {
             var result = new Dictionary<string, List<OverlayEvent>>();
             int idxRouteId = featureClass.Fields.FieldIndex(eventTable.RouteIdFieldName);
@@ -560,7 +564,13 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 
             using (var comReleaser = new ComReleaser())
             {
-                IFeatureCursor cursor = featureClass.Search(null, true);
+                IQueryFilter filter = new QueryFilterClass();
+                if (!string.IsNullOrEmpty(eventTable.FromDateFieldName) && !string.IsNullOrEmpty(eventTable.ToDateFieldName))
+                {
+                    new TemporalViewDateImplementation(eventTable.FromDateFieldName, eventTable.ToDateFieldName, null, lrsWorkspace).AddTemporalFilter(filter);
+                }
+
+                IFeatureCursor cursor = featureClass.Search(filter, true);
                 comReleaser.ManageLifetime(cursor);
                 IFeature feature;
                 while ((feature = cursor.NextFeature()) != null)
