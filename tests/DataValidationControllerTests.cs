@@ -144,7 +144,7 @@ namespace ESRI.Solutions.Tests
             var controller = Activator.CreateInstance(typeof(MValueConverterController).Assembly.GetType(typeof(MValueConverterController).Namespace + ".CalibrationPointUpdaterController"), true);
             controller.GetType().GetMethod("UpdateCalibrationPoints").Invoke(controller, new object[] { routes, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null, null,
                 lrs, network, EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS,
-                1.0, 0.001, null, null, esriUnits.esriUnknownUnits, EnumCalibrationDirection.DIGITIZED_DIRECTION, EnumCalibrationGeometryGaps.Stop, 0.0, null, messages });
+                1.0, 0.001, null, null, esriUnits.esriUnknownUnits, EnumCalibrationDirection.DIGITIZED_DIRECTION, EnumCalibrationGeometryGaps.Ignore, 0.0, null, messages });
         }
 
         /// <summary>

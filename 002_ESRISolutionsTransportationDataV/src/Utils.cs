@@ -11,38 +11,34 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Maps the tool's gap option to the core calibration type; Continue becomes Overshoot, and
-        /// any unknown value falls back to Interpolate.
+        /// Maps the tool's gap option to the core calibration type: Summation adds the gap's length,
+        /// Increment adds the increment, Ignore adds nothing.
         /// </summary>
         public static GapCalibrationType GetGapCalibrationType(EnumCalibrationGeometryGaps enumCalibrationGeometryGaps)
         {
             switch (enumCalibrationGeometryGaps)
             {
-                case EnumCalibrationGeometryGaps.Continue:
-                    return GapCalibrationType.Overshoot;
-                case EnumCalibrationGeometryGaps.Stop:
-                    return GapCalibrationType.Stop;
-                case EnumCalibrationGeometryGaps.Interpolate:
+                case EnumCalibrationGeometryGaps.Summation:
+                    return GapCalibrationType.AddingEuclideanDistance;
+                case EnumCalibrationGeometryGaps.Increment:
+                    return GapCalibrationType.AddingIncrement;
                 default:
-                    return GapCalibrationType.Interpolate;
+                    return GapCalibrationType.Ignore;
             }
         }
 
         /// <summary>
-        /// Reverse of the mapping above; unknown values also fall back to Interpolate, so the round
-        /// trip holds for the three named cases.
+        /// The tool's gap option for a network's gap calibration. The tool has no stepping option: a
+        /// stepping network is offered Increment, which also applies its increment at the gap.
         /// </summary>
         public static EnumCalibrationGeometryGaps GetGapCalibrationType(GapCalibrationType gapCalibrationType)
         {
             switch (gapCalibrationType)
             {
-                case GapCalibrationType.Overshoot:
-                    return EnumCalibrationGeometryGaps.Continue;
-                case GapCalibrationType.Stop:
-                    return EnumCalibrationGeometryGaps.Stop;
-                case GapCalibrationType.Interpolate:
+                case GapCalibrationType.AddingEuclideanDistance:
+                    return EnumCalibrationGeometryGaps.Summation;
                 default:
-                    return EnumCalibrationGeometryGaps.Interpolate;
+                    return EnumCalibrationGeometryGaps.Increment;
             }
         }
 

@@ -730,9 +730,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 progressDialogObjects.StepProgressor.Message = Resources.GenerateCalibrationPoints;
                 progressDialogObjects.StepProgressor.StepValue = 1;
 
-                var CPupdater = new CalibrationPointUpdater(_lrs, xyTol, mTol, progressDialogObjects.TrackCancel, progressDialogObjects.StepProgressor);
+                var messages = new GPMessagesClass();
+                var CPupdater = new CalibrationPointUpdater(_lrs, xyTol, mTol, progressDialogObjects.TrackCancel, progressDialogObjects.StepProgressor, messages);
 
-                CPupdater.UpdateCalibrationPoints(calculationMethod, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS, polylineFC, network, routeIdField, 
+                bool calibrated = CPupdater.UpdateCalibrationPoints(calculationMethod, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS, polylineFC, network, routeIdField, 
                     fromDateField, toDateField, fromMeasureField, toMeasureField, routes, null, sourceUom, null, calibrationDirection, gapCalibrationType, gapIncrement, network.MeasuresDisplayPrecision);
 
                 Logger.Debug("CalibrateRoutes(): execution time: " + FormatTimeElapsed(startTime));
@@ -741,6 +742,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 {
                    _canceled = true;
                    return false;
+                }
+
+                if (!calibrated)
+                {
+                    _errorMsg = string.Format(Resources.LoadRoutesError, messages.Count > 0 ? messages.GetMessage(messages.Count - 1).Description : string.Empty);
+                    return false;
                 }
 
                 return true;

@@ -4,6 +4,7 @@ using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
+using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using NLog;
@@ -69,8 +70,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Updates the calibration points of the network for the given routes.
         /// </summary>
-        /// <param name="calculationMethod">How the measures are worked out: TotalRouteMeasure and TotalCalibratedRouteMeasure read the route's m-values,
-        /// Attribute interpolates the from/to measure fields along the route, the others use the route length (3D for TotalMeasuredDistance3D/4D).</param>
+        /// <param name="calculationMethod">How the measures are worked out: M_ON_ROUTE_*, TotalRouteMeasure and TotalCalibratedRouteMeasure read the route's m-values,
+        /// ATTRIBUTE_FIELDS_* and Attribute interpolate the from/to measure fields along the route, the others use the route length
+        /// (3D for GEOMETRY_LENGTH_3D and TotalMeasuredDistance3D/4D; the *_3D methods also interpolate the fields by 3D length).</param>
         /// <param name="updateMethod">UPDATE_NONE only adds missing points; UPDATE_END_CALIBRATION_POINTS_ONLY works on the route ends only;
         /// UPDATE_ALL_EXISTING_CALIBRATION_POINTS updates measures; MoveFeatures also moves the points onto the computed locations.</param>
         /// <param name="routeFeatureClass">The polylines the measures are taken from.</param>
@@ -81,14 +83,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <param name="fromMeasureFieldName">From measure field (Attribute method).</param>
         /// <param name="toMeasureFieldName">To measure field (Attribute method).</param>
         /// <param name="routeIdsToProcess">The routes to process.</param>
-        /// <param name="temporalDate">When set, only polylines and calibration points active on this date are used; new points start on it.</param>
+        /// <param name="temporalDate">When set, only polylines and calibration points active on this date are used; new points start on it,
+        /// otherwise on the route's own from date.</param>
         /// <param name="sourceUOM">Unit of the m-values or measure fields read from the polylines; unknown means the network's unit.</param>
         /// <param name="routeWhereClause">Optional filter of the polylines.</param>
-        /// <param name="calibrationDirection">ToMeasure measures the route from its last vertex back to its first.</param>
-        /// <param name="gapCalibrationType">How the measure runs across a gap between parts: Stop adds nothing, the others add the gap's length.</param>
-        /// <param name="gapMeasureIncrement">Added to the measure at every gap.</param>
+        /// <param name="calibrationDirection">ToMeasure measures the route from its last vertex back to its first; MEASURE_DIRECTION runs
+        /// each part the way its m-values increase.</param>
+        /// <param name="gapCalibrationType">How the length-based measure runs across a gap between parts, as CalibrationPointGenerator does:
+        /// AddingEuclideanDistance adds the gap's length, AddingIncrement adds the increment, SteppingIncrement adds the increment to the
+        /// start of the next part only, any other type adds nothing.</param>
+        /// <param name="gapMeasureIncrement">The increment of AddingIncrement and SteppingIncrement.</param>
+        /// <returns>False when the update failed or was cancelled; its edits are then undone (a failure is reported to the messages).</returns>
         /// <param name="measurePrecision">Number of decimals the measures are rounded to.</param>
-        public void UpdateCalibrationPoints(EnumCalibrationPointMeasureCalculationMethod calculationMethod,
+        public bool UpdateCalibrationPoints(EnumCalibrationPointMeasureCalculationMethod calculationMethod,
                                             EnumCalibrationPointUpdateMethod updateMethod,
                                             IFeatureClass routeFeatureClass,
                                             Network network,
@@ -108,7 +115,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (_lrs == null || network == null || routeFeatureClass == null || routeIdsToProcess == null || routeIdsToProcess.Count == 0)
             {
-                return;
+                return true;
             }
 
             IFeatureClass cpFeatureClass = _lrs.CalibrationPointFeatureClass;
@@ -131,14 +138,17 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 Logger.Warn("UpdateCalibrationPoints(): route id, network id or measure field not found.");
                 _messages?.LogGPMessage(Properties.Resources.FeatureClassIsNullOrFieldNotValid, MessageType.Error);
-                return;
+                return false;
             }
 
-            if (calculationMethod == EnumCalibrationPointMeasureCalculationMethod.Attribute && (idxFromMeasure < 0 || idxToMeasure < 0))
+            bool useFields = calculationMethod == EnumCalibrationPointMeasureCalculationMethod.Attribute ||
+                             calculationMethod == EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D ||
+                             calculationMethod == EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_3D;
+            if (useFields && (idxFromMeasure < 0 || idxToMeasure < 0))
             {
                 Logger.Warn("UpdateCalibrationPoints(): from or to measure field not found.");
                 _messages?.LogGPMessage(Properties.Resources.FromOrToMeasureFieldNotValid, MessageType.Error);
-                return;
+                return false;
             }
 
             // Lengths are in the units of the route feature class's spatial reference; measures
@@ -149,30 +159,24 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             esriUnits readUnits = sourceUOM == esriUnits.esriUnknownUnits ? networkUnits : sourceUOM;
 
             int inserted = 0, updated = 0, unchanged = 0;
-            var workspaceEdit = ((IDataset)cpFeatureClass).Workspace as IWorkspaceEdit;
-            bool startedEditing = false;
+            // An edit session and operation the caller has open are joined, not nested.
+            var workspaceEdit = new WorkspaceEditing(((IDataset)cpFeatureClass).Workspace as IWorkspaceEdit2);
             bool saveEdits = false;
             try
             {
-                if (workspaceEdit != null)
-                {
-                    if (!workspaceEdit.IsBeingEdited())
-                    {
-                        workspaceEdit.StartEditing(false);
-                        startedEditing = true;
-                    }
-                    workspaceEdit.StartEditOperation();
-                }
+                workspaceEdit.StartEditing(false);
+                workspaceEdit.StartEditOperation();
 
                 foreach (string routeId in routeIdsToProcess)
                 {
                     if (_trackCancel != null && !_trackCancel.Continue())
                     {
-                        return;
+                        return false;
                     }
 
                     // Locations and measures of this route, taken from every active polyline of it.
                     var locations = new List<KeyValuePair<IPoint, double>>();
+                    DateTime? routeFromDate = null;
                     IQueryFilter routeFilter = new QueryFilterClass();
                     routeFilter.WhereClause = new List<string> { routeId }.BuildSqlInClause(routeIdFieldName, routeIdIsString);
                     if (!string.IsNullOrEmpty(routeWhereClause))
@@ -198,8 +202,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                                 continue;
                             }
 
+                            object featureFromDate = idxFromDate >= 0 ? routeFeature.get_Value(idxFromDate) : null;
+                            if (featureFromDate is DateTime && (!routeFromDate.HasValue || (DateTime)featureFromDate < routeFromDate.Value))
+                            {
+                                routeFromDate = (DateTime)featureFromDate;
+                            }
+
                             double? fromMeasure = null, toMeasure = null;
-                            if (calculationMethod == EnumCalibrationPointMeasureCalculationMethod.Attribute)
+                            if (useFields)
                             {
                                 fromMeasure = ToNullableDouble(routeFeature.get_Value(idxFromMeasure));
                                 toMeasure = ToNullableDouble(routeFeature.get_Value(idxToMeasure));
@@ -213,9 +223,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                                                                        fromMeasure, toMeasure, updateMethod == EnumCalibrationPointUpdateMethod.UPDATE_END_CALIBRATION_POINTS_ONLY))
                             {
                                 double measure = location.Value;
-                                if (calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalRouteMeasure ||
-                                    calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalCalibratedRouteMeasure ||
-                                    calculationMethod == EnumCalibrationPointMeasureCalculationMethod.Attribute)
+                                if (UsesMs(calculationMethod) || useFields)
                                 {
                                     measure = measure.ConvertUnits(readUnits, networkUnits);
                                 }
@@ -232,7 +240,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     if (locations.Count > 0)
                     {
                         UpdateRoute(cpFeatureClass, routeId, network.NetworkId, cpRouteIdIsString, idxCpRouteId, idxCpNetworkId, idxCpMeasure,
-                                    idxCpFromDate, idxCpToDate, cpFields.RouteId, cpFields.NetworkId, temporalDate, locations, updateMethod,
+                                    idxCpFromDate, idxCpToDate, cpFields.RouteId, cpFields.NetworkId, temporalDate, temporalDate ?? routeFromDate, locations, updateMethod,
                                     ref inserted, ref updated, ref unchanged);
                     }
 
@@ -251,25 +259,22 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
             finally
             {
-                if (workspaceEdit != null)
+                // Only what was started here is stopped or aborted; a joined operation is left to
+                // its owner, who learns of a failure from the result.
+                if (saveEdits)
                 {
-                    if (saveEdits)
-                    {
-                        workspaceEdit.StopEditOperation();
-                    }
-                    else
-                    {
-                        workspaceEdit.AbortEditOperation();
-                    }
-
-                    if (startedEditing)
-                    {
-                        workspaceEdit.StopEditing(saveEdits);
-                    }
+                    workspaceEdit.StopEditOperation();
                 }
+                else
+                {
+                    workspaceEdit.AbortEditOperation();
+                }
+
+                workspaceEdit.StopEditing(saveEdits);
             }
 
             Logger.Info("UpdateCalibrationPoints(): {0} inserted, {1} updated, {2} unchanged.", inserted, updated, unchanged);
+            return saveEdits;
         }
 
         #endregion
@@ -315,12 +320,24 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 parts.Reverse();
                 parts.ForEach(part => part.Reverse());
             }
+            else if (calibrationDirection == EnumCalibrationDirection.MEASURE_DIRECTION)
+            {
+                // Each part runs the way its m-values increase, the parts in the order of their
+                // start m-values (a NaN m leaves a part as digitized).
+                parts.Where(part => part[0].M > part.Last().M).ToList().ForEach(part => part.Reverse());
+                if (parts.All(part => !double.IsNaN(part[0].M)))
+                {
+                    parts = parts.OrderBy(part => part[0].M).ToList();
+                }
+            }
 
             bool useZ = (calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalMeasuredDistance3D ||
-                         calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalMeasuredDistance4D) &&
+                         calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalMeasuredDistance4D ||
+                         calculationMethod == EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D ||
+                         calculationMethod == EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_3D) &&
                         polyline is IZAware && ((IZAware)polyline).ZAware;
-            bool useM = calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalRouteMeasure ||
-                        calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalCalibratedRouteMeasure;
+            bool useM = UsesMs(calculationMethod);
+            bool byLength = !useM && !fromMeasure.HasValue;
 
             // Distance along the route at the start and end of each part, gaps included as the
             // gap type says.
@@ -329,17 +346,17 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             var partEnd = new double[parts.Count];
             for (int p = 0; p < parts.Count; p++)
             {
-                if (p > 0)
+                if (p > 0 && byLength && gapCalibrationType == GapCalibrationType.AddingEuclideanDistance)
                 {
-                    if (gapCalibrationType != GapCalibrationType.Stop)
-                    {
-                        totalLength += Distance(parts[p - 1].Last(), parts[p][0], useZ);
-                    }
-
+                    totalLength += Distance(parts[p - 1].Last(), parts[p][0], useZ);
+                }
+                else if (p > 0 && byLength && gapCalibrationType == GapCalibrationType.AddingIncrement)
+                {
                     totalLength += gapMeasureIncrement;
                 }
 
-                partStart[p] = totalLength;
+                // A stepping increment lifts only the start of the part and is not carried on.
+                partStart[p] = totalLength + (p > 0 && byLength && gapCalibrationType == GapCalibrationType.SteppingIncrement ? gapMeasureIncrement : 0);
                 for (int v = 1; v < parts[p].Count; v++)
                 {
                     totalLength += Distance(parts[p][v - 1], parts[p][v], useZ);
@@ -394,6 +411,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             return distance;
         }
 
+        private static bool UsesMs(EnumCalibrationPointMeasureCalculationMethod calculationMethod)
+        {
+            return calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalRouteMeasure ||
+                   calculationMethod == EnumCalibrationPointMeasureCalculationMethod.TotalCalibratedRouteMeasure ||
+                   calculationMethod == EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_2D ||
+                   calculationMethod == EnumCalibrationPointMeasureCalculationMethod.M_ON_ROUTE_3D;
+        }
+
         private static double Distance(IPoint a, IPoint b, bool useZ)
         {
             double dx = b.X - a.X, dy = b.Y - a.Y;
@@ -407,7 +432,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         private void UpdateRoute(IFeatureClass cpFeatureClass, string routeId, int networkId, bool cpRouteIdIsString,
                                  int idxCpRouteId, int idxCpNetworkId, int idxCpMeasure, int idxCpFromDate, int idxCpToDate,
-                                 string cpRouteIdFieldName, string cpNetworkIdFieldName, DateTime? temporalDate,
+                                 string cpRouteIdFieldName, string cpNetworkIdFieldName, DateTime? temporalDate, DateTime? newPointFromDate,
                                  List<KeyValuePair<IPoint, double>> locations, EnumCalibrationPointUpdateMethod updateMethod,
                                  ref int inserted, ref int updated, ref int unchanged)
         {
@@ -474,7 +499,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     newPoint.set_Value(idxCpMeasure, measure);
                     if (idxCpFromDate >= 0)
                     {
-                        newPoint.set_Value(idxCpFromDate, temporalDate.HasValue ? (object)temporalDate.Value : DBNull.Value);
+                        newPoint.set_Value(idxCpFromDate, newPointFromDate.HasValue ? (object)newPointFromDate.Value : DBNull.Value);
                     }
 
                     newPoint.Store();

@@ -163,10 +163,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         LOCATING_E_DIFFERENT_LINE_IDS,
         LOCATING_E_INVALID_LINE_ORDER,
         LOCATING_E_REVERSED_LINE_ORDER,
+        // Other names of one code: ToString() may give any of them, so the resources hold the
+        // code's text under each of its names.
         NoLocatingError = LOCATING_OK,
         None = LOCATING_OK,
         NoError = LOCATING_OK,
-        InvalidMeasure,
+        // The measure translation codes of the data validation tools follow the locating codes,
+        // so no two errors share a value.
+        InvalidMeasure = LOCATING_E_REVERSED_LINE_ORDER + 1,
         InvalidRouteId,
         PolylineIsNotMSimple,
         ArcGisReportedNoErrors,

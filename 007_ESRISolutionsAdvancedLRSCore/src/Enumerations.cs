@@ -251,9 +251,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         Summation,
         Increment,
         Ignore,
-        Continue,
-        Stop,
-        Interpolate,
     }
 
     /// <summary>
@@ -276,14 +273,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Apply gaps using a user defined value added to the computed Euclidean distance.
         /// </summary>
         AddingEuclideanDistance = 2,
-        Overshoot,
-        Stop,
-        Interpolate,
-        Active,
-        AdjustExistingMeasures,
-        KeepExistingMeasures,
-        Fixed,
-        Proportional,
+
+        /// <summary>
+        /// Gaps add nothing to the measure (the Ignore option of the Update Calibration Points tool).
+        /// </summary>
+        Ignore,
     }
 
     /// <summary>

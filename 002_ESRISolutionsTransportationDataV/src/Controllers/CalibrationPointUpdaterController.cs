@@ -648,11 +648,15 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             }
 
             var calibrationUpdater = new ESRI.Solutions.AdvancedLRS.Core.CalibrationPointUpdater(lrs, searchTolerance, measureTolerance, trackCancel, stepProgressor, message);            
-            calibrationUpdater.UpdateCalibrationPoints(calculationMethod, updateMethod, routeFeatureClass, network, routeIdFieldName,
+            // A failed or cancelled update has reported its error and undone its edits.
+            if (!calibrationUpdater.UpdateCalibrationPoints(calculationMethod, updateMethod, routeFeatureClass, network, routeIdFieldName,
                                                        fromDateFieldName, toDateFieldName,
                                                        fromMeasureFieldName, toMeasureFieldName, routeIdsToProcess,
                                                        temporalDate, sourceUOM, routeWhereClause, calibrationDirection,
-                                                       Utils.GetGapCalibrationType(gapCalibrationType), gapMeasureIncrement, network.MeasuresDisplayPrecision);
+                                                       Utils.GetGapCalibrationType(gapCalibrationType), gapMeasureIncrement, network.MeasuresDisplayPrecision))
+            {
+                return;
+            }
 
             // After the points are rebuilt, indexes are added on the route ID, network ID and date
             // fields of the LRS's calibration point class, named ix_ followed by the field name.

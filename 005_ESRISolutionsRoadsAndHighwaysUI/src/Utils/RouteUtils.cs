@@ -701,9 +701,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
                 //Before checking downstream, see how far the range should be expanded out to reach all the cps that might
                 //be within the range due to the gap calibration setting.
                 double gapCalibrationLength;
-                if (ext.Network.GapCalibration == GapCalibrationType.AdjustExistingMeasures)
+                if (ext.Network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
                 {
-                    // With AdjustExistingMeasures the gap is the straight-line distance between
+                    // With AddingEuclideanDistance the gap is the straight-line distance between
                     // the section ends, converted to network units. Otherwise the configured gap
                     // offset is used.
                     gapCalibrationLength = activity.OrigFromPnt.GetEuclideanDistance(activity.OrigToPnt);
@@ -713,17 +713,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
                 else
                     gapCalibrationLength = network.GapCalibrationOffset;
 
-                double totalRange;
-                if (ext.Network.GapCalibration != GapCalibrationType.KeepExistingMeasures)
-                {
-                    // KeepExistingMeasures ignores the gap. The other settings subtract it from
-                    // the section length.
-                    totalRange = toMeasure - fromMeasure - gapCalibrationLength;
-                }
-                else
-                {
-                    totalRange = toMeasure - fromMeasure;
-                }
+                // Every gap calibration subtracts the gap from the section length.
+                double totalRange = toMeasure - fromMeasure - gapCalibrationLength;
 
                 //The downstream range is measured starting with the fromMeasure.
                 //We have to make sure this range goes out to the end of the cps.
