@@ -151,6 +151,20 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(new DateTime?[] { Y2000, Y2000, Y2010, Y2010 }, cps.Select(c => c.Item3));
         }
 
+        /// <summary>
+        /// The location error text an event gets: the feature-changed handlers and the event
+        /// persistence look the located code up in the resources by its name.
+        /// </summary>
+        [Fact]
+        public void LocatedEventGetsTheTextOfItsLocatingError()
+        {
+            IGeometry shape;
+            LocatingError error;
+            EventGeometry.LocateLineEvent(Measured(0, 0, 100), 10.0, 20.0, out shape, out error);
+            Assert.Equal("NO ERROR", ESRI.Solutions.AdvancedLRS.Core.Properties.Resources.ResourceManager.GetString(error.ToString()));
+            Assert.Equal("INVALID ROUTE ID", ESRI.Solutions.AdvancedLRS.Core.Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_INVALIDRID.ToString()));
+        }
+
         [Fact]
         public void CalibrationPointsOfARouteAreReadAtTheViewDate()
         {

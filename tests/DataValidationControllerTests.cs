@@ -137,14 +137,64 @@ namespace ESRI.Solutions.Tests
 
         #region Calibration point updater
 
-        private void UpdateCalibrationPoints(Network network, IFeatureClass routes, GPMessagesClass messages)
+        private void UpdateCalibrationPoints(Network network, IFeatureClass routes, GPMessagesClass messages,
+            EnumCalibrationPointMeasureCalculationMethod method = EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
+            EnumCalibrationGeometryGaps gaps = EnumCalibrationGeometryGaps.Ignore, double increment = 0, string fromMeasureField = null, string toMeasureField = null)
         {
             var lrs = new Lrs { FeatureWorkspace = _ws, CalibrationPointFCName = "CalibrationPoint" };
             // The controller class is internal to its part: created and called by reflection.
             var controller = Activator.CreateInstance(typeof(MValueConverterController).Assembly.GetType(typeof(MValueConverterController).Namespace + ".CalibrationPointUpdaterController"), true);
             controller.GetType().GetMethod("UpdateCalibrationPoints").Invoke(controller, new object[] { routes, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null, null,
-                lrs, network, EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS,
-                1.0, 0.001, null, null, esriUnits.esriUnknownUnits, EnumCalibrationDirection.DIGITIZED_DIRECTION, EnumCalibrationGeometryGaps.Ignore, 0.0, null, messages });
+                lrs, network, method, EnumCalibrationPointUpdateMethod.UPDATE_ALL_EXISTING_CALIBRATION_POINTS,
+                1.0, 0.001, fromMeasureField, toMeasureField, esriUnits.esriUnknownUnits, EnumCalibrationDirection.DIGITIZED_DIRECTION, gaps, increment, null, messages });
+        }
+
+        private static Network MetersNetwork() { return new Network { NetworkId = 1, UnitsOfMeasure = (int)esriUnits.esriMeters, MeasuresDisplayPrecision = 3 }; }
+
+        /// <summary>After a 10-unit gap the next part starts at the gap's end (Summation), past the increment (Increment) or where the last part ended (Ignore).</summary>
+        [Fact]
+        public void CalibrationPointUpdaterAppliesTheToolsGapOption()
+        {
+            foreach (var gap in new[] { Tuple.Create(EnumCalibrationGeometryGaps.Summation, 50.0), Tuple.Create(EnumCalibrationGeometryGaps.Increment, 45.0), Tuple.Create(EnumCalibrationGeometryGaps.Ignore, 40.0) })
+            {
+                _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
+                var cps = CalibrationPoints();
+                UpdateCalibrationPoints(MetersNetwork(), Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 80, 0 }), null, null),
+                    new GPMessagesClass(), gaps: gap.Item1, increment: 5);
+
+                Assert.Equal(new[] { 0.0, 40, gap.Item2, gap.Item2 + 30 }, ReadPoints(cps).Select(c => c.Item2));
+            }
+        }
+
+        /// <summary>Attribute-field calibration spreads the route's from/to measure fields over it; new points start on the route's from date.</summary>
+        [Fact]
+        public void CalibrationPointUpdaterTakesTheMeasuresOfTheAttributeFields()
+        {
+            var cps = CalibrationPoints();
+            var routes = CreateFeatureClass("Routes", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Date("FromDate"), Date("ToDate"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
+            Insert(routes, Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromDate", Y2000, "FromM", 1000.0, "ToM", 2000.0);
+
+            UpdateCalibrationPoints(MetersNetwork(), routes, new GPMessagesClass(), EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D, fromMeasureField: "FromM", toMeasureField: "ToM");
+
+            Assert.Equal(new[] { 1000.0, 2000.0 }, ReadPoints(cps).Select(c => c.Item2));
+            Assert.All(ReadPoints(cps), c => Assert.Equal(Y2000, c.Item3));
+        }
+
+        /// <summary>A calibration that fails (an unreadable measure field) is reported as an error, its edits undone and no index added.</summary>
+        [Fact]
+        public void CalibrationPointUpdaterReportsAFailure()
+        {
+            var cps = CalibrationPoints();
+            var routes = CreateFeatureClass("Routes", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Date("FromDate"), Date("ToDate"), Text("FromM"), Text("ToM"));
+            Insert(routes, Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromM", "start", "ToM", "end");
+            var messages = new GPMessagesClass();
+
+            UpdateCalibrationPoints(MetersNetwork(), routes, messages, EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D, fromMeasureField: "FromM", toMeasureField: "ToM");
+
+            Assert.True(messages.GetMessage(0).IsError());
+            Assert.Equal(0, cps.FeatureCount(null));
+            Assert.Empty(IndexNames(cps));
         }
 
         /// <summary>
