@@ -179,6 +179,46 @@ namespace ESRI.Solutions.Tests
             return new PickedSourceLoadRoutes(lrs, source);
         }
 
+        /// <summary>Update routes' calibration step, called as LoadRoutes calls it after the load.</summary>
+        private class CalibratingUpdateRoutes : UpdateRoutesController
+        {
+            public CalibratingUpdateRoutes(Lrs lrs) : base(lrs) { }
+
+            public bool Calibrate(Network network, IFeatureClass source, string routeId)
+            {
+                var route = new NetworkFeature();
+                typeof(NetworkFeature).GetField("RouteId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(route, routeId);
+                return (bool)typeof(UpdateRoutesController).GetMethod("CalibrateRoutes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this,
+                    new object[] { new List<NetworkFeature> { route }, source, network, "RouteId", "FromDate", "ToDate", EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
+                        ESRI.ArcGIS.esriSystem.esriUnits.esriMeters, EnumCalibrationDirection.DIGITIZED_DIRECTION, GapCalibrationType.AddingIncrement, 0.0, null, null });
+            }
+        }
+
+        /// <summary>
+        /// Update routes into a network that has routes: the calibration joins the edit operation the
+        /// load holds open (so the load's routes are kept when it is stopped) and writes the points.
+        /// </summary>
+        [Fact]
+        public void UpdateRoutesCalibratesWithinTheLoadsEditOperation()
+        {
+            Network network;
+            LoadRoutesSetup(out network, "R1", Measured(0, 0, 100));
+            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
+            network.UnitsOfMeasure = (int)ESRI.ArcGIS.esriSystem.esriUnits.esriMeters;
+            var edit = (IWorkspaceEdit2)_ws;
+            edit.StartEditing(false);
+            edit.StartEditOperation();
+            var controller = new CalibratingUpdateRoutes(lrs);
+
+            Assert.True(controller.Calibrate(network, _ws.OpenFeatureClass("Source"), "R1"), controller.ErrorMsg);
+
+            Assert.True(edit.IsInEditOperation);
+            edit.StopEditOperation();
+            edit.StopEditing(true);
+            Assert.Equal(2, _ws.OpenFeatureClass("CalibrationPoint").FeatureCount(null));
+        }
+
         /// <summary>
         /// Load routes: each source polyline becomes a network route (with its dates), a centerline and a
         /// centerline sequence row tying the two together.
