@@ -105,6 +105,41 @@ namespace ESRI.Solutions.Tests
                 null, new object[] { null }, null)) { }
         }
 
+        private class ItemDef : IItemDef { public string ID { get; set; } public bool Group { get; set; } public int SubType { get; set; } }
+
+        /// <summary>With no product registered, the LRS context menu keeps New, Add Networks and Properties.</summary>
+        [Fact]
+        public void LrsMenuKeepsNewAddNetworksAndPropertiesWithNoProductRegistered()
+        {
+            var menu = new LrsGxObjectMenu();
+            var ids = Enumerable.Range(0, menu.ItemCount).Select(i => { var item = new ItemDef(); menu.GetItemInfo(i, item); return item.ID; }).ToList();
+            Assert.Contains("esriCatalogUI.FileNewMenu", ids);
+            Assert.Contains("{76789EC2-5E53-47BF-98EA-A22BFCD93DBB}", ids);
+            Assert.Contains("esriCatalogUI.PropertiesMenuItem", ids);
+        }
+
+        /// <summary>
+        /// LRS Properties with no product registered: the properties form opens for the LRS (it is
+        /// closed here once shown). The catalog database parent is stood for by its cached workspace.
+        /// </summary>
+        [Fact]
+        public void LrsPropertiesFormOpensWithNoProductRegistered()
+        {
+            new AlrsSetupController(_ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+            var gxLrs = new LrsGxObject { Lrs = new Lrs { Name = "Roads", FeatureWorkspace = _ws, CenterlineFCName = "Centerline" } };
+            GC.SuppressFinalize(gxLrs);
+            typeof(LrsGxObject).GetField("_featureWorkspace", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(gxLrs, _ws);
+            string shown = null;
+            EventHandler closeShown = (sender, e) =>
+            {
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList()) { shown = shown ?? form.GetType().Name + ": " + form.Text; form.Close(); }
+            };
+            Application.Idle += closeShown;
+            try { gxLrs.EditProperties(0); }
+            finally { Application.Idle -= closeShown; }
+            Assert.Equal("LrsPropertiesForm2: " + string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.ValueALRSProperties, "Roads"), shown);
+        }
+
         private static T Find<T>(Control form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();

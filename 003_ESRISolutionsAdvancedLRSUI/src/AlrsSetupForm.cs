@@ -276,7 +276,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
           numberOfSteps = 5;
           stepNumber =  1;
         }
-        if (ProductEnvironment.GetProductType() != ProductType.Pipelines)
+        if (ProductEnvironment.GetProductType() != ProductType.ArcView)
           numberOfSteps++;
 
         header3.Title = String.Format(Resources.StepValueOfTotal, stepNumber++, numberOfSteps);
@@ -286,7 +286,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
         // On ArcView the raster page is skipped, so it takes no number and header9 gets the last
         // one.
-        if (ProductEnvironment.GetProductType() != ProductType.Pipelines)
+        if (ProductEnvironment.GetProductType() != ProductType.ArcView)
           header8.Title = String.Format(Resources.StepValueOfTotal, stepNumber++, numberOfSteps);
 
         header9.Title = String.Format(Resources.StepValueOfTotal, stepNumber, numberOfSteps);
@@ -502,7 +502,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                                                                      txtEmailMessage.Text))
       {
         // ArcView goes straight to the creation page, skipping the raster configuration.
-        if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+        if (ProductEnvironment.GetProductType() == ProductType.ArcView)
         {          
           e.Page = wizardPage8_CreationProcess;
         }

@@ -84,7 +84,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 networkRouteIdControl1.Model = _networkPropertiesController.Model;
                 // Enterprise goes straight from the field names to creating the network. Route IDs
                 // are forced to auto-generate, and a failed check returns to the field names page.
-                if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+                if (ProductEnvironment.GetProductType() == ProductType.Enterprise)
                 {
                     // base is enterprise -- don't show route Id page
                     _networkPropertiesController.Model.ResultedNetwork.AutoGenerateRouteId = true;
@@ -144,7 +144,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         {
             if (routePriorityControl1.ValidateControl())
             {
-                if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+                if (ProductEnvironment.GetProductType() == ProductType.Enterprise)
                 {
                     ProcessLastPage(sender, e, wizardPage5_RoutePriority);
                 }
@@ -207,7 +207,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         {
             // Under Enterprise, Back jumps past the route ID, padding and dominance pages to the
             // field names page.
-            if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+            if (ProductEnvironment.GetProductType() == ProductType.Enterprise)
             {
                 e.Page = wizardPage2_FieldNames;
             }

@@ -488,7 +488,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // A GUID route ID is only offered for existing events on an enterprise geodatabase
             // whose network route ID field is a GUID. Every other case expects text.
-            fieldDefinition.Description = ProductEnvironment.GetProductType() == ProductType.Pipelines && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent ? Properties.Resources.Guid : Properties.Resources.Text;
+            fieldDefinition.Description = ProductEnvironment.GetProductType() == ProductType.EnterpriseGeodatabase && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent ? Properties.Resources.Guid : Properties.Resources.Text;
             initialValue = string.IsNullOrEmpty(ResultedEvent.RouteIdFieldName) ? "RouteId" : ResultedEvent.RouteIdFieldName;
             // A new event's route ID field must be at least as long as the network's route ID
             // field, so that every route ID fits. For example, a network route ID of 20 characters
@@ -497,7 +497,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             if (fields != null)
             {
-                if (ProductEnvironment.GetProductType() == ProductType.Pipelines && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent)
+                if (ProductEnvironment.GetProductType() == ProductType.EnterpriseGeodatabase && routeField.Type == esriFieldType.esriFieldTypeGUID && !IsNewEvent)
                     fieldDefinition.MappingFields = FieldNamesSelector.PopulateGuidOnlyFieldsList(fields, false, false);
                 else
                     fieldDefinition.MappingFields = FieldNamesSelector.PopulateStringFieldsList(fields, false, false, minLength);

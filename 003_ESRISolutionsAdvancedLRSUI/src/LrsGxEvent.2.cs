@@ -423,7 +423,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             if (_event == null)
                 return;
 
-            if (ProductEnvironment.GetProductType() == ProductType.None) // ALRS runs in 'ArcGIS Engine' environment
+            if (ProductEnvironment.GetProductType() == ProductType.Engine) // ALRS runs in 'ArcGIS Engine' environment
                 return;
             WorkspaceEditing workspaceEditing = null;
             try

@@ -89,7 +89,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       AddItem("{5AC68070-51FA-498D-AD0C-103C7F18D594}"); // LRS Abstract dialog
       BeginGroup(); //Separator
       // Properties is left out under ArcGIS Pro.
-      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.None)
+      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.ArcGISPro)
         AddItem("esriCatalogUI.PropertiesMenuItem");
     }
 
@@ -183,7 +183,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       AddItem("{f6c183b0-8f9b-4ce8-99bc-e321cc33d920}"); //Copy
       BeginGroup(); //Separator
       // Properties is left out under ArcGIS Pro, as in LrsGxEventMenu2.
-      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.None)
+      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.ArcGISPro)
         AddItem("esriCatalogUI.PropertiesMenuItem");
     }
 
@@ -258,7 +258,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       AddItem("esriCatalogUI.FileNewMenu");
       // Under ArcGIS Pro only delete, rename, refresh and New remain. The network dataset commands
       // and Properties are left out.
-      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.None)
+      if (ProductEnvironment.GetProductType() != Core.Utils.ProductType.ArcGISPro)
       {
         AddItem("{76789EC2-5E53-47BF-98EA-A22BFCD93DBB}"); // Load Network Dataset
         AddItem("{1CE5174B-54CF-4654-8303-B443FEB57B6A}"); // Unload Network Dataset

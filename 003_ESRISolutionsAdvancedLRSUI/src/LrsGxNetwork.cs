@@ -483,7 +483,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
       try
       {
         // The properties dialog is never shown for the EngineDeveloper product type.
-        if (ProductEnvironment.GetProductType() == ProductType.None)
+        if (ProductEnvironment.GetProductType() == ProductType.EngineDeveloper)
           return;
         if (LrsNetwork == null || FeatureWorkspace == null)
           return;

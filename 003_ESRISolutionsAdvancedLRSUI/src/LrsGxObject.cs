@@ -319,7 +319,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             {
                 if (this.Lrs == null || FeatureWorkspace == null) return;
                 // The properties form is never shown in an Engine-only product.
-                if (ProductEnvironment.GetProductType() == ProductType.None) return;
+                if (ProductEnvironment.GetProductType() == ProductType.EngineOnly) return;
 
                 var ctrl = new LrsPropertiesForm2();
                 ctrl.ActiveTab = LrsPropertiesForm2.LrsPropertiesTab.General;
@@ -698,7 +698,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             AddItem("esriCatalogUI.RenameMenuItem");
             AddItem("esriCatalogUI.RefreshMenuItem");
             BeginGroup(); //Separator
-            if (ProductEnvironment.GetProductType() != ProductType.None)
+            if (ProductEnvironment.GetProductType() != ProductType.EngineOnly)
             {
                 AddItem("esriCatalogUI.FileNewMenu");
 
@@ -708,7 +708,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
             AddItem("{f6c183b0-8f9b-4ce8-99bc-e321cc33d920}"); //LRS JTX
             BeginGroup(); //Separator
-            if (ProductEnvironment.GetProductType() != ProductType.None)
+            if (ProductEnvironment.GetProductType() != ProductType.EngineOnly)
             {
                 AddItem("esriCatalogUI.PropertiesMenuItem");
             }
@@ -768,7 +768,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         /// </summary>
         public LrsGxObjectNewMenu()
         {
-            if (ProductEnvironment.GetProductType() != ProductType.None)
+            if (ProductEnvironment.GetProductType() != ProductType.EngineOnly)
             {
                 AddItem("{6cb51116-488d-4eec-9c5f-7561aa6a1e49}"); //LRS JTX
             }

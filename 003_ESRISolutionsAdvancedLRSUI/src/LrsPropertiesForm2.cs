@@ -66,7 +66,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             txtZFactor.Text = y;
 
             // Remove Raster tab for desktop
-            if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+            if (ProductEnvironment.GetProductType() == ProductType.Desktop)
                 tabsLrsProperties.Controls.Remove(tabElevationRaster);
         }
 

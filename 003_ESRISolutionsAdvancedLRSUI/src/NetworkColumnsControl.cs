@@ -423,7 +423,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // For existing LRM networks the current route ID field decides the type. A GUID field
             // limits the choices to GUID fields; otherwise text fields are offered.
-            if (!Model.IsNewNetwork && fields != null && ProductEnvironment.GetProductType() == ProductType.Pipelines) //only for LRM
+            if (!Model.IsNewNetwork && fields != null && ProductEnvironment.GetProductType() == ProductType.EsriLRM) //only for LRM
             {
                 if (fields.GetField(defaultName).Type == esriFieldType.esriFieldTypeGUID)
                 {
@@ -442,7 +442,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             if (fields != null)
             {
-                if (!Model.IsNewNetwork && ProductEnvironment.GetProductType() == ProductType.Pipelines) //only for LRM
+                if (!Model.IsNewNetwork && ProductEnvironment.GetProductType() == ProductType.EsriLRM) //only for LRM
                 {
                     if (fields.GetField(defaultName).Type == esriFieldType.esriFieldTypeGUID)
                     {

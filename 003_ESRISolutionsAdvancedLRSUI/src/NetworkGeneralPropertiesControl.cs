@@ -117,7 +117,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // The derive controls stay visible only on the Server product type. This runs after
             // SetCurrentProperties, so it overrides the visibility set there.
-            if (ProductEnvironment.GetProductType() != ProductType.RoadsAndHighways)
+            if (ProductEnvironment.GetProductType() != ProductType.Server)
             {
                 lblNetworkDerivedFromThis.Visible = false;
                 chkDeriveFromNetwork.Visible = false;

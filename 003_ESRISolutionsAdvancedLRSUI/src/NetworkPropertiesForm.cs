@@ -98,7 +98,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             ESRI.Solutions.AdvancedLRS.UI.Utils.GlobalizationHelper.SetRightToLeft(this);
 
             //Smallworld mode doesn't need tabs like 'Route Id', 'Padding', 'Route dominance', 'Calibration'
-            if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+            if (ProductEnvironment.GetProductType() == ProductType.Smallworld)
             {
                 tabControl1.Controls.Remove(tabPage3_RouteId);
                 tabControl1.Controls.Remove(tabPage4_Padding);

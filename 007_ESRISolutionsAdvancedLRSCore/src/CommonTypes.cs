@@ -234,6 +234,21 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         RoadsAndHighways = 1,
         Pipelines = 2,
         Designer,
+        // Other product types the parts test for; GetProductType answers none of them.
+        Runtime,
+        EngineOnly,
+        Engine,
+        EngineDeveloper,
+        ArcGISPro,
+        Core,
+        ArcView,
+        Enterprise,
+        EnterpriseGeodatabase,
+        Desktop,
+        ArcMap,
+        Server,
+        Smallworld,
+        EsriLRM,
     }
 
     /// <summary>

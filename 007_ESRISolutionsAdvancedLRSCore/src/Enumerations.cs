@@ -112,7 +112,23 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Unknown = 24 is distinct from SDE_Unknown = 0 and OLEDB_Unknown = 10. A check for an
         /// unknown type has to test all three.
         /// </summary>
-        Unknown                 = 24
+        Unknown                 = 24,
+        /// <summary>
+        /// SAP HANA, an enterprise database; GetDBMSType does not tell it apart (it answers SDE_Unknown).
+        /// </summary>
+        SAPHANA                 = 25,
+        /// <summary>
+        /// The enterprise databases by their own names, with the values of their SDE_ members.
+        /// </summary>
+        Oracle                  = SDE_Oracle,
+        Informix                = SDE_Informix,
+        SQLServer               = SDE_SQLServer,
+        DB2                     = SDE_DB2,
+        PostgreSQL              = SDE_PostgreSQL,
+        /// <summary>
+        /// The last of the SDE values: RegisterDatasetAsVersioned registers datasets of the types up to it.
+        /// </summary>
+        SqlServer               = SDE_PostgreSQL
     }
 
     // NOTE: To Keep in synch with EventDirectionInfo.cs class

@@ -198,9 +198,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
 
           // only enabled for databases that require this privilege change
           // (currently only the enterprise ones)
-          return ((dbmsType == DBMSType.SDE_SQLServer) || (dbmsType == DBMSType.SDE_Oracle)
-                      || (dbmsType == DBMSType.SDE_PostgreSQL) || (dbmsType == DBMSType.SDE_DB2)
-                            || (dbmsType == DBMSType.SDE_Informix) || (dbmsType == DBMSType.SDE_Unknown));
+          return ((dbmsType == DBMSType.SQLServer) || (dbmsType == DBMSType.Oracle)
+                      || (dbmsType == DBMSType.PostgreSQL) || (dbmsType == DBMSType.DB2)
+                            || (dbmsType == DBMSType.Informix) || (dbmsType == DBMSType.SAPHANA));
         }
         catch (Exception ex)
         {

@@ -89,7 +89,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
 		    {
                 // Unavailable in the Runtime product type, even when the extension is enabled.
                 return (_application is IGxApplication) && _application.IsAdvancedLrsExtensionEnabled()
-                    && !(ProductEnvironment.GetProductType() == ProductType.None);
+                    && !(ProductEnvironment.GetProductType() == ProductType.Runtime);
             }
 		}
 

@@ -431,7 +431,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 				behaviorRulesList.Columns.Add(colHdr);
 
 				// check ACE license for Indefinite routes
-				bool hasACELicense = ProductEnvironment.GetProductType() == ProductType.Pipelines;
+				bool hasACELicense = ProductEnvironment.GetProductType() == ProductType.ArcView;
 
 				// Rows follow enum order. CreateRoute and RetireEvent are never listed, and
 				// ReverseRoute and RealignOverlap are hidden for ArcView.

@@ -71,7 +71,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             header2.Description = Properties.Resources.EventPropertiesGeometryTypeKeyFields;
 
             // External event options are hidden for the Core product type.
-            var showExtEventOpts = ProductEnvironment.GetProductType() != ProductType.None;
+            var showExtEventOpts = ProductEnvironment.GetProductType() != ProductType.Core;
             rbExternalEvent.Visible = showExtEventOpts;
             pnlExternalEvent.Visible = showExtEventOpts;
 

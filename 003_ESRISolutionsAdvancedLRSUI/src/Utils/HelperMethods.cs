@@ -23,7 +23,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         public static bool IsChkEnableConflictPreventionEnabled(IVersionedWorkspace versionedWorkspace)
         {
             // Conflict prevention applies only outside ArcMap and only to versioned data.
-            return ProductEnvironment.GetProductType() != ProductType.None && versionedWorkspace != null;
+            return ProductEnvironment.GetProductType() != ProductType.ArcMap && versionedWorkspace != null;
         }
 
         /// <summary>

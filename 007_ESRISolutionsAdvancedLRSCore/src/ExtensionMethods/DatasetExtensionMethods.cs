@@ -16,7 +16,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
             }
 
             // versioning only works with these DBMS (this is by design and won't be changed)
-            if (dataset.Workspace.GetDBMSType() > DBMSType.SDE_SQLServer)
+            if (dataset.Workspace.GetDBMSType() > DBMSType.SqlServer)
             {
                 return;
             }
