@@ -41,6 +41,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         NewFeatureClass = 0,
         ImportSchema,
         UseExistingFeatureClass,
-        ExternalEvent
+        ExternalEvent,
+        // No existing source (0): the event gets a new feature class.
+        None = NewFeatureClass
     }
 }

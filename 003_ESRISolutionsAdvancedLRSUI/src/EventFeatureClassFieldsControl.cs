@@ -204,9 +204,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // choosing from existing fields, and text cells mean typing names for the None
                 // source.
                 if (dgvFields.RowCount > 0 && fields == null && EventCreationProperties != null)
-                    if ((EventCreationProperties.EventSource != EventSource.NewFeatureClass) && (dgvFields[1, 0] is DataGridViewComboBoxCell))
+                    if ((EventCreationProperties.EventSource != EventSource.None) && (dgvFields[1, 0] is DataGridViewComboBoxCell))
                         return;
-                    else if ((EventCreationProperties.EventSource == EventSource.NewFeatureClass) && (dgvFields[1, 0] is DataGridViewTextBoxCell))
+                    else if ((EventCreationProperties.EventSource == EventSource.None) && (dgvFields[1, 0] is DataGridViewTextBoxCell))
                         return;
                 
                 chkCreateLocErrorField.Checked = false;
@@ -304,7 +304,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             txtEventFCName.Text = ResultedEvent.IsFeaturized ? ResultedEvent.FeatureClassName : ResultedEvent.TableName;
             chkCreateLocErrorField.Checked = false;
-            chkCreateLocErrorField.Visible = IsNewEvent && EventCreationProperties != null && (EventCreationProperties.EventSource != EventSource.NewFeatureClass && EventCreationProperties.EventSource != EventSource.ExternalEvent);
+            chkCreateLocErrorField.Visible = IsNewEvent && EventCreationProperties != null && (EventCreationProperties.EventSource != EventSource.None && EventCreationProperties.EventSource != EventSource.ExternalEvent);
                                           
             txtEventLocation.Text = ResultedEvent.IsLocal ? Properties.Resources.ALRSEventFeatureClass : Properties.Resources.ExternalEvent;
 
@@ -829,7 +829,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         {
             // This only applies to new events with a real source. The checkbox is shown for other
             // sources, but it is not shown for the None or external sources.
-            if (!IsNewEvent || EventCreationProperties == null || EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+            if (!IsNewEvent || EventCreationProperties == null || EventCreationProperties.EventSource == EventSource.None)
                 return;
 
             // make sure we can edit the output file path in write/edit mode
@@ -900,13 +900,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // date, 7 from route name, 8 to route name, and then the location error
                         // row when the event is local.
                         dgvFields.Rows[7].Cells[0].Value = RouteNameLabel;
-                        if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+                        if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.None)
                             dgvFields.Rows[7].Cells[1].Value = "RouteName";
                         dgvFields.Rows.RemoveAt(8);
                     }
           
                     dgvFields.Rows[1].Cells[0].Value = RouteIdLabel;
-                    if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+                    if (IsNewEvent && EventCreationProperties != null && EventCreationProperties.EventSource == EventSource.None)
                         dgvFields.Rows[1].Cells[1].Value = "RouteId";
 
                     // Row 8 is removed before row 3 so that index 8 still points at the
@@ -979,7 +979,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             dgvFields.Rows[1].Cells[0].Value = FromRouteIdLabel;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
             {
                 dgvFields.Rows[1].Cells[1].Value = "FromRouteId";
                 newRouteIdRow.Cells[1] = new DataGridViewTextBoxCell();
@@ -1038,7 +1038,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             dgvFields.Rows[rowIndex].Cells[0].Value = FromRouteNameLabel;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
             {
                 dgvFields.Rows[rowIndex].Cells[1].Value = "FromRouteName";
                 newRouteNameRow.Cells[1] = new DataGridViewTextBoxCell();
@@ -1116,7 +1116,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             dgvFields[0, insertIndex].Style.BackColor = Color.LightGray;
             dgvFields[2, insertIndex].Style.BackColor = Color.LightGray;
 
-            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.NewFeatureClass)
+            if (IsNewEvent && EventCreationProperties.EventSource == EventSource.None)
             {
                 newRouteNameRow.Cells[1] = new DataGridViewTextBoxCell();
                 newRouteNameRow.Cells[1].Value = "RouteName";

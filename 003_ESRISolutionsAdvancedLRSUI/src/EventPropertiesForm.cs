@@ -264,7 +264,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     ResultedEvent.ToReferentOffsetFieldName = string.Empty;
                 }
 
-                if (ResultedEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+                if (ResultedEvent.ReferenceOffsetType != EventReferenceOffsetType.StationingReferentialOffsets)
                 {
                     ResultedEvent.AheadStationField = string.Empty;
                     ResultedEvent.BackStationField = string.Empty;

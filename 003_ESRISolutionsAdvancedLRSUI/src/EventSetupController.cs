@@ -122,7 +122,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 return true;
 
             //don't try to add date fields if ReferenceOffsetType == 1 or 2
-            if (EventTable.ReferenceOffsetType != EventReferenceOffsetType.NoOffset) return true;
+            if (EventTable.ReferenceOffsetType != EventReferenceOffsetType.Linear) return true;
 
             if (!FeaturizeExternalEvent)
             {

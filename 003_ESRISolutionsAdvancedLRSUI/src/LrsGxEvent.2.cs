@@ -79,9 +79,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     // gets the from/to set.
                     switch (_event.ReferenceOffsetType)
                     {
-                        case EventReferenceOffsetType.GPSOffset:
-                        case EventReferenceOffsetType.OffsetFromEvent:
-                        case EventReferenceOffsetType.OffsetFromPointFC:
+                        case EventReferenceOffsetType.StationOffsetSpecified:
+                        case EventReferenceOffsetType.StationOffsetNotSpecified:
+                        case EventReferenceOffsetType.PositiveOne:
                             // Reference Offset event
                             _hEnabledSmallBitmap = _event.IsPointEvent
                                                        ? Resources.ReferenceOffsetPointFeatureClass16.GetHbitmap(Color.White)

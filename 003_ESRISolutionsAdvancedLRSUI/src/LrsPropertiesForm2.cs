@@ -613,7 +613,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // set at least one rule.
                         foreach (ActivityTypes activityType in Enum.GetValues(typeof(ActivityTypes)))
                         {
-                            EventBehaviorType eventBehaviorType = EventBehaviorType.EventMeasureChanges;
+                            EventBehaviorType eventBehaviorType = EventBehaviorType.MaintainSegment;
                             if (tEventSetupController.EventBehaviorRules.ContainsKey(activityType))
                                 eventBehaviorType = (EventBehaviorType)tEventSetupController.EventBehaviorRules[activityType];
 

@@ -105,7 +105,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (lrsEvent.IsPointEvent)
             {
                 var pointEventRepository = new PointEventRepository(eventTable, lrsEvent, OperationTime, false);
-                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset
+                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Along
                     || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                 {
                     HandlePointEventsInCalibratedPortion(eventBehavior, lrsEvent, pointEventRepository, routePolyline, progressDialogObjects, mTolerance);
@@ -130,7 +130,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
 
             var lineEventRepository = new LineEventRepository(eventTable, lrsEvent, OperationTime, false);
-            if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Along
                 || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
             {
                 HandleLineEventsInCalibratedPortions(eventBehavior, lrsEvent, lineEventRepository, routePolyline, progressDialogObjects, mTolerance);
@@ -162,7 +162,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
             // Only Along and Station offsets are handled here; network-value offsets go through
             // the regenerate-shape path in ApplyBehavior.
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Along
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 
@@ -221,7 +221,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (calibrateBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
                 return;
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Along
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 

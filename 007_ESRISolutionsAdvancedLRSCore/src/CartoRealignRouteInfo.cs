@@ -187,7 +187,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var pointEventRepository = new PointEventRepository(_eventFeatureClass as ITable, _lrsEvent, detailActivityDate, false);
                 foreach (MeasureRange measureRange in measureRanges)
                 {
-                    if (_lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || _lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
+                    if (_lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Offset || _lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                     {
                         IQueryFilter queryFilter = new QueryFilterClass();
                         comReleaser.ManageLifetime(queryFilter);
@@ -302,7 +302,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var lineEventRepository = new LineEventRepository(_eventFeatureClass as ITable, _lrsEvent, detailActivityDate, false);
                 foreach (MeasureRange measureRange in measureRanges)
                 {
-                    if (_lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || _lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
+                    if (_lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Offset || _lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                     {
                         var queryBuilder = new StringBuilder();
                         queryBuilder.Append(_lrsEvent.RouteIdFieldName).Append("=").Append(RouteId.Enquote(_isEventRouteIdString));

@@ -216,7 +216,16 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Events that undershoot or overshoot the edited route are clipped to it.
         /// </summary>
-        ClipUndershotAndOvershot
+        ClipUndershotAndOvershot,
+
+        // The behaviors by the names of the rules' texts (StayPut, Move, Retire, Snap, Cover).
+        StayPut = EventMeasureChanges,
+        Default = EventMeasureChanges,
+        MaintainSegment = EventMeasureChanges,
+        Move = EventMeasureConstant,
+        Retire = EventRetires,
+        Snap = EventIsReassigned,
+        Cover = EventCover
     }
 
     /// <summary>
@@ -356,6 +365,32 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         None = NoOffset,
         LineAndOffset = Station,
         FeatureClass = OffsetFromPointFC,
+        // Events placed by their own (from/to) measures along the route.
+        EventMeasures = NoOffset,
+        FromToMeasure = NoOffset,
+        Linear = NoOffset,
+        Route = NoOffset,
+        Undefined = NoOffset,
+        Along = NoOffset,
+        Measure = NoOffset,
+        Negative = NoOffset,
+        Locational = NoOffset,
+        Offset = NoOffset,
+        Chainage = NoOffset,
+        Single = NoOffset,
+        // Stationed events.
+        ReferenceMeasures = Station,
+        StationingReferentialOffsets = Station,
+        SourceFeature = Station,
+        // The three reference-offset types.
+        GpsMeasure = GPSOffset,
+        StationOffsetSpecified = GPSOffset,
+        AbsoluteOffset = GPSOffset,
+        Special = OffsetFromEvent,
+        StationOffsetNotSpecified = OffsetFromEvent,
+        OffsetFromPoint = OffsetFromPointFC,
+        PositiveOne = OffsetFromPointFC,
+        PercentageOffset = OffsetFromPointFC,
 
         /// <summary>
         /// Plain line event, not shifted by any offset

@@ -48,13 +48,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 			// For other offset types the event is placed by reference offsets, so empty measure
 			// field names are allowed.
 			if (String.IsNullOrEmpty(lrsEvent.FromMeasureFieldName) && 
-                ((lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset) || (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)))
+                ((lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Single) || (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)))
 			{
 				Logger.Error(Properties.Resources.EventsFieldIsNotSet, "FromMeasure");
 				throw new MissingEventFieldException("FromMeasure");
 			}
 			if (String.IsNullOrEmpty(lrsEvent.ToMeasureFieldName) && 
-                ((lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset) || (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)))
+                ((lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Single) || (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)))
 			{
 				Logger.Error(Properties.Resources.EventsFieldIsNotSet, "ToMeasure");
 				throw new MissingEventFieldException("ToMeasure");

@@ -188,7 +188,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 
                 // Only events referenced by no offset or by station are transformed by measure.
                 // Other reference-offset types have their shapes regenerated per portion instead.
-                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || 
+                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.None || 
                     lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                 {                    
                     List<PointEvent> pointEvents = GetPointEvents(RouteId, lrsEvent, pointEventRepository, RealignedPortion.OldFromMeasure, RealignedPortion.OldToMeasure, mTolerance);
@@ -214,7 +214,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             else // this is a line event
             {
                 LineEventRepository lineEventRepository = new LineEventRepository(eventTable, lrsEvent, OperationTime, false);
-                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || 
+                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.None || 
                     lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                 {
                     // Under reassignment, line events in the whole affected area are rebuilt as
@@ -249,7 +249,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         private void HandleLineEventsInOverlappingRealignedPortion(EventBehaviorType realignNoOverlapsBehaviorType, EventTable lrsEvent, LineEventRepository lineEventRepository,
                                                   IPolyline routePolyline, IProgressDialogObjects progressDialogObjects, double mTolerance)
         {
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.None && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 return;
             }
@@ -570,7 +570,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 return;
             }
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.None && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 return;
             }
@@ -687,7 +687,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 return;
             }
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.None && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 return;
             }
@@ -855,7 +855,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 return;
             }
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.None && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 return;
             }

@@ -123,7 +123,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         var pointEventRepository = new PointEventRepository(eventTable, lrsEvent, OperationTime, false);
         // Negative and Station offset types are handled by measure in each stretch. All other
         // offset types only have their shapes regenerated from their reference offsets.
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Negative || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
         {
           // The realigned stretch is handled first, so the events it touches are recorded as
           // processed before the calibrated stretches are visited.
@@ -141,7 +141,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       else
       {
         var lineEventRepository = new LineEventRepository(eventTable, lrsEvent, OperationTime, false);
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Negative || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
         {
           HandleLineEventsInRealignedPortion(realignBehaviorType, lrsEvent, lineEventRepository, routePolyline, progressDialogObjects, mTolerance);
           HandleLineEventsInCalibratedPortions(calibrateBehaviorType, lrsEvent, lineEventRepository, routePolyline, progressDialogObjects,
@@ -161,7 +161,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (behaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       // Points are selected by the old measures of the realigned stretch, because they still hold
@@ -175,7 +175,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if ((behaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized) || pointEvents == null || pointEvents.Count == 0)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       try
@@ -207,7 +207,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (calibrateBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       if (segmentInfo == null)
@@ -264,7 +264,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (behaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       // Line events overlapping the old realigned range are selected. Those that reach past it are
@@ -302,7 +302,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (calibrateBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       List<LineEvent> lineEvents1 = null;
@@ -385,7 +385,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (RealignedPortion == null || !RealignedPortion.IsValid() || lineEventRepository == null)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Negative && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
       // A missing or invalid upstream or downstream stretch leaves its factor at 1, and the

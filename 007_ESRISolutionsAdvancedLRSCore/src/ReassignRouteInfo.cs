@@ -115,7 +115,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var pointEventRepository = new PointEventRepository(
                     eventTable, lrsEvent, OperationTime, false);
 
-                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset
+                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Locational
                     || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                 {
                     HandlePointEventsInReassignedPortion(
@@ -161,7 +161,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var lineEventRepository = new LineEventRepository(
                     eventTable, lrsEvent, OperationTime, false);
 
-                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset
+                if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Locational
                     || lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
                 {
                     HandleLineEventsInReassignedPortion(
@@ -222,7 +222,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (lrsEvent == null || ReassignedPortion == null)
                 return;
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Locational
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 
@@ -337,7 +337,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 || (!lrsEvent.IsFeaturized && calibrateBehaviorType == EventBehaviorType.EventMeasureConstant))
                 return;
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Locational
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 
@@ -427,7 +427,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
             // Other reference offset types are handled by the shape-regenerating path in
             // ApplyBehavior instead.
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Locational
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 
@@ -481,7 +481,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 || (!lrsEvent.IsFeaturized && calibrateBehaviorType == EventBehaviorType.EventMeasureConstant))
                 return;
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Locational
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 
@@ -544,7 +544,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 || lineEventRepository == null)
                 return;
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Locational
                 && lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
                 return;
 

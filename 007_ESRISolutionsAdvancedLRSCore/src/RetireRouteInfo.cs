@@ -118,7 +118,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       {
         var pointEventRepository = new PointEventRepository(eventTable, lrsEvent, OperationTime, true);
         //Retreive points and regenerate geometry if event table is featurized
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Measure ||
             lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
         {
           //Create event pipe with current route's retiring portion information
@@ -156,7 +156,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       {
         var lineEventRepository = new LineEventRepository(eventTable, lrsEvent, OperationTime, true);
         //Retreive points and regenerate geometry if event table is featurized       
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset || 
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Measure || 
             lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
         {
           //Create event pipe with current route's new measures information

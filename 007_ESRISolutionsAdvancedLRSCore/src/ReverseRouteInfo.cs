@@ -86,7 +86,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         // Unlike retirement, the repository is created with false as the last argument.
         var pointEventRepository = new PointEventRepository(eventTable, lrsEvent, OperationTime, false);
         //Handle events referenced by measure or station
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Measure ||
             lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
         {
           HandlePointEventsInReversedPortion(reverseBehaviorType, lrsEvent, pointEventRepository, routeGeometry, progressDialogObjects, mTolerance);
@@ -101,7 +101,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       {
         var lineEventRepository = new LineEventRepository(eventTable, lrsEvent, OperationTime, false);
         //Handle events referenced by measure
-        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset)
+        if (lrsEvent.ReferenceOffsetType == EventReferenceOffsetType.Measure)
         {
           HandleLineEventsInReversedPortions(reverseBehaviorType, lrsEvent, lineEventRepository, routeGeometry, progressDialogObjects, mTolerance); 
         }
@@ -124,7 +124,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (reverseBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && 
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Measure && 
           lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 
@@ -166,7 +166,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (reverseBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
-      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset &&
+      if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Measure &&
           lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
         return;
 

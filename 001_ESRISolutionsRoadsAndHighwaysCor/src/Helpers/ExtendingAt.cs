@@ -14,6 +14,10 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
         Middle,
         Cancelled,
         Routeevent,
-        ToM
+        ToM,
+        // Other names of the two ends.
+        Beginning = AtBeginning,
+        AtBegin = AtBeginning,
+        End = AtEnd
     }
 }

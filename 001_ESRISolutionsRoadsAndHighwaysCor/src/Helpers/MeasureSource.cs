@@ -41,6 +41,25 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
     [LocalizedDescription("FmMFromSpatialSelection", typeof(Res))]
     FmMFromSpatialSelection = 11,
     [LocalizedDescription("ToMFromSpatialSelection", typeof(Res))]
-    ToMFromSpatialSelection = 12
+    ToMFromSpatialSelection = 12,
+    // Other names of the same sources; each carries its source's description, whichever name a value reads back as.
+    [LocalizedDescription("Unknown", typeof(Res))]
+    NoSource = Unk,
+    [LocalizedDescription("FmMFromRl", typeof(Res))]
+    FromEditSketchCenterline = FmMFromRl,
+    [LocalizedDescription("ToMFromRl", typeof(Res))]
+    ToEditSketchCenterline = ToMFromRl,
+    [LocalizedDescription("FmMCalced", typeof(Res))]
+    FromSetToZero = FmMCalced,
+    [LocalizedDescription("ToMCalced", typeof(Res))]
+    ToSetToZero = ToMCalced,
+    [LocalizedDescription("FmMCalcedFromSg", typeof(Res))]
+    CalcFromBasedOnTo = FmMCalcedFromSg,
+    [LocalizedDescription("ToMCalcedFromSg", typeof(Res))]
+    CalcToBasedOnFrom = ToMCalcedFromSg,
+    [LocalizedDescription("FmMUserInput", typeof(Res))]
+    FromUserInput = FmMUserInput,
+    [LocalizedDescription("ToMUserInput", typeof(Res))]
+    ToUserInput = ToMUserInput
   }
 }

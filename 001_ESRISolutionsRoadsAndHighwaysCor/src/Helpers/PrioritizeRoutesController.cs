@@ -262,8 +262,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 return null;
             }
 
-            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.NoOffset &&
-                lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.EventMeasures &&
+                lrsEvent.ReferenceOffsetType != EventReferenceOffsetType.ReferenceMeasures)
             {
                 return null;
             }

@@ -26,7 +26,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			// An operator outside the five handled values leaves mathOp empty, and the clause
 			// becomes the field name run straight into the number.
 			string mathOp = string.Empty;
-			if (sqlMeasureOperator == SqlOperator.EqualsTo) { mathOp = " = "; }
+			if (sqlMeasureOperator == SqlOperator.EqualTo) { mathOp = " = "; }
 			if (sqlMeasureOperator == SqlOperator.GreaterThan) { mathOp = " > ";}
 			if (sqlMeasureOperator == SqlOperator.EqualToOrGreaterThan) { mathOp = " >= "; }
 			if (sqlMeasureOperator == SqlOperator.LessThan) { mathOp = " < ";}

@@ -18,6 +18,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
     LessThan,
     /// <summary>the equalTo or lessThan operator
     /// </summary>
-    EqualToOrLessThan
+    EqualToOrLessThan,
+    /// <summary>another name of the equalTo operator
+    /// </summary>
+    EqualTo = EqualsTo
   }
 }

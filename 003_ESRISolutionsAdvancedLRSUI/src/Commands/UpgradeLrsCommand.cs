@@ -195,14 +195,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                         lrs.Networks.ForEach(delegate(Network ns)
                                                         {
                                                             totalEventTableCount +=
-                                                                ns.EventTables.Count(evt => evt.ReferenceOffsetType == EventReferenceOffsetType.NoOffset && evt.IsLocal);
+                                                                ns.EventTables.Count(evt => evt.ReferenceOffsetType == EventReferenceOffsetType.FromToMeasure && evt.IsLocal);
                                                         });
                         foreach (var network in lrs.Networks)
                         {
                             foreach (
                                 var eventTable in
                                     network.EventTables.Where(
-                                        evt => evt.ReferenceOffsetType == EventReferenceOffsetType.NoOffset && evt.IsLocal))
+                                        evt => evt.ReferenceOffsetType == EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
                             {
                                 idx++;
                                 Application.DoEvents();
@@ -245,14 +245,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                         lrs.Networks.ForEach(delegate(Network ns)
                         {
                             totalEventTableCount +=
-                                ns.EventTables.Count(evt => evt.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && evt.IsLocal);
+                                ns.EventTables.Count(evt => evt.ReferenceOffsetType != EventReferenceOffsetType.FromToMeasure && evt.IsLocal);
                         });
                         foreach (var network in lrs.Networks)
                         {
                             foreach (
                                 var eventTable in
                                     network.EventTables.Where(
-                                        evt => evt.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && evt.IsLocal))
+                                        evt => evt.ReferenceOffsetType != EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
                             {
                                 idx++;
                                 Application.DoEvents();
@@ -294,10 +294,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                     // Snap stays only for activity types listed in
                                     // _activitiesWithSnapBehavior; other snap behaviors become
                                     // Default.
-                                    if (beh.BehaviorType == EventBehaviorType.EventIsReassigned &&
+                                    if (beh.BehaviorType == EventBehaviorType.Snap &&
                                         !_activitiesWithSnapBehavior.Contains(beh.ActivityType))
                                     {
-                                        beh.BehaviorType = EventBehaviorType.EventMeasureChanges;
+                                        beh.BehaviorType = EventBehaviorType.Default;
                                         evb.Update(beh);
 
                                     }

@@ -122,14 +122,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 		/// </summary>
 		private EventBehaviorType GetBehaviorCode(string behaviorName)
 		{
-			if (behaviorName == Properties.Resources.StayPut) return EventBehaviorType.EventMeasureChanges;
-			if (behaviorName == Properties.Resources.Move) return EventBehaviorType.EventMeasureConstant;
-			if (behaviorName == Properties.Resources.Retire) return EventBehaviorType.EventRetires;
-			if (behaviorName == Properties.Resources.Snap) return EventBehaviorType.EventIsReassigned;
-			if (behaviorName == Properties.Resources.Cover) return EventBehaviorType.EventCover;
+			if (behaviorName == Properties.Resources.StayPut) return EventBehaviorType.StayPut;
+			if (behaviorName == Properties.Resources.Move) return EventBehaviorType.Move;
+			if (behaviorName == Properties.Resources.Retire) return EventBehaviorType.Retire;
+			if (behaviorName == Properties.Resources.Snap) return EventBehaviorType.Snap;
+			if (behaviorName == Properties.Resources.Cover) return EventBehaviorType.Cover;
 			if (behaviorName == Properties.Resources.HonorReferentLocation) return EventBehaviorType.HonorReferentLocation;
 			if (behaviorName == Properties.Resources.HonorRouteMeasure) return EventBehaviorType.HonorRouteMeasure;
-			return EventBehaviorType.EventMeasureChanges;
+			return EventBehaviorType.StayPut;
 		}
 
 		/// <summary>
@@ -371,23 +371,23 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 
 			switch (eventBehaviorType)
 			{
-				case EventBehaviorType.EventMeasureChanges:
+				case EventBehaviorType.StayPut:
 					etString = BehaviorTypes[0];
 					break;
 
-				case EventBehaviorType.EventMeasureConstant:
+				case EventBehaviorType.Move:
 					etString = BehaviorTypes[1];
 					break;
 
-				case EventBehaviorType.EventRetires:
+				case EventBehaviorType.Retire:
 					etString = BehaviorTypes[2];
 					break;
 
-				case EventBehaviorType.EventIsReassigned:
+				case EventBehaviorType.Snap:
 					etString = BehaviorTypes[3];
 					break;
 
-				case EventBehaviorType.EventCover:
+				case EventBehaviorType.Cover:
 					etString = BehaviorTypes[4];
 					break;
 
@@ -565,7 +565,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 						foreach (var t in Enum.GetValues(typeof(ActivityTypes)))
 						{
 							var a = (ActivityTypes)t;
-							EventBehaviorType eb = EventBehaviorType.EventMeasureChanges;
+							EventBehaviorType eb = EventBehaviorType.StayPut;
 							if (behaviorHashTable.ContainsKey(a))
 							{
 								eb = (EventBehaviorType)behaviorHashTable[a];

@@ -33,7 +33,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
             // Lateral offset does not apply to local events referenced by absolute or percentage
             // offset, or to non-local events stored as a feature class; all three inputs stay
             // disabled.
-            if ((_resultedEvent.IsLocal && (_resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.GPSOffset || _resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPointFC)) ||
+            if ((_resultedEvent.IsLocal && (_resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.AbsoluteOffset || _resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.PercentageOffset)) ||
                 (!_resultedEvent.IsLocal && _resultedEvent.InternalTableName is IFeatureClassName))
             {
                 cbOffsetField.Enabled = false;
@@ -61,7 +61,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
         {
             if (fields == null || ResultedEvent == null) return;
             // Same applicability rule as in SetCurrentProperties.
-            if ((_resultedEvent != null && (_resultedEvent.IsLocal && (_resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.GPSOffset || _resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPointFC)) ||
+            if ((_resultedEvent != null && (_resultedEvent.IsLocal && (_resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.AbsoluteOffset || _resultedEvent.ReferenceOffsetType == EventReferenceOffsetType.PercentageOffset)) ||
                     (!_resultedEvent.IsLocal && _resultedEvent.InternalTableName is IFeatureClassName)))
             {
                 cbOffsetField.Enabled = false;

@@ -126,12 +126,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
                 // handler null, so no event is updated, but the map still refreshes.
                 switch (referenceOffsetType)
                 {
-                    case EventReferenceOffsetType.NoOffset:                        
-                    case EventReferenceOffsetType.Station: //source feature                      
+                    case EventReferenceOffsetType.None:                        
+                    case EventReferenceOffsetType.SourceFeature: //source feature                      
                         featureChangedHandler = new FeatureChangedHandlers.NoOffsetFeatureChanged(
                             _advancedLrsExtension, foundLayer, feature);
                         break;
-                    case EventReferenceOffsetType.GPSOffset:                        
+                    case EventReferenceOffsetType.GpsMeasure:                        
                         featureChangedHandler = new FeatureChangedHandlers.GPSOffsetFeatureChanged(
                             _advancedLrsExtension, foundLayer, feature);
                         break;
@@ -139,7 +139,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
                         featureChangedHandler = new FeatureChangedHandlers.OffsetFromEventFeatureChanged(
                             _advancedLrsExtension, foundLayer, feature);
                         break;
-                    case EventReferenceOffsetType.OffsetFromPointFC:                       
+                    case EventReferenceOffsetType.OffsetFromPoint:                       
                         featureChangedHandler = new FeatureChangedHandlers.OffsetFromPointFCFeatureChanged(_application,
                             _advancedLrsExtension, foundLayer, feature);
                         break;
@@ -197,7 +197,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
             {
                 lrs.Networks.ForEach(net => net.EventTables.ForEach(evt =>
                     {
-                        if (evt.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPointFC &&
+                        if (evt.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPoint &&
                             evt.IsLocal && evt.IsFeaturized && Core.Utils.ExtensionMethods.GetLocalTableName(
                                 evt.ReferenceOffsetParentFeatureClassStringName, true).IsEqual(
                                 pointFCName, StringComparison.OrdinalIgnoreCase))
@@ -210,7 +210,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
             foreach (var eventLayer in eventLayers)
             {
                 var lrsLayer = lrsLayers.Find(layer => layer.EntityType == LrsEntityType.Event && 
-                    layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPointFC &&
+                    layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromPoint &&
                     layer.EventTable.EventId == eventLayer.EventTable.EventId);
                 // When no loaded layer shows this event table, a temporary layer is built over its
                 // external table so the handler has a feature class to update. This method never

@@ -302,7 +302,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
             IEnumerable<EventTable> specialEventTables =
                 _lrsFeatureLayer.Network.EventTables.Where(
                     evt =>
-                        evt.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromEvent &&
+                        evt.ReferenceOffsetType == EventReferenceOffsetType.Special &&
                         evt.ReferenceOffsetParentEventId == _lrsFeatureLayer.EventTable.EventId && evt.IsFeaturized);
             foreach (EventTable eventTable in specialEventTables)
             {
@@ -310,7 +310,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                     _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(
                         layer =>
                             layer.EntityType == LrsEntityType.Event &&
-                            layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.OffsetFromEvent &&
+                            layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.Special &&
                             layer.EventTable.EventId == eventTable.EventId);
                 LrsFeatureLayer lrsSpecialLayer;
                 if (layerIndex > -1)

@@ -347,7 +347,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             bool finishPage = false;
             // Behavior rules becomes a finish page only for local events located by route or
             // station offsets. For any other offset type it is not a finish page.
-            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
+            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Route ||
                 ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
             {
                 finishPage = IsLocal;
@@ -709,7 +709,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         private void wizardPageEventBehaviorRules_CloseFromNext(object sender, ESRI.Solutions.AdvancedLRS.UI.Wizard.PageEventArgs e)
         {
             bool finishPage = false;
-            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.NoOffset ||
+            if (ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Route ||
                 ResultedEvent.ReferenceOffsetType == EventReferenceOffsetType.Station)
             {
                 finishPage = IsLocal;

@@ -201,14 +201,14 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     txtFromMeasure.Text = Math.Round(selectedRedline.FromMeasure, _network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero).ToString();
                     // Marking the source keeps this value when the centerline selection later
                     // changes.
-                    _fromMSource = MeasureSource.FmMFromRl;
+                    _fromMSource = MeasureSource.FromEditSketchCenterline;
                 }
                 if (selectedRedline.ToMeasure.IsNaNOrInfinity())
                     txtToMeasure.Text = null;
                 else
                 {
                     txtToMeasure.Text = Math.Round(selectedRedline.ToMeasure, _network.MeasuresDisplayPrecision, MidpointRounding.AwayFromZero).ToString();
-                    _toMSource = MeasureSource.ToMFromRl;
+                    _toMSource = MeasureSource.ToEditSketchCenterline;
                 }
             }
 
@@ -727,15 +727,15 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _formLoading = true;
             // Only measures not from the sketch and not typed are blanked, so the recalculation
             // below refills just those.
-            if (_fromMSource != MeasureSource.FmMFromRl && _fromMSource != MeasureSource.FmMUserInput)
+            if (_fromMSource != MeasureSource.FromEditSketchCenterline && _fromMSource != MeasureSource.FromUserInput)
             {
                 txtFromMeasure.Text = string.Empty;
-                _fromMSource = MeasureSource.Unk;
+                _fromMSource = MeasureSource.NoSource;
             }
-            if (_toMSource != MeasureSource.ToMFromRl && _toMSource != MeasureSource.ToMUserInput)
+            if (_toMSource != MeasureSource.ToEditSketchCenterline && _toMSource != MeasureSource.ToUserInput)
             {
                 txtToMeasure.Text = string.Empty;
-                _toMSource = MeasureSource.Unk;
+                _toMSource = MeasureSource.NoSource;
             }
             SetMsBasedOnSelectedCenterlines(); // preset From and To Measures if possible based on the selected centerlines
             _formLoading = false;
@@ -768,19 +768,19 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtFromMeasure.Text) && string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.FmMCalcedFromSg;
+                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
                     CalcToBasedOnFrom(length);
-                    _toMSource = MeasureSource.ToMCalcedFromSg;
+                    _toMSource = MeasureSource.CalcToBasedOnFrom;
                 }
                 else if (!string.IsNullOrEmpty(txtFromMeasure.Text) && string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     CalcToBasedOnFrom(length);
-                    _toMSource = MeasureSource.ToMCalcedFromSg;
+                    _toMSource = MeasureSource.CalcToBasedOnFrom;
                 }
                 else if (string.IsNullOrEmpty(txtFromMeasure.Text) && !string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     CalcFromBasedOnTo(length);
-                    _fromMSource = MeasureSource.FmMCalcedFromSg;
+                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
                 }
             }
         }
@@ -799,12 +799,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtToMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.FmMCalced;
+                    _fromMSource = MeasureSource.FromSetToZero;
                 }
                 else
                 {
                     CalcFromBasedOnTo(length);
-                    _fromMSource = MeasureSource.FmMCalcedFromSg;
+                    _fromMSource = MeasureSource.CalcFromBasedOnTo;
                 }
             }
         }
@@ -823,10 +823,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (string.IsNullOrEmpty(txtFromMeasure.Text))
                 {
                     txtFromMeasure.Text = "0";
-                    _fromMSource = MeasureSource.FmMCalced; // set FromM to zero because it was not set before.
+                    _fromMSource = MeasureSource.FromSetToZero; // set FromM to zero because it was not set before.
                 }
                 CalcToBasedOnFrom(length);
-                _toMSource = MeasureSource.ToMCalcedFromSg;
+                _toMSource = MeasureSource.CalcToBasedOnFrom;
             }
         }
 
@@ -834,12 +834,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         {
             // Any key press, including one that leaves the value unchanged, marks the measure as
             // user input so later selection changes keep it.
-            _fromMSource = MeasureSource.FmMUserInput;
+            _fromMSource = MeasureSource.FromUserInput;
         }
 
         private void txtToMeasure_KeyPress(object sender, KeyPressEventArgs e)
         {
-            _toMSource = MeasureSource.ToMUserInput;
+            _toMSource = MeasureSource.ToUserInput;
         }
 
         private void txtFromMeasure_MouseEnter(object sender, EventArgs e)
@@ -847,7 +847,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             var msg = _fromMSource.GetEnumDescription();
             // The length source is added only for calculated values, since only those depend on
             // it.
-            if (_fromMSource == MeasureSource.FmMCalcedFromSg || _fromMSource == MeasureSource.FmMCalced)
+            if (_fromMSource == MeasureSource.CalcFromBasedOnTo || _fromMSource == MeasureSource.FromSetToZero)
                 msg += " (" + _shapeLengthType.GetEnumDescription() + ")";
 
             SetStatusMsg(null, msg);
@@ -856,7 +856,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         private void txtToMeasure_MouseEnter(object sender, EventArgs e)
         {
             var msg = _toMSource.GetEnumDescription();
-            if (_toMSource == MeasureSource.ToMCalcedFromSg || _toMSource == MeasureSource.ToMCalced)
+            if (_toMSource == MeasureSource.CalcToBasedOnFrom || _toMSource == MeasureSource.ToSetToZero)
                 msg += " (" + _shapeLengthType.GetEnumDescription() + ")";
 
             SetStatusMsg(null, msg);

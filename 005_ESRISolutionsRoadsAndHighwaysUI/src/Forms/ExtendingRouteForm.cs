@@ -25,11 +25,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         {
             if (optionExtendingRouteAtBeginning.Checked)
             {
-                _extendDirection = ExtendingAt.AtBeginning;
+                _extendDirection = ExtendingAt.Beginning;
             }
             else if (optionExtendingRouteAtEnd.Checked)
             {
-                _extendDirection = ExtendingAt.AtEnd;
+                _extendDirection = ExtendingAt.End;
             }
             else
             {

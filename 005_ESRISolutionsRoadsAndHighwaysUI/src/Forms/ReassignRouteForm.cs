@@ -535,7 +535,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // The source is placed before the target's start, so measures are worked backwards
             // from firstM. Example: firstM 10, gap 2, source length 5, non-fixed and
             // non-proportional mode gives ToMeasure 8 and FromMeasure 3.
-            if (extendingWithGapAt == ExtendingAt.AtBeginning)
+            if (extendingWithGapAt == ExtendingAt.AtBegin)
             {
                 if (network.GapCalibration == GapCalibrationType.Fixed)
                 {
@@ -1413,7 +1413,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // target's end. Any other index leaves the result as Middle.
             if (closestIndex == 0)
             {
-                extendingWithGapAt = ExtendingAt.AtBeginning;
+                extendingWithGapAt = ExtendingAt.AtBegin;
                 return;
             }
 

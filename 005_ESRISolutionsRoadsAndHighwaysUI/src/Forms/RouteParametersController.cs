@@ -31,7 +31,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             EffectiveDateIsNotSet,
             RouteIdIsNotSet,
             FromMeasureIsNotSet,
-            ToMeasureIsNotSet
+            ToMeasureIsNotSet,
+            // Other names of None: no error.
+            Undefined = None,
+            NoError = None
         }
 
         private readonly RouteParametersModel _routeParametersModel;

@@ -109,11 +109,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                     {
                         var form = new CartoRealignmentCPForm(string.Format(Resources.CartoRealign_UpdateCalibrationPointsFormText, routeId, network.Name));
                         form.ShowDialog(new Win32WindowWrapper(new IntPtr(_application.hWnd)));
-                        this.CalibrationPointUpdateMethod = form.ProportionalSnapCalibrationPoints ? CartoRealignmentCalibrationPointUpdateMethod.ProportionalSnap : CartoRealignmentCalibrationPointUpdateMethod.Delete;
+                        this.CalibrationPointUpdateMethod = form.ProportionalSnapCalibrationPoints ? CartoRealignmentCalibrationPointUpdateMethod.UpdateCalibrationPointLocation : CartoRealignmentCalibrationPointUpdateMethod.RetireCalibrationPoint;
                         this.UseSameCalibrationPointUpdateMethodForAll = form.DontPromptAgain;
                     }
 
-                    if (this.CalibrationPointUpdateMethod == CartoRealignmentCalibrationPointUpdateMethod.ProportionalSnap)
+                    if (this.CalibrationPointUpdateMethod == CartoRealignmentCalibrationPointUpdateMethod.UpdateCalibrationPointLocation)
                     {
                         proportionallySnapRemainingAffectedCPs(modifiedCenterline.Shape as IPolyline, originalCenterlineShape, cpsOnModifiedPortionOfCenterline, allCalibrationPointsOnRoute, calibrationPointRepository, centerlineGeometryFlipped);
                     }

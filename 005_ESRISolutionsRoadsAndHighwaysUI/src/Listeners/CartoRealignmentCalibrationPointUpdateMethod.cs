@@ -9,5 +9,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
         ProportionalSnap,
         Delete,
         Unknown,
+        // Other names of the first two.
+        UpdateCalibrationPointLocation = ProportionalSnap,
+        RetireCalibrationPoint = Delete,
     }
 }

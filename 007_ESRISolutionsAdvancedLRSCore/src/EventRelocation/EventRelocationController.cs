@@ -132,7 +132,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             _context = new EventRelocationContext(eventInfo, _mTolerance);
             _recordContext = new EventRecordContext();
 
-            if (eventInfo.ReferenceOffsetType != EventReferenceOffsetType.NoOffset && eventInfo.ReferenceOffsetType != EventReferenceOffsetType.Station)
+            if (eventInfo.ReferenceOffsetType != EventReferenceOffsetType.Chainage && eventInfo.ReferenceOffsetType != EventReferenceOffsetType.Station)
             {
                 throw new Exception(Resources.ReferenceOffsetNotSupported);
             }

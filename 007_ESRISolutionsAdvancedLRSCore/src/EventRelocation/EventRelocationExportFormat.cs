@@ -9,5 +9,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
         JSON,
         FeatureClass,
         FEATURE_CLASS = FeatureClass,
+        // The default (0): delimited text without event shapes.
+        None = CSV,
     }
 }

@@ -94,10 +94,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             string exportFile = null, IWorkspace outputWorkspace = null, string outputFeatureClassName = null,
             ISpatialReference outSR = null)
         {
-            if (format == EventRelocationExportFormat.CSV)
+            if (format == EventRelocationExportFormat.None)
                 includeEventShape = false;
 
-            if (format == EventRelocationExportFormat.CSV ||
+            if (format == EventRelocationExportFormat.None ||
                 format == EventRelocationExportFormat.JSON)
             {
                 if (String.IsNullOrEmpty(exportFile))
