@@ -66,7 +66,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             txtZFactor.Text = y;
 
             // Remove Raster tab for desktop
-            if (ProductEnvironment.GetProductType() == ProductType.Pipelines)
+            if (ProductEnvironment.GetProductType() == ProductType.Desktop)
                 tabsLrsProperties.Controls.Remove(tabElevationRaster);
         }
 
@@ -613,7 +613,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // set at least one rule.
                         foreach (ActivityTypes activityType in Enum.GetValues(typeof(ActivityTypes)))
                         {
-                            EventBehaviorType eventBehaviorType = EventBehaviorType.EventMeasureChanges;
+                            EventBehaviorType eventBehaviorType = EventBehaviorType.MaintainSegment;
                             if (tEventSetupController.EventBehaviorRules.ContainsKey(activityType))
                                 eventBehaviorType = (EventBehaviorType)tEventSetupController.EventBehaviorRules[activityType];
 

@@ -112,7 +112,23 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Unknown = 24 is distinct from SDE_Unknown = 0 and OLEDB_Unknown = 10. A check for an
         /// unknown type has to test all three.
         /// </summary>
-        Unknown                 = 24
+        Unknown                 = 24,
+        /// <summary>
+        /// SAP HANA, an enterprise database; GetDBMSType does not tell it apart (it answers SDE_Unknown).
+        /// </summary>
+        SAPHANA                 = 25,
+        /// <summary>
+        /// The enterprise databases by their own names, with the values of their SDE_ members.
+        /// </summary>
+        Oracle                  = SDE_Oracle,
+        Informix                = SDE_Informix,
+        SQLServer               = SDE_SQLServer,
+        DB2                     = SDE_DB2,
+        PostgreSQL              = SDE_PostgreSQL,
+        /// <summary>
+        /// The last of the SDE values: RegisterDatasetAsVersioned registers datasets of the types up to it.
+        /// </summary>
+        SqlServer               = SDE_PostgreSQL
     }
 
     // NOTE: To Keep in synch with EventDirectionInfo.cs class
@@ -200,7 +216,16 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Events that undershoot or overshoot the edited route are clipped to it.
         /// </summary>
-        ClipUndershotAndOvershot
+        ClipUndershotAndOvershot,
+
+        // The behaviors by the names of the rules' texts (StayPut, Move, Retire, Snap, Cover).
+        StayPut = EventMeasureChanges,
+        Default = EventMeasureChanges,
+        MaintainSegment = EventMeasureChanges,
+        Move = EventMeasureConstant,
+        Retire = EventRetires,
+        Snap = EventIsReassigned,
+        Cover = EventCover
     }
 
     /// <summary>
@@ -334,6 +359,32 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         None = NoOffset,
         LineAndOffset = Station,
         FeatureClass = OffsetFromPointFC,
+        // Events placed by their own (from/to) measures along the route.
+        EventMeasures = NoOffset,
+        FromToMeasure = NoOffset,
+        Linear = NoOffset,
+        Route = NoOffset,
+        Undefined = NoOffset,
+        Along = NoOffset,
+        Measure = NoOffset,
+        Negative = NoOffset,
+        Locational = NoOffset,
+        Offset = NoOffset,
+        Chainage = NoOffset,
+        Single = NoOffset,
+        // Stationed events.
+        ReferenceMeasures = Station,
+        StationingReferentialOffsets = Station,
+        SourceFeature = Station,
+        // The three reference-offset types.
+        GpsMeasure = GPSOffset,
+        StationOffsetSpecified = GPSOffset,
+        AbsoluteOffset = GPSOffset,
+        Special = OffsetFromEvent,
+        StationOffsetNotSpecified = OffsetFromEvent,
+        OffsetFromPoint = OffsetFromPointFC,
+        PositiveOne = OffsetFromPointFC,
+        PercentageOffset = OffsetFromPointFC,
 
         /// <summary>
         /// Plain line event, not shifted by any offset

@@ -535,7 +535,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // The source is placed before the target's start, so measures are worked backwards
             // from firstM. Example: firstM 10, gap 2, source length 5, without a stepping
             // increment gives ToMeasure 8 and FromMeasure 3.
-            if (extendingWithGapAt == ExtendingAt.AtBeginning)
+            if (extendingWithGapAt == ExtendingAt.AtBegin)
             {
                 if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
                 {
@@ -1405,7 +1405,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // target's end. Any other index leaves the result as Middle.
             if (closestIndex == 0)
             {
-                extendingWithGapAt = ExtendingAt.AtBeginning;
+                extendingWithGapAt = ExtendingAt.AtBegin;
                 return;
             }
 
