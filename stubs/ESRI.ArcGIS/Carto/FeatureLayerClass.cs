@@ -11,6 +11,7 @@ namespace ESRI.ArcGIS.Carto
     public class FeatureLayerClass : IGeoFeatureLayer, IFeatureLayerDefinition2, IFeatureSelection, IDataLayer2, ILayerExtensions, ITableDefinition, IDisplayString
     {
         private readonly List<object> _extensions = new List<object>();
+        private ISelectionSet _selectionSet;
 
         public FeatureLayerClass()
         {
@@ -21,9 +22,20 @@ namespace ESRI.ArcGIS.Carto
         public string Name { get; set; }
         public bool Valid { get { return FeatureClass != null; } }
         public bool Visible { get; set; }
-        public string DefinitionExpression { get; set; }
+        public string DefinitionExpression { get; set; } = "";
         public bool Selectable { get; set; } = true;
-        public ISelectionSet SelectionSet { get; set; }
+
+        /// <summary>The selection set on the layer; empty until one is set (or after Clear).</summary>
+        public ISelectionSet SelectionSet
+        {
+            get
+            {
+                if (_selectionSet == null && FeatureClass is ITable table)
+                    _selectionSet = table.Select(null, esriSelectionType.esriSelectionTypeIDSet, esriSelectionOption.esriSelectionOptionEmpty, null);
+                return _selectionSet;
+            }
+            set { _selectionSet = value; }
+        }
         public void Clear() { SelectionSet = null; }
         public void SelectionChanged() { }
         public ESRI.ArcGIS.esriSystem.IName DataSourceName { get; set; }

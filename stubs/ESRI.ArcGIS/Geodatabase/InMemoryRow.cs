@@ -9,17 +9,28 @@ namespace ESRI.ArcGIS.Geodatabase
     /// <summary>
     /// A row (or feature, or row buffer) of a stand-in table: it holds its own copy of the field
     /// values until Store writes them to the table. Unset values read as DBNull, as in the host.
+    /// It keeps the values as last stored (none for a new row) to tell what has changed since.
     /// </summary>
-    public class InMemoryRow : IFeature, IFeatureBuffer
+    public class InMemoryRow : IFeature, IFeatureBuffer, IRowChanges, IFeatureChanges
     {
         private readonly InMemoryTable _table;
         private readonly object[] _values;
+        private object[] _stored;
 
         internal InMemoryRow(InMemoryTable table, int oid, object[] values)
         {
             _table = table;
             OID = oid;
             _values = values ?? new object[table.Fields.FieldCount];
+            _stored = oid >= 0 ? Copy(_values) : new object[_values.Length];
+        }
+
+        private static object[] Copy(object[] values)
+        {
+            object[] copy = new object[values.Length];
+            for (int i = 0; i < values.Length; i++)
+                copy[i] = values[i] is IClone clone ? clone.Clone() : values[i];
+            return copy;
         }
 
         internal object[] Values
@@ -143,7 +154,67 @@ namespace ESRI.ArcGIS.Geodatabase
         public void Store()
         {
             _table.StoreRow(this);
+            _stored = Copy(_values);
         }
+
+        #region IRowChanges, IFeatureChanges
+
+        public IndexedProperty<int, bool> ValueChanged
+        {
+            get { return new IndexedProperty<int, bool>(get_ValueChanged); }
+        }
+
+        public IndexedProperty<int, object> OriginalValue
+        {
+            get { return new IndexedProperty<int, object>(get_OriginalValue); }
+        }
+
+        /// <summary>Whether the value differs from the one last stored (geometries by their vertices).</summary>
+        public bool get_ValueChanged(int index)
+        {
+            if (index == _table.OidFieldIndex)
+                return false;
+            return !SameValue(get_Value(index), get_OriginalValue(index));
+        }
+
+        /// <summary>The value as last stored; DBNull for a new row.</summary>
+        public object get_OriginalValue(int index)
+        {
+            if (index < 0 || index >= _table.Fields.FieldCount)
+                throw new System.Runtime.InteropServices.COMException("The field index " + index + " is out of range.");
+            if (index == _table.OidFieldIndex)
+                return get_Value(index);
+            object value = index < _stored.Length ? _stored[index] : null;
+            return value is IClone clone ? clone.Clone() : value ?? DBNull.Value;
+        }
+
+        public bool ShapeChanged
+        {
+            get { return _table.ShapeFieldIndex >= 0 && get_ValueChanged(_table.ShapeFieldIndex); }
+        }
+
+        public IGeometry OriginalShape
+        {
+            get { return _table.ShapeFieldIndex < 0 ? null : get_OriginalValue(_table.ShapeFieldIndex) as IGeometry; }
+        }
+
+        private static bool SameValue(object a, object b)
+        {
+            if (a is IPoint p && b is IPoint q)
+                return p.IsEmpty == q.IsEmpty && (p.IsEmpty || p.X.Equals(q.X) && p.Y.Equals(q.Y) && p.Z.Equals(q.Z) && p.M.Equals(q.M));
+            if (a is IPointCollection pa && b is IPointCollection pb && a.GetType() == b.GetType())
+            {
+                if (pa.PointCount != pb.PointCount)
+                    return false;
+                for (int i = 0; i < pa.PointCount; i++)
+                    if (!SameValue(pa.get_Point(i), pb.get_Point(i)))
+                        return false;
+                return true;
+            }
+            return Equals(a, b);
+        }
+
+        #endregion
 
         public void Delete()
         {

@@ -3,7 +3,7 @@ using ESRI.ArcGIS.Geodatabase;
 
 namespace ESRI.ArcGIS.Geoprocessing
 {
-    public class GPFeatureLayerTypeClass : GPDataTypeBase
+    public class GPFeatureLayerTypeClass : GPDataTypeBase, GPLayerType
     {
         public override string Name
         {

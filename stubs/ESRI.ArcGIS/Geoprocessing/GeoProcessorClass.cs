@@ -6,7 +6,8 @@ namespace ESRI.ArcGIS.Geoprocessing
 {
     /// <summary>
     /// Runs tools by name ("Tool_alias"). The tools belong to the host, which does not run here:
-    /// Execute reports the tool as failed by throwing, as the host does for a failing tool.
+    /// the few data-management tools the parts run are done on the stand-in geodatabase; for any
+    /// other tool Execute reports it as failed by throwing, as the host does for a failing tool.
     /// </summary>
     public class GeoProcessorClass : IGeoProcessor2, IGeoProcessorSettings
     {
@@ -22,7 +23,7 @@ namespace ESRI.ArcGIS.Geoprocessing
 
         public IGeoProcessorResult Execute(string Name, IVariantArray ipValues, ITrackCancel pTrackCancel)
         {
-            throw new System.Runtime.InteropServices.COMException("The geoprocessing tool " + Name + " is not available.");
+            return ManagementTools.Execute(Name, System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, ipValues.Count), ipValues.get_Element)), OverwriteOutput);
         }
     }
 }

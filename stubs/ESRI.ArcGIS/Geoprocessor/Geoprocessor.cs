@@ -1,13 +1,15 @@
 // Stand-in for the host application's API (not the real library): only what the parts call.
 using System;
+using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geoprocessing;
 namespace ESRI.ArcGIS.Geoprocessor
 {
 
     /// <summary>
-    /// Runs geoprocessing tools. The tools belong to the host, which does not run here: Execute
-    /// reports the tool as failed by throwing, as the host does for a failing tool.
+    /// Runs geoprocessing tools. The tools belong to the host, which does not run here: the few
+    /// data-management tools the parts run are done on the stand-in geodatabase; for any other
+    /// tool Execute reports it as failed by throwing, as the host does for a failing tool.
     /// </summary>
     public class Geoprocessor
     {
@@ -38,13 +40,13 @@ namespace ESRI.ArcGIS.Geoprocessor
         {
             if (process == null)
                 throw new ArgumentNullException("process");
-            throw new System.Runtime.InteropServices.COMException("The geoprocessing tool " + process.ToolName + " is not available.");
+            return ManagementTools.Execute(process.ToolName, process.ParameterInfo, OverwriteOutput);
         }
 
         /// <summary>Runs a tool by name ("Tool_alias") with its arguments in order.</summary>
         public IGeoProcessorResult Execute(string name, IVariantArray parameters, ITrackCancel trackCancel)
         {
-            throw new System.Runtime.InteropServices.COMException("The geoprocessing tool " + name + " is not available.");
+            return ManagementTools.Execute(name, Enumerable.Range(0, parameters.Count).Select(parameters.get_Element).ToList(), OverwriteOutput);
         }
 
         /// <summary>
