@@ -59,6 +59,35 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(0, messages.Count);
         }
 
+        private static IGPValue Value(IArray parameters, int index) { return ((IGPParameter)parameters.get_Element(index)).Value; }
+
+        /// <summary>
+        /// The tool's steps past its licence check: a map layer with only R2 selected reaches the
+        /// tool as a layer (not as its feature class), so only R2's Ms are converted.
+        /// </summary>
+        [Fact]
+        public void MValueConverterToolConvertsOnlyTheSelectedRoutesOfAMapLayer()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", Measured(2, 0, 1), null, null);
+            var layer = new FeatureLayerClass { FeatureClass = routes, Name = "Routes" };
+            layer.SelectionSet = ((ITable)routes).Select(new QueryFilterClass { WhereClause = "RouteId = 'R2'" }, esriSelectionType.esriSelectionTypeIDSet, esriSelectionOption.esriSelectionOptionNormal, null);
+            var controller = new MValueConverterController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = layer;
+            Value(parameters, 1).SetAsText("Miles");
+            Value(parameters, 2).SetAsText("Kilometers");
+            Value(parameters, 3).SetAsText("3");
+            var messages = new GPMessagesClass();
+            IFeatureLayer parsed;
+            esriUnits from, to;
+            short precision;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out parsed, out from, out to, out precision));
+            Assert.True(controller.ProcessShapes(messages, null, parsed, from, to, precision));
+
+            Assert.Equal(new[] { new[] { 0.0, 1.0 }, new[] { 3.219, 4.828 } }, Ms(routes));
+        }
+
         /// <summary>A route that is not M-aware stops the run with an error and the edits already made are discarded.</summary>
         [Fact]
         public void MValueConverterDiscardsAllEditsWhenARouteIsNotMAware()
@@ -70,6 +99,36 @@ namespace ESRI.Solutions.Tests
 
             Assert.Equal(new[] { 1.0, 2.0 }, Ms(routes)[0]);
             Assert.True(messages.GetMessage(0).IsError());
+        }
+
+        /// <summary>
+        /// The Detect Non-Monotonic Routes tool's steps past its licence check on a feature class
+        /// (no map layer, so a layer of its own with no selection): R2's falling stretch is written.
+        /// </summary>
+        [Fact]
+        public void NonMonotonicRouteDetectorWritesTheFallingStretchOfEveryRoute()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", DataValidationToolTests.RouteWithMs(0, 10, 5, 20), null, null);
+            var controller = new NonMonotonicRouteController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = routes;
+            string output = "Bad" + Guid.NewGuid().ToString("N");
+            Value(parameters, 1).SetAsText("in_memory/" + output);
+            var texts = new[] { "Any", "FromDate", "ToDate", "RouteId" };
+            for (int i = 0; i < texts.Length; i++) Value(parameters, i + 2).SetAsText(texts[i]);
+            var messages = new GPMessagesClass();
+            IFeatureLayer layer;
+            string type, from, to, routeId, name;
+            IWorkspace workspace;
+            IFeatureDataset dataset;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out layer, out type, out from, out to, out routeId, out workspace, out dataset, out name));
+            Assert.True(controller.RunCheck(messages, null, layer, type, from, to, routeId, workspace, dataset, name));
+
+            var bad = ((IFeatureWorkspace)workspace).OpenTable(output);
+            Assert.Equal(1, bad.RowCount(null));
+            IRow row = bad.GetRow(1);
+            Assert.Equal("R2 10-5", string.Format("{0} {1}-{2}", row.get_Value(bad.FindField("RouteID")), row.get_Value(bad.FindField("FromMeasure")), row.get_Value(bad.FindField("ToMeasure"))));
         }
 
         #endregion

@@ -215,7 +215,7 @@ namespace ESRI.Solutions.Tests
             Assert.Equal("p:50-50", Ranges((List<SegmentHelper>)Call(controller, "GetInvalidPointEvents", "R2", routeGaps)));
         }
 
-        private static IPolyline RouteWithMs(params double[] ms)
+        internal static IPolyline RouteWithMs(params double[] ms)
         {
             var route = new PolylineClass();
             ((IMAware)route).MAware = true;

@@ -90,13 +90,17 @@ namespace ESRI.ArcGIS.Geoprocessing
             table = data as ITable;
         }
 
-        /// <summary>The layer a value holds; throws when the value is not a layer (e.g. a catalog path).</summary>
+        /// <summary>
+        /// The layer a value holds; null when it holds a dataset rather than a layer (a catalog
+        /// path or a feature class): the caller then makes a layer of its own. Throws when the
+        /// value names nothing.
+        /// </summary>
         public ILayer DecodeLayer(IGPValue value)
         {
-            var layer = DataObjectOf(value) as ILayer;
-            if (layer == null)
+            object data = DataObjectOf(value);
+            if (data == null)
                 throw new System.Runtime.InteropServices.COMException("The value is not a layer.");
-            return layer;
+            return data as ILayer;
         }
 
         /// <summary>
