@@ -169,6 +169,46 @@ namespace ESRI.Solutions.Tests
             return rows;
         }
 
+        /// <summary>
+        /// The Translate Event Layer tool's steps past its licence check: the event layer is copied
+        /// to the output (CopyFeatures), the source fields are added (AddField), and the copy's
+        /// event gets the target route and its measures there, keeping its own in src_ fields.
+        /// </summary>
+        [Fact]
+        public void LrmTranslatorToolWritesTheTranslatedEventsToTheOutput()
+        {
+            var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
+            Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
+            var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
+            Insert(events, Core007Tests.Polyline(new double[] { 20, 0, 50, 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
+            var controller = new LrmTranslatorController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = events;
+            Value(parameters, 1).SetAsText("RouteId LINE FromM ToM");
+            ((GPFeatureLayerClass)Value(parameters, 2)).DataObject = network;
+            Value(parameters, 3).SetAsText("RouteId");
+            Value(parameters, 4).SetAsText("ANY");
+            string output = "Translated" + Guid.NewGuid().ToString("N");
+            Value(parameters, 5).SetAsText("in_memory/" + output);
+            var messages = new GPMessagesClass();
+            IFeatureLayer source, target;
+            IWorkspace workspace;
+            IFeatureDataset dataset;
+            string path, workspacePath, name, routeId, routeId2, from, to, mode;
+            int eventLength, networkLength;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out source, out target, out path, out workspace, out dataset, out workspacePath,
+                out name, out routeId, out routeId2, out from, out to, out mode, out eventLength, out networkLength));
+            Assert.True(controller.TranslateEventsToAnotherLRM(messages, null, source, target, path, workspace, dataset, workspacePath,
+                name, routeId, routeId2, from, to, mode, eventLength, networkLength));
+
+            IFeature translated = ((IFeatureWorkspace)workspace).OpenFeatureClass(output).GetFeature(1);
+            Func<string, object> field = n => translated.get_Value(translated.Fields.FindField(n));
+            Assert.Equal("N1 1020-1050 OLD 0.2-0.5 " + UiResources.Locating_NoError,
+                string.Format("{0} {1}-{2} {3} {4}-{5} {6}", field("RouteId"), field("FromM"), field("ToM"), field("src_RouteId"), field("src_FromM"), field("src_ToM"), field("Loc_Error")));
+        }
+
         /// <summary>A line event lying on a route of the target network takes that route's id and its measures there.</summary>
         [Fact]
         public void LrmTranslatorGivesAnEventTheMeasuresOfTheTargetRoute()
