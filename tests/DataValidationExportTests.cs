@@ -128,9 +128,10 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// SampleSectionOverlayer rules, row by row as DoOverlay runs them: an event over two sample
-        /// sections is split at the boundary, one inside a section stays, one reaching past a
-        /// section is cut to it, and one meeting no section is deleted.
+        /// SampleSectionOverlayer past its licence check: the events are copied to the output
+        /// (CopyRows) and there an event over two sample sections is split at the boundary, one
+        /// inside a section stays, one reaching past a section is cut to it, and one meeting no
+        /// section is deleted; the input stays as it was.
         /// </summary>
         [Fact]
         public void SampleSectionOverlayCutsSplitsAndDropsEvents()
@@ -143,21 +144,19 @@ namespace ESRI.Solutions.Tests
                 Row(events, "RouteId", e[0], "FromM", e[1], "ToM", e[2]);
 
             var messages = new GPMessagesClass();
-            var controller = new SampleSectionOverlayController();
-            Assert.True((bool)Invoke(controller, "SetupFieldIndexes", events, sampleSections, messages, "ROUTEID", "FROMM", "TOM", "ROUTEID", "FROMM", "TOM"));
-            var rows = new List<IRow>();
-            var cursor = events.Search(null, false);
-            IRow row;
-            while ((row = cursor.NextRow()) != null) rows.Add(row);
-            foreach (var r in rows)
-                Assert.True((bool)Invoke(controller, "ProcessRows", r, sampleSections, messages, "ROUTEID", "FROMM", "TOM"));
+            var output = "Overlay" + Guid.NewGuid().ToString("N");
+            var inMemory = (IWorkspace)new GPUtilitiesClass().GetInMemoryWorkspace();
+            Assert.True(new SampleSectionOverlayController().DoOverlay(messages, null, events, null, sampleSections, "ROUTEID", "FROMM", "TOM",
+                "ROUTEID", "FROMM", "TOM", "in_memory/" + output, inMemory, output));
 
             var result = new List<string>();
-            cursor = events.Search(null, false);
+            var cursor = ((IFeatureWorkspace)inMemory).OpenTable(output).Search(null, false);
+            IRow row;
             while ((row = cursor.NextRow()) != null)
                 result.Add(row.get_Value(1) + " " + row.get_Value(2) + "-" + row.get_Value(3));
             result.Sort(StringComparer.Ordinal);
             Assert.Equal(new[] { "R1 10-15", "R1 15-20", "R1 35-38", "R1 40-45" }, result);
+            Assert.Equal(4, events.RowCount(null));
             Assert.Equal(0, messages.Count);
         }
 
