@@ -1,5 +1,13 @@
+using System;
+using System.Collections;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.DAL;
+using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using Xunit;
@@ -33,5 +41,34 @@ namespace ESRI.Solutions.Tests
             Assert.Null(((IAdvancedLrsExtension)extension).Application);
             Assert.Null(((IAdvancedLrsExtension)extension).MxDocumentEventsHandler);
         }
-    }
+    
+        /// <summary>
+        /// On a named version of an enterprise geodatabase a route lock is taken in Lrs_Locks and
+        /// View Locks lists it with its user and version.
+        /// </summary>
+        [Fact]
+        public void RouteLockTakenOnAVersionIsListedByViewLocks()
+        {
+            var connection = new PropertySetClass();
+            connection.SetProperty("INSTANCE", "sde:test" + Guid.NewGuid().ToString("N"));
+            connection.SetProperty("VERSION", "EDITOR.Work");
+            var workspace = (IFeatureWorkspace)new SdeWorkspaceFactoryClass().Open(connection, 0);
+            new AdvancedLrsDataset(workspace).CreateLrsTables();
+            var network = new Network { NetworkId = 1, Name = "Routes" };
+            var lrs = new Lrs { FeatureWorkspace = workspace, Networks = { network } };
+            RouteLock routeLock;
+            Assert.True(new RouteLockRepository(workspace, lrs.UserSchemaPrefix).TryAcquireRouteLock(network, "R1", out routeLock));
+            Assert.Equal("EDITOR.Work", routeLock.LockVersion);
+
+            var grid = new DataGridView();
+            foreach (var column in new[] { "Network", "RouteId", "Event", "User", "Date", "Version", "ObjectId", "Lrs" }) grid.Columns.Add(column, column);
+            var view = new ViewRouteLocksImpl(null, lrs);
+            view.PopulateDataGridView(grid, new Label(), new ComboBox(), new Button(), new Button());
+
+            Assert.Equal(1, view.LockCount);
+            object listed = ((IList)grid.DataSource)[0];
+            Func<string, object> value = name => listed.GetType().GetProperty(name).GetValue(listed);
+            Assert.Equal(new object[] { "R1", RouteLockState.GetWindowsUser(), "EDITOR.Work" }, new[] { value("RouteId"), value("User"), value("Version") });
+        }
+}
 }
