@@ -10,6 +10,7 @@ using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
+using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using Xunit;
 
 namespace ESRI.Solutions.Tests
@@ -18,6 +19,37 @@ namespace ESRI.Solutions.Tests
     [Collection(PreserializedResources.Name)]
     public class RoadsAndHighwaysUiTests
     {
+        /// <summary>The stand-in host with an extension manager that finds an extension by its ProgID.</summary>
+        private class ManagerHost : Host.HostApplication, IExtensionManager
+        {
+            public int ExtensionCount { get { return Extensions.Count; } }
+            public IExtension get_Extension(int index) { return Extensions[index]; }
+            public IExtension FindExtension(object nameOrID)
+            {
+                string progId = Convert.ToString(((UID)nameOrID).Value);
+                return Extensions.Find(e => ((ProgIdAttribute)Attribute.GetCustomAttribute(e.GetType(), typeof(ProgIdAttribute)))?.Value == progId);
+            }
+        }
+
+        /// <summary>
+        /// The 005 tools' shared object is built once on the started extension (its centerline
+        /// edit listener reads no initialized product as none) and handed out again after.
+        /// </summary>
+        [Fact]
+        public void HighwaysToolsSharedObjectIsBuiltOnceForTheExtension()
+        {
+            var app = new ManagerHost();
+            IExtension extension = new RoadsAndHighwaysExtension();
+            object initializationData = app;
+            extension.Startup(ref initializationData);
+            app.Extensions.Add(extension);
+
+            var shared = ApplicationExtensionMethods.GetHighwaysToolsSharedExt(app);
+            Assert.IsType<HighwayDataManagementExtension>(shared);
+            Assert.Same(shared, ApplicationExtensionMethods.GetHighwaysToolsSharedExt(app));
+            extension.Shutdown();
+        }
+
         [Fact]
         public void ExtensionStartsWithTheApplicationButCannotBeEnabled()
         {
