@@ -59,6 +59,35 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(0, messages.Count);
         }
 
+        private static IGPValue Value(IArray parameters, int index) { return ((IGPParameter)parameters.get_Element(index)).Value; }
+
+        /// <summary>
+        /// The tool's steps past its licence check: a map layer with only R2 selected reaches the
+        /// tool as a layer (not as its feature class), so only R2's Ms are converted.
+        /// </summary>
+        [Fact]
+        public void MValueConverterToolConvertsOnlyTheSelectedRoutesOfAMapLayer()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", Measured(2, 0, 1), null, null);
+            var layer = new FeatureLayerClass { FeatureClass = routes, Name = "Routes" };
+            layer.SelectionSet = ((ITable)routes).Select(new QueryFilterClass { WhereClause = "RouteId = 'R2'" }, esriSelectionType.esriSelectionTypeIDSet, esriSelectionOption.esriSelectionOptionNormal, null);
+            var controller = new MValueConverterController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = layer;
+            Value(parameters, 1).SetAsText("Miles");
+            Value(parameters, 2).SetAsText("Kilometers");
+            Value(parameters, 3).SetAsText("3");
+            var messages = new GPMessagesClass();
+            IFeatureLayer parsed;
+            esriUnits from, to;
+            short precision;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out parsed, out from, out to, out precision));
+            Assert.True(controller.ProcessShapes(messages, null, parsed, from, to, precision));
+
+            Assert.Equal(new[] { new[] { 0.0, 1.0 }, new[] { 3.219, 4.828 } }, Ms(routes));
+        }
+
         /// <summary>A route that is not M-aware stops the run with an error and the edits already made are discarded.</summary>
         [Fact]
         public void MValueConverterDiscardsAllEditsWhenARouteIsNotMAware()
@@ -70,6 +99,36 @@ namespace ESRI.Solutions.Tests
 
             Assert.Equal(new[] { 1.0, 2.0 }, Ms(routes)[0]);
             Assert.True(messages.GetMessage(0).IsError());
+        }
+
+        /// <summary>
+        /// The Detect Non-Monotonic Routes tool's steps past its licence check on a feature class
+        /// (no map layer, so a layer of its own with no selection): R2's falling stretch is written.
+        /// </summary>
+        [Fact]
+        public void NonMonotonicRouteDetectorWritesTheFallingStretchOfEveryRoute()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", DataValidationToolTests.RouteWithMs(0, 10, 5, 20), null, null);
+            var controller = new NonMonotonicRouteController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = routes;
+            string output = "Bad" + Guid.NewGuid().ToString("N");
+            Value(parameters, 1).SetAsText("in_memory/" + output);
+            var texts = new[] { "Any", "FromDate", "ToDate", "RouteId" };
+            for (int i = 0; i < texts.Length; i++) Value(parameters, i + 2).SetAsText(texts[i]);
+            var messages = new GPMessagesClass();
+            IFeatureLayer layer;
+            string type, from, to, routeId, name;
+            IWorkspace workspace;
+            IFeatureDataset dataset;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out layer, out type, out from, out to, out routeId, out workspace, out dataset, out name));
+            Assert.True(controller.RunCheck(messages, null, layer, type, from, to, routeId, workspace, dataset, name));
+
+            var bad = ((IFeatureWorkspace)workspace).OpenTable(output);
+            Assert.Equal(1, bad.RowCount(null));
+            IRow row = bad.GetRow(1);
+            Assert.Equal("R2 10-5", string.Format("{0} {1}-{2}", row.get_Value(bad.FindField("RouteID")), row.get_Value(bad.FindField("FromMeasure")), row.get_Value(bad.FindField("ToMeasure"))));
         }
 
         #endregion
@@ -108,6 +167,46 @@ namespace ESRI.Solutions.Tests
             while ((feature = read.NextFeature()) != null)
                 rows.Add(string.Format("{0} {1}-{2} {3}", feature.get_Value(1), feature.get_Value(2), feature.get_Value(3), feature.get_Value(4)));
             return rows;
+        }
+
+        /// <summary>
+        /// The Translate Event Layer tool's steps past its licence check: the event layer is copied
+        /// to the output (CopyFeatures), the source fields are added (AddField), and the copy's
+        /// event gets the target route and its measures there, keeping its own in src_ fields.
+        /// </summary>
+        [Fact]
+        public void LrmTranslatorToolWritesTheTranslatedEventsToTheOutput()
+        {
+            var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
+            Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
+            var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
+            Insert(events, Core007Tests.Polyline(new double[] { 20, 0, 50, 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
+            var controller = new LrmTranslatorController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = events;
+            Value(parameters, 1).SetAsText("RouteId LINE FromM ToM");
+            ((GPFeatureLayerClass)Value(parameters, 2)).DataObject = network;
+            Value(parameters, 3).SetAsText("RouteId");
+            Value(parameters, 4).SetAsText("ANY");
+            string output = "Translated" + Guid.NewGuid().ToString("N");
+            Value(parameters, 5).SetAsText("in_memory/" + output);
+            var messages = new GPMessagesClass();
+            IFeatureLayer source, target;
+            IWorkspace workspace;
+            IFeatureDataset dataset;
+            string path, workspacePath, name, routeId, routeId2, from, to, mode;
+            int eventLength, networkLength;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out source, out target, out path, out workspace, out dataset, out workspacePath,
+                out name, out routeId, out routeId2, out from, out to, out mode, out eventLength, out networkLength));
+            Assert.True(controller.TranslateEventsToAnotherLRM(messages, null, source, target, path, workspace, dataset, workspacePath,
+                name, routeId, routeId2, from, to, mode, eventLength, networkLength));
+
+            IFeature translated = ((IFeatureWorkspace)workspace).OpenFeatureClass(output).GetFeature(1);
+            Func<string, object> field = n => translated.get_Value(translated.Fields.FindField(n));
+            Assert.Equal("N1 1020-1050 OLD 0.2-0.5 " + UiResources.Locating_NoError,
+                string.Format("{0} {1}-{2} {3} {4}-{5} {6}", field("RouteId"), field("FromM"), field("ToM"), field("src_RouteId"), field("src_FromM"), field("src_ToM"), field("Loc_Error")));
         }
 
         /// <summary>A line event lying on a route of the target network takes that route's id and its measures there.</summary>
