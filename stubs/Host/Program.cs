@@ -4,6 +4,7 @@
 //   Host.exe --list              what the toolbar would show, printed, without a window
 //   Host.exe gp                  the tools that the function factories hand out
 //   Host.exe gp TOOL name=value  runs one tool and prints its messages
+//   Host.exe catalog PATH        the catalog window over a geodatabase (see CatalogProgram.cs)
 // The licence stays in force: the stand-in's licence service refuses every request.
 using System;
 using System.Collections.Generic;
@@ -27,6 +28,8 @@ namespace Host
             Plugins.LoadAndRegister(log);
             if (args.Length > 0 && args[0] == "gp")
                 return GpRunner.Run(args.Skip(1).ToArray(), log);
+            if (args.Length > 0 && args[0] == "catalog")
+                return CatalogProgram.Run(args.Skip(1).ToArray(), log);
 
             var app = new HostApplication();
             var menus = Start(app, log);

@@ -34,6 +34,13 @@ namespace ESRI.ArcGIS.Geodatabase
             }
         }
 
+        /// <summary>The workspaces opened so far (the browse dialog lists their datasets).</summary>
+        internal static List<InMemoryWorkspace> Opened()
+        {
+            lock (_workspaces)
+                return new List<InMemoryWorkspace>(_workspaces.Values);
+        }
+
         public IWorkspace Open(IPropertySet ConnectionProperties, int hWnd)
         {
             object names, values;
