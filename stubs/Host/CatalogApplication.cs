@@ -100,10 +100,12 @@ namespace Host
         public int ExtensionCount { get { return Extensions.Count; } }
         public IExtension get_Extension(int index) { return Extensions[index]; }
 
+        /// <summary>An extension by its ProgID, class id (a UID) or name.</summary>
         public IExtension FindExtension(object nameOrID)
         {
             var uid = nameOrID as UID;
-            return uid != null ? FindExtensionByCLSID(uid) : FindExtensionByName(Convert.ToString(nameOrID));
+            var id = Convert.ToString(uid != null ? uid.Value : nameOrID);
+            return Extensions.Find(e => Plugins.ProgId(e.GetType()) == id) ?? (uid != null ? FindExtensionByCLSID(uid) : FindExtensionByName(id));
         }
 
         #endregion
