@@ -3,7 +3,7 @@
 //   Host.exe catalog PATH --list            the tree and the toolbar, printed, without a window
 //   Host.exe catalog PATH --close-after N   the window, closed by itself after N seconds
 // PATH names a workspace of the stand-in's in-memory geodatabase: the one opened under that path
-// in this process (a new, empty one at first; New LRS on the database fills it).
+// in this process (empty when nothing in the process has filled it; nothing is kept on disk).
 using System;
 using System.Collections.Generic;
 using System.Linq;
