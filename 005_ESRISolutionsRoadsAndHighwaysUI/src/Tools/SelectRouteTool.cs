@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ESRI.ArcGIS.ADF.BaseClasses;
@@ -111,7 +112,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 return;
 
             string routeId = null;
-            System.Collections.Generic.List<string> routeIdValues = null;
+            List<string> routeIdValues = null;
             string message = Resources.NoRouteFound;
             try
             {

@@ -199,16 +199,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
         // locate the route of the chosen network under the click
         Network network = RHExtension.Network;
-        var networkRouteRepository = new NetworkRouteRepository(RHExtension.Lrs, network.NetworkId, false, null) { TemporalViewDate = RHExtension.TemporalDate };
-        IFeature routeFeature;
-        IPoint clickPoint;
-        _sci.SelectCenterlineOrRoute(_application, network, RHExtension.FeatureLayer, x, y, RHExtension.MxdSearchTolerance, true, networkRouteRepository, out routeFeature, out clickPoint);
+        IFeature routeFeature = null;
         NetworkRoute route = null;
-        string measure, unitName;
-        if (routeFeature != null)
-          _sci.GetRouteInfo(routeFeature, clickPoint, networkRouteRepository, network, out route, out measure, out unitName);
-        else
-          measure = unitName = null;
+        string measure = null, unitName = null;
+        if (network != null && RHExtension.FeatureLayer != null)
+        {
+          var networkRouteRepository = new NetworkRouteRepository(RHExtension.Lrs, network.NetworkId, false, null) { TemporalViewDate = RHExtension.TemporalDate };
+          IPoint clickPoint;
+          _sci.SelectCenterlineOrRoute(_application, network, RHExtension.FeatureLayer, x, y, RHExtension.MxdSearchTolerance, true, networkRouteRepository, out routeFeature, out clickPoint);
+          if (routeFeature != null)
+            _sci.GetRouteInfo(routeFeature, clickPoint, networkRouteRepository, network, out route, out measure, out unitName);
+        }
         if (route == null)
         {
           _application.StatusBar.Message[0] = Resources.NoRouteFound;
