@@ -1509,7 +1509,6 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
       var networkRoute = new NetworkRoute
         {
-          RouteId = network.GetRouteId(routeIds),
           FromDate = fromDate,
           ToDate = toDate,
         };

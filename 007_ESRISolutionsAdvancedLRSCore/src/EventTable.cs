@@ -336,7 +336,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     /// Name of the table holding the event records. A local table is opened from
     /// eventTableWorkspace (the LRS workspace when null) to get its full name; an external event
     /// gives InternalTableName. On failure the exception is thrown, or null is returned when
-    /// throwException is false.
+    /// throwException is false. The name is that of the whole table: network and
+    /// temporalViewDate select nothing here, the callers filter the rows by route and date.
     /// </summary>
     public IName GetEventTableIName(Lrs lrs, Network network, DateTime? temporalViewDate = null,
       bool throwException = true, IWorkspace eventTableWorkspace = null)
@@ -367,8 +368,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
     /// <summary>
     /// Builds the featurized event feature class (FeatureClassName) of a local event from its
-    /// records table. eventTableName names the records table (when null, TableName is opened);
-    /// when isExistingTable is false it only names a table whose schema is used. Indices are added
+    /// records table, and names that table (or, without one, the new feature class) in an empty
+    /// InternalTableName. eventTableName names the records table (when null, TableName is
+    /// opened); when isExistingTable is false it only names a table whose schema is used. Indices are added
     /// to an existing records table. With replaceExistingFeatureClass an existing event feature
     /// class is deleted and built again; otherwise an existing one is kept. Returns true when a
     /// new feature class was created; false for events that are not local or not featurized, or
@@ -425,6 +427,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       if (eventFeatureClass == null)
         return false;
       FeatureClassName = ((IDataset)eventFeatureClass).Name.GetLocalTableName();
+      // The property pages open the event's records table through InternalTableName.
+      if (InternalTableName == null)
+        InternalTableName = ((IDataset)(baseTable ?? (ITable)eventFeatureClass)).FullName;
 
       if (baseTable != null)
       {

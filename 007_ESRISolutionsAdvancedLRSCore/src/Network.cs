@@ -44,11 +44,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
     #region Constructors
     /// <summary>
-    /// A new network is not derived from any other network (DerivedFromNetwork is -1) and has no
-    /// route fields, event tables, intersection classes or priority rules yet.
+    /// A new network has no id yet (NetworkId is -1, so the wizard assigns one), is not derived
+    /// from any other network (DerivedFromNetwork is -1) and has no route fields, event tables,
+    /// intersection classes or priority rules yet.
     /// </summary>
     public Network()
     {
+      _networkId = -1;
       _derivedFromNetwork = -1;
       _measuresDisplayPrecision = 3;
       _routeFieldNames = new List<NetworkFieldName>();
@@ -306,14 +308,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
     #region Route id
     /// <summary>
-    /// The route id of a route: built from its route column values when the network has several
-    /// route fields and the values are there, otherwise the route's own RouteId.
+    /// The route id of a route: built from its route column values whenever they are there,
+    /// otherwise the route's own RouteId.
     /// </summary>
     public string GetRouteId(NetworkRoute route)
     {
       if (route == null)
         return null;
-      if (RouteFieldNamesCount > 1 && !route.IsRouteIdCollectionEmpty())
+      if (!route.IsRouteIdCollectionEmpty())
         return GetRouteId(route.RouteColumnValues);
       return route.RouteId;
     }

@@ -32,8 +32,20 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         public List<double> Measures { get; set; }
 
         /// <summary>
-        /// Text shown for each measure, where the caller fills one.
+        /// Text shown for each measure, in the order of Measures: a measure the caller gave no
+        /// text of its own is shown as its value.
         /// </summary>
-        public List<string> MeasureDisplayString { get; set; }
+        public List<string> MeasureDisplayString
+        {
+            get
+            {
+                for (int i = _measureDisplayString.Count; Measures != null && i < Measures.Count; i++)
+                    _measureDisplayString.Add(Measures[i].ToString());
+                return _measureDisplayString;
+            }
+            set { _measureDisplayString = value ?? new List<string>(); }
+        }
+
+        private List<string> _measureDisplayString;
     }
 }

@@ -78,7 +78,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Rebuilds the route from fromDate on after its centerlines or calibration points changed.
         /// newShape is the route's shape at fromDate as built (before it is simplified for
-        /// storage). previousShape, the shape before the edit, is not needed for the rebuild.
+        /// storage). previousShape, the shape before the edit, is not needed for the rebuild: the
+        /// route takes its direction and measures from the calibration points, which the callers
+        /// (a reversal included) have already changed.
         /// Returns the object id of the feature written at fromDate (-1 when none).
         /// </summary>
         public int UpdateRoute(string routeId, DateTime fromDate, out IPolyline newShape, IPolyline previousShape = null, IGPMessages messages = null)

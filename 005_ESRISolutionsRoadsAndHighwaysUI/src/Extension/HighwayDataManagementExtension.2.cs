@@ -5,6 +5,7 @@ using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Editor;
 using ESRI.ArcGIS.Framework;
 using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.RoadsAndHighways.Core.Classes;
 using ESRI.Solutions.RoadsAndHighways.UI.Listeners;
@@ -17,8 +18,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
 
         /// <summary>
         /// The shared object of the Roads and Highways extension, made once per application. It
-        /// starts with empty edit lists and no selected centerline, creates the two edit
-        /// listeners, refreshes the attribute tables on undo and redo, and follows the focus map
+        /// starts with empty edit lists, no selected centerline and the saved editing options,
+        /// creates the two edit listeners, refreshes the attribute tables on undo and redo, and follows the focus map
         /// of every new or opened document to redraw the selected centerlines.
         /// </summary>
         internal HighwayDataManagementExtension(ref IApplication application)
@@ -31,6 +32,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Extension
             ProcessedEditOperations = new Dictionary<int, List<RouteEditActivityInfo>>();
             ProcessedEditLogs = new Dictionary<int, List<EditLog>>();
             _centerlinesSelected = new List<Centerline>();
+            // The editing option that EditingOptionsCmd saves is read back for the new session.
+            KeepCenterlinesSelected = RegistryHelper.GetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey,
+                CommonConstants.KeepCenterlinesSelectedRegistrySubkey) == 1;
 
             CalibrationPointEditListener = new CalibrationPointEditListener(_editor, application, this);
             // Made while an edit session already runs, it follows that session at once.
