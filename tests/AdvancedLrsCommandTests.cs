@@ -138,6 +138,34 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
+        /// Network wizard: the general page of a new network in an LRS that has network 1 gives the
+        /// new network the next free id, 2.
+        /// </summary>
+        [Fact]
+        public void NetworkWizardGivesASecondNetworkItsOwnId()
+        {
+            Assert.True(new AlrsSetupController(_ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
+                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001));
+            var lrs = new Lrs { FeatureWorkspace = _ws, CenterlineFCName = "Centerline" };
+            lrs.Networks.Add(new Network { NetworkId = 1, Name = "Roads" });
+            new DomainManager((IFeatureWorkspace)_ws).UpdateCodedValue("dLRSNetworks", 1, "Roads");
+            var model = new NetworkPropertiesModel { IsNewNetwork = true, LRS = lrs, SiblingNetworks = lrs.Networks };
+            const System.Reflection.BindingFlags nonPublic = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var ui = typeof(NetworkPropertiesModel).Assembly;
+            var controller = Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.NetworkPropertiesController"), nonPublic, null, new object[] { model, null }, null);
+            using (var form = (Form)Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.CreateNetworkWizard"), nonPublic, null, new[] { controller }, null))
+            {
+                var wizard = Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard>(form, "wizard1");
+                wizard.Next();
+                Find<TextBox>(form, "txtFCName").Text = "Streets";
+                wizard.Next();
+
+                Assert.Equal(1, wizard.PageIndex);
+                Assert.Equal(2, model.ResultedNetwork.NetworkId);
+            }
+        }
+
+        /// <summary>
         /// An edited event is tracked under its own event table for the route it is on; a lock of
         /// the current user in the current version covers it only if it is for that event table
         /// (or the whole route).

@@ -115,13 +115,15 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// Event setup of a new local line event importing the schema of a records table: the event feature
-        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty.
+        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty;
+        /// the event's properties form then opens on it.
         /// </summary>
         [Fact]
         public void EventSetupCreatesTheEventFeatureClassFromAnImportedSchema()
         {
             // A registered workspace, so the schema table's name opens it again.
             _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
             Routes("R1", Measured(0, 0, 100), Y2000, null);
             var schema = _ws.CreateTable("PavementSchema", Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble),
@@ -147,6 +149,7 @@ namespace ESRI.Solutions.Tests
             Assert.True(fc.FindField("LOC_ERROR") >= 0);
             Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
             Assert.Equal(esriGeometryType.esriGeometryPolyline, fc.ShapeType);
+            using (new EventPropertiesForm(new EventSetupController(lrs, null, null, e))) { }
         }
         /// <summary>The source polyline class a user picks in the load routes dialog.</summary>
         private class PickedSourceLoadRoutes : LoadRoutesController
