@@ -1,7 +1,9 @@
 using System.Runtime.InteropServices;
 using ESRI.ArcGIS.esriSystem;
+using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
+using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
 using Xunit;
 
 namespace ESRI.Solutions.Tests
@@ -32,6 +34,38 @@ namespace ESRI.Solutions.Tests
             extension.Shutdown();
             Assert.Null(((IAdvancedLrsExtension)extension).Application);
             Assert.Null(((IAdvancedLrsExtension)extension).MxDocumentEventsHandler);
+        }
+
+        /// <summary>The stand-in host as an extension manager that finds the one extension it holds.</summary>
+        private class ExtensionHost : Host.HostApplication, IExtensionManager
+        {
+            public IExtension Extension;
+            public int ExtensionCount { get { return 1; } }
+            public IExtension get_Extension(int index) { return Extension; }
+            public IExtension FindExtension(object nameOrID) { return Extension; }
+        }
+
+        /// <summary>
+        /// Editing options: "keep centerlines selected", saved under the LRS registry key as the
+        /// editing options command saves it, is on again in the shared object made for a new session.
+        /// </summary>
+        [Fact]
+        public void SavedEditingOptionIsReadBackByTheSharedObject()
+        {
+            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
+            object initializationData = app;
+            app.Extension.Startup(ref initializationData);
+            var saved = RegistryHelper.GetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey);
+            try
+            {
+                RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, 1);
+                Assert.True(app.GetHighwaysToolsSharedExt().KeepCenterlinesSelected);
+            }
+            finally
+            {
+                RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, saved ?? 0);
+                app.Extension.Shutdown();
+            }
         }
     }
 }
