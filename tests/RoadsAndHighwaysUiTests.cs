@@ -1,5 +1,11 @@
 using System.Runtime.InteropServices;
+using System.Collections.Generic;
 using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.DAL;
+using ESRI.Solutions.RoadsAndHighways.Core;
+using ESRI.Solutions.RoadsAndHighways.Core.Classes;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
@@ -64,6 +70,45 @@ namespace ESRI.Solutions.Tests
             finally
             {
                 RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, saved ?? 0);
+                app.Extension.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// A Create Route that fails after its edit log was written (its centerline is gone) is
+        /// aborted by the apply command; its edit log and operation leave the shared lists with it,
+        /// so Apply Updates has nothing to relocate for it.
+        /// </summary>
+        [Fact]
+        public void AFailedRouteEditLeavesNoEditLogToApply()
+        {
+            var ws = new InMemoryWorkspace("test" + System.Guid.NewGuid().ToString("N"));
+            new AdvancedLrsDataset(ws).CreateLrsTables();
+            new AdvancedLRS.UI.AlrsSetupController(ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
+                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+            var lrs = new Lrs { FeatureWorkspace = ws, CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
+            var network = new Network { NetworkId = 1, Name = "Roads" };
+            lrs.Networks.Add(network);
+            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
+            object initializationData = app;
+            app.Extension.Startup(ref initializationData);
+            try
+            {
+                var shared = (HighwayDataManagementExtension)app.GetHighwaysToolsSharedExt();
+                typeof(HighwayDataManagementExtension).GetProperty("Lrs").SetValue(shared, lrs);
+                typeof(HighwayDataManagementExtension).GetProperty("Network").SetValue(shared, network);
+                shared.ActivityKey = 1;
+                shared.RedlineSelected = new RoadsAndHighways.Core.Classes.Redline(null, lrs, null) { RouteId = "R3" };
+                shared.SelectedCenterlines = new List<Centerline> { new Centerline { ObjectId = 99 } };
+
+                Assert.ThrowsAny<System.Exception>(() => new TransCoreApply().Apply(shared, new ActivityDataObject()));
+
+                Assert.Empty(shared.EditLogs);
+                Assert.Empty(shared.EditOperations);
+            }
+            finally
+            {
                 app.Extension.Shutdown();
             }
         }
