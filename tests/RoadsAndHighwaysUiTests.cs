@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.esriSystem;
@@ -8,6 +9,9 @@ using ESRI.ArcGIS.Geodatabase;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.RoadsAndHighways.UI.HelperClasses;
+using ESRI.Solutions.RoadsAndHighways.Core;
+using ESRI.Solutions.RoadsAndHighways.Core.Classes;
+using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using ESRI.Solutions.RoadsAndHighways.UI.ExtensionMethods;
@@ -73,7 +77,7 @@ namespace ESRI.Solutions.Tests
             Assert.Null(((IAdvancedLrsExtension)extension).Application);
             Assert.Null(((IAdvancedLrsExtension)extension).MxDocumentEventsHandler);
         }
-    
+
         /// <summary>
         /// On a named version of an enterprise geodatabase a route lock is taken in Lrs_Locks and
         /// View Locks lists it with its user and version.
@@ -102,5 +106,76 @@ namespace ESRI.Solutions.Tests
             Func<string, object> value = name => listed.GetType().GetProperty(name).GetValue(listed);
             Assert.Equal(new object[] { "R1", RouteLockState.GetWindowsUser(), "EDITOR.Work" }, new[] { value("RouteId"), value("User"), value("Version") });
         }
-}
+
+        /// <summary>The stand-in host as an extension manager that finds the one extension it holds.</summary>
+        private class ExtensionHost : Host.HostApplication, IExtensionManager
+        {
+            public IExtension Extension;
+            public int ExtensionCount { get { return 1; } }
+            public IExtension get_Extension(int index) { return Extension; }
+            public IExtension FindExtension(object nameOrID) { return Extension; }
+        }
+
+        /// <summary>
+        /// Editing options: "keep centerlines selected", saved under the LRS registry key as the
+        /// editing options command saves it, is on again in the shared object made for a new session.
+        /// </summary>
+        [Fact]
+        public void SavedEditingOptionIsReadBackByTheSharedObject()
+        {
+            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
+            object initializationData = app;
+            app.Extension.Startup(ref initializationData);
+            var saved = RegistryHelper.GetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey);
+            try
+            {
+                RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, 1);
+                Assert.True(app.GetHighwaysToolsSharedExt().KeepCenterlinesSelected);
+            }
+            finally
+            {
+                RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, saved ?? 0);
+                app.Extension.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// A Create Route that fails after its edit log was written (its centerline is gone) is
+        /// aborted by the apply command; its edit log and operation leave the shared lists with it,
+        /// so Apply Updates has nothing to relocate for it.
+        /// </summary>
+        [Fact]
+        public void AFailedRouteEditLeavesNoEditLogToApply()
+        {
+            var ws = new InMemoryWorkspace("test" + System.Guid.NewGuid().ToString("N"));
+            new AdvancedLrsDataset(ws).CreateLrsTables();
+            new AdvancedLRS.UI.AlrsSetupController(ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
+                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+            var lrs = new Lrs { FeatureWorkspace = ws, CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
+            var network = new Network { NetworkId = 1, Name = "Roads" };
+            lrs.Networks.Add(network);
+            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
+            object initializationData = app;
+            app.Extension.Startup(ref initializationData);
+            try
+            {
+                var shared = (HighwayDataManagementExtension)app.GetHighwaysToolsSharedExt();
+                typeof(HighwayDataManagementExtension).GetProperty("Lrs").SetValue(shared, lrs);
+                typeof(HighwayDataManagementExtension).GetProperty("Network").SetValue(shared, network);
+                shared.ActivityKey = 1;
+                shared.RedlineSelected = new RoadsAndHighways.Core.Classes.Redline(null, lrs, null) { RouteId = "R3" };
+                shared.SelectedCenterlines = new List<Centerline> { new Centerline { ObjectId = 99 } };
+
+                Assert.ThrowsAny<System.Exception>(() => new TransCoreApply().Apply(shared, new ActivityDataObject()));
+
+                Assert.Empty(shared.EditLogs);
+                Assert.Empty(shared.EditOperations);
+            }
+            finally
+            {
+                app.Extension.Shutdown();
+            }
+        }
+    }
 }
