@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Windows.Forms;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Framework;
@@ -13,57 +12,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI
     /// Options of the identify route locations window: whether measures are also identified by
     /// reference offset, from which point layer of the map, and with which where clause on it.
     /// </summary>
-    public class IdentifyMeasuresOptionsForm : Form
+    public partial class IdentifyMeasuresOptionsForm : Form
     {
-        private readonly IApplication _application;
-        private readonly CheckBox chkReferenceOffsetVisible;
-        private readonly ComboBox cboReferenceOffsetLayer;
-        private readonly TextBox txtWhereClause;
-        private readonly Button btnOK;
-        private readonly Button btnCancel;
-
         private IFeatureLayer _referenceOffsetFeatureLayer;
         private List<IGeoFeatureLayer> _featureLayersInMap = new List<IGeoFeatureLayer>();
 
+        /// <param name="application">Unused; the identify route locations window passes its hook.</param>
         public IdentifyMeasuresOptionsForm(IApplication application)
         {
-            _application = application;
-
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(420, 190);
-
-            chkReferenceOffsetVisible = new CheckBox { Text = "Identify measures by reference offset", AutoSize = true, Location = new Point(12, 12) };
-            chkReferenceOffsetVisible.CheckedChanged += (sender, e) => UpdateEnabled();
-
-            var lblLayer = new Label { Text = "Reference offset point layer:", AutoSize = true, Location = new Point(12, 44) };
-            cboReferenceOffsetLayer = new ComboBox
-            {
-                DropDownStyle = ComboBoxStyle.DropDownList,
-                Location = new Point(12, 62),
-                Width = 396,
-                Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right
-            };
-
-            var lblWhereClause = new Label { Text = "Where clause:", AutoSize = true, Location = new Point(12, 94) };
-            txtWhereClause = new TextBox
-            {
-                Location = new Point(12, 112),
-                Width = 396,
-                Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right
-            };
-
-            btnOK = new Button { Text = Resources.AmpOK, Location = new Point(252, 152), Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
-            btnOK.Click += btnOK_Click;
-            btnCancel = new Button { Text = Resources.AmpCancel, DialogResult = DialogResult.Cancel, Location = new Point(333, 152), Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
-
-            Controls.AddRange(new Control[] { chkReferenceOffsetVisible, lblLayer, cboReferenceOffsetLayer, lblWhereClause, txtWhereClause, btnOK, btnCancel });
-            AcceptButton = btnOK;
-            CancelButton = btnCancel;
-
+            InitializeComponent();
             GlobalizationHelper.SetRightToLeft(this);
         }
 
@@ -119,6 +76,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     break;
                 }
             }
+            UpdateEnabled();
+        }
+
+        private void chkReferenceOffsetVisible_CheckedChanged(object sender, EventArgs e)
+        {
             UpdateEnabled();
         }
 
