@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Windows.Forms;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.UI.Properties;
@@ -17,7 +16,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
     /// calibration points tool can be run afterwards); with an UpdateRoutesController the routes
     /// of the network are replaced.
     /// </summary>
-    public class LoadRoutesForm : Form
+    public partial class LoadRoutesForm : Form
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -25,120 +24,18 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         private readonly Network _network;
         private bool _loading;
 
-        private readonly TextBox txtPolylineFC;
-        private readonly Button btnBrowse;
-        private readonly ComboBox cboRouteIdField;
-        private readonly ComboBox cboFromDateField;
-        private readonly ComboBox cboToDateField;
-        private readonly DataGridView dgvExtraColumns;
-        private readonly CheckBox chkAllowOverlaps;
-        private readonly CheckBox chkCheckMalformedRouteIds;
-        private readonly Label lblProgress;
-        private readonly ProgressBar progressBar;
-        private readonly Button btnCheckDuplicates;
-        private readonly Button btnLoad;
-        private readonly Button btnCancel;
-
         public LoadRoutesForm(BasicLoadRoutesController controller, Network network)
         {
             _controller = controller;
             _network = network;
 
+            InitializeComponent();
             Text = (controller is UpdateRoutesController ? Resources.LoadRouteUpdates : Resources.LoadRoutes) +
                    (network != null ? " - " + network.Name : string.Empty);
-            FormBorderStyle = FormBorderStyle.Sizable;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(560, 520);
-            MinimumSize = new Size(480, 440);
-
-            var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, Padding = new Padding(8) };
-            layout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-            layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
-            layout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-
-            txtPolylineFC = new TextBox { ReadOnly = true, Dock = DockStyle.Fill };
-            btnBrowse = new Button { Text = "...", Width = 32 };
-            btnBrowse.Click += btnBrowse_Click;
-            AddRow(layout, "Source polyline feature class:", txtPolylineFC, btnBrowse);
-
-            cboRouteIdField = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-            AddRow(layout, Resources.RouteIDFieldNameLabel, cboRouteIdField, null);
-
-            cboFromDateField = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-            AddRow(layout, Resources.FromDate, cboFromDateField, null);
-
-            cboToDateField = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-            AddRow(layout, Resources.ToDate, cboToDateField, null);
-
-            // Column 0 holds the source field, column 1 the network field it is loaded into.
-            dgvExtraColumns = new DataGridView
-            {
-                Dock = DockStyle.Fill,
-                AllowUserToAddRows = false,
-                AllowUserToDeleteRows = false,
-                RowHeadersVisible = false,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-                EditMode = DataGridViewEditMode.EditOnEnter
-            };
-            dgvExtraColumns.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Source Field", ReadOnly = true });
-            dgvExtraColumns.Columns.Add(new DataGridViewComboBoxColumn { HeaderText = "Network Field" });
-            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
-            layout.Controls.Add(dgvExtraColumns, 0, layout.RowCount);
-            layout.SetColumnSpan(dgvExtraColumns, 3);
-            layout.RowCount++;
-
-            chkAllowOverlaps = new CheckBox { Text = "Allow overlapping routes", AutoSize = true };
-            AddSpanningRow(layout, chkAllowOverlaps);
-            chkCheckMalformedRouteIds = new CheckBox { Text = "Check for malformed route IDs", AutoSize = true, Checked = true };
-            AddSpanningRow(layout, chkCheckMalformedRouteIds);
-
-            lblProgress = new Label { AutoSize = true, Text = string.Empty };
-            AddSpanningRow(layout, lblProgress);
-            progressBar = new ProgressBar { Dock = DockStyle.Fill, Step = 1 };
-            AddSpanningRow(layout, progressBar);
-
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
-            btnCancel = new Button { Text = Resources.AmpCancel, AutoSize = true };
-            btnCancel.Click += btnCancel_Click;
-            btnLoad = new Button { Text = controller is UpdateRoutesController ? Resources.LoadRouteUpdates : Resources.LoadRoutes, AutoSize = true };
-            btnLoad.Click += btnLoad_Click;
-            btnCheckDuplicates = new Button { Text = "Check Duplicates", AutoSize = true };
-            btnCheckDuplicates.Click += btnCheckDuplicates_Click;
-            buttons.Controls.AddRange(new Control[] { btnCancel, btnLoad, btnCheckDuplicates });
-            AddSpanningRow(layout, buttons);
-
-            Controls.Add(layout);
-            FormClosing += LoadRoutesForm_FormClosing;
-
-            cboRouteIdField.SelectedIndexChanged += fieldSelection_Changed;
-            cboFromDateField.SelectedIndexChanged += fieldSelection_Changed;
-            cboToDateField.SelectedIndexChanged += fieldSelection_Changed;
+            btnLoad.Text = controller is UpdateRoutesController ? Resources.LoadRouteUpdates : Resources.LoadRoutes;
 
             GlobalizationHelper.SetRightToLeft(this);
             EnableControls();
-        }
-
-        private static void AddRow(TableLayoutPanel layout, string labelText, Control control, Control extra)
-        {
-            layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            layout.Controls.Add(new Label { Text = labelText, AutoSize = true, Anchor = AnchorStyles.Left }, 0, layout.RowCount);
-            layout.Controls.Add(control, 1, layout.RowCount);
-            if (extra != null)
-                layout.Controls.Add(extra, 2, layout.RowCount);
-            else
-                layout.SetColumnSpan(control, 2);
-            layout.RowCount++;
-        }
-
-        private static void AddSpanningRow(TableLayoutPanel layout, Control control)
-        {
-            layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            layout.Controls.Add(control, 0, layout.RowCount);
-            layout.SetColumnSpan(control, 3);
-            layout.RowCount++;
         }
 
         private string RouteIdField
@@ -285,17 +182,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         /// <summary>Shows the duplicates found by the last check or load, if any.</summary>
         private void ShowDuplicates(bool reportNone)
         {
-            string duplicates;
-            try
-            {
-                duplicates = _controller.Duplicates;
-            }
-            catch (NullReferenceException)
-            {
-                // The duplicate lists are only built once a check or load has started.
-                duplicates = string.Empty;
-            }
-
+            string duplicates = _controller.Duplicates;
             if (!string.IsNullOrEmpty(duplicates))
             {
                 using (var duplicatesForm = new RouteDuplicatesForm())
@@ -328,6 +215,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             string fromDateField = FromDateField;
             string toDateField = ToDateField;
             bool loaded = false;
+            bool loadReturned = false;
 
             _loading = true;
             EnableControls();
@@ -336,6 +224,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             {
                 loaded = _controller.LoadRoutes(_network, routeIdField, fromDateField, toDateField, mapping,
                     chkAllowOverlaps.Checked, chkCheckMalformedRouteIds.Checked, UpdateProgress, ResetProgress);
+                loadReturned = true;
             }
             catch (Exception ex)
             {
@@ -355,7 +244,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             {
                 if (!string.IsNullOrEmpty(_controller.ErrorMsg))
                     MessageBox.Show(this, _controller.ErrorMsg, Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                ShowDuplicates(false);
+                // The duplicate lists are built by the check or load itself; a load that threw
+                // before building them has none to show.
+                if (loadReturned)
+                    ShowDuplicates(false);
                 return;
             }
 
