@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
@@ -11,47 +10,21 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
     /// page raises its CloseFromNext or CloseFromBack, whose handlers may pick another page (or the
     /// same one to stay); the page shown then gets ShowFromNext or ShowFromBack.
     /// </summary>
-    public class Wizard : UserControl
+    public partial class Wizard : UserControl
     {
-        private readonly Panel _buttonPanel = new Panel();
-        private readonly Button _btnBack = new Button();
-        private readonly Button _btnNext = new Button();
-        private readonly Button _btnCancel = new Button();
         private readonly PageCollection _pages;
+        private readonly string _nextText;
+        private readonly string _finishText;
         private WizardPage _page;
 
         public Wizard()
         {
             _pages = new PageCollection(this);
-            SuspendLayout();
-            Dock = DockStyle.Fill;
+            InitializeComponent();
 
-            _buttonPanel.Dock = DockStyle.Bottom;
-            _buttonPanel.Height = 40;
-
-            _btnCancel.Text = "Cancel";
-            _btnCancel.Size = new Size(75, 23);
-            _btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            _btnCancel.Location = new Point(_buttonPanel.Width - 83, 8);
-            _btnCancel.Click += (sender, e) => Cancel();
-
-            _btnNext.Text = "Next >";
-            _btnNext.Size = new Size(75, 23);
-            _btnNext.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            _btnNext.Location = new Point(_buttonPanel.Width - 171, 8);
-            _btnNext.Click += (sender, e) => Next();
-
-            _btnBack.Text = "< Back";
-            _btnBack.Size = new Size(75, 23);
-            _btnBack.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            _btnBack.Location = new Point(_buttonPanel.Width - 248, 8);
-            _btnBack.Click += (sender, e) => Back();
-
-            _buttonPanel.Controls.Add(_btnBack);
-            _buttonPanel.Controls.Add(_btnNext);
-            _buttonPanel.Controls.Add(_btnCancel);
-            Controls.Add(_buttonPanel);
-            ResumeLayout(false);
+            // The Next button reads Finish on a finish page; both texts come from the resx.
+            _nextText = btnNext.Text;
+            _finishText = new ComponentResourceManager(typeof(Wizard)).GetString("FinishText");
         }
 
         /// <summary>
@@ -92,22 +65,22 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
         [DefaultValue(true)]
         public bool BackEnabled
         {
-            get { return _btnBack.Enabled; }
-            set { _btnBack.Enabled = value; }
+            get { return btnBack.Enabled; }
+            set { btnBack.Enabled = value; }
         }
 
         [DefaultValue(true)]
         public bool NextEnabled
         {
-            get { return _btnNext.Enabled; }
-            set { _btnNext.Enabled = value; }
+            get { return btnNext.Enabled; }
+            set { btnNext.Enabled = value; }
         }
 
         [DefaultValue(true)]
         public bool CancelEnabled
         {
-            get { return _btnCancel.Enabled; }
-            set { _btnCancel.Enabled = value; }
+            get { return btnCancel.Enabled; }
+            set { btnCancel.Enabled = value; }
         }
 
         protected override void OnLoad(EventArgs e)
@@ -144,11 +117,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
             page.Dock = DockStyle.Fill;
             page.Visible = true;
             page.BringToFront();
-            _buttonPanel.SendToBack();
+            buttonPanel.SendToBack();
 
             BackEnabled = PageIndex > 0;
             NextEnabled = true;
-            _btnNext.Text = page.IsFinishPage ? "Finish" : "Next >";
+            btnNext.Text = page.IsFinishPage ? _finishText : _nextText;
         }
 
         /// <summary>
@@ -207,6 +180,21 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
                 page.OnShowFromNext(this);
             else
                 page.OnShowFromBack(this);
+        }
+
+        private void btnBack_Click(object sender, EventArgs e)
+        {
+            Back();
+        }
+
+        private void btnNext_Click(object sender, EventArgs e)
+        {
+            Next();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            Cancel();
         }
 
         private void Finish()
