@@ -8,55 +8,32 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
     /// Banner at the top of a wizard page: a bold title, a description below it and an image on
     /// the right.
     /// </summary>
-    public class Header : UserControl
+    public partial class Header : UserControl
     {
-        private readonly Label _lblTitle = new Label();
-        private readonly Label _lblDescription = new Label();
-        private readonly PictureBox _picture = new PictureBox();
-
         public Header()
         {
-            SuspendLayout();
-            BackColor = SystemColors.Control;
-            Dock = DockStyle.Top;
-            Height = 64;
-
-            _picture.Dock = DockStyle.Right;
-            _picture.Width = 64;
-            _picture.SizeMode = PictureBoxSizeMode.CenterImage;
-
-            _lblTitle.Location = new Point(8, 8);
-            _lblTitle.AutoSize = true;
-            _lblTitle.Font = new Font(Font, FontStyle.Bold);
-
-            _lblDescription.Location = new Point(24, 28);
-            _lblDescription.AutoSize = true;
-
-            Controls.Add(_lblDescription);
-            Controls.Add(_lblTitle);
-            Controls.Add(_picture);
-            ResumeLayout(false);
+            InitializeComponent();
         }
 
         [Category("Appearance")]
         public string Title
         {
-            get { return _lblTitle.Text; }
-            set { _lblTitle.Text = value; }
+            get { return lblTitle.Text; }
+            set { lblTitle.Text = value; }
         }
 
         [Category("Appearance")]
         public string Description
         {
-            get { return _lblDescription.Text; }
-            set { _lblDescription.Text = value; }
+            get { return lblDescription.Text; }
+            set { lblDescription.Text = value; }
         }
 
         [Category("Appearance")]
         public Image Image
         {
-            get { return _picture.Image; }
-            set { _picture.Image = value; }
+            get { return picture.Image; }
+            set { picture.Image = value; }
         }
 
         /// <summary>
@@ -64,7 +41,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
         /// </summary>
         public void ResizeTitle()
         {
-            FitLabel(_lblTitle);
+            FitLabel(lblTitle);
         }
 
         /// <summary>
@@ -72,12 +49,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
         /// </summary>
         public void ResizeDescription()
         {
-            FitLabel(_lblDescription);
+            FitLabel(lblDescription);
         }
 
         private void FitLabel(Label label)
         {
-            int width = ClientSize.Width - _picture.Width - label.Left;
+            int width = ClientSize.Width - picture.Width - label.Left;
             if (width <= 0)
                 return;
             label.AutoSize = false;

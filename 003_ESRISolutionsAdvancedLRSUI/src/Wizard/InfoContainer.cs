@@ -8,65 +8,34 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
     /// Body of a welcome or completion page: an image on the left, a large title, a text and an
     /// error line shown only when PageErrorVisible is set.
     /// </summary>
-    public class InfoContainer : UserControl
+    public partial class InfoContainer : UserControl
     {
-        private readonly PictureBox _picture = new PictureBox();
-        private readonly Label _lblTitle = new Label();
-        private readonly Label _lblText = new Label();
-        private readonly Label _lblError = new Label();
         private bool _pageErrorVisible;
 
         public InfoContainer()
         {
-            SuspendLayout();
-            BackColor = Color.White;
-            Dock = DockStyle.Fill;
-
-            _picture.Dock = DockStyle.Left;
-            _picture.Width = 164;
-            _picture.SizeMode = PictureBoxSizeMode.StretchImage;
-
-            _lblTitle.Location = new Point(172, 8);
-            _lblTitle.Size = new Size(300, 48);
-            _lblTitle.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            _lblTitle.Font = new Font(Font.FontFamily, 12F, FontStyle.Bold);
-
-            _lblText.Location = new Point(172, 64);
-            _lblText.Size = new Size(300, 120);
-            _lblText.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-
-            _lblError.Location = new Point(172, 192);
-            _lblError.Size = new Size(300, 60);
-            _lblError.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            _lblError.ForeColor = Color.Red;
-            _lblError.Visible = false;
-
-            Controls.Add(_lblError);
-            Controls.Add(_lblText);
-            Controls.Add(_lblTitle);
-            Controls.Add(_picture);
-            ResumeLayout(false);
+            InitializeComponent();
         }
 
         [Category("Appearance")]
         public string PageTitle
         {
-            get { return _lblTitle.Text; }
-            set { _lblTitle.Text = value; }
+            get { return lblTitle.Text; }
+            set { lblTitle.Text = value; }
         }
 
         [Category("Appearance")]
         public string PageText
         {
-            get { return _lblText.Text; }
-            set { _lblText.Text = value; }
+            get { return lblText.Text; }
+            set { lblText.Text = value; }
         }
 
         [Category("Appearance")]
         public string PageError
         {
-            get { return _lblError.Text; }
-            set { _lblError.Text = value; }
+            get { return lblError.Text; }
+            set { lblError.Text = value; }
         }
 
         [Category("Appearance")]
@@ -74,14 +43,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Wizard
         public bool PageErrorVisible
         {
             get { return _pageErrorVisible; }
-            set { _pageErrorVisible = value; _lblError.Visible = value; }
+            set { _pageErrorVisible = value; lblError.Visible = value; }
         }
 
         [Category("Appearance")]
         public Image Image
         {
-            get { return _picture.Image; }
-            set { _picture.Image = value; }
+            get { return picture.Image; }
+            set { picture.Image = value; }
         }
     }
 }
