@@ -24,7 +24,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
     /// effective date, the measures of the added part and whether the route is recalibrated
     /// downstream. On OK the redline and the activity data for the extend apply are filled.
     /// </summary>
-    public class ExtendRouteForm : Form, IRouteEditForm
+    public partial class ExtendRouteForm : Form, IRouteEditForm
     {
         private readonly IApplication _application;
         private readonly HighwayDataManagementExtension _ext;
@@ -36,15 +36,6 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         /// chosen centerlines change.
         /// </summary>
         private ExtendingAt _chosenExtendingAt = ExtendingAt.Unknown;
-
-        private RouteParametersControl routeParametersControl;
-        private CheckBox cbxDoNotApplyEventBehaviors;
-        private FlowLayoutPanel flowLayoutPanelButtons;
-        private Button btnOK;
-        private Button btnCancel;
-        private TableLayoutPanel tableLayoutPanel;
-        private StatusStrip statusStripStatus;
-        private ToolStripStatusLabel toolStripStatusLabel1;
 
         public ActivityDataObject EditActivityData { get; set; }
 
@@ -334,88 +325,6 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _ext.ActivityFormShow(false);
             ManageEventListeners(false);
             SafeNativeMethods.SetFocus(new IntPtr(_application.hWnd));
-        }
-
-        private void InitializeComponent()
-        {
-            this.routeParametersControl = new RouteParametersControl();
-            this.cbxDoNotApplyEventBehaviors = new CheckBox();
-            this.flowLayoutPanelButtons = new FlowLayoutPanel();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
-            this.tableLayoutPanel = new TableLayoutPanel();
-            this.statusStripStatus = new StatusStrip();
-            this.toolStripStatusLabel1 = new ToolStripStatusLabel();
-            this.flowLayoutPanelButtons.SuspendLayout();
-            this.tableLayoutPanel.SuspendLayout();
-            this.statusStripStatus.SuspendLayout();
-            this.SuspendLayout();
-            // 
-            // routeParametersControl
-            // 
-            this.routeParametersControl.ActivityType = ActivityTypes.ExtendRoute;
-            this.routeParametersControl.AutoSize = true;
-            this.routeParametersControl.CalculateFromMVisible = true;
-            this.routeParametersControl.CalculateToMVisible = true;
-            this.routeParametersControl.Dock = DockStyle.Fill;
-            // The added part lies off the route, so its measures have no location to mark.
-            this.routeParametersControl.IsDisplayMeasureGraphics = false;
-            this.routeParametersControl.TreatMissingMeasureGraphicsAsError = false;
-            this.routeParametersControl.Name = "routeParametersControl";
-            this.routeParametersControl.NoSelectedGeometryError = Resources.NoCenterlinesSelected;
-            this.routeParametersControl.RouteStartEndVisible = true;
-            this.routeParametersControl.UseWholeRouteVisible = false;
-            // 
-            // cbxDoNotApplyEventBehaviors
-            // 
-            RouteEditFormHelper.SetUpDoNotApplyEventBehaviors(this.cbxDoNotApplyEventBehaviors);
-            // 
-            // btnOK, btnCancel, flowLayoutPanelButtons
-            // 
-            RouteEditFormHelper.LayOutOkCancelButtons(this.flowLayoutPanelButtons, DockStyle.Fill,
-                this.btnOK, new EventHandler(this.btnOK_Click), this.btnCancel, new EventHandler(this.btnCancel_Click));
-            // 
-            // tableLayoutPanel
-            // 
-            this.tableLayoutPanel.AutoSize = true;
-            this.tableLayoutPanel.ColumnCount = 1;
-            this.tableLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
-            this.tableLayoutPanel.Controls.Add(this.routeParametersControl, 0, 0);
-            this.tableLayoutPanel.Controls.Add(this.cbxDoNotApplyEventBehaviors, 0, 1);
-            this.tableLayoutPanel.Controls.Add(this.flowLayoutPanelButtons, 0, 2);
-            this.tableLayoutPanel.Dock = DockStyle.Fill;
-            this.tableLayoutPanel.Name = "tableLayoutPanel";
-            this.tableLayoutPanel.RowCount = 3;
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
-            // 
-            // statusStripStatus, toolStripStatusLabel1
-            // 
-            RouteEditFormHelper.SetUpStatusStrip(this.statusStripStatus, this.toolStripStatusLabel1);
-            // 
-            // ExtendRouteForm
-            // 
-            this.AutoScaleMode = AutoScaleMode.Font;
-            this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(420, 330);
-            this.Controls.Add(this.tableLayoutPanel);
-            this.Controls.Add(this.statusStripStatus);
-            this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
-            this.Name = "ExtendRouteForm";
-            this.ShowIcon = false;
-            this.ShowInTaskbar = false;
-            this.Text = CorePublicConsts.ActivityNameExtendRoute;
-            this.FormClosed += new FormClosedEventHandler(this.ExtendRouteForm_FormClosed);
-            this.Load += new EventHandler(this.ExtendRouteForm_Load);
-            this.flowLayoutPanelButtons.ResumeLayout(false);
-            this.flowLayoutPanelButtons.PerformLayout();
-            this.tableLayoutPanel.ResumeLayout(false);
-            this.tableLayoutPanel.PerformLayout();
-            this.statusStripStatus.ResumeLayout(false);
-            this.statusStripStatus.PerformLayout();
-            this.ResumeLayout(false);
-            this.PerformLayout();
         }
     }
 }

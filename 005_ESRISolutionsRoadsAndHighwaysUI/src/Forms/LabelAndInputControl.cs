@@ -12,7 +12,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
     /// control for its value. The subtype field gets a drop-down list of the subtypes, every other
     /// field a text box (with look-up suggestions when a lookup table is set).
     /// </summary>
-    public class LabelAndInputControl : UserControl
+    public partial class LabelAndInputControl : UserControl
     {
         /// <summary>
         /// An entry of the drop-down list: the stored value and the text shown for it.
@@ -36,7 +36,6 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
         private const int LabelWidth = 120;
 
-        private readonly Label _label;
         private Control _inputControl;
 
         public IField Field { get; set; }
@@ -71,14 +70,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
         public LabelAndInputControl()
         {
-            Size = new Size(300, 30);
-            _label = new Label
-            {
-                AutoEllipsis = true,
-                Location = new Point(3, 8),
-                Size = new Size(LabelWidth - 6, 15)
-            };
-            Controls.Add(_label);
+            InitializeComponent();
         }
 
         public string FieldName
@@ -133,7 +125,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         {
             string fieldName = FieldName;
             string labelText = Field != null && !string.IsNullOrEmpty(Field.AliasName) ? Field.AliasName : fieldName;
-            _label.Text = labelText;
+            lblFieldName.Text = labelText;
 
             IsSubtype = subtypeTable != null && subtypeTable.HasSubtype && !string.IsNullOrEmpty(fieldName) &&
                         string.Equals(fieldName, subtypeTable.SubtypeFieldName, StringComparison.OrdinalIgnoreCase);

@@ -25,28 +25,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
     /// part and whether the route is recalibrated downstream. On OK the redline and the activity
     /// data for the realign apply are filled.
     /// </summary>
-    public class RealignRouteForm : Form, IRouteEditForm
+    public partial class RealignRouteForm : Form, IRouteEditForm
     {
         private readonly IApplication _application;
         private readonly HighwayDataManagementExtension _ext;
         private readonly HashSet<string> _lockedRoutes = new HashSet<string>();
         private readonly RouteParametersModel _routeParametersModel;
         private readonly RouteParametersController _routeParametersController;
-
-        private RouteParametersControl routeParametersControl;
-        private GroupBox gbxNewMeasures;
-        private TableLayoutPanel tableLayoutPanelNewMeasures;
-        private Label lblNewFromMeasure;
-        private TextBox txtNewFromMeasure;
-        private Label lblNewToMeasure;
-        private TextBox txtNewToMeasure;
-        private CheckBox cbxDoNotApplyEventBehaviors;
-        private FlowLayoutPanel flowLayoutPanelButtons;
-        private Button btnOK;
-        private Button btnCancel;
-        private TableLayoutPanel tableLayoutPanel;
-        private StatusStrip statusStripStatus;
-        private ToolStripStatusLabel toolStripStatusLabel1;
 
         public ActivityDataObject EditActivityData { get; set; }
 
@@ -289,149 +274,6 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _ext.ActivityFormShow(false);
             ManageEventListeners(false);
             SafeNativeMethods.SetFocus(new IntPtr(_application.hWnd));
-        }
-
-        private void InitializeComponent()
-        {
-            this.routeParametersControl = new RouteParametersControl();
-            this.gbxNewMeasures = new GroupBox();
-            this.tableLayoutPanelNewMeasures = new TableLayoutPanel();
-            this.lblNewFromMeasure = new Label();
-            this.txtNewFromMeasure = new TextBox();
-            this.lblNewToMeasure = new Label();
-            this.txtNewToMeasure = new TextBox();
-            this.cbxDoNotApplyEventBehaviors = new CheckBox();
-            this.flowLayoutPanelButtons = new FlowLayoutPanel();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
-            this.tableLayoutPanel = new TableLayoutPanel();
-            this.statusStripStatus = new StatusStrip();
-            this.toolStripStatusLabel1 = new ToolStripStatusLabel();
-            this.gbxNewMeasures.SuspendLayout();
-            this.tableLayoutPanelNewMeasures.SuspendLayout();
-            this.flowLayoutPanelButtons.SuspendLayout();
-            this.tableLayoutPanel.SuspendLayout();
-            this.statusStripStatus.SuspendLayout();
-            this.SuspendLayout();
-            // 
-            // routeParametersControl
-            // 
-            this.routeParametersControl.ActivityType = ActivityTypes.RealignRoute;
-            this.routeParametersControl.AutoSize = true;
-            this.routeParametersControl.CalculateFromMVisible = false;
-            this.routeParametersControl.CalculateToMVisible = false;
-            this.routeParametersControl.Dock = DockStyle.Fill;
-            this.routeParametersControl.IsDisplayMeasureGraphics = true;
-            this.routeParametersControl.TreatMissingMeasureGraphicsAsError = true;
-            this.routeParametersControl.Name = "routeParametersControl";
-            this.routeParametersControl.NoSelectedGeometryError = Resources.NoCenterlinesSelected;
-            this.routeParametersControl.RouteStartEndVisible = true;
-            this.routeParametersControl.UseWholeRouteVisible = false;
-            // 
-            // lblNewFromMeasure
-            // 
-            this.lblNewFromMeasure.Anchor = AnchorStyles.Left;
-            this.lblNewFromMeasure.AutoSize = true;
-            this.lblNewFromMeasure.Name = "lblNewFromMeasure";
-            this.lblNewFromMeasure.Text = "From Measure:";
-            // 
-            // txtNewFromMeasure
-            // 
-            this.txtNewFromMeasure.Dock = DockStyle.Fill;
-            this.txtNewFromMeasure.Name = "txtNewFromMeasure";
-            // 
-            // lblNewToMeasure
-            // 
-            this.lblNewToMeasure.Anchor = AnchorStyles.Left;
-            this.lblNewToMeasure.AutoSize = true;
-            this.lblNewToMeasure.Name = "lblNewToMeasure";
-            this.lblNewToMeasure.Text = "To Measure:";
-            // 
-            // txtNewToMeasure
-            // 
-            this.txtNewToMeasure.Dock = DockStyle.Fill;
-            this.txtNewToMeasure.Name = "txtNewToMeasure";
-            // 
-            // tableLayoutPanelNewMeasures
-            // 
-            this.tableLayoutPanelNewMeasures.AutoSize = true;
-            this.tableLayoutPanelNewMeasures.ColumnCount = 2;
-            this.tableLayoutPanelNewMeasures.ColumnStyles.Add(new ColumnStyle());
-            this.tableLayoutPanelNewMeasures.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
-            this.tableLayoutPanelNewMeasures.Controls.Add(this.lblNewFromMeasure, 0, 0);
-            this.tableLayoutPanelNewMeasures.Controls.Add(this.txtNewFromMeasure, 1, 0);
-            this.tableLayoutPanelNewMeasures.Controls.Add(this.lblNewToMeasure, 0, 1);
-            this.tableLayoutPanelNewMeasures.Controls.Add(this.txtNewToMeasure, 1, 1);
-            this.tableLayoutPanelNewMeasures.Dock = DockStyle.Fill;
-            this.tableLayoutPanelNewMeasures.Name = "tableLayoutPanelNewMeasures";
-            this.tableLayoutPanelNewMeasures.RowCount = 2;
-            this.tableLayoutPanelNewMeasures.RowStyles.Add(new RowStyle());
-            this.tableLayoutPanelNewMeasures.RowStyles.Add(new RowStyle());
-            // 
-            // gbxNewMeasures
-            // 
-            this.gbxNewMeasures.AutoSize = true;
-            this.gbxNewMeasures.Controls.Add(this.tableLayoutPanelNewMeasures);
-            this.gbxNewMeasures.Dock = DockStyle.Fill;
-            this.gbxNewMeasures.Name = "gbxNewMeasures";
-            this.gbxNewMeasures.Text = "Measures of the realigned part";
-            // 
-            // cbxDoNotApplyEventBehaviors
-            // 
-            RouteEditFormHelper.SetUpDoNotApplyEventBehaviors(this.cbxDoNotApplyEventBehaviors);
-            // 
-            // btnOK, btnCancel, flowLayoutPanelButtons
-            // 
-            RouteEditFormHelper.LayOutOkCancelButtons(this.flowLayoutPanelButtons, DockStyle.Fill,
-                this.btnOK, new EventHandler(this.btnOK_Click), this.btnCancel, new EventHandler(this.btnCancel_Click));
-            // 
-            // tableLayoutPanel
-            // 
-            this.tableLayoutPanel.AutoSize = true;
-            this.tableLayoutPanel.ColumnCount = 1;
-            this.tableLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
-            this.tableLayoutPanel.Controls.Add(this.routeParametersControl, 0, 0);
-            this.tableLayoutPanel.Controls.Add(this.gbxNewMeasures, 0, 1);
-            this.tableLayoutPanel.Controls.Add(this.cbxDoNotApplyEventBehaviors, 0, 2);
-            this.tableLayoutPanel.Controls.Add(this.flowLayoutPanelButtons, 0, 3);
-            this.tableLayoutPanel.Dock = DockStyle.Fill;
-            this.tableLayoutPanel.Name = "tableLayoutPanel";
-            this.tableLayoutPanel.RowCount = 4;
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
-            this.tableLayoutPanel.RowStyles.Add(new RowStyle());
-            // 
-            // statusStripStatus, toolStripStatusLabel1
-            // 
-            RouteEditFormHelper.SetUpStatusStrip(this.statusStripStatus, this.toolStripStatusLabel1);
-            // 
-            // RealignRouteForm
-            // 
-            this.AutoScaleMode = AutoScaleMode.Font;
-            this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(420, 410);
-            this.Controls.Add(this.tableLayoutPanel);
-            this.Controls.Add(this.statusStripStatus);
-            this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
-            this.Name = "RealignRouteForm";
-            this.ShowIcon = false;
-            this.ShowInTaskbar = false;
-            this.Text = CorePublicConsts.ActivityNameRealignRoute;
-            this.FormClosed += new FormClosedEventHandler(this.RealignRouteForm_FormClosed);
-            this.Load += new EventHandler(this.RealignRouteForm_Load);
-            this.tableLayoutPanelNewMeasures.ResumeLayout(false);
-            this.tableLayoutPanelNewMeasures.PerformLayout();
-            this.gbxNewMeasures.ResumeLayout(false);
-            this.gbxNewMeasures.PerformLayout();
-            this.flowLayoutPanelButtons.ResumeLayout(false);
-            this.flowLayoutPanelButtons.PerformLayout();
-            this.tableLayoutPanel.ResumeLayout(false);
-            this.tableLayoutPanel.PerformLayout();
-            this.statusStripStatus.ResumeLayout(false);
-            this.statusStripStatus.PerformLayout();
-            this.ResumeLayout(false);
-            this.PerformLayout();
         }
     }
 }

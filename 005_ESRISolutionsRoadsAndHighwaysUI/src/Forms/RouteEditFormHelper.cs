@@ -18,8 +18,7 @@ using Redline = ESRI.Solutions.RoadsAndHighways.Core.Classes.Redline;
 namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 {
     /// <summary>
-    /// The pieces the route edit forms (extend, realign) share, and the OK and Cancel button
-    /// layout of the small dialogs of this folder.
+    /// The pieces the route edit forms (extend, realign) share.
     /// </summary>
     internal static class RouteEditFormHelper
     {
@@ -145,61 +144,6 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             CoreRouteUtils.GetRouteStartEndMeasures(networkFeatureClass, lrs, network, routeId, ext.TemporalDate, out firstM, out lastM);
             ext.FirstM = firstM;
             ext.LastM = lastM;
-        }
-
-        /// <summary>
-        /// The "Do not apply event behaviors" check box of the route edit forms.
-        /// </summary>
-        internal static void SetUpDoNotApplyEventBehaviors(CheckBox cbxDoNotApplyEventBehaviors)
-        {
-            cbxDoNotApplyEventBehaviors.AutoSize = true;
-            cbxDoNotApplyEventBehaviors.Name = "cbxDoNotApplyEventBehaviors";
-            cbxDoNotApplyEventBehaviors.Text = "Do not apply event behaviors";
-            cbxDoNotApplyEventBehaviors.UseVisualStyleBackColor = true;
-        }
-
-        /// <summary>
-        /// The OK and Cancel buttons, right-aligned in their flow panel (Cancel rightmost).
-        /// </summary>
-        internal static void LayOutOkCancelButtons(FlowLayoutPanel flowLayoutPanelButtons, DockStyle dock,
-            Button btnOK, EventHandler okClick, Button btnCancel, EventHandler cancelClick)
-        {
-            // 
-            // btnOK
-            // 
-            btnOK.Name = "btnOK";
-            btnOK.Text = "OK";
-            btnOK.UseVisualStyleBackColor = true;
-            btnOK.Click += okClick;
-            // 
-            // btnCancel
-            // 
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Name = "btnCancel";
-            btnCancel.Text = "Cancel";
-            btnCancel.UseVisualStyleBackColor = true;
-            btnCancel.Click += cancelClick;
-            // 
-            // flowLayoutPanelButtons
-            // 
-            flowLayoutPanelButtons.AutoSize = true;
-            flowLayoutPanelButtons.Dock = dock;
-            flowLayoutPanelButtons.FlowDirection = FlowDirection.RightToLeft;
-            flowLayoutPanelButtons.Controls.Add(btnCancel);
-            flowLayoutPanelButtons.Controls.Add(btnOK);
-            flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
-        }
-
-        /// <summary>
-        /// The status strip holding the one status label of the route edit forms.
-        /// </summary>
-        internal static void SetUpStatusStrip(StatusStrip statusStripStatus, ToolStripStatusLabel toolStripStatusLabel1)
-        {
-            statusStripStatus.Items.AddRange(new ToolStripItem[] { toolStripStatusLabel1 });
-            statusStripStatus.Name = "statusStripStatus";
-            toolStripStatusLabel1.Name = "toolStripStatusLabel1";
-            toolStripStatusLabel1.Spring = true;
-            toolStripStatusLabel1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
         }
     }
 }
