@@ -14,7 +14,7 @@ using ESRI.ArcGIS.SystemUI;
 namespace Host
 {
     /// <summary>The application: its document, status bar, started extensions, commands and current tool.</summary>
-    public class HostApplication : IApplication, IMxApplication, IStatusBar
+    public partial class HostApplication : IApplication, IMxApplication, IStatusBar
     {
         private readonly Dictionary<int, string> _messages = new Dictionary<int, string>();
         private ICommandItem _currentTool;
@@ -23,7 +23,14 @@ namespace Host
         {
             Document = new HostDocument(this);
             Caption = "Host (stand-in)";
+            Editor = new HostEditor();
+            object initializationData = this;
+            Editor.Startup(ref initializationData);
+            Extensions.Add(Editor);
         }
+
+        /// <summary>The host's own editor extension, started before the parts' extensions.</summary>
+        public readonly HostEditor Editor;
 
         public readonly List<IExtension> Extensions = new List<IExtension>();
         public readonly List<ICommandItem> Commands = new List<ICommandItem>();
@@ -34,12 +41,14 @@ namespace Host
         public int hWnd { get { return WindowHandle(); } }
         public string Caption { get; set; }
         public IStatusBar StatusBar { get { return this; } }
-        public IAppDisplay Display { get { return null; } }
+        public IAppDisplay Display { get { return ((HostMap)((IMxDocument)Document).FocusMap).Display; } }
 
         public IExtension FindExtensionByCLSID(UID extensionCLSID)
         {
             Guid id;
-            if (extensionCLSID == null || !Guid.TryParse(Convert.ToString(extensionCLSID.Value), out id)) return FindExtensionByName(Convert.ToString(extensionCLSID?.Value));
+            if (extensionCLSID == null) return null;
+            if (!Guid.TryParse(Convert.ToString(extensionCLSID.Value), out id))
+                return Extensions.Find(e => Plugins.ProgId(e.GetType()) == Convert.ToString(extensionCLSID.Value)) ?? FindExtensionByName(Convert.ToString(extensionCLSID.Value));
             return Extensions.Find(e => e.GetType().GUID == id);
         }
 
@@ -89,7 +98,7 @@ namespace Host
     }
 
     /// <summary>The one document: one empty map, which is also the active view.</summary>
-    public class HostDocument : IMxDocument, ICommandBars
+    public partial class HostDocument : IMxDocument, ICommandBars
     {
         private readonly HostApplication _app;
         private readonly HostMap _map = new HostMap();
@@ -97,6 +106,7 @@ namespace Host
         public HostDocument(HostApplication app)
         {
             _app = app;
+            TableContextMenuCell = new HostCommandBar(app, "esriGeoDatabaseUI.TableContextMenuCell");
             Title = "Untitled";
             SearchTolerance = 1;
         }
@@ -124,23 +134,27 @@ namespace Host
 
         public ICommandItem Find(object identifier, bool noRecurse = false, bool noCreate = false)
         {
+            var uid = identifier as UID;
+            if (Convert.ToString(uid != null ? uid.Value : identifier) == TableContextMenuCell.Name) return TableContextMenuCell;
             return _app.Find(identifier);
         }
     }
 
     /// <summary>A map that holds the layers added to it and draws nothing; it is its own view and map list.</summary>
-    public class HostMap : IMap, IActiveView, IMaps
+    public partial class HostMap : IMap, IActiveView, IMaps
     {
         private readonly List<ILayer> _layers = new List<ILayer>();
+        private IEnvelope _extent, _fullExtent;
 
         public HostMap()
         {
+            Display = new HostDisplay(this);
             Name = "Layers";
             MapUnits = esriUnits.esriUnknownUnits;
-            FullExtent = new EnvelopeClass();
-            FullExtent.PutCoords(0, 0, 1000, 1000);
-            Extent = new EnvelopeClass();
-            Extent.PutCoords(0, 0, 1000, 1000);
+            _fullExtent = new EnvelopeClass();
+            _fullExtent.PutCoords(0, 0, 1000, 1000);
+            _extent = new EnvelopeClass();
+            _extent.PutCoords(0, 0, 1000, 1000);
         }
 
         public string Name { get; set; }
@@ -148,8 +162,8 @@ namespace Host
         public ILayer get_Layer(int index) { return _layers[index]; }
         public IndexedProperty<int, ILayer> Layer { get { return new IndexedProperty<int, ILayer>(get_Layer); } }
         public IndexedProperty<UID, bool, IEnumLayer> Layers { get { return new IndexedProperty<UID, bool, IEnumLayer>(get_Layers); } }
-        public void AddLayer(ILayer layer) { _layers.Insert(0, layer); }
-        public void DeleteLayer(ILayer layer) { _layers.Remove(layer); }
+        public void AddLayer(ILayer layer) { _layers.Insert(0, layer); OnItemAdded(layer); }
+        public void DeleteLayer(ILayer layer) { if (_layers.Remove(layer)) OnItemDeleted(layer); }
         public ISpatialReference SpatialReference { get; set; }
         public esriUnits MapUnits { get; set; }
 
@@ -159,10 +173,13 @@ namespace Host
             return new LayerEnum(new List<ILayer>(_layers));
         }
 
-        public IScreenDisplay ScreenDisplay { get { return null; } }
+        public readonly HostDisplay Display;
+        public IScreenDisplay ScreenDisplay { get { return Display; } }
         public IMap FocusMap { get { return this; } set { } }
-        public IEnvelope Extent { get; set; }
-        public IEnvelope FullExtent { get; set; }
+        /// <summary>The extents are handed out and taken as copies, as the host does.</summary>
+        public IEnvelope Extent { get { return Copy(_extent); } set { _extent = Copy(value); } }
+        public IEnvelope FullExtent { get { return Copy(_fullExtent); } set { _fullExtent = Copy(value); } }
+        private static IEnvelope Copy(IEnvelope envelope) { return envelope == null ? null : (IEnvelope)((IClone)envelope).Clone(); }
         public void Refresh() { }
         public void PartialRefresh(esriViewDrawPhase phase, object data, IEnvelope envelope) { }
 

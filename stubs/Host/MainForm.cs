@@ -17,6 +17,8 @@ namespace Host
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
         private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 220 };
         private readonly Panel _map = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };
+        private readonly Panel _windows = new Panel { Dock = DockStyle.Right, Width = 320, Visible = false };
+        private readonly List<ToolStrip> _toolbars = new List<ToolStrip>();
         private readonly Timer _timer = new Timer { Interval = 500 };
 
         public MainForm(HostApplication app, List<IMenuDef> menus, int closeAfterSeconds)
@@ -27,21 +29,31 @@ namespace Host
             var statusStrip = new StatusStrip();
             statusStrip.Items.Add(_status);
             Controls.Add(_map);
+            Controls.Add(_windows);
             Controls.Add(_log);
+            foreach (var toolBar in app.ToolBars)
+                Controls.Add(ToolBar(toolBar));
             Controls.Add(_toolbar);
+            _toolbars.Add(_toolbar);
             Controls.Add(statusStrip);
             app.WindowHandle = () => IsHandleCreated ? Handle.ToInt32() : 0;
             app.Changed += RefreshStates;
+            var display = ((HostMap)((ESRI.ArcGIS.ArcMapUI.IMxDocument)app.Document).FocusMap).Display;
+            display.DeviceSize = () => _map.ClientSize;
+            display.WindowHandle = () => _map.IsHandleCreated ? _map.Handle.ToInt32() : 0;
+            app.DockableWindowChanged += ShowWindow;
 
             foreach (var item in app.Commands)
             {
                 var command = item.Command;
+                if (command is IComboBox) continue;
                 var button = new ToolStripButton(Program.Safe(() => command.Caption)) { ToolTipText = Program.Safe(() => command.Tooltip), Tag = item };
                 button.Click += (s, e) => RunCommand(item);
                 _toolbar.Items.Add(button);
             }
             foreach (var menu in menus)
                 _toolbar.Items.Add(MenuButton(menu));
+            _toolbar.Items.Add(EditorButton());
 
             _map.MouseDown += (s, e) => WithTool(t => t.OnMouseDown(Button(e), Shift(), e.X, e.Y));
             _map.MouseMove += (s, e) => WithTool(t => t.OnMouseMove(Button(e), Shift(), e.X, e.Y));
@@ -59,6 +71,88 @@ namespace Host
                 close.Start();
             }
             RefreshStates();
+        }
+
+        /// <summary>A toolbar's items in order: a button per command or tool, a drop-down list per combo box.</summary>
+        private ToolStrip ToolBar(IToolBarDef toolBar)
+        {
+            var strip = new ToolStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
+            strip.Items.Add(new ToolStripLabel(Program.Safe(() => toolBar.Caption) + ":"));
+            foreach (var entry in ToolBarItems.Of(toolBar))
+            {
+                if (entry.Value) strip.Items.Add(new ToolStripSeparator());
+                var item = _app.Find(entry.Key);
+                var hook = item == null ? null : _app.ComboBoxes.Find(h => h.ComboBox == item.Command);
+                if (hook != null) { strip.Items.Add(ComboBox(hook)); continue; }
+                var button = new ToolStripButton(item != null ? Program.Safe(() => item.Command.Caption) : entry.Key + " (not here)") { Tag = item, Enabled = item != null };
+                if (item != null) button.Click += (s, e) => RunCommand(item);
+                strip.Items.Add(button);
+            }
+            _toolbars.Add(strip);
+            return strip;
+        }
+
+        /// <summary>A combo box shows its hook's items; picking one tells the combo box.</summary>
+        private ToolStripComboBox ComboBox(HostComboBoxHook hook)
+        {
+            var box = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, ToolTipText = Program.Safe(() => hook.ComboBox.HintText), Tag = hook };
+            bool filling = false;
+            Action fill = () =>
+            {
+                filling = true;
+                box.Items.Clear();
+                foreach (var pair in hook.Items) box.Items.Add(pair.Value);
+                box.SelectedIndex = hook.Items.FindIndex(p => p.Key == hook.Selected);
+                filling = false;
+            };
+            hook.Changed += fill;
+            fill();
+            box.SelectedIndexChanged += (s, e) =>
+            {
+                if (filling || box.SelectedIndex < 0) return;
+                try { hook.Pick(hook.Items[box.SelectedIndex].Key); }
+                catch (Exception ex) { Log(hook.ComboBox.GetType().Name + ": " + ex.Message); }
+            };
+            return box;
+        }
+
+        /// <summary>The editor: start editing the workspace of the map's first feature layer, stop with or without saving.</summary>
+        private ToolStripDropDownButton EditorButton()
+        {
+            var button = new ToolStripDropDownButton("Editor");
+            button.DropDownItems.Add("Start Editing", null, (s, e) => Try(() =>
+            {
+                var map = ((ESRI.ArcGIS.ArcMapUI.IMxDocument)_app.Document).FocusMap;
+                for (int i = 0; i < map.LayerCount; i++)
+                {
+                    var featureClass = (map.get_Layer(i) as ESRI.ArcGIS.Carto.IFeatureLayer)?.FeatureClass as ESRI.ArcGIS.Geodatabase.IDataset;
+                    if (featureClass != null) { _app.Editor.StartEditing(featureClass.Workspace); return; }
+                }
+                Log("Editor: no feature layer in the map");
+            }));
+            button.DropDownItems.Add("Stop Editing (save)", null, (s, e) => Try(() => _app.Editor.StopEditing(true)));
+            button.DropDownItems.Add("Stop Editing (discard)", null, (s, e) => Try(() => _app.Editor.StopEditing(false)));
+            return button;
+        }
+
+        private void Try(Action action)
+        {
+            try { action(); }
+            catch (Exception ex) { Log("Editor: " + ex.Message); }
+        }
+
+        /// <summary>A dockable window shown is a panel at the right of the map; hidden, the panel goes.</summary>
+        private void ShowWindow(HostDockableWindow window)
+        {
+            var control = window.UserData as Control ?? window.Definition as Control;
+            if (control == null) return;
+            if (window.IsVisible())
+            {
+                if (control.Parent != _windows) { control.Dock = DockStyle.Fill; _windows.Controls.Add(control); }
+                control.BringToFront();
+            }
+            else _windows.Controls.Remove(control);
+            _windows.Visible = _windows.Controls.Count > 0;
         }
 
         private ToolStripDropDownButton MenuButton(IMenuDef menu)
@@ -103,12 +197,19 @@ namespace Host
         /// <summary>As the host does while idle: each button shows its command's Enabled and Checked state.</summary>
         private void RefreshStates()
         {
-            foreach (ToolStripItem button in _toolbar.Items)
+            foreach (var toolbar in _toolbars)
+            foreach (ToolStripItem button in toolbar.Items)
             {
                 var item = button.Tag as ICommandItem;
                 if (item == null) continue;
                 button.Enabled = Program.Safe(() => item.Command.Enabled) == "True";
                 ((ToolStripButton)button).Checked = item == _app.CurrentTool || Program.Safe(() => item.Command.Checked) == "True";
+            }
+            foreach (var toolbar in _toolbars)
+            foreach (ToolStripItem box in toolbar.Items)
+            {
+                var hook = box.Tag as HostComboBoxHook;
+                if (hook != null) box.Enabled = Program.Safe(() => ((ICommand)hook.ComboBox).Enabled) == "True";
             }
             _status.Text = _app.get_Message(0);
         }

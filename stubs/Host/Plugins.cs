@@ -25,8 +25,8 @@ namespace Host
         public static readonly string[] ExtensionCategories = { "MxExtension", "GxExtensions" };
         public static readonly string[] CommandCategories = { "MxCommands", "GxCommands", "ControlsCommands", "GxDatabaseNewMenuCommands" };
         public static readonly string[] CommandBarCategories = { "MxCommandBars", "GxCommandBars" };
-        /// <summary>Categories whose classes the stand-in lists but does not open (pages, windows, catalog extensions).</summary>
-        public static readonly string[] OtherCategories = { "LayerPropertyPages", "MxDockableWindows", "GxDatabaseExtensions" };
+        /// <summary>Categories whose classes the stand-in lists but does not open (pages, catalog extensions).</summary>
+        public static readonly string[] OtherCategories = { "LayerPropertyPages", "GxDatabaseExtensions" };
 
         public static readonly List<Assembly> Loaded = new List<Assembly>();
         public static readonly List<Type> Types = new List<Type>();

@@ -39,6 +39,19 @@ namespace Host
                         item.Command.GetType().Assembly.GetName().Name, Safe(() => item.Command.Caption), Safe(() => item.Command.Enabled)));
                 foreach (var menu in menus)
                     log(string.Format("menu     {0}: \"{1}\" {2} items", menu.GetType().Assembly.GetName().Name, Safe(() => menu.Caption), Safe(() => menu.ItemCount)));
+                foreach (var toolBar in app.ToolBars)
+                {
+                    var items = ToolBarItems.Of(toolBar);
+                    log(string.Format("toolbar  {0}: \"{1}\" {2} items", toolBar.GetType().Assembly.GetName().Name, Safe(() => toolBar.Caption), items.Count));
+                    foreach (var entry in items)
+                    {
+                        var item = app.Find(entry.Key);
+                        log(string.Format("  {0}{1,-7} \"{2}\"", entry.Value ? "| " : "  ", item == null ? "-" : item.Command is IComboBox ? "combo" : item.Command is ITool ? "tool" : "command",
+                            item == null ? entry.Key + " (not here)" : Safe(() => item.Command.Caption)));
+                    }
+                }
+                foreach (var window in app.DockableWindows)
+                    log(string.Format("window   {0}: \"{1}\"", window.Definition.GetType().Assembly.GetName().Name, Safe(() => window.Caption)));
                 Shutdown(app, log);
                 return 0;
             }
@@ -76,20 +89,26 @@ namespace Host
                 }
                 catch (Exception ex) { log("extension " + type.FullName + " failed to start: " + ex.Message); }
             }
+            app.CreateDockableWindows(log);
             foreach (var type in Plugins.Registered(Plugins.CommandCategories))
             {
                 var command = Plugins.Create(type, log) as ICommand;
                 if (command == null) continue;
                 try
                 {
-                    command.OnCreate(app);
+                    command.OnCreate(command is IComboBox ? new HostComboBoxHook(app, (IComboBox)command) : (object)app);
                     app.Commands.Add(command as ICommandItem ?? new CommandItem(command));
                 }
                 catch (Exception ex) { log("command " + type.FullName + " failed in OnCreate: " + ex.Message); }
             }
-            var menus = Plugins.Registered(Plugins.CommandBarCategories).Select(t => Plugins.Create(t, log) as IMenuDef).Where(m => m != null).ToList();
+            var bars = Plugins.Registered(Plugins.CommandBarCategories).Select(t => Plugins.Create(t, log)).Where(b => b != null).ToList();
+            app.ToolBars.AddRange(bars.OfType<IToolBarDef>());
+            foreach (var toolBar in app.ToolBars)
+                ToolBarItems.Of(toolBar).ForEach(item => app.FindOrCreate(item.Key, log));
+            var menus = bars.OfType<IMenuDef>().ToList();
             foreach (var type in Plugins.Registered(Plugins.OtherCategories))
                 log("registered (not opened by the stand-in): " + type.FullName);
+            ((HostDocument)app.Document).OnNewDocument();
             return menus;
         }
 

@@ -7,11 +7,12 @@ namespace ESRI.ArcGIS.ArcMapUI
 {
 
     /// <summary>
-    /// An attribute table window of the host. No host windows exist here: none is found open, and a
-    /// window shown from here keeps its settings but displays nothing.
+    /// An attribute table window of the host. A window shown from here keeps its settings but
+    /// displays nothing; the one shown last (until it is hidden) is the active table window.
     /// </summary>
     public class TableWindowClass : ITableWindow3, IDataWindow2
     {
+        private static TableWindowClass _active;
         private bool _visible;
 
         public IApplication Application { get; set; }
@@ -23,9 +24,14 @@ namespace ESRI.ArcGIS.ArcMapUI
         public bool ShowSelected { get; set; }
         public esriTableSelectionActions TableSelectionAction { get; set; }
         public bool IsVisible { get { return _visible; } }
-        public ITableWindow3 ActiveTableWindow { get { return null; } }
-        public void Show(bool show) { _visible = show; }
-        public void Destroy() { _visible = false; }
+        public ITableWindow3 ActiveTableWindow { get { return _active; } }
+        public void Show(bool show)
+        {
+            _visible = show;
+            if (show) _active = this;
+            else if (_active == this) _active = null;
+        }
+        public void Destroy() { Show(false); }
         public void Refresh() { }
         public object FindViaLayer(ILayer layer) { return null; }
         public void FindOpenTableWindows(out ESRI.ArcGIS.esriSystem.ISet tableWindows)

@@ -138,7 +138,9 @@ namespace ESRI.ArcGIS.Geodatabase
                     throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
                 _workspace.RecordChange(this, row.OID, _rows[row.OID]);
             }
+            bool created = !_rows.ContainsKey(row.OID);
             _rows[row.OID] = CopyValues(row.Values);
+            _workspace.OnRowEdited(row, created ? esriDifferenceType.esriDifferenceTypeInsert : esriDifferenceType.esriDifferenceTypeUpdateNoChange);
         }
 
         /// <summary>A field that may not be null must have a value (object id and global id fields are filled here).</summary>
@@ -159,6 +161,7 @@ namespace ESRI.ArcGIS.Geodatabase
             object[] old;
             if (!_rows.TryGetValue(oid, out old))
                 throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
+            _workspace.OnRowEdited(ReadRow(oid), esriDifferenceType.esriDifferenceTypeDeleteNoChange);
             _workspace.RecordChange(this, oid, old);
             _rows.Remove(oid);
         }

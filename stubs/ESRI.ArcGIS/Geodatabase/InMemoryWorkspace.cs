@@ -250,6 +250,19 @@ namespace ESRI.ArcGIS.Geodatabase
         {
         }
 
+        /// <summary>
+        /// Raised while the workspace is being edited, during Store and Delete: after a row is
+        /// created (Insert) or changed (UpdateNoChange), before it is deleted (DeleteNoChange).
+        /// The host's editor listens to it.
+        /// </summary>
+        public event Action<IRow, esriDifferenceType> RowEdited;
+
+        internal void OnRowEdited(IRow row, esriDifferenceType change)
+        {
+            if (_isBeingEdited && RowEdited != null)
+                RowEdited(row, change);
+        }
+
         /// <summary>Called by a table before it changes a row: keeps the row's first state for the session and the operation.</summary>
         internal void RecordChange(InMemoryTable table, int oid, object[] before)
         {
