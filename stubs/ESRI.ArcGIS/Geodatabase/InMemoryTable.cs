@@ -138,9 +138,9 @@ namespace ESRI.ArcGIS.Geodatabase
                     throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
                 _workspace.RecordChange(this, row.OID, _rows[row.OID]);
             }
-            bool created = !_rows.ContainsKey(row.OID);
+            // Told before the values are written, so what the editor's listeners set on the row is stored with it.
+            _workspace.OnRowEdited(row, _rows.ContainsKey(row.OID) ? esriDifferenceType.esriDifferenceTypeUpdateNoChange : esriDifferenceType.esriDifferenceTypeInsert);
             _rows[row.OID] = CopyValues(row.Values);
-            _workspace.OnRowEdited(row, created ? esriDifferenceType.esriDifferenceTypeInsert : esriDifferenceType.esriDifferenceTypeUpdateNoChange);
         }
 
         /// <summary>A field that may not be null must have a value (object id and global id fields are filled here).</summary>

@@ -251,9 +251,9 @@ namespace ESRI.ArcGIS.Geodatabase
         }
 
         /// <summary>
-        /// Raised while the workspace is being edited, during Store and Delete: after a row is
-        /// created (Insert) or changed (UpdateNoChange), before it is deleted (DeleteNoChange).
-        /// The host's editor listens to it.
+        /// Raised while the workspace is being edited, during Store and Delete, before the table
+        /// is written: a row created (Insert, with its new object id), changed (UpdateNoChange) or
+        /// deleted (DeleteNoChange). The host's editor listens to it.
         /// </summary>
         public event Action<IRow, esriDifferenceType> RowEdited;
 
