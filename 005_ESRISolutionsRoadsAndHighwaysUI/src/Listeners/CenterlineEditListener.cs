@@ -136,7 +136,16 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
             // The AoInitialize object and the initialized product are captured once here. They are
             // reused for every 3D Analyst license query instead of being re-created on each edit.
             _aoInit = new AoInitializeClass();
-            _initializedProduct = _aoInit.InitializedProduct();
+            // Without an initialized product the query throws; zero stands for "none", as in 003's
+            // LicenseInitializer, and the 3D Analyst query then finds no licence.
+            try
+            {
+                _initializedProduct = _aoInit.InitializedProduct();
+            }
+            catch (COMException)
+            {
+                _initializedProduct = 0;
+            }
 
             // The handlers stay hooked for the listener's lifetime; PauseListening silences them.
             var editEvents = _editor as IEditEvents_Event;
