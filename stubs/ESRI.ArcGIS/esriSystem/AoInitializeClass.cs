@@ -7,11 +7,11 @@ namespace ESRI.ArcGIS.esriSystem
     public class AoInitializeClass : IAoInitialize
     {
         /// <summary>
-        /// No product is ever initialised: the answer is 0, "none".
+        /// No product is ever initialised, so asking for it fails as it does before initialisation.
         /// </summary>
         public esriLicenseProductCode InitializedProduct()
         {
-            return 0;
+            throw new System.Runtime.InteropServices.COMException("No product is initialized: the licence is refused.");
         }
 
         /// <summary>
