@@ -47,9 +47,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             LrsFeatureLayer lrsLayer = null;
             if (_advancedLrsExtension != null)
             {
-                // Only a layer registered as a Route entity counts here; a layer registered as a
-                // Centerline is matched in GetRouteLayerList instead and takes the network path in
-                // IdentifyLocation.
+                // Only a layer registered as a Route entity counts here; such a layer is matched in
+                // GetRouteLayerList and takes the network path in IdentifyLocation instead.
                 var index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(obj => obj.FeatureLayer == featureLayer && obj.EntityType == LrsEntityType.Route);
                 if (index >= 0)
                     lrsLayer = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers[index];
@@ -339,7 +338,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // Lrs and Network and is identified through the core route locator.
                 if (_advancedLrsExtension != null && _advancedLrsExtension.MxDocumentEventsHandler != null)
                 {
-                    var index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(obj => obj.FeatureLayer == featureLayer && obj.EntityType == LrsEntityType.Centerline);
+                    var index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(obj => obj.FeatureLayer == featureLayer && obj.EntityType == LrsEntityType.Network);
                     if (index >= 0)
                     {
                         var lrsLayer = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers[index];

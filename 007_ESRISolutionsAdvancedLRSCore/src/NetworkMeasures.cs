@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.Solutions.AdvancedLRS.Core
@@ -13,7 +14,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         public NetworkMeasures()
         {
             Measures = new List<double>();
-            MeasureDisplayString = new List<string>();
             RouteMinMeasure = double.NaN;
             RouteMaxMeasure = double.NaN;
         }
@@ -31,9 +31,16 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         public List<double> Measures { get; set; }
 
+        private List<string> _measureDisplayString;
+
         /// <summary>
-        /// Text shown for each measure, where the caller fills one.
+        /// Text shown for each measure, where the caller fills one (reference offsets); else the
+        /// distinct measures themselves, in ascending order, as the identify window lists them.
         /// </summary>
-        public List<string> MeasureDisplayString { get; set; }
+        public List<string> MeasureDisplayString
+        {
+            get { return _measureDisplayString ?? Measures.Distinct().OrderBy(m => m).Select(m => m.ToString()).ToList(); }
+            set { _measureDisplayString = value; }
+        }
     }
 }
