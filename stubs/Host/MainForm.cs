@@ -42,6 +42,7 @@ namespace Host
             display.DeviceSize = () => _map.ClientSize;
             display.WindowHandle = () => _map.IsHandleCreated ? _map.Handle.ToInt32() : 0;
             app.DockableWindowChanged += ShowWindow;
+            app.DockableWindows.FindAll(w => w.IsVisible()).ForEach(ShowWindow);
 
             foreach (var item in app.Commands)
             {
