@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.Solutions.AdvancedLRS.Core
@@ -13,7 +14,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         public NetworkMeasures()
         {
             Measures = new List<double>();
-            MeasureDisplayString = new List<string>();
             RouteMinMeasure = double.NaN;
             RouteMaxMeasure = double.NaN;
         }
@@ -31,21 +31,16 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         public List<double> Measures { get; set; }
 
+        private List<string> _measureDisplayString;
+
         /// <summary>
-        /// Text shown for each measure, in the order of Measures: a measure the caller gave no
-        /// text of its own is shown as its value.
+        /// Text shown for each measure, where the caller fills one (reference offsets); else the
+        /// distinct measures themselves, in ascending order, as the identify window lists them.
         /// </summary>
         public List<string> MeasureDisplayString
         {
-            get
-            {
-                for (int i = _measureDisplayString.Count; Measures != null && i < Measures.Count; i++)
-                    _measureDisplayString.Add(Measures[i].ToString());
-                return _measureDisplayString;
-            }
-            set { _measureDisplayString = value ?? new List<string>(); }
+            get { return _measureDisplayString ?? Measures.Distinct().OrderBy(m => m).Select(m => m.ToString()).ToList(); }
+            set { _measureDisplayString = value; }
         }
-
-        private List<string> _measureDisplayString;
     }
 }
