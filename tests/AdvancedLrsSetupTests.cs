@@ -254,5 +254,18 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(0, _ws.OpenFeatureClass("Routes").FeatureCount(null));
             Assert.Equal(0, _ws.OpenFeatureClass("Centerline").FeatureCount(null));
         }
+
+        /// <summary>The event behavior rules list a row per route activity but Create Route and Retire Event, Load Route included.</summary>
+        [Fact]
+        public void EventBehaviorRulesListTheRouteActivities()
+        {
+            using (var control = new ESRI.Solutions.AdvancedLRS.UI.Controls.EventBehaviorRulesControl { LRS = new Lrs { FeatureWorkspace = _ws } })
+            {
+                control.LoadControl();
+                var list = (System.Windows.Forms.ListView)control.Controls.Find("behaviorRulesList", true).Single();
+                Assert.Equal(new[] { "CalibrateRoute", "ReverseRoute", "RetireRoute", "ExtendRoute", "ReassignRoute", "RealignRoute", "RealignOverlap", "CartoRealignRoute", "LoadRoute" },
+                    list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(item => item.Text));
+            }
+        }
     }
 }

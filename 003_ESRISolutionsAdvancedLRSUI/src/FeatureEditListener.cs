@@ -365,7 +365,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     case LrsEntityType.Event:
                         _eventEditingLockEnforcement.ProcessEvent(lrsFeatureLayer, obj);
                         break;
-                    case LrsEntityType.CalibrationPoint:
+                    case LrsEntityType.CalibrationPoints:
                         _calibrationPointLockEnforcement.ProcessCalibrationPoint(lrsFeatureLayer, obj);
                         break;
                 }

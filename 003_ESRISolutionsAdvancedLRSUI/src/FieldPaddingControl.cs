@@ -391,7 +391,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     DataGridViewComboBoxCell comboBoxCell = new DataGridViewComboBoxCell();
                     comboBoxCell.Items.AddRange(UIResources.Left, UIResources.LeftAndRight, UIResources.Right);
                     comboBoxCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                    if (networkFieldNames[colIndex].PaddingPlace == PaddingPlace.None)
+                    if (networkFieldNames[colIndex].PaddingPlace == PaddingPlace.NoPadding)
                     {
                         // NoPadding only used for previously created Networks that don't have any variable field properties
                         comboBoxCell.Value = UIResources.Left;
@@ -1131,7 +1131,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // GetPaddingPlace maps unknown text to Left, so NoPadding here only results from a
             // missing combo cell.
-            if (cell1.ReadOnly == false && enablePadding && GetPaddingPlace(columnIndex) == PaddingPlace.None)
+            if (cell1.ReadOnly == false && enablePadding && GetPaddingPlace(columnIndex) == PaddingPlace.NoPadding)
             {
                 cell2.ErrorText = PaddingPlaceIsNotSet;
                 return false;
@@ -1325,7 +1325,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private PaddingPlace GetPaddingPlace(int columnIndex)
         {
             DataGridViewComboBoxCell comboCell = dgvFieldPadding.Rows[PaddingPlaceRowIndex].Cells[columnIndex] as DataGridViewComboBoxCell;
-            if (comboCell == null) return PaddingPlace.None;
+            if (comboCell == null) return PaddingPlace.NoPadding;
 
             string paddingPlaceStr = comboCell.Value.ToNullableString();
 
@@ -1335,7 +1335,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
             if (paddingPlaceStr == UIResources.LeftAndRight)
             {
-                return PaddingPlace.LeftAndRight;
+                return PaddingPlace.LeftRight;
             }
             if (paddingPlaceStr == UIResources.Right)
             {
@@ -1353,7 +1353,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             {
                 case PaddingPlace.Left:
                     return UIResources.Left;
-                case PaddingPlace.LeftAndRight:
+                case PaddingPlace.LeftRight:
                     return UIResources.LeftAndRight;
                 case PaddingPlace.Right:
                     return UIResources.Right;

@@ -161,7 +161,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
             var key = RegistryHelper.GetInstallerRegistrySubKey();
             // NotSupported is passed as the default for the registry value.
-            var routeSupport = RegistryHelper.GetRegistryStrKey(key, "RouteNameSupport").ToEnum(SupportTypes.Not_Supported);
+            var routeSupport = RegistryHelper.GetRegistryStrKey(key, "RouteNameSupport").ToEnum(SupportTypes.NotSupported);
             
             if (!Model.IsNewNetwork)
             {
@@ -182,7 +182,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 chkIncludeRouteNameColumn.Visible = false;
             }
 
-            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.Not_Supported);
+            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.NotSupported);
             // The automatic name option only makes sense with a route name column.
             // chkIncludeRouteNameColumn_CheckedChanged keeps this in step later.
             if (guidRouteSupport != SupportTypes.Optional || !chkIncludeRouteNameColumn.Checked){
@@ -202,7 +202,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private void UpdateLineSupportCheckboxVisiblity()
         {
             var key = RegistryHelper.GetInstallerRegistrySubKey();
-            var lineSupport = RegistryHelper.GetRegistryStrKey(key, "LinesSupport").ToEnum(SupportTypes.Not_Supported);
+            var lineSupport = RegistryHelper.GetRegistryStrKey(key, "LinesSupport").ToEnum(SupportTypes.NotSupported);
             // Derived networks never show the line option, whatever the registry says.
             chkIncludeLineColumns.Visible = (lineSupport == SupportTypes.Optional && !Model.ResultedNetwork.IsDerived);
         }
@@ -551,7 +551,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             if (dgvRouteFields.Rows.Count == 0) //loading in progress?
                 return;
             var key = RegistryHelper.GetInstallerRegistrySubKey();
-            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.Not_Supported);
+            var guidRouteSupport = RegistryHelper.GetRegistryStrKey(key, "GuidGeneratedRouteNameSupport").ToEnum(SupportTypes.NotSupported);
             // Recomputed on every toggle so it matches the rule used in InitializeControls.
             chkAutomaticRouteName.Visible = chkIncludeRouteNameColumn.Checked && guidRouteSupport == SupportTypes.Optional;
 

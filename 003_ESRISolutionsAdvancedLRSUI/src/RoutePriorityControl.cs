@@ -396,7 +396,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // New rules start as Lesser/Alpha with the first table alias. Setting the table
                 // value fills the field column through CellValueChanged.
                 var index = this.dgvPriorityRules.Rows.Add(RoutePriorityRelationalOperator.Lesser.GetStringValue(),
-                                                                    RoutePriorityOrderType.Alphanumeric.GetStringValue());
+                                                                    RoutePriorityOrderType.Alpha.GetStringValue());
 
                 var cbxCell = this.dgvPriorityRules.Rows[index].Cells[TableNameColumnIndex] as DataGridViewComboBoxCell;
                 if (cbxCell == null)

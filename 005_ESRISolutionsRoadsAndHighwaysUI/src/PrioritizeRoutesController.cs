@@ -636,7 +636,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
             where T : IComparable, IEquatable<T>
         {
             bool useOnlyGivenRouteIndices = tieRouteIds.Count > 0;
-            bool isRuleHighest = routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Greater;
+            bool isRuleHighest = routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Highest;
 
             bool compareInitialized = false;
             T compareValue = default(T);

@@ -14,7 +14,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         String = 1, //String (text) GUID or other key field
         Numeric = 2, //Numeric field OID, Long, Float, 
         GUID = 3, //ArcGIS Binary Guid
-        Date = 4//Date based route ID
+        Date = 4,//Date based route ID
+        // Not resolved yet (the default).
+        None = Undefined
     }
 
     /// <summary>
@@ -39,6 +41,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         Left,       // padding on the left (aka "Left-pad")
         LeftAndRight, // padding on both the left and right (aka "Center-padding")
         Right,      // padding on the right (aka "Right-pad")
+        // Other names of the same places.
+        NoPadding = None,
+        Undefined = None,
+        LeftRight = LeftAndRight,
     }
 
     /// <summary>
@@ -125,6 +131,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         NetworkFeatureClass = Network,
         Route = Network,
         RouteEvent = Event,
+        // Other names of the same tables: events, route (network) layers, calibration points,
+        // intersections and centerlines (the spatial layer, which has no dates).
+        EventType = Event,
+        RtLrsType = Network,
+        Line = Network,
+        CalibrationPoints = CalibrationPoint,
+        PointEvent = CalibrationPoint,
+        IntersectionEvent = IntersectionClass,
+        SpatialLayer = Centerline,
+        RouteSystem = Centerline,
+        DynamicSegmentation = Centerline,
+        // A layer of no LRS table, as GetLrsProperties answers for it.
+        BusinessThemeLayer = None,
     }
 
     /// <summary>
@@ -205,7 +224,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Starts at 1, so Lesser is 2 and a default-initialized value of 0 names no operator.
         /// </summary>
         Greater = 1,
-        Lesser
+        Lesser,
+        Highest = Greater,
+        Minimum = Lesser
     }
 
     /// <summary>
@@ -217,7 +238,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Starts at 1, so 0 names no order type.
         /// </summary>
         Alphanumeric = 1,
-        Numeric = 2
+        Numeric = 2,
+        Alpha = Alphanumeric
     }
 
 }
@@ -267,6 +289,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         /// </summary>
         Not_Supported = 0,
         Optional,
-        Required
+        Required,
+        // The installer's values for the guid generated route id: supported on the server only,
+        // or in the desktop as well.
+        ServerFull,
+        DesktopFull,
+        NotSupported = Not_Supported
     }
 }

@@ -69,7 +69,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// <summary>
         /// Load routes from a source geometry (SegmentFeatureClass, what) and an alignment route id field (IdRelateField, where)
         /// </summary>
-        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute
+        [LocalizedDescription("LoadRoute", typeof(Properties.Resources))] LoadRoute,
+
+        /// <summary>
+        /// Retiring an event: an event edit, not a route edit, so the event behavior rules never
+        /// list it.
+        /// </summary>
+        RetireEvent
     }
 
     // Retyped manually because ITable.DBMS was marked as deprecated, and 

@@ -360,8 +360,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
     internal IdFieldType GetCenterlineTableIdFieldType()
     {
-      // Undefined means the type has not been resolved yet; after the first call the result is cached.
-      if (_centerlineTableIdFieldType == IdFieldType.Undefined)
+      // None means the type has not been resolved yet; after the first call the result is cached.
+      if (_centerlineTableIdFieldType == IdFieldType.None)
         _centerlineTableIdFieldType = GetTableIdFieldType(CenterlineFeatureClass as ITable, "Centerline", FieldNames.Centerline.RoadwayId);
 
       return _centerlineTableIdFieldType;

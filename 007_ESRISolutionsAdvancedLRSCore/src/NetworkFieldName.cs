@@ -210,7 +210,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (!IsPaddingEnabled) return textToPad;
 
             // Reading a value can change PaddingPlace and raise PropertyChanged.
-            if (PaddingPlace == PaddingPlace.None)
+            if (PaddingPlace == PaddingPlace.Undefined)
                 PaddingPlace = PaddingPlace.Left;
 
             int textLength = 0;

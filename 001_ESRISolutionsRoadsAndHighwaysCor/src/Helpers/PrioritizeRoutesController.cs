@@ -509,7 +509,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                                  where T : IComparable, IEquatable<T>
         {
             bool isRecalc = tieRouteIds.Count > 0;
-            bool isMinOperator = (routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Lesser);
+            bool isMinOperator = (routePriorityRule.RelationalOperator == RoutePriorityRelationalOperator.Minimum);
 
             bool hasValue = false;
             T computedValue = default(T);

@@ -348,7 +348,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 				// Points at the closed-route start are exempt.
 				if (!gapInfos.IsEmpty() && !isEventRouteEnd)
 				{
-					GapInfo gapInfo = gapInfos.FirstOrDefault(gi => (gi.GapType == GapType.PhysicalGap || gi.GapType == GapType.Both) && gi.StartPoint.TouchesPoint(point));
+					GapInfo gapInfo = gapInfos.FirstOrDefault(gi => gi.GapType == GapType.Gap && gi.StartPoint.TouchesPoint(point));
 					if (gapInfo != null)
 					{
 						return isFrom ? gapInfo.EndPoint.M : gapInfo.StartPoint.M;

@@ -162,7 +162,9 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         {
             MeasureGap = 0,
             PhysicalGap,
-            Both
+            Both,
+            // A gap in measures, which the gap table records by its start and end measures.
+            Gap = MeasureGap
         }
         #endregion
 

@@ -148,6 +148,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 
 			if (activityTypeName == Properties.Resources.RealignOverlap || activityTypeName == "RealignOverlap") return ActivityTypes.RealignOverlap;
 			if (activityTypeName == Properties.Resources.CartoRealignRoute || activityTypeName == "CartoRealignRoute") return ActivityTypes.CartoRealignRoute;
+			if (activityTypeName == Core.Properties.Resources.LoadRoute || activityTypeName == "LoadRoute") return ActivityTypes.LoadRoute;
 
 			//default
 			return ActivityTypes.CalibrateRoute;
@@ -176,7 +177,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 			{
 				var eventActivityType = (ActivityTypes)((DictionaryEntry)eb).Key;
 				if (eventActivityType == ActivityTypes.CreateRoute) continue;	// Hardcoded to create only so always readonly
-				if (eventActivityType == ActivityTypes.LoadRoute) continue;	//should not appear in the list
+				if (eventActivityType == ActivityTypes.RetireEvent) continue;	//should not appear in the list
 				// Enum.GetValues is sorted by value, so First and Last bound the declared range
 				// and unknown stored codes are skipped.
 				if (eventActivityType < firstActivity || eventActivityType > lastActivity) continue;
@@ -439,7 +440,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 				{
 					var a = (ActivityTypes)t;
 					if (a == ActivityTypes.CreateRoute) continue;	// Hardcoded to create only so readonly
-					if (a == ActivityTypes.LoadRoute) continue;	//should not appear in the list
+					if (a == ActivityTypes.RetireEvent) continue;	//should not appear in the list
 
 					// Indefinite things are only available with a higher level license
 					if (hasACELicense)

@@ -227,7 +227,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
                     // controlled.
                     lyr.TemporalDate = tvdOfMxd;
 
-                    if(entitytype == LrsEntityType.Route || entitytype == LrsEntityType.RouteEvent || entitytype == LrsEntityType.IntersectionClass)
+                    if(entitytype == LrsEntityType.Route || entitytype == LrsEntityType.RouteEvent || entitytype == LrsEntityType.IntersectionEvent)
                     {
                         //The query might not match up to the featureclass name, so set it back explicitly...
                         featureLayer.Name = (entitytype == LrsEntityType.RouteEvent? eventTable.Name : (entitytype == LrsEntityType.Route? network.Name : intersection.Name));
@@ -387,7 +387,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
             {
                 LrsFeatureLayer lrsLayer = LrsLayers[x];
 
-                if (lrsLayer.EntityType == LrsEntityType.Centerline || lrsLayer.EntityType == LrsEntityType.None)
+                if (lrsLayer.EntityType == LrsEntityType.RouteSystem || lrsLayer.EntityType == LrsEntityType.None)
                     continue; //Cannot have def query
 
                 lrsLayer.TemporalDate = HelperMethods.GetDateFilter(lrsLayer);

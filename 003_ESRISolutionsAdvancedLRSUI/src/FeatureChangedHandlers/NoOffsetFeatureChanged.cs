@@ -122,7 +122,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 // A routes layer counts only if it matches this layer's workspace, LRS id and
                 // network id and has a loaded feature class; otherwise the network feature class
                 // is opened directly.
-                int indexForTemporalCheck = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => lrsLayer.EntityType == LrsEntityType.Network && lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace && lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId && lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
+                int indexForTemporalCheck = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => lrsLayer.EntityType == LrsEntityType.RtLrsType && lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace && lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId && lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
 
                 //If there is no RoutesLayer in the TOC, need to retrieve standalone table of routes
                 IFeatureClass routesFeatureClass;
@@ -309,7 +309,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 int layerIndex =
                     _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(
                         layer =>
-                            layer.EntityType == LrsEntityType.Event &&
+                            layer.EntityType == LrsEntityType.EventType &&
                             layer.EventTable.ReferenceOffsetType == EventReferenceOffsetType.Special &&
                             layer.EventTable.EventId == eventTable.EventId);
                 LrsFeatureLayer lrsSpecialLayer;
@@ -325,7 +325,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
 
                     lrsSpecialLayer = new LrsFeatureLayer
                     {
-                        EntityType = LrsEntityType.Event,
+                        EntityType = LrsEntityType.EventType,
                         EventTable = eventTable,
                         Lrs = _lrsFeatureLayer.Lrs,
                         Network = _lrsFeatureLayer.Network,

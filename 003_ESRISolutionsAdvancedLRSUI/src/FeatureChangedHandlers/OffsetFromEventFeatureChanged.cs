@@ -207,7 +207,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 // preferred. Otherwise the network feature class is opened through
                 // DynamicFeatureClass.
                 var ixLine = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(
-                    lrsLayer => lrsLayer.EntityType == LrsEntityType.Network && (lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace) && (lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId) && (lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId) && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
+                    lrsLayer => lrsLayer.EntityType == LrsEntityType.Line && (lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace) && (lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId) && (lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId) && lrsLayer.FeatureLayer != null && lrsLayer.FeatureLayer.FeatureClass != null);
                 IFeatureClass lineFeatureClass = (ixLine >= 0) ? _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers[ixLine].FeatureLayer.FeatureClass :
                                                                  DynamicFeatureClass.GetNetworkFeatureClass(_lrsFeatureLayer.Lrs, _lrsFeatureLayer.Network);
 

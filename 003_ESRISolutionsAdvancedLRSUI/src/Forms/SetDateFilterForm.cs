@@ -73,7 +73,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                 var layer = _lrsLayers[i];
 
                 //Skip spatial layers and business theme layers.
-                if (layer.EntityType != LrsEntityType.Centerline && layer.EntityType != LrsEntityType.None)
+                if (layer.EntityType != LrsEntityType.SpatialLayer && layer.EntityType != LrsEntityType.BusinessThemeLayer)
                 {
                     // Reads each layer's applied filter back so TemporalDate and the listed value
                     // match what is applied now.
@@ -144,8 +144,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             if(rbClearFilter.Checked) {
                 _lrsLayers.ForEach(obj =>
                 {
-                    if (obj.EntityType != Core.LrsEntityType.Centerline &&
-                        obj.EntityType != Core.LrsEntityType.None)
+                    if (obj.EntityType != Core.LrsEntityType.SpatialLayer &&
+                        obj.EntityType != Core.LrsEntityType.BusinessThemeLayer)
                     {
                         (obj.FeatureLayer as IFeatureLayerDefinition).DefinitionExpression = "";
                         obj.TemporalDate = null;
@@ -175,7 +175,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         /// </summary>
         private void setTVD(LrsFeatureLayer lrsLayer, DateTime? tvd)
         {
-            if (lrsLayer.EntityType == Core.LrsEntityType.Centerline)
+            if (lrsLayer.EntityType == Core.LrsEntityType.SpatialLayer)
                 return;
 
             if (lrsLayer.FeatureLayer.FeatureClass is IRouteEventSource) {

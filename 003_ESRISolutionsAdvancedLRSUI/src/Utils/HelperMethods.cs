@@ -191,7 +191,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         public static DateTime? GetDateFilter(LrsFeatureLayer lrsLayer)
         {
             // get date of the definition query if valid 
-            if (lrsLayer == null || lrsLayer.FeatureLayer == null || lrsLayer.FeatureLayer.FeatureClass == null || lrsLayer.EntityType == LrsEntityType.Centerline)
+            if (lrsLayer == null || lrsLayer.FeatureLayer == null || lrsLayer.FeatureLayer.FeatureClass == null || lrsLayer.EntityType == LrsEntityType.DynamicSegmentation)
             {
                 return null;
             }
@@ -235,13 +235,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
                     }
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, fromDateFieldName, toDateFieldName);
                     break;
-                case LrsEntityType.CalibrationPoint:
+                case LrsEntityType.PointEvent:
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, lrsLayer.Lrs.FieldNames.CalibrationPoint.FromDate, lrsLayer.Lrs.FieldNames.CalibrationPoint.ToDate);
                     break;
-                case LrsEntityType.IntersectionClass:
+                case LrsEntityType.IntersectionEvent:
                     isCustom = isDefQueryCustom(workspace, defQuery, temporalViewDate, lrsLayer.IntersectionClass.FromDateFieldName, lrsLayer.IntersectionClass.ToDateFieldName);
                     break;
-                case LrsEntityType.Centerline:
+                case LrsEntityType.DynamicSegmentation:
                     //dynamic segmentation has this property turned off
                     break;
             }
@@ -275,15 +275,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
                     fromDateField = lrsLayer.EventTable.FromDateFieldName;
                     toDateField = lrsLayer.EventTable.ToDateFieldName;
                     break;
-                case LrsEntityType.CalibrationPoint:
+                case LrsEntityType.PointEvent:
                     fromDateField = lrsLayer.Lrs.FieldNames.CalibrationPoint.FromDate;
                     toDateField = lrsLayer.Lrs.FieldNames.CalibrationPoint.ToDate;
                     break;
-                case LrsEntityType.IntersectionClass:
+                case LrsEntityType.IntersectionEvent:
                     fromDateField = lrsLayer.IntersectionClass.FromDateFieldName;
                     toDateField = lrsLayer.IntersectionClass.ToDateFieldName;
                     break;
-                case LrsEntityType.Centerline:
+                case LrsEntityType.DynamicSegmentation:
                     //dynamic segmentation has this property turned off
                     break;
             }

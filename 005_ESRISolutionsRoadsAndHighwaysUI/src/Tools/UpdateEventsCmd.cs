@@ -53,7 +53,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         // Applying the pending centerline and calibration point edits to the routes. Its event
         // behavior is looked up like an activity's, but it is no member of ActivityTypes, so the
         // event behavior rules never list it and findEventBehavior falls back to its default.
-        private const ActivityTypes ApplyEditsToRoute = ActivityTypes.LoadRoute + 1;
+        private const ActivityTypes ApplyEditsToRoute = ActivityTypes.RetireEvent + 1;
 
         class NetworkRouteInfo
         {
