@@ -6,6 +6,8 @@ using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.UI;
+using ESRI.Solutions.AdvancedLRS.UI.Forms;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ESRI.Solutions.Tests
@@ -77,11 +79,14 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void IntersectionClassSetupCreatesAnEmptyPointClassWithDefaultFields()
         {
+            // A street crosses the route: generation, if not deferred, would intersect the two.
             Routes("R1", Measured(0, 0, 100), Y2000, null);
+            Insert(CreateFeatureClass("Streets", esriGeometryType.esriGeometryPolyline, Text("Name")), Core007Tests.Polyline(new double[] { 50, -50, 50, 50 }), "Name", "Main St");
             var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
             RoutesNetwork(lrs);
             var controller = new IntersectionClassSetupController(lrs, null, null) { DeferIntersectionPointGeneration = true };
             controller.IntersectionClass.Name = "Crossings";
+            controller.IntersectionClass.IntersectingFeatureClassNames.Add(new IntersectingFeatureClassProperties { FeatureClassName = "Streets", IdFieldName = "OBJECTID", DescriptionFieldName = "Name" });
 
             Assert.True(controller.CreateIntersectionFeatureClass(true, null));
 
@@ -148,25 +153,22 @@ namespace ESRI.Solutions.Tests
             Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
             Assert.Equal(esriGeometryType.esriGeometryPolyline, fc.ShapeType);
         }
-        /// <summary>The source polyline class a user picks in the load routes dialog.</summary>
-        private class PickedSourceLoadRoutes : LoadRoutesController
-        {
-            public PickedSourceLoadRoutes(Lrs lrs, IFeatureClass source) : base(lrs) { _srcPolylineFC = source; }
-        }
-
         private IFeatureClass ZRoutesClass(string name)
         {
             var geometryDef = new GeometryDefClass();
             geometryDef.GeometryType_2 = esriGeometryType.esriGeometryPolyline;
             geometryDef.HasM_2 = true;
             geometryDef.HasZ_2 = true;
+            geometryDef.SpatialReference_2 = ((IGeoDataset)_ws.OpenFeatureClass("Centerline")).SpatialReference;
             var fields = Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"));
             fields.AddField(GenericUtils.CreateField("SHAPE", esriFieldType.esriFieldTypeGeometry, 0, geometryDef));
             return _ws.CreateFeatureClass(name, fields, null, null, esriFeatureType.esriFTSimple, "SHAPE", "");
         }
 
-        private PickedSourceLoadRoutes LoadRoutesSetup(out Network network, params object[] routeIdAndShape)
+        private LoadRoutesController LoadRoutesSetup(out Network network, params object[] routeIdAndShape)
         {
+            // A registered workspace, so the browse dialog lists its classes.
+            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
             new AdvancedLrsDataset(_ws).CreateLrsTables();
             Assert.True(CreateSchema(new AlrsSetupController(_ws)));
             ZRoutesClass("Routes");
@@ -176,7 +178,45 @@ namespace ESRI.Solutions.Tests
             var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
                 RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
             network = RoutesNetwork(lrs);
-            return new PickedSourceLoadRoutes(lrs, source);
+            return new LoadRoutesController(lrs);
+        }
+
+        /// <summary>
+        /// Load Routes as the user runs it: the browse button's dialog picks Source, the form fills its
+        /// field lists from it, Load is pressed. Message boxes are answered No; their texts are returned.
+        /// </summary>
+        private List<string> LoadThroughTheForm(LoadRoutesController controller, Network network)
+        {
+            var shown = new List<string>();
+            using (var form = new LoadRoutesForm(controller, network))
+            using (var timer = new Timer { Interval = 100 })
+            {
+                form.Show();
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                    {
+                        if (dialog.Name == "GxDialog")
+                        {
+                            var list = (ListBox)dialog.Controls.Find("lstObjects", true).Single();
+                            list.SelectedItem = list.Items.Cast<object>().Single(i => i.ToString() == System.IO.Path.Combine(_ws.PathName, "Source"));
+                            ((Button)dialog.Controls.Find("btnOpen", true).Single()).PerformClick();
+                        }
+                        else
+                        {
+                            shown.Add((string)dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog));
+                            var buttons = dialog.Controls.OfType<Button>().ToList();
+                            (buttons.FirstOrDefault(b => b.DialogResult == DialogResult.No) ?? buttons.First()).PerformClick();
+                        }
+                    }
+                };
+                timer.Start();
+                var buttonsOf = form.Controls[0].Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>())).OfType<Button>().ToList();
+                buttonsOf.Single(b => b.Text == "...").PerformClick();
+                Assert.Equal("RouteId", form.Controls[0].Controls.OfType<ComboBox>().First().SelectedItem);
+                buttonsOf.Single(b => b.Text == ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.LoadRoutes).PerformClick();
+            }
+            return shown;
         }
 
         /// <summary>Update routes' calibration step, called as LoadRoutes calls it after the load.</summary>
@@ -220,8 +260,8 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// Load routes: each source polyline becomes a network route (with its dates), a centerline and a
-        /// centerline sequence row tying the two together.
+        /// Load routes: each source polyline picked in the form becomes a network route (with its dates),
+        /// a centerline and a centerline sequence row tying the two together.
         /// </summary>
         [Fact]
         public void LoadRoutesWritesRoutesCenterlinesAndSequences()
@@ -229,8 +269,9 @@ namespace ESRI.Solutions.Tests
             Network network;
             var controller = LoadRoutesSetup(out network, "R1", Measured(0, 0, 100), "R2", Measured(0, 0, 50));
 
-            Assert.True(controller.LoadRoutes(network, "RouteId", "FromDate", "ToDate", new string[0, 2], false, false, null, null), controller.ErrorMsg);
+            var shown = LoadThroughTheForm(controller, network);
 
+            Assert.Equal(new[] { ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.UpdateCalibrationPointsYesNo }, shown);
             var routes = _ws.OpenFeatureClass("Routes");
             Assert.Equal(2, routes.FeatureCount(null));
             Assert.Equal(Y2000, routes.Search(null, false).NextFeature().get_Value(routes.FindField("FromDate")));
@@ -245,9 +286,10 @@ namespace ESRI.Solutions.Tests
             Network network;
             var controller = LoadRoutesSetup(out network, "R1", Measured(0, 0, 100), null, Measured(0, 0, 50));
 
-            Assert.False(controller.LoadRoutes(network, "RouteId", "FromDate", "ToDate", new string[0, 2], false, false, null, null));
+            var shown = LoadThroughTheForm(controller, network);
 
-            Assert.Contains("2", controller.ErrorMsg);
+            Assert.Equal(new[] { string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.NullRouteID, 1) + Environment.NewLine
+                + string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.OffendingObjectIDs, "2.") }, shown);
             Assert.Equal(0, _ws.OpenFeatureClass("Routes").FeatureCount(null));
             Assert.Equal(0, _ws.OpenFeatureClass("Centerline").FeatureCount(null));
         }

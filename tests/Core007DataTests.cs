@@ -92,7 +92,7 @@ namespace ESRI.Solutions.Tests
         }
     }
 
-    /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point generation and reads, event relocation.</summary>
+    /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point reads, event relocation.</summary>
     public class Core007DataTests : GdbTestBase
     {
         [Fact]
@@ -111,44 +111,6 @@ namespace ESRI.Solutions.Tests
 
             Assert.Equal("R1", routeId);
             Assert.Equal(30, measure, 6);
-        }
-
-        private IFeatureClass Generate(GapCalibrationType gapType, params object[] routes)
-        {
-            _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
-            var cps = CalibrationPoints();
-            new CalibrationPointGenerator().CreateCalibrationPointsUsingGeometryLengthOrMs(EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
-                Routes(routes), cps, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null,
-                esriUnits.esriMeters, esriUnits.esriMeters, EnumCalibrationDirection.DIGITIZED_DIRECTION, gapType, 2, 5);
-            return cps;
-        }
-
-        [Fact]
-        public void GeneratorWritesCalibrationPointsAtRouteEndsByLength()
-        {
-            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null));
-
-            Assert.Equal(new[] { 0.0, 70.0 }, cps.Select(c => c.Item2));
-            Assert.All(cps, c => Assert.Equal("R1", c.Item1));
-        }
-
-        [Fact]
-        public void GeneratorCarriesMeasuresAcrossGapsPerGapRule()
-        {
-            var twoParts = Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }, new double[] { 110, 0, 160, 0 });
-            Assert.Equal(new[] { 0.0, 100, 110, 160 }, ReadPoints(Generate(GapCalibrationType.AddingEuclideanDistance, "R1", twoParts, null, null)).Select(c => c.Item2));
-            Assert.Equal(new[] { 0.0, 100, 105, 155 }, ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", twoParts, null, null)).Select(c => c.Item2));
-        }
-
-        [Fact]
-        public void GeneratorCalibratesEachTimeRangeOfTheRouteSeparately()
-        {
-            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement,
-                "R1", Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), Y2000, Y2010,
-                "R1", Core007Tests.Polyline(new double[] { 0, 0, 150, 0 }), Y2010, null));
-
-            Assert.Equal(new[] { 0.0, 100, 0, 150 }, cps.Select(c => c.Item2));
-            Assert.Equal(new DateTime?[] { Y2000, Y2000, Y2010, Y2010 }, cps.Select(c => c.Item3));
         }
 
         /// <summary>

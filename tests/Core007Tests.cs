@@ -46,19 +46,11 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(10, MAt(route, 0, 0), 6);
             Assert.Equal(20, MAt(route, 50, 0), 6);
             Assert.Equal(25, MAt(route, 75, 3), 6);
-        }
 
-        [Fact]
-        public void CalibrationExtrapolatesPastTheOuterPointsAndOrientsByMs()
-        {
-            // Measures run against the digitized direction: the route is turned to ascend.
-            var route = (IPolyline)new RouteCalibrator(null).CalibrateRouteCustom(
-                Polyline(new double[] { 0, 0, 100, 0 }),
-                new List<CalibrationPointLight> { Cp(25, 0, 75), Cp(75, 0, 25) });
-
-            Assert.Equal(0, route.FromPoint.M, 6);
-            Assert.Equal(100, route.ToPoint.M, 6);
-            Assert.Equal(100, route.FromPoint.X, 6);
+            // Measures running against the digitized direction: extrapolated to the ends, the route turned to ascend.
+            var reversed = (IPolyline)new RouteCalibrator(null).CalibrateRouteCustom(
+                Polyline(new double[] { 0, 0, 100, 0 }), new List<CalibrationPointLight> { Cp(25, 0, 75), Cp(75, 0, 25) });
+            Assert.Equal(new[] { 100, 0, 0, 100.0 }, new[] { reversed.FromPoint.X, reversed.FromPoint.M, reversed.ToPoint.X, reversed.ToPoint.M });
         }
 
         [Fact]

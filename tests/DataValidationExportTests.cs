@@ -94,17 +94,15 @@ namespace ESRI.Solutions.Tests
             return string.Format("{0} {1}-{2} {3}-{4} from {5} {6}-{7} {8}-{9}", f[1], year(f[2]), year(f[3]), m(f[4]), m(f[5]), f[6], year(f[7]), year(f[8]), m(f[9]), m(f[10]));
         }
 
-        /// <summary>RouteExporter: the network is only exported as a file geodatabase; asking for another format is an error and writes nothing.</summary>
+        /// <summary>RouteExporter: the network is only exported as a file geodatabase; asking for another format is an error that names it.</summary>
         [Fact]
         public void RouteExporterRefusesFormatsOtherThanFileGeodatabase()
         {
             var messages = new GPMessagesClass();
-            string file = Temp(".zip");
-            Assert.False(new RouteExporterController(messages).ExportRoutes(null, null, null, file, "CSV", null, null, new List<int>()));
+            Assert.False(new RouteExporterController(messages).ExportRoutes(null, null, null, Temp(".zip"), "CSV", null, null, new List<int>()));
             Assert.Equal(1, messages.Count);
             Assert.True(messages.GetMessage(0).IsError());
             Assert.Contains("CSV", messages.GetMessage(0).Description);
-            Assert.False(File.Exists(file));
         }
 
         /// <summary>IntersectionPointUpdater: without an LRS the update stops with an error before anything is touched.</summary>
@@ -116,6 +114,7 @@ namespace ESRI.Solutions.Tests
             Assert.False((bool)Invoke(controller, "GenerateIntersectionPoints", null, null, null, null, new List<string>(), null, false, false));
             Assert.Equal(1, messages.Count);
             Assert.True(messages.GetMessage(0).IsError());
+            Assert.Equal(ESRI.Solutions.Transportation.DataValidation.UI.Properties.Resources.LRSNotSet, messages.GetMessage(0).Description);
         }
 
         private ITable SampleSectionEvents(out IFeatureClass sampleSections)

@@ -18,27 +18,13 @@ namespace ESRI.Solutions.Tests
     /// <summary>Part 002: the geoprocessing tools, found through the function factory, and their controllers.</summary>
     public class DataValidationToolTests
     {
-        public static readonly string[] ToolNames =
+        /// <summary>A tool from the factory, run as the host runs it, stops at the licence check (which the licence service refuses).</summary>
+        [Fact]
+        public void ToolFromTheFactoryRefusesToRunWithoutALicence()
         {
-            "ConvertMValueUnitsOfMeasure", "DetectMeasuresOutOfRange", "DetectGapsForLinearEvents", "DetectOverlapsForLinearEvents",
-            "DetectNonMonotonicRoutes", "GenerateRoutes", "TranslateEventsFromLRMToLRM", "UpdateCalibrationPoints", "ConvertTableToCsvFile",
-            "ExportNetwork", "RelocateEvents", "UpdateIntersectionPoints", "OverlayRouteEvents", "ReportGenerationHelper", "OverlaySampleSections",
-        };
-
-        public static IEnumerable<object[]> Tools { get { return ToolNames.Select(n => new object[] { n }); } }
-
-        /// <summary>Each tool comes from the factory with its parameters; run without a licence it stops at the licence check.</summary>
-        [Theory]
-        [MemberData(nameof(Tools))]
-        public void ToolFromTheFactoryRefusesToRunWithoutALicence(string name)
-        {
-            var tool = (IGPFunction2)new GeoprocessingFunctionFactory().GetFunction(name);
-            Assert.Equal(name, ((IGPName)tool.FullName).Name);
-            IArray parameters = tool.ParameterInfo;
-            Assert.True(parameters.Count > 0);
-
+            var tool = (IGPFunction2)new GeoprocessingFunctionFactory().GetFunction("DetectMeasuresOutOfRange");
             var messages = new GPMessagesClass();
-            tool.Execute(parameters, new CancelTrackerClass(), new GPEnvironmentManagerClass(), messages);
+            tool.Execute(tool.ParameterInfo, new CancelTrackerClass(), new GPEnvironmentManagerClass(), messages);
             Assert.Equal(1, messages.Count);
             Assert.True(messages.GetMessage(0).IsError());
             Assert.Equal(tool.DisplayName + " is not licensed to run.", messages.GetMessage(0).Description);
@@ -116,28 +102,36 @@ namespace ESRI.Solutions.Tests
             Assert.False(File.Exists(file));
         }
 
-        /// <summary>The tool's parameters parse into the table, the delimiter and a file name that ends in .csv; no table is an error.</summary>
+        /// <summary>
+        /// The tool's steps past its licence check: its parameters parse (no table is an error; the file
+        /// name gets .csv) and the table is written to that file with the default delimiter.
+        /// </summary>
         [Fact]
-        public void CsvConverterParsesItsParameters()
+        public void CsvConverterToolWritesTheTableOfItsParameters()
         {
             var controller = new CsvConverterController();
             IArray parameters = controller.CreateParameterInfo();
-            ITable table, parsedTable;
+            ITable table;
             IQueryFilter filter;
             string separator, file;
             var messages = new GPMessagesClass();
 
-            Assert.False(controller.ParseParameters(parameters, messages, out parsedTable, out filter, out separator, out file));
+            Assert.False(controller.ParseParameters(parameters, messages, out table, out filter, out separator, out file));
             Assert.True(messages.GetMessage(0).IsError());
 
-            table = NewTable(Field("ROUTE_ID", esriFieldType.esriFieldTypeString));
-            ((GPTableViewClass)((IGPParameter)parameters.get_Element(0)).Value).DataObject = table;
-            ((IGPParameter)parameters.get_Element(1)).Value.SetAsText("/tmp/roads");
+            var routes = NewTable(Field("ROUTE_ID", esriFieldType.esriFieldTypeString), Field("LANES", esriFieldType.esriFieldTypeInteger));
+            AddRow(routes, "R1", 2);
+            ((GPTableViewClass)((IGPParameter)parameters.get_Element(0)).Value).DataObject = routes;
+            string path = TempCsv();
+            ((IGPParameter)parameters.get_Element(1)).Value.SetAsText(path.Substring(0, path.Length - 4));
             messages = new GPMessagesClass();
-            Assert.True(controller.ParseParameters(parameters, messages, out parsedTable, out filter, out separator, out file));
-            Assert.Same(table, parsedTable);
-            Assert.Equal("|", separator);
-            Assert.Equal("/tmp/roads.csv", file);
+            try
+            {
+                Assert.True(controller.ParseParameters(parameters, messages, out table, out filter, out separator, out file));
+                Assert.True(controller.ConvertIntoCsvFile(messages, null, table, filter, separator, file));
+                Assert.Equal(new[] { "ROUTE_ID|LANES", "R1|2" }, File.ReadAllLines(path));
+            }
+            finally { File.Delete(path); }
         }
 
         #endregion

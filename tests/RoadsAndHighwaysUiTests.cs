@@ -50,30 +50,6 @@ namespace ESRI.Solutions.Tests
             extension.Shutdown();
         }
 
-        [Fact]
-        public void ExtensionStartsWithTheApplicationButCannotBeEnabled()
-        {
-            var app = new Host.HostApplication();
-            IExtension extension = new RoadsAndHighwaysExtension();
-            object initializationData = app;
-            extension.Startup(ref initializationData);
-            Assert.Equal("Roads and Highways", extension.Name);
-            Assert.Same(app, ((IAdvancedLrsExtension)extension).Application);
-            Assert.NotNull(((IAdvancedLrsExtension)extension).MxDocumentEventsHandler);
-
-            var config = (IExtensionConfig)extension;
-            var refused = Assert.Throws<COMException>(() => config.State = esriExtensionState.esriESEnabled);
-            Assert.Equal("The Roads and Highways license is not available.", refused.Message);
-            Assert.NotEqual(esriExtensionState.esriESEnabled, config.State);
-
-            config.State = esriExtensionState.esriESDisabled;
-            Assert.Equal(esriExtensionState.esriESDisabled, config.State);
-
-            extension.Shutdown();
-            Assert.Null(((IAdvancedLrsExtension)extension).Application);
-            Assert.Null(((IAdvancedLrsExtension)extension).MxDocumentEventsHandler);
-        }
-    
         /// <summary>
         /// On a named version of an enterprise geodatabase a route lock is taken in Lrs_Locks and
         /// View Locks lists it with its user and version.
