@@ -80,6 +80,37 @@ namespace ESRI.Solutions.Tests
                 GenericUtils.CreateField("Measure", esriFieldType.esriFieldTypeDouble), Date("FromDate"), Date("ToDate"));
         }
 
+        /// <summary>
+        /// An LRS stored in the workspace as the setup leaves it: LRS tables, the minimal schema, network
+        /// Roads on Routes (route R1, 0 to 100 from 2000) and the line event Pavement (records table Pavement, feature class LRSE_Pavement).
+        /// </summary>
+        protected Lrs StoredLrs()
+        {
+            // A registered workspace, so the names of its tables open them again.
+            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
+            new ESRI.Solutions.AdvancedLRS.UI.AlrsSetupController(_ws).CreateMinimalSchema(new UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var fields = new[] { Text("EventId"), Text("RouteId"), Date("FromDate"), Date("ToDate"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble) };
+            _ws.CreateTable("Pavement", Fields(fields), null, null, "");
+            CreateFeatureClass("LRSE_Pavement", esriGeometryType.esriGeometryPolyline, fields);
+            var network = new Network { NetworkId = 1, Name = "Roads", PersistedFeatureClassName = "Routes", PersistedFeatureClassRouteIdFieldName = "RouteId",
+                FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", MeasuresDisplayPrecision = 3, RouteFieldNames = new List<NetworkFieldName> { new NetworkFieldName { Name = "RouteId" } } };
+            network.EventTables.Add(new EventTable { EventId = Guid.NewGuid(), Name = "Pavement", TableName = "Pavement", FeatureClassName = "LRSE_Pavement", IsLocal = true, EventIdFieldName = "EventId",
+                RouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM" });
+            var lrs = new Lrs { FeatureWorkspace = _ws, Name = "Main", SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence", Networks = { network } };
+            new LrsRepository(_ws, "").Add(lrs);
+            return lrs;
+        }
+
+        /// <summary>A Pavement record on R1 from 2000, from and to the given measures.</summary>
+        protected void Pavement(string eventId, double from, double to)
+        {
+            Row(_ws.OpenTable("Pavement"), "EventId", eventId, "RouteId", "R1", "FromDate", Y2000, "FromM", from, "ToM", to);
+        }
+
         protected static List<Tuple<string, double, DateTime?>> ReadPoints(IFeatureClass fc)
         {
             var result = new List<Tuple<string, double, DateTime?>>();
