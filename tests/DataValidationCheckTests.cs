@@ -86,5 +86,37 @@ namespace ESRI.Solutions.Tests
             Pavement("b", 80, 120);
             Assert.Equal(new[] { "R1 80-120" }, RunCheck(new EventOutOfRangeController()));
         }
+
+        /// <summary>
+        /// Generate Routes past its licence check, on the network's layer: route R1 is built again from
+        /// its centerline (through the centerline sequence) and measured by its calibration points.
+        /// </summary>
+        [Fact]
+        public void GenerateRoutesRebuildsTheRouteFromItsCenterlineAndCalibrationPoints()
+        {
+            StoredLrs();
+            var centerlineId = Guid.NewGuid().ToString("B").ToUpper();
+            Insert(_ws.OpenFeatureClass("Centerline"), Core007Tests.Polyline(new double[] { 0, 0, 50, 0 }), "CenterlineId", centerlineId);
+            Row(_ws.OpenTable("CenterlineSequence"), "CenterlineId", centerlineId, "NetworkId", 1, "RouteId", "R1", "FromDate", Y2000);
+            var points = _ws.OpenFeatureClass("CalibrationPoint");
+            Insert(points, new ESRI.ArcGIS.Geometry.PointClass { X = 0, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 10.0, "FromDate", Y2000);
+            Insert(points, new ESRI.ArcGIS.Geometry.PointClass { X = 50, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 30.0, "FromDate", Y2000);
+            var controller = new RouteShapeGeneratorController();
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = new ESRI.ArcGIS.Carto.FeatureLayerClass { FeatureClass = _ws.OpenFeatureClass("Routes"), Name = "Routes" };
+            var messages = new GPMessagesClass();
+            ESRI.ArcGIS.Carto.IFeatureLayer layer;
+            string query;
+            Lrs lrs;
+            Network network;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out layer, out query, out lrs, out network), Messages(messages));
+            Assert.True(controller.RegenerateRouteShapes(messages, null, layer, query, lrs, network), Messages(messages));
+
+            var routes = _ws.OpenFeatureClass("Routes");
+            Assert.Equal(1, routes.FeatureCount(null));
+            var route = (ESRI.ArcGIS.Geometry.IPolyline)routes.Search(null, false).NextFeature().Shape;
+            Assert.Equal(new[] { 0, 10, 50, 30.0 }, new[] { route.FromPoint.X, route.FromPoint.M, route.ToPoint.X, route.ToPoint.M });
+        }
     }
 }

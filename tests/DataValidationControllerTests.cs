@@ -374,22 +374,5 @@ namespace ESRI.Solutions.Tests
         }
 
         #endregion
-
-        #region Route shape generator
-
-        /// <summary>
-        /// Without an LRS network the route shape regeneration stops with an error. (The
-        /// regeneration itself is not run here: listing the network's routes releases its cursor
-        /// with Marshal.ReleaseComObject, which throws for the stand-in's managed cursor.)
-        /// </summary>
-        [Fact]
-        public void RouteShapeGeneratorRefusesToRunWithoutANetwork()
-        {
-            var messages = new GPMessagesClass();
-            Assert.False(new RouteShapeGeneratorController().RegenerateRouteShapes(messages, null, null, null, new Lrs(), null));
-            Assert.True(messages.GetMessage(0).IsError());
-        }
-
-        #endregion
     }
 }
