@@ -120,13 +120,15 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// Event setup of a new local line event importing the schema of a records table: the event feature
-        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty.
+        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty;
+        /// the event's properties form then opens on it.
         /// </summary>
         [Fact]
         public void EventSetupCreatesTheEventFeatureClassFromAnImportedSchema()
         {
             // A registered workspace, so the schema table's name opens it again.
             _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
             Routes("R1", Measured(0, 0, 100), Y2000, null);
             var schema = _ws.CreateTable("PavementSchema", Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble),
@@ -152,6 +154,7 @@ namespace ESRI.Solutions.Tests
             Assert.True(fc.FindField("LOC_ERROR") >= 0);
             Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
             Assert.Equal(esriGeometryType.esriGeometryPolyline, fc.ShapeType);
+            using (new EventPropertiesForm(new EventSetupController(lrs, null, null, e))) { }
         }
         private IFeatureClass ZRoutesClass(string name)
         {
@@ -292,6 +295,19 @@ namespace ESRI.Solutions.Tests
                 + string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.OffendingObjectIDs, "2.") }, shown);
             Assert.Equal(0, _ws.OpenFeatureClass("Routes").FeatureCount(null));
             Assert.Equal(0, _ws.OpenFeatureClass("Centerline").FeatureCount(null));
+        }
+
+        /// <summary>The event behavior rules list a row per route activity but Create Route and Retire Event, Load Route included.</summary>
+        [Fact]
+        public void EventBehaviorRulesListTheRouteActivities()
+        {
+            using (var control = new ESRI.Solutions.AdvancedLRS.UI.Controls.EventBehaviorRulesControl { LRS = new Lrs { FeatureWorkspace = _ws } })
+            {
+                control.LoadControl();
+                var list = (System.Windows.Forms.ListView)control.Controls.Find("behaviorRulesList", true).Single();
+                Assert.Equal(new[] { "CalibrateRoute", "ReverseRoute", "RetireRoute", "ExtendRoute", "ReassignRoute", "RealignRoute", "RealignOverlap", "CartoRealignRoute", "LoadRoute" },
+                    list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(item => item.Text));
+            }
         }
     }
 }

@@ -138,6 +138,8 @@ namespace ESRI.ArcGIS.Geodatabase
                     throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
                 _workspace.RecordChange(this, row.OID, _rows[row.OID]);
             }
+            // Told before the values are written, so what the editor's listeners set on the row is stored with it.
+            _workspace.OnRowEdited(row, _rows.ContainsKey(row.OID) ? esriDifferenceType.esriDifferenceTypeUpdateNoChange : esriDifferenceType.esriDifferenceTypeInsert);
             _rows[row.OID] = CopyValues(row.Values);
         }
 
@@ -159,6 +161,7 @@ namespace ESRI.ArcGIS.Geodatabase
             object[] old;
             if (!_rows.TryGetValue(oid, out old))
                 throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
+            _workspace.OnRowEdited(ReadRow(oid), esriDifferenceType.esriDifferenceTypeDeleteNoChange);
             _workspace.RecordChange(this, oid, old);
             _rows.Remove(oid);
         }

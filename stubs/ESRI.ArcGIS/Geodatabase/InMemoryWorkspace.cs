@@ -250,6 +250,19 @@ namespace ESRI.ArcGIS.Geodatabase
         {
         }
 
+        /// <summary>
+        /// Raised while the workspace is being edited, during Store and Delete, before the table
+        /// is written: a row created (Insert, with its new object id), changed (UpdateNoChange) or
+        /// deleted (DeleteNoChange). The host's editor listens to it.
+        /// </summary>
+        public event Action<IRow, esriDifferenceType> RowEdited;
+
+        internal void OnRowEdited(IRow row, esriDifferenceType change)
+        {
+            if (_isBeingEdited && RowEdited != null)
+                RowEdited(row, change);
+        }
+
         /// <summary>Called by a table before it changes a row: keeps the row's first state for the session and the operation.</summary>
         internal void RecordChange(InMemoryTable table, int oid, object[] before)
         {
