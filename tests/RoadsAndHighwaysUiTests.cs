@@ -23,18 +23,6 @@ namespace ESRI.Solutions.Tests
     [Collection(PreserializedResources.Name)]
     public class RoadsAndHighwaysUiTests
     {
-        /// <summary>The stand-in host with an extension manager that finds an extension by its ProgID.</summary>
-        private class ManagerHost : Host.HostApplication, IExtensionManager
-        {
-            public int ExtensionCount { get { return Extensions.Count; } }
-            public IExtension get_Extension(int index) { return Extensions[index]; }
-            public IExtension FindExtension(object nameOrID)
-            {
-                string progId = Convert.ToString(((UID)nameOrID).Value);
-                return Extensions.Find(e => ((ProgIdAttribute)Attribute.GetCustomAttribute(e.GetType(), typeof(ProgIdAttribute)))?.Value == progId);
-            }
-        }
-
         /// <summary>
         /// The 005 tools' shared object is built once on the started extension (its centerline
         /// edit listener reads no initialized product as none) and handed out again after.
@@ -42,7 +30,7 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void HighwaysToolsSharedObjectIsBuiltOnceForTheExtension()
         {
-            var app = new ManagerHost();
+            var app = new Host.HostApplication();
             IExtension extension = new RoadsAndHighwaysExtension();
             object initializationData = app;
             extension.Startup(ref initializationData);
