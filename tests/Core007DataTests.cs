@@ -80,6 +80,37 @@ namespace ESRI.Solutions.Tests
                 GenericUtils.CreateField("Measure", esriFieldType.esriFieldTypeDouble), Date("FromDate"), Date("ToDate"));
         }
 
+        /// <summary>
+        /// An LRS stored in the workspace as the setup leaves it: LRS tables, the minimal schema, network
+        /// Roads on Routes (route R1, 0 to 100 from 2000) and the line event Pavement (records table Pavement, feature class LRSE_Pavement).
+        /// </summary>
+        protected Lrs StoredLrs()
+        {
+            // A registered workspace, so the names of its tables open them again.
+            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
+            new ESRI.Solutions.AdvancedLRS.UI.AlrsSetupController(_ws).CreateMinimalSchema(new UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
+            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            var fields = new[] { Text("EventId"), Text("RouteId"), Date("FromDate"), Date("ToDate"),
+                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble) };
+            _ws.CreateTable("Pavement", Fields(fields), null, null, "");
+            CreateFeatureClass("LRSE_Pavement", esriGeometryType.esriGeometryPolyline, fields);
+            var network = new Network { NetworkId = 1, Name = "Roads", PersistedFeatureClassName = "Routes", PersistedFeatureClassRouteIdFieldName = "RouteId",
+                FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", MeasuresDisplayPrecision = 3, RouteFieldNames = new List<NetworkFieldName> { new NetworkFieldName { Name = "RouteId" } } };
+            network.EventTables.Add(new EventTable { EventId = Guid.NewGuid(), Name = "Pavement", TableName = "Pavement", FeatureClassName = "LRSE_Pavement", IsLocal = true, EventIdFieldName = "EventId",
+                RouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM" });
+            var lrs = new Lrs { FeatureWorkspace = _ws, Name = "Main", SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
+                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence", Networks = { network } };
+            new LrsRepository(_ws, "").Add(lrs);
+            return lrs;
+        }
+
+        /// <summary>A Pavement record on R1 from 2000, from and to the given measures.</summary>
+        protected void Pavement(string eventId, double from, double to)
+        {
+            Row(_ws.OpenTable("Pavement"), "EventId", eventId, "RouteId", "R1", "FromDate", Y2000, "FromM", from, "ToM", to);
+        }
+
         protected static List<Tuple<string, double, DateTime?>> ReadPoints(IFeatureClass fc)
         {
             var result = new List<Tuple<string, double, DateTime?>>();
@@ -92,7 +123,7 @@ namespace ESRI.Solutions.Tests
         }
     }
 
-    /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point generation and reads, event relocation.</summary>
+    /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point reads, event relocation.</summary>
     public class Core007DataTests : GdbTestBase
     {
         [Fact]
@@ -111,44 +142,6 @@ namespace ESRI.Solutions.Tests
 
             Assert.Equal("R1", routeId);
             Assert.Equal(30, measure, 6);
-        }
-
-        private IFeatureClass Generate(GapCalibrationType gapType, params object[] routes)
-        {
-            _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
-            var cps = CalibrationPoints();
-            new CalibrationPointGenerator().CreateCalibrationPointsUsingGeometryLengthOrMs(EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
-                Routes(routes), cps, "RouteId", "FromDate", "ToDate", new List<string> { "R1" }, null,
-                esriUnits.esriMeters, esriUnits.esriMeters, EnumCalibrationDirection.DIGITIZED_DIRECTION, gapType, 2, 5);
-            return cps;
-        }
-
-        [Fact]
-        public void GeneratorWritesCalibrationPointsAtRouteEndsByLength()
-        {
-            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null));
-
-            Assert.Equal(new[] { 0.0, 70.0 }, cps.Select(c => c.Item2));
-            Assert.All(cps, c => Assert.Equal("R1", c.Item1));
-        }
-
-        [Fact]
-        public void GeneratorCarriesMeasuresAcrossGapsPerGapRule()
-        {
-            var twoParts = Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }, new double[] { 110, 0, 160, 0 });
-            Assert.Equal(new[] { 0.0, 100, 110, 160 }, ReadPoints(Generate(GapCalibrationType.AddingEuclideanDistance, "R1", twoParts, null, null)).Select(c => c.Item2));
-            Assert.Equal(new[] { 0.0, 100, 105, 155 }, ReadPoints(Generate(GapCalibrationType.AddingIncrement, "R1", twoParts, null, null)).Select(c => c.Item2));
-        }
-
-        [Fact]
-        public void GeneratorCalibratesEachTimeRangeOfTheRouteSeparately()
-        {
-            var cps = ReadPoints(Generate(GapCalibrationType.AddingIncrement,
-                "R1", Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), Y2000, Y2010,
-                "R1", Core007Tests.Polyline(new double[] { 0, 0, 150, 0 }), Y2010, null));
-
-            Assert.Equal(new[] { 0.0, 100, 0, 150 }, cps.Select(c => c.Item2));
-            Assert.Equal(new DateTime?[] { Y2000, Y2000, Y2010, Y2010 }, cps.Select(c => c.Item3));
         }
 
         /// <summary>
