@@ -191,7 +191,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // operations with no lockable edits never query lock tables.
                 RouteLockRepository routeLockRepository = new RouteLockRepository(lrs.FeatureWorkspace, lrs.UserSchemaPrefix);
 
-                List<RouteLockState> routeLockStates = routeLockRepository.GetMultipleRouteLockStates(routeIdentities).ToList();
+                List<RouteLockState> routeLockStates = routeLockRepository.GetMultipleRouteLockStates(routeIdentities)?.ToList() ?? new List<RouteLockState>();
 
                 // See if all locks have already been acquired
                 if (_calibrationPointLockEnforcement.IsUserOwnsAllRequiredLocks(routeLockStates, _editVersionName) &&

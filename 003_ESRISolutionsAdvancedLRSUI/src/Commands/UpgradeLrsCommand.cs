@@ -68,6 +68,17 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
 
         #endregion
 
+        public UpgradeLrsCommand()
+        {
+            m_category = "Roads and Highways";
+            m_caption = Resources.UpgradeALRS;
+            m_message = Resources.UpgradesALRSToLatestVersion;
+            m_toolTip = Resources.UpgradesALRSToLatestVersion;
+            m_name = "AdvancedLRS_UpgradeALRS";
+            // The activities that offer Snap in the event behavior rules (EventBehaviorRulesControl).
+            _activitiesWithSnapBehavior = new[] { ActivityTypes.CreateRoute, ActivityTypes.ReassignRoute, ActivityTypes.RealignRoute };
+        }
+
         #region Overridden Class Methods
         
         /// <summary>

@@ -23,6 +23,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                 text.Append(part);
             }
 
+            // An owner that is no window (Handle 0) is dropped: the box is shown without one.
+            if (owner != null && owner.Handle == IntPtr.Zero) owner = null;
             return System.Windows.Forms.MessageBox.Show(owner, text.ToString(), title ?? string.Empty,
                 ToMessageBoxButtons(buttons), ToMessageBoxIcon(mainIcon));
         }

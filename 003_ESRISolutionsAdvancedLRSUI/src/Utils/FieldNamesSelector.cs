@@ -17,8 +17,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
         #region Populate OID fields list
 
         /// <summary>
-        /// Lists integer-like fields usable as identifiers, including GUID columns but not GlobalID
-        /// columns.
+        /// Lists text and integer-like fields usable as identifiers, including GUID columns but not
+        /// GlobalID columns.
         /// </summary>
         internal static List<string> PopulateIdFieldsList(IFields fields, bool addEmptyEntry = false, bool addAlias = false)
         {
@@ -34,7 +34,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Utils
             {
                 IField field = fields.get_Field(fieldIndex);
 
-                if (field.Type == esriFieldType.esriFieldTypeSmallInteger ||
+                if (field.Type == esriFieldType.esriFieldTypeString ||
+                    field.Type == esriFieldType.esriFieldTypeSmallInteger ||
                     field.Type == esriFieldType.esriFieldTypeOID ||
                     field.Type == esriFieldType.esriFieldTypeGUID ||
                     field.Type == esriFieldType.esriFieldTypeInteger)
