@@ -147,6 +147,34 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
+        /// LRS setup wizard on a geodatabase holding the minimal schema (whose RouteId fields are text):
+        /// the field mapping page maps every Route ID and lets the wizard go on to the locking page.
+        /// </summary>
+        [Fact]
+        public void LrsSetupWizardPassesTheFieldMappingPageOnTheMinimalSchema()
+        {
+            // A registered workspace, so the classes' names open them again.
+            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
+            Assert.True(new AlrsSetupController(_ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
+                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001));
+            using (var form = new AlrsSetupForm(new AlrsSetupController(_ws)))
+            using (var answer = new ModalAnswer(DialogResult.OK))
+            {
+                var wizard = Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard>(form, "wizard1");
+                wizard.Next();
+                wizard.Next();
+                Find<TextBox>(form, "txtName").Text = "Roads";
+                Find<CheckBox>(form, "chkCreateMinimalSchema").Checked = false;
+                wizard.Next();
+                wizard.Next();
+                Assert.Equal(4, wizard.PageIndex);
+                wizard.Next();
+                Assert.Equal(5, wizard.PageIndex);
+                Assert.Empty(answer.Titles);
+            }
+        }
+
+        /// <summary>
         /// An edited event is tracked under its own event table for the route it is on; a lock of
         /// the current user in the current version covers it only if it is for that event table
         /// (or the whole route).
