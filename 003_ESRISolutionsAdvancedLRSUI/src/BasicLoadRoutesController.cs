@@ -472,11 +472,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
         string calGaps = EnumCalibrationGeometryGaps.STEPPING_INCREMENT.ToString();
 
-        if (network.GapCalibration == GapCalibrationType.AddingIncrement)
+        if (network.GapCalibration == GapCalibrationType.USE_CURVATURE)
         {
           calGaps = EnumCalibrationGeometryGaps.ADDING_INCREMENT.ToString();
         }
-        else if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+        else if (network.GapCalibration == GapCalibrationType.EXTRAPOLATE_TO_MEAN)
         {
           calGaps = EnumCalibrationGeometryGaps.ADDING_EUCLIDEAN_DISTANCE.ToString();
         }

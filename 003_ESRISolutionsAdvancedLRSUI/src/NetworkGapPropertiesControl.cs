@@ -134,7 +134,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                 if (Model.ResultedNetwork != null)
                 {
-                    if (Model.ResultedNetwork.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                    if (Model.ResultedNetwork.GapCalibration == GapCalibrationType.EuclideanDistance)
                     {
                         radAddEuclideanDist.Checked = true;
                         //Clear textboxes.
@@ -194,7 +194,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             // before Model is set would throw.
             if (Model.ResultedNetwork != null)
             {
-                Model.ResultedNetwork.GapCalibration = GapCalibrationType.AddingEuclideanDistance;
+                Model.ResultedNetwork.GapCalibration = GapCalibrationType.EuclideanDistance;
             }
         }
 

@@ -309,6 +309,27 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// Gaps add nothing to the measure (the Ignore option of the Update Calibration Points tool).
         /// </summary>
         Ignore,
+
+        // Other names of the three network types, as the callers name them. Nothing shows or
+        // lists this enum's names; the network's XML keeps the first name of each value.
+        Square = SteppingIncrement,
+        Concatenated = SteppingIncrement,
+        None = SteppingIncrement,
+        StayPut = SteppingIncrement,
+        UseOffsetOnly = SteppingIncrement,
+        Fixed = SteppingIncrement,
+        ShiftingOff = SteppingIncrement,
+        Measure = AddingIncrement,
+        DistanceBasedWithGap = AddingIncrement,
+        InterpolateAndUseOffset = AddingIncrement,
+        USE_CURVATURE = AddingIncrement,
+        PreserveOnMap = AddingEuclideanDistance,
+        DistanceBased = AddingEuclideanDistance,
+        InterpolateNoOffset = AddingEuclideanDistance,
+        EXTRAPOLATE_TO_MEAN = AddingEuclideanDistance,
+        NoCalibrationPoint = AddingEuclideanDistance,
+        EuclideanDistance = AddingEuclideanDistance,
+        AdjustExistingMeasures = AddingEuclideanDistance,
     }
 
     /// <summary>

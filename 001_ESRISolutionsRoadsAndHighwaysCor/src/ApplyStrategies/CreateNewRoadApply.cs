@@ -493,7 +493,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                                 if (routePoly == null || routePoly.IsEmpty)
                                 {
                                     pointEvent.Shape = null;
-                                    pointEvent.LocError = LocatingError.LOCATING_E_ROUTE_SHAPE_EMPTY.ToString();
+                                    pointEvent.LocError = LocatingError.RouteGeometryUnavailable.ToString();
                                 }
                                 //extra if for rows affected by this new version
                                 if (GenericUtils.TimeSpansOverlap(start, retire, pointEvent.FromDate, pointEvent.ToDate))
@@ -584,7 +584,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                                 if (routePoly == null || routePoly.IsEmpty)
                                 {
                                     lineEvent.Shape = null;
-                                    lineEvent.LocError = LocatingError.LOCATING_E_ROUTE_SHAPE_EMPTY.ToString();
+                                    lineEvent.LocError = LocatingError.RouteGeometryUnavailable.ToString();
                                 }
                                 //extra if for rows affected by this new version
                                 if (GenericUtils.TimeSpansOverlap(start, retire, lineEvent.FromDate, lineEvent.ToDate))

@@ -237,7 +237,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 // For a gap before the old start: a stepping increment ends the new piece at the old
                 // first measure, otherwise the gap (its length or the network's increment) is left
                 // open below it. E.g. from 10, gap 2 gives 10 or 8 as the end.
-                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                if (network.GapCalibration == GapCalibrationType.Concatenated)
                     toPoint = routeFromMeasure;
                 else
                     toPoint = routeFromMeasure - gapLength;
@@ -251,7 +251,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 // increment then takes the gap back off the end. E.g. last 50, gap 2, length 6 gives 52 to
                 // 56, or 52 to 58 otherwise.
                 fromPoint = routeLastMeasure + gapLength;
-                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                if (network.GapCalibration == GapCalibrationType.Concatenated)
                     toPoint = fromPoint + totalLength - gapLength;
                 else
                     toPoint = fromPoint + totalLength;

@@ -435,7 +435,7 @@ public sealed class RealignRouteApply : ITransCoreApply
         _subtractStep = false;
         // The step is only considered when the network calibrates gaps by a stepping increment;
         // every other setting leaves it false.
-        if (_network.GapCalibration != GapCalibrationType.SteppingIncrement)
+        if (_network.GapCalibration != GapCalibrationType.None)
         {
             return;
         }

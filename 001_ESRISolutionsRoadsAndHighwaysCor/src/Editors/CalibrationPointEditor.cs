@@ -54,7 +54,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             // With a square gap and a start that does not touch the route, the intermediate
             // measures are computed from a start pulled back by the gap offset, while the end
             // points still use fromM.
-            if (sgList.Count > 1 && _network.GapCalibration == GapCalibrationType.SteppingIncrement && !dataObject.IsFirstPointTouches)
+            if (sgList.Count > 1 && _network.GapCalibration == GapCalibrationType.Square && !dataObject.IsFirstPointTouches)
                 fromMeasure -= _network.GapCalibrationOffset;
             var thelocations = GetMsAlong(sgList, toM, fromMeasure.ToString(), toM.ToString());
             var hereYouGo = sgList.CreateOrderListNewAndExtend(fromM, toM, thelocations);
@@ -100,7 +100,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 splitInfo, _ext.GetCpXyTolerance(), out var gapBetweenSegmentsOnRoute);
             if (ptToUse1 != null)
             {
-                if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                if (_network.GapCalibration == GapCalibrationType.PreserveOnMap)
                     addGap = TranslateValueToNetworkUnits(_network, _ext.PersistedNetworkFeatureClass,
                         gapBetweenSegmentsOnRoute);
 
@@ -112,7 +112,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             ptToUse1 = sgList.CreateSplitPointRealign(toM, false, dataObject, splitInfo, _ext.GetCpXyTolerance(), out gapBetweenSegmentsOnRoute);
             if (ptToUse1 != null)
             {
-                if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                if (_network.GapCalibration == GapCalibrationType.PreserveOnMap)
                     addGap = TranslateValueToNetworkUnits(_network, _ext.PersistedNetworkFeatureClass,
                         gapBetweenSegmentsOnRoute);
 
@@ -180,7 +180,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             {
                 // With a square gap at the end, intermediate measures start one gap below fromM so
                 // that the gap shift added later brings them back into line.
-                if (dataObject.GapLength != null && _network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                if (dataObject.GapLength != null && _network.GapCalibration == GapCalibrationType.Square)
                     thelocations = GetMsAlong(sourceGeometries, toM, (fromM - (double) dataObject.GapLength).ToString(), toM.ToString());
                 else
                     thelocations = GetMsAlong(sourceGeometries, toM, fromM.ToString(), toM.ToString()); 
@@ -603,7 +603,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
 
                     // In Square mode the gap is represented by the step between paired points
                     // rather than by the range length, so it is taken back off the new to-measure.
-                    if (_ext.Network.GapCalibration == GapCalibrationType.SteppingIncrement && splitJoinDistChange)
+                    if (_ext.Network.GapCalibration == GapCalibrationType.Square && splitJoinDistChange)
                         modifiedSegment.NewToMeasure -= (double)gapLength;
                     var newRoutePolyline = CoreRouteUtils.GetRoutePolyline(_ext.PersistedNetworkFeatureClass, _ext.Lrs, _ext.Network, _rl.RouteId, _ext.TemporalDate);
                     bool isSelfclosingLoop = newRoutePolyline.IsSelfclosingLoop();
@@ -641,7 +641,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         // remaining points are shifted by the offset minus the gap, and when that
                         // difference falls within the M tolerance the loop stops instead of
                         // shifting the rest.
-                        if (_ext.Network.GapCalibration == GapCalibrationType.SteppingIncrement && gapLength != null && index == 0)
+                        if (_ext.Network.GapCalibration == GapCalibrationType.Square && gapLength != null && index == 0)
                         {
                             //this messes up the pairing process due to the total amount of space being realigned 
                             //between downstream and upstream calpts
@@ -696,7 +696,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         changeValues.NewFromMeasure = mValue;
                         // In Square mode only the first point is placed past the gap; every later
                         // point is shifted by the extra gapLength as well.
-                        if (_network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                        if (_network.GapCalibration == GapCalibrationType.Square)
                             adjust += gapLength;
                         firstTime = false;
                     }
@@ -1063,10 +1063,10 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 // absorbs it.
                 if (ptToUse1 != null || gapBetweenSegmentsOnRoute > 0.0)
                 {
-                    if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                    if (_network.GapCalibration == GapCalibrationType.PreserveOnMap)
                         gapLength = TranslateValueToNetworkUnits(_network, _ext.PersistedNetworkFeatureClass,
                             gapBetweenSegmentsOnRoute);
-                    else if (_network.GapCalibration == GapCalibrationType.SteppingIncrement && ptToUse1 != null)
+                    else if (_network.GapCalibration == GapCalibrationType.Square && ptToUse1 != null)
                         gapLength = 0.0;
                     else
                         gapLength = _network.GapCalibrationOffset;
@@ -1089,7 +1089,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                     if (firstTime == 1 && 
                         CpQueryHelper.PointsFallOnAGap(origRoutePolyline, dataObject.OrigToPnt, (IPoint)calPnt.Shape, out var tf) && !tf)
                     {
-                        if (_network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                        if (_network.GapCalibration == GapCalibrationType.Square)
                         {
                             // In Square mode the first point lands at toM + gapLength and diff is
                             // taken with the gap subtracted once more; line 1055 adds the gap back
@@ -1098,12 +1098,12 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                             diff = calPnt.LRMMeasure.Value - realMValueOnFirstCp - gapLength;
                         }
                            
-                        else if (_network.GapCalibration == GapCalibrationType.AddingIncrement)
+                        else if (_network.GapCalibration == GapCalibrationType.Measure)
                         {
                             realMValueOnFirstCp = toM + gapLength;
                             diff = calPnt.LRMMeasure.Value - realMValueOnFirstCp;
                         }
-                        else if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                        else if (_network.GapCalibration == GapCalibrationType.PreserveOnMap)
                         {
                             var lastPt = sourceGeoList.Last().ToPointShpCopy();
                             var linearUnitsPerMeter = CalibrationPointUpdater.GetUnitsPerMeter(lastPt.SpatialReference);
@@ -1136,7 +1136,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         // The diff is restored after the first point is written, so only that
                         // first point carries the square gap; later points are offset by the plain
                         // difference.
-                        if (_network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                        if (_network.GapCalibration == GapCalibrationType.Square)
                             diff += gapLength;
 
                         cpValues = new OldNewCpMValues
@@ -1300,7 +1300,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         {
                             // Square mode keeps the gap only on the first point; the points after
                             // it slide back by the gap as well.
-                            if (_network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                            if (_network.GapCalibration == GapCalibrationType.Square)
                                 adjust += gapLength;
 
                             cpValues = new OldNewCpMValues
@@ -1512,7 +1512,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             if (sgList.Count <= 1)
                 return;
 
-            if (_network.GapCalibration == GapCalibrationType.AddingIncrement || _network.GapCalibration == GapCalibrationType.SteppingIncrement)
+            if (_network.GapCalibration == GapCalibrationType.Measure || _network.GapCalibration == GapCalibrationType.Square)
             {
                 // Measure and Square with a zero offset leave the measures unchanged.
                 if(_network.GapCalibrationOffset == 0.0)
@@ -1526,7 +1526,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             var linearUnitsPerMeter = CalibrationPointUpdater.GetUnitsPerMeter(sgList[0].GetShape().SpatialReference);
             var unitConverter = new UnitConverter();
 
-            if (_network.GapCalibration == GapCalibrationType.AddingIncrement)
+            if (_network.GapCalibration == GapCalibrationType.Measure)
             {
                 // GapCount supplies the number of gaps. The total gap length becomes that count
                 // times the offset, converted from network units into map units so it can be
@@ -1536,7 +1536,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         esriUnits.esriMeters) *
                     linearUnitsPerMeter;
             }
-            if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance || _network.GapCalibration == GapCalibrationType.AddingIncrement)
+            if (_network.GapCalibration == GapCalibrationType.PreserveOnMap || _network.GapCalibration == GapCalibrationType.Measure)
             {
                 var totalLength = GetTotalLength(sgList);
                 var newTotalLength = totalLength + totalGapLength;
@@ -1569,7 +1569,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 // two sides of a gap between lines.
                 if (sameMeasure && !sameLocation)
                 {
-                    if (_network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                    if (_network.GapCalibration == GapCalibrationType.Square)
                     {
 
                         // Square shifts only the point just past the gap, by the fixed offset.
@@ -1577,7 +1577,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         // the last.
                         cpPair2.MeasureValue = cpPair2.MeasureValue + _network.GapCalibrationOffset; 
                     }
-                    else if (_network.GapCalibration == GapCalibrationType.AddingIncrement)
+                    else if (_network.GapCalibration == GapCalibrationType.Measure)
                     {
                         //add the offset to the rest of the cps
                         for (var m = i + 1; m < orderedListOfCps.Count - 1; m++)
@@ -1585,7 +1585,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                             orderedListOfCps[m].MeasureValue = orderedListOfCps[m].MeasureValue + _network.GapCalibrationOffset;
                         }
                     }
-                    else if (_network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                    else if (_network.GapCalibration == GapCalibrationType.PreserveOnMap)
                     {
                         var distance = cpPair.Pnt.GetEuclideanDistance(cpPair2.Pnt);
                         // The map distance across the gap is converted to metres and then to
@@ -2142,7 +2142,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             }
 
             var network = ext.Network;
-            if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+            if (network.GapCalibration == GapCalibrationType.PreserveOnMap)
             {
                 gapLength = origPnt.GetEuclideanDistance(endPnt);
                 gapLength = TranslateValueToNetworkUnits(network, ext.PersistedNetworkFeatureClass, gapLength);

@@ -257,7 +257,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			Redline r = ext.RedlineSelected;
 			// Distance-based gaps take their length from the straight distance between the
 			// original end points; every other mode starts from the fixed offset.
-			if (ext.Network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+			if (ext.Network.GapCalibration == GapCalibrationType.DistanceBased)
 			{
 				double unitsPerMeter = CalibrationPointUpdater.GetUnitsPerMeter(dataObject.OrigFromPnt.SpatialReference);
 				IUnitConverter uc = new UnitConverterClass();
@@ -295,7 +295,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 						{
 							// StayPut shifts by the difference to the first calibration point past
 							// the to measure, and moves the split there.
-							if (ext.Network.GapCalibration == GapCalibrationType.SteppingIncrement)
+							if (ext.Network.GapCalibration == GapCalibrationType.StayPut)
 							{
 								delta += downStreamList[i].MValue - r.ToMeasure;
 								//the first AFTER the to m
@@ -310,7 +310,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 					}
 				}
 
-				if (ext.Network.GapCalibration == GapCalibrationType.AddingIncrement)
+				if (ext.Network.GapCalibration == GapCalibrationType.DistanceBasedWithGap)
 				{
 					if (removedGap)
 					{

@@ -470,13 +470,13 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             int gapCnt = sgs.GapCount(out totalGapLength);
 
             //  No interpolation adjustment necessary, use user-specifed offset
-            if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+            if (network.GapCalibration == GapCalibrationType.UseOffsetOnly)
             {
                 // The offset is counted as a gap length but not added to the total; for example, 3
                 // gaps with an offset of 5 give 15.
                 totalGapLength = gapCnt * network.GapCalibrationOffset;             
             }
-            else if (network.GapCalibration == GapCalibrationType.AddingIncrement)
+            else if (network.GapCalibration == GapCalibrationType.InterpolateAndUseOffset)
             {
                 totalGapLength = gapCnt * network.GapCalibrationOffset;  
 
@@ -484,7 +484,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 // length.
                 tlInNet += totalGapLength;
             }
-            else if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+            else if (network.GapCalibration == GapCalibrationType.InterpolateNoOffset)
             {
                 //  The gap length returned by GapCount is in map units,
                 //           so the network units conversion is necessary here
@@ -581,17 +581,17 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
             
             //  No interpolation adjustment necessary, use user-specifed offset
-            if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+            if (network.GapCalibration == GapCalibrationType.UseOffsetOnly)
             {
                 totalGapLength = gapCnt * network.GapCalibrationOffset;    
             }
-            else if (network.GapCalibration == GapCalibrationType.AddingIncrement)
+            else if (network.GapCalibration == GapCalibrationType.InterpolateAndUseOffset)
             {
                 totalGapLength = gapCnt * network.GapCalibrationOffset;  
 
                 tlInNet += totalGapLength;
             }
-            else if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+            else if (network.GapCalibration == GapCalibrationType.InterpolateNoOffset)
             {
                 //  The gap length returned by GapCount is in map units,
                 //           so the network units conversion is necessary here
@@ -875,7 +875,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 }
 
                 //  Compute the actual distance between the pair of points
-                if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                if (network.GapCalibration == GapCalibrationType.InterpolateNoOffset)
                 {
                     // Straight-line map distance, converted to network units, which can give NaN
                     // if conversion fails.

@@ -100,8 +100,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 {
                     // A missing route id takes precedence over bad coordinates when both apply.
                     LocatingError locError = string.IsNullOrWhiteSpace(routeId)
-                                                 ? LocatingError.LOCATING_E_INVALIDRID
-                                                 : LocatingError.LOCATING_E_INVALID_XY_LOCATION;
+                                                 ? LocatingError.CantLocRouteId
+                                                 : LocatingError.GPSVertexInvalid;
                     _row.Value[_ixLocError] = Resources.ResourceManager.GetString(locError.ToString());
                 }
 
@@ -210,7 +210,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
 
                     if (_ixLocError > -1)
                     {
-                        _row.Value[_ixLocError] = Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_ROUTE.ToString());
+                        _row.Value[_ixLocError] = Resources.ResourceManager.GetString(LocatingError.NoRangesForRoute.ToString());
                     }
                 }
             }

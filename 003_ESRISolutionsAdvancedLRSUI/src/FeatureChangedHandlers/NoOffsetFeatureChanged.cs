@@ -98,8 +98,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                     // A blank route id records MissingInput; any other case reaching here records
                     // RouteNotFound.
                     LocatingError locError = routeId.IsNullOrWhiteSpace()
-                        ? LocatingError.LOCATING_E_INVALIDRID
-                        : LocatingError.LOCATING_E_CANT_FIND_ROUTE;
+                        ? LocatingError.MissingInput
+                        : LocatingError.RouteNotFound;
 
                     // The stored text is looked up in the Core resources by the enum name, so it
                     // follows the resource culture.
@@ -250,7 +250,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                     feature.Shape = null;
                     if (_ixLocError > -1)
                     {
-                        _row.set_Value(_ixLocError, Core.Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_ROUTE.ToString()));
+                        _row.set_Value(_ixLocError, Core.Properties.Resources.ResourceManager.GetString(LocatingError.NoMeasureForDateRange.ToString()));
                     }
                     return;
                 }

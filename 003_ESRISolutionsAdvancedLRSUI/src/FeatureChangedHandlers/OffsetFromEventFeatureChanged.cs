@@ -190,7 +190,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 ((IFeature)_row).Shape = null;
                 if (_ixLocError > -1)
                 {
-                    var locError = (string2.IsNullOrWhiteSpace(routeId)) ? LocatingError.LOCATING_E_INVALIDRID : LocatingError.LOCATING_E_CANT_FIND_PARENT_EVENT;
+                    var locError = (string2.IsNullOrWhiteSpace(routeId)) ? LocatingError.GpsNoRouteId : LocatingError.GpsMissingRequiredOffset;
                     _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(locError.ToString()));
                 }
                 return;
@@ -302,7 +302,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 {
                     ((IFeature)_row).Shape = null;
                     if (_ixLocError > -1)
-                        _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_ROUTE.ToString()));
+                        _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(LocatingError.FromEventRouteNotFound.ToString()));
                     return;
                 }
             }

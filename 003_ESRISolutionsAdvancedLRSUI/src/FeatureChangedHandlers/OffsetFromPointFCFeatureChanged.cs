@@ -109,7 +109,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
         feature.Shape = null;
         if (_ixLocError > -1)
         {
-          LocatingError locError = routeId.IsNullOrWhiteSpace() ? LocatingError.LOCATING_E_INVALIDRID : LocatingError.LOCATING_E_CANT_FIND_PARENT_EVENT;
+          LocatingError locError = routeId.IsNullOrWhiteSpace() ? LocatingError.NoRouteId : LocatingError.NonGeocodeableLocation;
           _row.Value[_ixLocError] = Core.Properties.Resources.ResourceManager.GetString(locError.ToString());
         }
         return;
@@ -189,7 +189,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
           var feature = _row as IFeature;
           feature.Shape = null;
           if (_ixLocError > -1)
-            _row.Value[_ixLocError] = Core.Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_CANT_FIND_PARENT_EVENT.ToString());
+            _row.Value[_ixLocError] = Core.Properties.Resources.ResourceManager.GetString(LocatingError.NotInitializedTemporal.ToString());
           return;
         }
       }

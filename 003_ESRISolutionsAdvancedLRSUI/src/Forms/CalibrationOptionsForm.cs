@@ -155,7 +155,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                         cboGapCalibrationType.Enabled = true;
                         cboFromMeasureField.Enabled = false;
                         cboToMeasureField.Enabled = false;
-                        if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
+                        if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
                             txtIncrementValue.Enabled = true;
                         break;
                     }
@@ -174,7 +174,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
 
         private void cboGapCalibrationType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
+            if (cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
                 txtIncrementValue.Enabled = true;
             else
                 txtIncrementValue.Enabled = false;
@@ -186,7 +186,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             // The increment is checked only when the handlers would have enabled its box.
             if (cboCalculationMethod.SelectedIndex >= (int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D &&
                 cboCalculationMethod.SelectedIndex <= (int)EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_3D &&
-                cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.AddingEuclideanDistance)
+                cboGapCalibrationType.SelectedIndex != (int)GapCalibrationType.NoCalibrationPoint)
             {
                 double increment;
                 // Zero passes. Only unparseable or negative text stops the dialog from closing.

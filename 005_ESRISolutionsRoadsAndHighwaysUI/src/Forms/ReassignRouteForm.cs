@@ -537,7 +537,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // increment gives ToMeasure 8 and FromMeasure 3.
             if (extendingWithGapAt == ExtendingAt.AtBegin)
             {
-                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                if (network.GapCalibration == GapCalibrationType.Fixed)
                 {
                     _targetRouteParametersModel.ToMeasure = firstM;
                 }
@@ -559,7 +559,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 }
                 else
                 {
-                    if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                    if (network.GapCalibration == GapCalibrationType.Fixed)
                         gapLength = 0;
                     _targetRouteParametersModel.FromMeasure = gapStartM.Value + gapLength;
                     _targetRouteParametersModel.ToMeasure = _targetRouteParametersModel.FromMeasure + totalLengthSource;
@@ -573,7 +573,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             {
                 _targetRouteParametersModel.FromMeasure = firstM + gapLength;
 
-                if (network.GapCalibration == GapCalibrationType.SteppingIncrement)
+                if (network.GapCalibration == GapCalibrationType.Fixed)
                 {
                     _targetRouteParametersModel.ToMeasure =
                         _targetRouteParametersModel.FromMeasure + totalLengthSource - gapLength;
@@ -1384,7 +1384,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             var network = ext.Network;
             // Only Euclidean gap calibration measures the real gap. Every other mode uses the
             // network's fixed offset, whatever the distance is.
-            if (network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+            if (network.GapCalibration == GapCalibrationType.EuclideanDistance)
             {
                 // When the target's first point is closest, the gap is measured from the source's
                 // ToPoint, because the source runs into the target's start. Otherwise it is

@@ -701,7 +701,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
                 //Before checking downstream, see how far the range should be expanded out to reach all the cps that might
                 //be within the range due to the gap calibration setting.
                 double gapCalibrationLength;
-                if (ext.Network.GapCalibration == GapCalibrationType.AddingEuclideanDistance)
+                if (ext.Network.GapCalibration == GapCalibrationType.AdjustExistingMeasures)
                 {
                     // With AddingEuclideanDistance the gap is the straight-line distance between
                     // the section ends, converted to network units. Otherwise the configured gap

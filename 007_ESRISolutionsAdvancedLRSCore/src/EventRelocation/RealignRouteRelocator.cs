@@ -1239,7 +1239,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         // Shifting off with downstream calibration moves the start by the
                         // downstream shift. Otherwise the start is rescaled from the new realigned
                         // end.
-                        if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement && realignRouteInfo.IsPerformDownstreamCalibration)
+                        if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff && realignRouteInfo.IsPerformDownstreamCalibration)
                             newFromMeasure = originalRecord.FromMeasure + _downstreamPortion.FromMeasureShift; // When calculate downstream calibrate gaps, new formula will be used even if commandeering the whole preceeding section
                         else
                             newFromMeasure = (originalRecord.FromMeasure - _downstreamPortion.OldFromMeasure) * downStreamFactor +
@@ -1271,7 +1271,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         return eventTablePointsShifted;
                     }
 
-                    if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement && realignRouteInfo.IsPerformDownstreamCalibration)
+                    if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff && realignRouteInfo.IsPerformDownstreamCalibration)
                         newFromMeasure = originalRecord.FromMeasure + _downstreamPortion.FromMeasureShift;
                     else
                         newFromMeasure = (originalRecord.FromMeasure - _downstreamPortion.OldFromMeasure) * downStreamFactor +
@@ -1527,7 +1527,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         // Event is split between gap and unchanged section
                         if (isPreviousDownstreamPortionValid)
                         {
-                            if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement || realignRouteInfo.GapCalibrationType == GapCalibrationType.AddingIncrement)
+                            if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff || realignRouteInfo.GapCalibrationType == GapCalibrationType.AddingIncrement)
                             {
                                 // In case the calibrate downstream is checked, the event at the downstream portion will be shifted
                                 // according to its own realigned measures in shifting off mode or from its upstream gap measures
@@ -1544,7 +1544,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
 
                             if (realignRouteInfo.IsPerformDownstreamCalibration)
                             {
-                                if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement)
+                                if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff)
                                     newToMeasure = originalRecord.ToMeasure + _downstreamPortion.ToMeasureShift;
                                 else
                                     newToMeasure = (originalRecord.ToMeasure - _downstreamPortion.OldToMeasure) * downStreamFactor +
@@ -1558,7 +1558,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         else{
                             // With no valid downstream portion, the realigned stretch's change in
                             // length drives the move.
-                            if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement)
+                            if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff)
                             {
                                 newFromMeasure = newFromMeasure + realignRouteInfo.RealignedPortion.ToMeasureShift;
                             }
@@ -1603,7 +1603,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                     // type-specific values above are always replaced.
                     if (isGappedEvent)
                     {
-                        if (realignRouteInfo.GapCalibrationType == GapCalibrationType.SteppingIncrement)
+                        if (realignRouteInfo.GapCalibrationType == GapCalibrationType.ShiftingOff)
                         {
                             downStreamFactor = _downstreamPortion.GetFactorWithCalibration(realignRouteInfo.GapCalibrationOffset);
                             newToMeasure = (originalRecord.ToMeasure - realignRouteInfo.RealignedPortion.OldToMeasure) * downStreamFactor + realignRouteInfo.RealignedPortion.NewToMeasure;
