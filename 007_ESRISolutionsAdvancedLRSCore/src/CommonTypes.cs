@@ -142,6 +142,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         SpatialLayer = Centerline,
         RouteSystem = Centerline,
         DynamicSegmentation = Centerline,
+        // The layer bound to the centerlines, which carries no date filter.
+        BoundEvent = Centerline,
         // A layer of no LRS table, as GetLrsProperties answers for it.
         BusinessThemeLayer = None,
     }

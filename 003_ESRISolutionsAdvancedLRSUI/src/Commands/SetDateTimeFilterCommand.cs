@@ -131,10 +131,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                 for (int i = 0; i < lrsFeatureLayers.Count; ++i)
                 {
                     LrsFeatureLayer lrsFeatureLayer = lrsFeatureLayers[i];
-                    // Event and centerline layers are skipped (a centerline layer has no date
-                    // filter); the other layers decide the common date.
+                    // Event and bound-event (centerline) layers are skipped: a centerline layer has
+                    // no date filter; the other layers decide the common date.
                     if (lrsFeatureLayer.EntityType == LrsEntityType.Event ||
-                        lrsFeatureLayer.EntityType == LrsEntityType.Centerline)
+                        lrsFeatureLayer.EntityType == LrsEntityType.BoundEvent)
                         continue;
 
                     // The layer's filter date is refreshed from the layer before it is compared.
