@@ -81,16 +81,18 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// An LRS stored in the workspace as the setup leaves it: LRS tables, the minimal schema, network
-        /// Roads on Routes (route R1, 0 to 100 from 2000) and the line event Pavement (records table Pavement, feature class LRSE_Pavement).
+        /// An LRS stored in the workspace as the setup leaves it: LRS tables, the minimal schema (its sequence table versioned), network
+        /// Roads on Routes (route R1, 0 to 100 from 2000, along y=0 unless another shape is given) and the line event Pavement
+        /// (records table Pavement, feature class LRSE_Pavement), then any further events given.
         /// </summary>
-        protected Lrs StoredLrs()
+        protected Lrs StoredLrs(IPolyline route = null, params EventTable[] events)
         {
             // A registered workspace, so the names of its tables open them again.
             _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
             new AdvancedLrsDataset(_ws).CreateLrsTables();
             new ESRI.Solutions.AdvancedLRS.UI.AlrsSetupController(_ws).CreateMinimalSchema(new UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
-            Routes("R1", Measured(0, 0, 100), Y2000, null);
+            ((IVersionedObject3)_ws.OpenTable("CenterlineSequence")).RegisterAsVersioned3(false);
+            Routes("R1", route ?? Measured(0, 0, 100), Y2000, null);
             var fields = new[] { Text("EventId"), Text("RouteId"), Date("FromDate"), Date("ToDate"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble) };
             _ws.CreateTable("Pavement", Fields(fields), null, null, "");
@@ -99,6 +101,7 @@ namespace ESRI.Solutions.Tests
                 FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", MeasuresDisplayPrecision = 3, RouteFieldNames = new List<NetworkFieldName> { new NetworkFieldName { Name = "RouteId" } } };
             network.EventTables.Add(new EventTable { EventId = Guid.NewGuid(), Name = "Pavement", TableName = "Pavement", FeatureClassName = "LRSE_Pavement", IsLocal = true, EventIdFieldName = "EventId",
                 RouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM" });
+            network.EventTables.AddRange(events);
             var lrs = new Lrs { FeatureWorkspace = _ws, Name = "Main", SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
                 RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence", Networks = { network } };
             new LrsRepository(_ws, "").Add(lrs);

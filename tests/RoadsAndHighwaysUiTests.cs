@@ -21,8 +21,19 @@ namespace ESRI.Solutions.Tests
 {
     /// <summary>Part 005: the extension as the host starts it. The licence service refuses, so it cannot be enabled.</summary>
     [Collection(PreserializedResources.Name)]
-    public class RoadsAndHighwaysUiTests
+    public class RoadsAndHighwaysUiTests : GdbTestBase
     {
+        /// <summary>The Host's application (the extension manager) with the extension started in it.</summary>
+        private static Host.HostApplication HostWithTheExtension(out IExtension extension)
+        {
+            var app = new Host.HostApplication();
+            extension = new RoadsAndHighwaysExtension();
+            object initializationData = app;
+            extension.Startup(ref initializationData);
+            app.Extensions.Add(extension);
+            return app;
+        }
+
         /// <summary>
         /// The 005 tools' shared object is built once on the started extension (its centerline
         /// edit listener reads no initialized product as none) and handed out again after.
@@ -30,11 +41,8 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void HighwaysToolsSharedObjectIsBuiltOnceForTheExtension()
         {
-            var app = new Host.HostApplication();
-            IExtension extension = new RoadsAndHighwaysExtension();
-            object initializationData = app;
-            extension.Startup(ref initializationData);
-            app.Extensions.Add(extension);
+            IExtension extension;
+            var app = HostWithTheExtension(out extension);
 
             var shared = ApplicationExtensionMethods.GetHighwaysToolsSharedExt(app);
             Assert.IsType<HighwayDataManagementExtension>(shared);
@@ -71,15 +79,6 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(new object[] { "R1", RouteLockState.GetWindowsUser(), "EDITOR.Work" }, new[] { value("RouteId"), value("User"), value("Version") });
         }
 
-        /// <summary>The stand-in host as an extension manager that finds the one extension it holds.</summary>
-        private class ExtensionHost : Host.HostApplication, IExtensionManager
-        {
-            public IExtension Extension;
-            public int ExtensionCount { get { return 1; } }
-            public IExtension get_Extension(int index) { return Extension; }
-            public IExtension FindExtension(object nameOrID) { return Extension; }
-        }
-
         /// <summary>
         /// Editing options: "keep centerlines selected", saved under the LRS registry key as the
         /// editing options command saves it, is on again in the shared object made for a new session.
@@ -87,9 +86,8 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void SavedEditingOptionIsReadBackByTheSharedObject()
         {
-            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
-            object initializationData = app;
-            app.Extension.Startup(ref initializationData);
+            IExtension extension;
+            var app = HostWithTheExtension(out extension);
             var saved = RegistryHelper.GetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey);
             try
             {
@@ -99,7 +97,7 @@ namespace ESRI.Solutions.Tests
             finally
             {
                 RegistryHelper.SetRegistryKey(CommonConstants.KeepCenterlinesSelectedRegistryKey, CommonConstants.KeepCenterlinesSelectedRegistrySubkey, saved ?? 0);
-                app.Extension.Shutdown();
+                extension.Shutdown();
             }
         }
 
@@ -111,17 +109,10 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void AFailedRouteEditLeavesNoEditLogToApply()
         {
-            var ws = new InMemoryWorkspace("test" + System.Guid.NewGuid().ToString("N"));
-            new AdvancedLrsDataset(ws).CreateLrsTables();
-            new AdvancedLRS.UI.AlrsSetupController(ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
-                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
-            var lrs = new Lrs { FeatureWorkspace = ws, CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
-                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
-            var network = new Network { NetworkId = 1, Name = "Roads" };
-            lrs.Networks.Add(network);
-            var app = new ExtensionHost { Extension = new RoadsAndHighwaysExtension() };
-            object initializationData = app;
-            app.Extension.Startup(ref initializationData);
+            var lrs = StoredLrs();
+            var network = lrs.Networks[0];
+            IExtension extension;
+            var app = HostWithTheExtension(out extension);
             try
             {
                 var shared = (HighwayDataManagementExtension)app.GetHighwaysToolsSharedExt();
@@ -138,7 +129,7 @@ namespace ESRI.Solutions.Tests
             }
             finally
             {
-                app.Extension.Shutdown();
+                extension.Shutdown();
             }
         }
     }
