@@ -1,6 +1,7 @@
 // Stand-in for the host application (not the real program): the catalog application that the host
 // hands the catalog's extensions, commands and menus. It is the application, its catalog (the tree
-// of one geodatabase), the catalog's selection and view, and the manager of its started extensions.
+// of one geodatabase) and the catalog's selection and view; as a host application it is also the
+// manager of its started extensions.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +11,7 @@ using ESRI.ArcGIS.esriSystem;
 
 namespace Host
 {
-    public class CatalogApplication : HostApplication, IGxApplication, IGxCatalog, IGxSelection, IGxView, IExtensionManager
+    public class CatalogApplication : HostApplication, IGxApplication, IGxCatalog, IGxSelection, IGxView
     {
         private IGxObject _selected;
 
@@ -91,21 +92,6 @@ namespace Host
                 while ((child = children.Next()) != null) list.Add(child);
             }
             return list;
-        }
-
-        #endregion
-
-        #region IExtensionManager
-
-        public int ExtensionCount { get { return Extensions.Count; } }
-        public IExtension get_Extension(int index) { return Extensions[index]; }
-
-        /// <summary>An extension by its ProgID, class id (a UID) or name.</summary>
-        public IExtension FindExtension(object nameOrID)
-        {
-            var uid = nameOrID as UID;
-            var id = Convert.ToString(uid != null ? uid.Value : nameOrID);
-            return Extensions.Find(e => Plugins.ProgId(e.GetType()) == id) ?? (uid != null ? FindExtensionByCLSID(uid) : FindExtensionByName(id));
         }
 
         #endregion
