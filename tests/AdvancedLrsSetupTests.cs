@@ -187,8 +187,9 @@ namespace ESRI.Solutions.Tests
         /// <summary>
         /// Load Routes as the user runs it: the browse button's dialog picks Source, the form fills its
         /// field lists from it, Load is pressed. Message boxes are answered No; their texts are returned.
+        /// The calibration options dialog is confirmed with OK.
         /// </summary>
-        private List<string> LoadThroughTheForm(LoadRoutesController controller, Network network)
+        private List<string> LoadThroughTheForm(BasicLoadRoutesController controller, Network network)
         {
             var shown = new List<string>();
             using (var form = new LoadRoutesForm(controller, network))
@@ -199,7 +200,9 @@ namespace ESRI.Solutions.Tests
                 {
                     foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
                     {
-                        if (dialog.Name == "GxDialog")
+                        if (dialog is CalibrationOptionsForm)
+                            ((Button)dialog.Controls.Find("btnOK", true).Single()).PerformClick();
+                        else if (dialog.Name == "GxDialog")
                         {
                             var list = (ListBox)dialog.Controls.Find("lstObjects", true).Single();
                             list.SelectedItem = list.Items.Cast<object>().Single(i => i.ToString() == System.IO.Path.Combine(_ws.PathName, "Source"));
@@ -217,48 +220,30 @@ namespace ESRI.Solutions.Tests
                 var buttonsOf = form.Controls[0].Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>())).OfType<Button>().ToList();
                 buttonsOf.Single(b => b.Text == "...").PerformClick();
                 Assert.Equal("RouteId", form.Controls[0].Controls.OfType<ComboBox>().First().SelectedItem);
-                buttonsOf.Single(b => b.Text == ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.LoadRoutes).PerformClick();
+                ((Button)form.Controls.Find("btnLoad", true).Single()).PerformClick();
             }
             return shown;
         }
 
-        /// <summary>Update routes' calibration step, called as LoadRoutes calls it after the load.</summary>
-        private class CalibratingUpdateRoutes : UpdateRoutesController
-        {
-            public CalibratingUpdateRoutes(Lrs lrs) : base(lrs) { }
-
-            public bool Calibrate(Network network, IFeatureClass source, string routeId)
-            {
-                var route = new NetworkFeature();
-                typeof(NetworkFeature).GetField("RouteId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(route, routeId);
-                return (bool)typeof(UpdateRoutesController).GetMethod("CalibrateRoutes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this,
-                    new object[] { new List<NetworkFeature> { route }, source, network, "RouteId", "FromDate", "ToDate", EnumCalibrationPointMeasureCalculationMethod.GEOMETRY_LENGTH_2D,
-                        ESRI.ArcGIS.esriSystem.esriUnits.esriMeters, EnumCalibrationDirection.DIGITIZED_DIRECTION, GapCalibrationType.AddingIncrement, 0.0, null, null });
-            }
-        }
-
         /// <summary>
-        /// Update routes into a network that has routes: the calibration joins the edit operation the
-        /// load holds open (so the load's routes are kept when it is stopped) and writes the points.
+        /// Load Routes into a network that has routes (the update controller the command picks then):
+        /// the calibration options are confirmed, the calibration joins the load's edit operation, and
+        /// the reloaded route is kept with its calibration points.
         /// </summary>
         [Fact]
-        public void UpdateRoutesCalibratesWithinTheLoadsEditOperation()
+        public void LoadRoutesIntoANetworkWithRoutesKeepsThemWithCalibrationPoints()
         {
             Network network;
-            LoadRoutesSetup(out network, "R1", Measured(0, 0, 100));
-            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10", CenterlineFCName = "Centerline", CalibrationPointFCName = "CalibrationPoint",
-                RedlineFCName = "Redline", CenterlineSequenceTableName = "CenterlineSequence" };
-            network.UnitsOfMeasure = (int)ESRI.ArcGIS.esriSystem.esriUnits.esriMeters;
-            var edit = (IWorkspaceEdit2)_ws;
-            edit.StartEditing(false);
-            edit.StartEditOperation();
-            var controller = new CalibratingUpdateRoutes(lrs);
+            var controller = LoadRoutesSetup(out network, "R1", Measured(0, 0, 100));
+            LoadThroughTheForm(controller, network);
+            bool empty;
+            string error;
+            Assert.False(BasicLoadRoutesController.NetworkIsEmpty(controller.Lrs, network, out empty, out error), error);
 
-            Assert.True(controller.Calibrate(network, _ws.OpenFeatureClass("Source"), "R1"), controller.ErrorMsg);
+            var shown = LoadThroughTheForm(new UpdateRoutesController(controller.Lrs), network);
 
-            Assert.True(edit.IsInEditOperation);
-            edit.StopEditOperation();
-            edit.StopEditing(true);
+            Assert.Empty(shown);
+            Assert.Equal(1, _ws.OpenFeatureClass("Routes").FeatureCount(null));
             Assert.Equal(2, _ws.OpenFeatureClass("CalibrationPoint").FeatureCount(null));
         }
 
