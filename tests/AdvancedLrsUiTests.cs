@@ -11,6 +11,10 @@ using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Commands;
 using Xunit;
 
+// Windows Forms under Mono crashes now and then (SIGSEGV) when test classes start forms on several
+// threads at once, so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ESRI.Solutions.Tests
 {
     /// <summary>
