@@ -88,8 +88,9 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// Generate Routes past its licence check, on the network's layer: route R1 is built again from
-        /// its centerline (through the centerline sequence) and measured by its calibration points.
+        /// Generate Routes past its licence check, on the network's feature class (it makes a layer of
+        /// its own): route R1 is built again from its centerline (through the centerline sequence) and
+        /// measured by its calibration points.
         /// </summary>
         [Fact]
         public void GenerateRoutesRebuildsTheRouteFromItsCenterlineAndCalibrationPoints()
@@ -103,7 +104,7 @@ namespace ESRI.Solutions.Tests
             Insert(points, new ESRI.ArcGIS.Geometry.PointClass { X = 50, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 30.0, "FromDate", Y2000);
             var controller = new RouteShapeGeneratorController();
             IArray parameters = controller.CreateParameterInfo();
-            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = new ESRI.ArcGIS.Carto.FeatureLayerClass { FeatureClass = _ws.OpenFeatureClass("Routes"), Name = "Routes" };
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = _ws.OpenFeatureClass("Routes");
             var messages = new GPMessagesClass();
             ESRI.ArcGIS.Carto.IFeatureLayer layer;
             string query;

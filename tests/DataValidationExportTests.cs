@@ -146,7 +146,7 @@ namespace ESRI.Solutions.Tests
             var output = "Overlay" + Guid.NewGuid().ToString("N");
             var inMemory = (IWorkspace)new GPUtilitiesClass().GetInMemoryWorkspace();
             Assert.True(new SampleSectionOverlayController().DoOverlay(messages, null, events, null, sampleSections, "ROUTEID", "FROMM", "TOM",
-                "ROUTEID", "FROMM", "TOM", "in_memory/" + output, inMemory, output));
+                "ROUTEID", "FROMM", "TOM", "in_memory\\" + output, inMemory, output));
 
             var result = new List<string>();
             var cursor = ((IFeatureWorkspace)inMemory).OpenTable(output).Search(null, false);

@@ -10,6 +10,12 @@ namespace ESRI.ArcGIS.Geoprocessing
             get { return "GPFeatureLayer"; }
         }
 
+        /// <summary>A layer parameter also takes a feature class (a value holding one has the feature class type).</summary>
+        public override IGPMessage ValidateValue(IGPValue value, IGPDomain domain)
+        {
+            return value != null && value.DataType is DEFeatureClassTypeClass ? new DEFeatureClassTypeClass().ValidateValue(value, domain) : base.ValidateValue(value, domain);
+        }
+
         protected override IGPValue NewValue()
         {
             return new GPFeatureLayerClass();

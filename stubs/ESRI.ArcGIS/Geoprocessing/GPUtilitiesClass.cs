@@ -1,6 +1,5 @@
 // Stand-in for the host application's API (not the real library): only what the parts call.
 using System;
-using System.IO;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
 
@@ -91,16 +90,16 @@ namespace ESRI.ArcGIS.Geoprocessing
         }
 
         /// <summary>
-        /// The layer a value holds; null when it holds a dataset rather than a layer (a catalog
-        /// path or a feature class): the caller then makes a layer of its own. Throws when the
-        /// value names nothing.
+        /// The layer a value holds. Throws when it holds none: when it names nothing, or a dataset
+        /// rather than a layer (a catalog path or a feature class), of which the caller then makes
+        /// a layer of its own.
         /// </summary>
         public ILayer DecodeLayer(IGPValue value)
         {
-            object data = DataObjectOf(value);
-            if (data == null)
+            var layer = DataObjectOf(value) as ILayer;
+            if (layer == null)
                 throw new System.Runtime.InteropServices.COMException("The value is not a layer.");
-            return data as ILayer;
+            return layer;
         }
 
         /// <summary>
@@ -111,9 +110,9 @@ namespace ESRI.ArcGIS.Geoprocessing
         {
             if (string.IsNullOrEmpty(catalogPath)) return null;
             var name = new FeatureClassNameClass();
-            ((IDatasetName)name).Name = Path.GetFileName(catalogPath);
+            ((IDatasetName)name).Name = NameOf(catalogPath);
             var wsName = new WorkspaceNameClass();
-            wsName.PathName = Path.GetDirectoryName(catalogPath);
+            wsName.PathName = ParentOf(catalogPath);
             ((IDatasetName)name).WorkspaceName = wsName;
             return name;
         }
@@ -154,8 +153,8 @@ namespace ESRI.ArcGIS.Geoprocessing
         private object OpenCatalogPath(string catalogPath)
         {
             if (string.IsNullOrEmpty(catalogPath)) return null;
-            string name = Path.GetFileName(catalogPath);
-            for (string dir = Path.GetDirectoryName(catalogPath); !string.IsNullOrEmpty(dir); dir = Path.GetDirectoryName(dir))
+            string name = NameOf(catalogPath);
+            for (string dir = ParentOf(catalogPath); !string.IsNullOrEmpty(dir); dir = ParentOf(dir))
             {
                 IFeatureWorkspace fws = null;
                 if (string.Equals(dir, _inMemory.PathName, StringComparison.OrdinalIgnoreCase))
@@ -175,6 +174,21 @@ namespace ESRI.ArcGIS.Geoprocessing
             }
             return null;
         }
+
+        /// <summary>The last part of a catalog path; the parts write catalog paths with either separator.</summary>
+        internal static string NameOf(string catalogPath)
+        {
+            return catalogPath.Substring(catalogPath.LastIndexOfAny(Separators) + 1);
+        }
+
+        /// <summary>A catalog path without its last part; null when it has no other part.</summary>
+        internal static string ParentOf(string catalogPath)
+        {
+            int separator = catalogPath.LastIndexOfAny(Separators);
+            return separator > 0 ? catalogPath.Substring(0, separator) : null;
+        }
+
+        private static readonly char[] Separators = { '\\', '/' };
 
         private static IQueryFilter FilterOf(IFeatureLayerDefinition definition)
         {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
@@ -81,7 +80,7 @@ namespace ESRI.ArcGIS.Geoprocessing
         private static void Copy(object input, string outputPath, bool overwriteOutput)
         {
             ITable source = OpenTable(input);
-            string name = Path.GetFileName(outputPath);
+            string name = GPUtilitiesClass.NameOf(outputPath);
             IFeatureWorkspace workspace = WorkspaceOf(outputPath);
             if (((IWorkspace2)workspace).get_NameExists(esriDatasetType.esriDTAny, name))
             {
@@ -101,7 +100,7 @@ namespace ESRI.ArcGIS.Geoprocessing
         {
             var inMemory = (InMemoryWorkspace)new GPUtilitiesClass().GetInMemoryWorkspace();
             var factory = new InMemoryWorkspaceFactoryClass();
-            for (string dir = Path.GetDirectoryName(catalogPath ?? string.Empty); !string.IsNullOrEmpty(dir); dir = Path.GetDirectoryName(dir))
+            for (string dir = GPUtilitiesClass.ParentOf(catalogPath ?? string.Empty); !string.IsNullOrEmpty(dir); dir = GPUtilitiesClass.ParentOf(dir))
             {
                 if (string.Equals(dir, inMemory.PathName, StringComparison.OrdinalIgnoreCase))
                     return inMemory;
