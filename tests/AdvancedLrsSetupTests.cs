@@ -186,7 +186,8 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// Load Routes as the user runs it: the browse button's dialog picks Source, the form fills its
-        /// field lists from it, Load is pressed. Message boxes are answered No; their texts are returned.
+        /// field lists from it, Load is pressed. Message boxes are answered with their first button (Yes,
+        /// OK); their texts are returned.
         /// The calibration options dialog is confirmed with OK.
         /// </summary>
         private List<string> LoadThroughTheForm(BasicLoadRoutesController controller, Network network)
@@ -211,8 +212,7 @@ namespace ESRI.Solutions.Tests
                         else
                         {
                             shown.Add((string)dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog));
-                            var buttons = dialog.Controls.OfType<Button>().ToList();
-                            (buttons.FirstOrDefault(b => b.DialogResult == DialogResult.No) ?? buttons.First()).PerformClick();
+                            dialog.Controls.OfType<Button>().First().PerformClick();
                         }
                     }
                 };
@@ -249,7 +249,8 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// Load routes: each source polyline picked in the form becomes a network route (with its dates),
-        /// a centerline and a centerline sequence row tying the two together.
+        /// a centerline and a centerline sequence row tying the two together; the Update Calibration
+        /// Points tool then offered runs and reports that it is not licensed.
         /// </summary>
         [Fact]
         public void LoadRoutesWritesRoutesCenterlinesAndSequences()
@@ -259,7 +260,8 @@ namespace ESRI.Solutions.Tests
 
             var shown = LoadThroughTheForm(controller, network);
 
-            Assert.Equal(new[] { ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.UpdateCalibrationPointsYesNo }, shown);
+            Assert.Equal(new[] { ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.UpdateCalibrationPointsYesNo,
+                string.Format(ESRI.Solutions.Transportation.DataValidation.UI.Properties.Resources.ToolNameNotLicensedToRun, ESRI.Solutions.Transportation.DataValidation.UI.CalibrationPointUpdater.GPDisplayName) }, shown);
             var routes = _ws.OpenFeatureClass("Routes");
             Assert.Equal(2, routes.FeatureCount(null));
             Assert.Equal(Y2000, routes.Search(null, false).NextFeature().get_Value(routes.FindField("FromDate")));

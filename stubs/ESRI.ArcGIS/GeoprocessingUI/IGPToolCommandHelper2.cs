@@ -8,6 +8,5 @@ namespace ESRI.ArcGIS.GeoprocessingUI
     {
         void SetToolByName(string toolboxPath, string toolName);
         void InvokeModal(int parentHWnd, IArray parameterValues, out bool result, out IGPMessages messages);
-        void Invoke(IArray parameterValues);
     }
 }
