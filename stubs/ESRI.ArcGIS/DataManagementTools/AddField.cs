@@ -12,11 +12,10 @@ namespace ESRI.ArcGIS.DataManagementTools
         public string field_name { get; set; }
         public string field_type { get; set; }
         public object field_length { get; set; }
-        public string field_alias { get; set; }
 
         public string ToolName { get { return "AddField"; } }
         public string ToolboxName { get { return "Data Management Tools.tbx"; } }
         public string ToolboxAlias { get { return "management"; } }
-        public object[] ParameterInfo { get { return new object[] { in_table, field_name, field_type, field_length, field_alias }; } }
+        public object[] ParameterInfo { get { return new object[] { in_table, field_name, field_type, field_length }; } }
     }
 }

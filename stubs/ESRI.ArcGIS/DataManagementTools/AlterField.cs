@@ -4,7 +4,7 @@ namespace ESRI.ArcGIS.DataManagementTools
 {
 
     /// <summary>
-    /// Changes the name, alias, length or nullability of a field of an empty table.
+    /// Changes the length or nullability of a field of an empty table.
     /// </summary>
     public class AlterField : IGPProcess
     {
@@ -20,16 +20,12 @@ namespace ESRI.ArcGIS.DataManagementTools
 
         public object in_table { get; set; }
         public object field { get; set; }
-        public string new_field_name { get; set; }
-        public string new_field_alias { get; set; }
-        public string field_type { get; set; }
         public object field_length { get; set; }
         public string field_is_nullable { get; set; }
-        public string clear_field_alias { get; set; }
 
         public string ToolName { get { return "AlterField"; } }
         public string ToolboxName { get { return "Data Management Tools.tbx"; } }
         public string ToolboxAlias { get { return "management"; } }
-        public object[] ParameterInfo { get { return new object[] { in_table, field, new_field_name, new_field_alias, field_type, field_length, field_is_nullable, clear_field_alias }; } }
+        public object[] ParameterInfo { get { return new object[] { in_table, field, field_length, field_is_nullable }; } }
     }
 }

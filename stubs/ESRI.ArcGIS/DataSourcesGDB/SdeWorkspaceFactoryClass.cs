@@ -13,7 +13,6 @@ namespace ESRI.ArcGIS.DataSourcesGDB
     /// </summary>
     public class SdeWorkspaceFactoryClass : IWorkspaceFactory
     {
-        public const string ProgID = "esriDataSourcesGDB.SdeWorkspaceFactory";
         private const string ClassId = "{D9B4FA40-D6D9-11D1-AA81-00C04FA33A15}";
         private static readonly Dictionary<string, InMemoryVersionedWorkspace> _workspaces = new Dictionary<string, InMemoryVersionedWorkspace>(StringComparer.OrdinalIgnoreCase);
 

@@ -7,6 +7,5 @@ namespace ESRI.ArcGIS.Geodatabase
         string ConnectedUser { get; }
         object ConnectionCurrentDateTime { get; }
         esriConnectionDBMS ConnectionDBMS { get; }
-        string ConnectionServer { get; }
     }
 }

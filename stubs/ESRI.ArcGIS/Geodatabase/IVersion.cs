@@ -8,8 +8,6 @@ namespace ESRI.ArcGIS.Geodatabase
         string Description { get; set; }
         bool HasParent();
         void RefreshVersion();
-        IVersion CreateVersion(string newName);
-        void Delete();
         IEnumLockInfo VersionLocks { get; }
     }
 }

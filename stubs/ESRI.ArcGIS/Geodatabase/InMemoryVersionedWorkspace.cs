@@ -7,12 +7,12 @@ using ESRI.ArcGIS.DataSourcesGDB;
 namespace ESRI.ArcGIS.Geodatabase
 {
     /// <summary>
-    /// An enterprise (remote) geodatabase as opened on one named version: its tables, rows and
-    /// edit sessions live in memory as in any stand-in workspace. Only the version it was opened
-    /// on is there (a version other than the default one has the default version as parent);
-    /// creating, reconciling, posting and deleting versions are the server's and are not done.
+    /// An enterprise (remote) geodatabase, a PostgreSQL one, as opened on one named version: its
+    /// tables, rows and edit sessions live in memory as in any stand-in workspace. A version other
+    /// than the default one has the default version as parent, which the workspace factory opens;
+    /// reconciling and posting versions are the server's and are not done.
     /// </summary>
-    public class InMemoryVersionedWorkspace : InMemoryWorkspace, IWorkspace, IVersion2, IVersionedWorkspace
+    public class InMemoryVersionedWorkspace : InMemoryWorkspace, IWorkspace, IVersion2, IVersionedWorkspace, IDatabaseConnectionInfo2
     {
         public const string DefaultVersionName = "sde.DEFAULT";
 
@@ -58,16 +58,6 @@ namespace ESRI.ArcGIS.Geodatabase
         {
         }
 
-        public IVersion CreateVersion(string newName)
-        {
-            throw new NotSupportedException("Versions are made on the server; the stand-in has only the version it was opened on.");
-        }
-
-        public void Delete()
-        {
-            throw new NotSupportedException("Versions are deleted on the server.");
-        }
-
         /// <summary>No other connection shares the version, so it holds no locks.</summary>
         public IEnumLockInfo VersionLocks
         {
@@ -92,10 +82,10 @@ namespace ESRI.ArcGIS.Geodatabase
             throw new COMException("The version " + name + " is not open in the stand-in.", unchecked((int)0x80040216));
         }
 
-        /// <summary>This workspace when it is on the default version; else null (the default one is not open here).</summary>
+        /// <summary>This workspace when it is on the default version; else the database opened on its default version.</summary>
         public IVersion DefaultVersion
         {
-            get { return IsDefault ? this : null; }
+            get { return IsDefault ? this : (IVersion)WorkspaceFactory.OpenFromFile(PathName, 0); }
         }
 
         /// <summary>The version and its parent.</summary>
@@ -108,6 +98,32 @@ namespace ESRI.ArcGIS.Geodatabase
                     infos.Add(info);
                 return new InfoEnum(infos);
             }
+        }
+
+        #endregion
+
+        #region IDatabaseConnectionInfo2
+
+        public esriConnectionDBMS ConnectionDBMS
+        {
+            get { return esriConnectionDBMS.esriDBMS_PostgreSQL; }
+        }
+
+        public string ConnectedDatabase
+        {
+            get { return PathName; }
+        }
+
+        /// <summary>The stand-in connects as the user of the operating system.</summary>
+        public string ConnectedUser
+        {
+            get { return Environment.UserName; }
+        }
+
+        /// <summary>The database runs on this machine: its clock.</summary>
+        public object ConnectionCurrentDateTime
+        {
+            get { return DateTime.Now; }
         }
 
         #endregion

@@ -30,10 +30,10 @@ namespace ESRI.ArcGIS.Geoprocessing
                     Copy(arg(0), Convert.ToString(arg(1), CultureInfo.InvariantCulture), overwriteOutput);
                     break;
                 case "AddField":
-                    AddField(OpenTable(arg(0)), (string)arg(1), (string)arg(2), arg(3), (string)arg(4));
+                    AddField(OpenTable(arg(0)), (string)arg(1), (string)arg(2), arg(3));
                     break;
                 case "AlterField":
-                    AlterField(OpenTable(arg(0)), arg(1) is IField field ? field.Name : (string)arg(1), (string)arg(2), (string)arg(3), arg(5), (string)arg(6));
+                    AlterField(OpenTable(arg(0)), arg(1) is IField field ? field.Name : (string)arg(1), arg(2), (string)arg(3));
                     break;
                 case "Append":
                     ITable target = OpenTable(arg(1));
@@ -131,15 +131,13 @@ namespace ESRI.ArcGIS.Geoprocessing
             }
         }
 
-        private static void AddField(ITable table, string name, string type, object length, string alias)
+        private static void AddField(ITable table, string name, string type, object length)
         {
             IFieldEdit field = new FieldClass();
             field.Name_2 = name;
             field.Type_2 = FieldType(type);
             if (length != null && !(length is string s && s.Length == 0))
                 field.Length_2 = Convert.ToInt32(length, CultureInfo.InvariantCulture);
-            if (!string.IsNullOrEmpty(alias))
-                field.AliasName_2 = alias;
             table.AddField(field);
         }
 
@@ -148,19 +146,14 @@ namespace ESRI.ArcGIS.Geoprocessing
             switch ((type ?? string.Empty).ToUpperInvariant())
             {
                 case "TEXT": return esriFieldType.esriFieldTypeString;
-                case "FLOAT": return esriFieldType.esriFieldTypeSingle;
                 case "DOUBLE": return esriFieldType.esriFieldTypeDouble;
-                case "SHORT": return esriFieldType.esriFieldTypeSmallInteger;
-                case "LONG": return esriFieldType.esriFieldTypeInteger;
-                case "DATE": return esriFieldType.esriFieldTypeDate;
                 case "GUID": return esriFieldType.esriFieldTypeGUID;
-                case "BLOB": return esriFieldType.esriFieldTypeBlob;
                 default: throw new System.Runtime.InteropServices.COMException("The field type " + type + " is not valid.");
             }
         }
 
-        /// <summary>Renames a field or changes its alias; its length and nullability only while the table is empty.</summary>
-        private static void AlterField(ITable table, string fieldName, string newName, string newAlias, object length, string nullable)
+        /// <summary>Changes the length or nullability of a field of an empty table.</summary>
+        private static void AlterField(ITable table, string fieldName, object length, string nullable)
         {
             int index = table.FindField(fieldName);
             if (index < 0)
@@ -169,10 +162,6 @@ namespace ESRI.ArcGIS.Geoprocessing
             bool changesSchema = length != null || !string.IsNullOrEmpty(nullable);
             if (changesSchema && table.RowCount(null) > 0)
                 throw new System.Runtime.InteropServices.COMException("The length or nullability of " + fieldName + " can only be altered in an empty table.");
-            if (!string.IsNullOrEmpty(newName))
-                field.Name_2 = newName;
-            if (!string.IsNullOrEmpty(newAlias))
-                field.AliasName_2 = newAlias;
             if (length != null)
                 field.Length_2 = Convert.ToInt32(length, CultureInfo.InvariantCulture);
             if (!string.IsNullOrEmpty(nullable))
