@@ -1,17 +1,17 @@
 // Stand-in for the host application (not the real program): the catalog application that the host
-// hands the catalog's extensions, commands and menus. It is the application, its catalog (the tree
-// of one geodatabase) and the catalog's selection and view; as a host application it is also the
-// manager of its started extensions.
+// hands the catalog's extensions, commands and menus. It is the application (the manager of its
+// started extensions, with no document, map or editor), its catalog (the tree of one geodatabase)
+// and the catalog's selection and view.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using ESRI.ArcGIS.Catalog;
 using ESRI.ArcGIS.CatalogUI;
-using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Framework;
 
 namespace Host
 {
-    public class CatalogApplication : HostApplication, IGxApplication, IGxCatalog, IGxSelection, IGxView
+    public class CatalogApplication : ApplicationBase, IApplication, IGxApplication, IGxCatalog, IGxSelection, IGxView
     {
         private IGxObject _selected;
 
@@ -31,6 +31,11 @@ namespace Host
 
         /// <summary>Raised when an object tells the catalog that it was added, changed, deleted or refreshed.</summary>
         public event Action<IGxObject> ObjectsChanged;
+
+        /// <summary>The catalog has no document and shows no status messages.</summary>
+        public IDocument Document { get { return null; } }
+        public IStatusBar StatusBar { get { return null; } }
+        public ICommandItem CurrentTool { get; set; }
 
         public IGxCatalog Catalog { get { return this; } }
         public IGxObject SelectedObject { get { return _selected; } }

@@ -19,20 +19,16 @@ namespace Host
             _catalog = catalog;
             _log = log;
             Workspace = workspace;
-            WorkspaceName = (IWorkspaceName)((IDataset)workspace).FullName;
         }
 
         public IWorkspace Workspace { get; set; }
-        public IWorkspaceName WorkspaceName { get; set; }
-        public bool IsConnected { get { return true; } }
-        public bool IsRemoteDatabase { get { return false; } }
 
         public string Name { get { return Workspace.PathName; } }
         public string BaseName { get { return Name; } }
         public string FullName { get { return Name; } }
         public string Category { get { return "Database"; } }
         public UID ClassID { get { return null; } }
-        public IName InternalObjectName { get { return (IName)WorkspaceName; } }
+        public IName InternalObjectName { get { return ((IDataset)Workspace).FullName; } }
         public bool IsValid { get { return true; } }
         public IGxObject Parent { get { return null; } }
         public void Attach(IGxObject parent, IGxCatalog catalog) { }

@@ -59,19 +59,7 @@ namespace Host
         /// </summary>
         public static List<IMenuDef> Start(CatalogApplication app, IWorkspace workspace, Action<string> log)
         {
-            foreach (var type in Plugins.Registered(ExtensionCategories))
-            {
-                var extension = Plugins.Create(type, log) as IExtension;
-                if (extension == null) continue;
-                try
-                {
-                    object initializationData = app;
-                    extension.Startup(ref initializationData);
-                    app.Extensions.Add(extension);
-                    log("started catalog extension " + type.FullName);
-                }
-                catch (Exception ex) { log("extension " + type.FullName + " failed to start: " + ex.Message); }
-            }
+            app.StartExtensions(ExtensionCategories, log);
             foreach (var type in Plugins.Registered(DatabaseExtensionCategories))
             {
                 var extension = Plugins.Create(type, log) as IGxDatabaseExtension;
@@ -111,11 +99,7 @@ namespace Host
             app.Root.Release();
             foreach (var extension in app.DatabaseExtensions)
                 (extension as IDisposable)?.Dispose();
-            foreach (var extension in app.Extensions)
-            {
-                try { extension.Shutdown(); }
-                catch (Exception ex) { log("extension " + extension.GetType().FullName + " failed to shut down: " + ex.Message); }
-            }
+            app.ShutdownExtensions(log);
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the host application (not the real program): the application as extension manager
-// and dockable window manager, and what it keeps for the main window: the registered toolbars and
-// dockable windows, and the hooks of the combo boxes.
+// Stand-in for the host application (not the real program): the application as dockable window
+// manager, and what it keeps for the main window: the registered toolbars and dockable windows,
+// and the hooks of the combo boxes.
 using System;
 using System.Collections.Generic;
 using ESRI.ArcGIS.esriSystem;
@@ -9,23 +9,13 @@ using ESRI.ArcGIS.SystemUI;
 
 namespace Host
 {
-    public partial class HostApplication : IExtensionManager, IDockableWindowManager
+    public partial class HostApplication : IDockableWindowManager
     {
         public readonly List<IToolBarDef> ToolBars = new List<IToolBarDef>();
         public readonly List<HostDockableWindow> DockableWindows = new List<HostDockableWindow>();
         public readonly List<HostComboBoxHook> ComboBoxes = new List<HostComboBoxHook>();
         /// <summary>A dockable window was shown or hidden (the main window shows it as a panel).</summary>
         public event Action<HostDockableWindow> DockableWindowChanged;
-
-        public int ExtensionCount { get { return Extensions.Count; } }
-        public IExtension get_Extension(int index) { return Extensions[index]; }
-
-        /// <summary>By UID (class id or ProgID) or by name.</summary>
-        public IExtension FindExtension(object nameOrID)
-        {
-            var uid = nameOrID as UID;
-            return uid != null ? FindExtensionByCLSID(uid) : FindExtensionByName(Convert.ToString(nameOrID));
-        }
 
         /// <summary>A registered dockable window by its class id or ProgID (null when there is none).</summary>
         public IDockableWindow GetDockableWindow(UID id)

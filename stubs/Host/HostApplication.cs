@@ -13,8 +13,8 @@ using ESRI.ArcGIS.SystemUI;
 
 namespace Host
 {
-    /// <summary>The application: its document, status bar, started extensions, commands and current tool.</summary>
-    public partial class HostApplication : IApplication, IMxApplication, IStatusBar
+    /// <summary>The map application: its document, status bar, editor and current tool (its extensions and commands: see ApplicationBase).</summary>
+    public partial class HostApplication : ApplicationBase, IApplication, IMxApplication, IStatusBar
     {
         private readonly Dictionary<int, string> _messages = new Dictionary<int, string>();
         private ICommandItem _currentTool;
@@ -32,30 +32,11 @@ namespace Host
         /// <summary>The host's own editor extension, started before the parts' extensions.</summary>
         public readonly HostEditor Editor;
 
-        public readonly List<IExtension> Extensions = new List<IExtension>();
-        public readonly List<ICommandItem> Commands = new List<ICommandItem>();
-        public Func<int> WindowHandle = () => 0;
         public event Action Changed;
 
         public IDocument Document { get; private set; }
-        public int hWnd { get { return WindowHandle(); } }
-        public string Caption { get; set; }
         public IStatusBar StatusBar { get { return this; } }
         public IAppDisplay Display { get { return ((HostMap)((IMxDocument)Document).FocusMap).Display; } }
-
-        public IExtension FindExtensionByCLSID(UID extensionCLSID)
-        {
-            Guid id;
-            if (extensionCLSID == null) return null;
-            if (!Guid.TryParse(Convert.ToString(extensionCLSID.Value), out id))
-                return Extensions.Find(e => Plugins.ProgId(e.GetType()) == Convert.ToString(extensionCLSID.Value)) ?? FindExtensionByName(Convert.ToString(extensionCLSID.Value));
-            return Extensions.Find(e => e.GetType().GUID == id);
-        }
-
-        public IExtension FindExtensionByName(string extensionName)
-        {
-            return Extensions.Find(e => { try { return e.Name == extensionName; } catch { return false; } });
-        }
 
         /// <summary>A new current tool deactivates the one before it.</summary>
         public ICommandItem CurrentTool
@@ -85,15 +66,6 @@ namespace Host
         public IndexedProperty<int, string> Message
         {
             get { return new IndexedProperty<int, string>(get_Message, set_Message); }
-        }
-
-        /// <summary>A command by its name, ProgID or class id (a UID or a string).</summary>
-        public ICommandItem Find(object identifier)
-        {
-            var uid = identifier as UID;
-            var id = Convert.ToString(uid != null ? uid.Value : identifier);
-            return Commands.Find(c => c.Name == id || Plugins.ProgId(c.Command.GetType()) == id
-                || string.Equals(c.Command.GetType().GUID.ToString("B"), id, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -231,14 +203,14 @@ namespace Host
             return item != null && _items.Contains(item) ? item : null;
         }
 
-        /// <summary>Shows the items as a shortcut menu at the screen point; a chosen item runs when clicked.</summary>
+        /// <summary>Shows the items as a shortcut menu at the screen point (each greyed while its command is not Enabled); a chosen item runs when clicked.</summary>
         public ICommandItem Popup(int x = 0, int y = 0)
         {
             var menu = new System.Windows.Forms.ContextMenuStrip();
             foreach (var item in _items)
             {
                 var commandItem = item;
-                menu.Items.Add(commandItem.Caption, null, (s, e) => commandItem.Execute());
+                menu.Items.Add(commandItem.Caption, null, (s, e) => commandItem.Execute()).Enabled = Program.Safe(() => commandItem.Command.Enabled) == "True";
             }
             menu.Show(x, y);
             return null;

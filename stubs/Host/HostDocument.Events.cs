@@ -21,11 +21,5 @@ namespace Host
         {
             NewDocument?.Invoke();
         }
-
-        /// <summary>As the host does when a document has been opened.</summary>
-        public void OnOpenDocument()
-        {
-            OpenDocument?.Invoke();
-        }
     }
 }

@@ -168,11 +168,21 @@ namespace Host
                     if (def.Group) button.DropDownItems.Add(new ToolStripSeparator());
                     var item = _app.Find(def.ID);
                     var entry = button.DropDownItems.Add(item != null ? Program.Safe(() => item.Command.Caption) : def.ID + " (not here)");
-                    entry.Enabled = item != null;
+                    entry.Enabled = item != null && Program.Safe(() => item.Command.Enabled) == "True";
+                    entry.Tag = item;
                     if (item != null) entry.Click += (s, e) => RunCommand(item);
                 }
             }
             catch (Exception ex) { Log("menu " + menu.GetType().FullName + ": " + ex.Message); }
+            // As the host does when a menu opens: each item shows its command's Enabled state.
+            button.DropDownOpening += (s, e) =>
+            {
+                foreach (ToolStripItem entry in button.DropDownItems)
+                {
+                    var item = entry.Tag as ICommandItem;
+                    if (item != null) entry.Enabled = Program.Safe(() => item.Command.Enabled) == "True";
+                }
+            };
             return button;
         }
 

@@ -55,43 +55,21 @@ namespace Host
                 }
                 foreach (var window in app.DockableWindows)
                     log(string.Format("window   {0}: \"{1}\"", window.Definition.GetType().Assembly.GetName().Name, Safe(() => window.Caption)));
-                Shutdown(app, log);
+                app.ShutdownExtensions(log);
                 return 0;
             }
             int closeAfter = 0;
             if (args.Length > 1 && args[0] == "--close-after") int.TryParse(args[1], out closeAfter);
             Application.EnableVisualStyles();
             Application.Run(new MainForm(app, menus, closeAfter));
-            Shutdown(app, log);
+            app.ShutdownExtensions(log);
             return 0;
-        }
-
-        /// <summary>As the host does on closing: each started extension shuts down.</summary>
-        private static void Shutdown(HostApplication app, Action<string> log)
-        {
-            foreach (var extension in app.Extensions)
-            {
-                try { extension.Shutdown(); }
-                catch (Exception ex) { log("extension " + extension.GetType().FullName + " failed to shut down: " + ex.Message); }
-            }
         }
 
         /// <summary>Starts the registered extensions, then creates the registered commands, tools and menus.</summary>
         public static List<IMenuDef> Start(HostApplication app, Action<string> log)
         {
-            foreach (var type in Plugins.Registered(Plugins.ExtensionCategories))
-            {
-                var extension = Plugins.Create(type, log) as IExtension;
-                if (extension == null) continue;
-                try
-                {
-                    object initializationData = app;
-                    extension.Startup(ref initializationData);
-                    app.Extensions.Add(extension);
-                    log("started extension " + type.FullName);
-                }
-                catch (Exception ex) { log("extension " + type.FullName + " failed to start: " + ex.Message); }
-            }
+            app.StartExtensions(Plugins.ExtensionCategories, log);
             app.CreateDockableWindows(log);
             foreach (var type in Plugins.Registered(Plugins.CommandCategories))
             {

@@ -6,8 +6,5 @@ namespace ESRI.ArcGIS.Catalog
     public interface IGxDatabase
     {
         IWorkspace Workspace { get; set; }
-        IWorkspaceName WorkspaceName { get; set; }
-        bool IsConnected { get; }
-        bool IsRemoteDatabase { get; }
     }
 }
