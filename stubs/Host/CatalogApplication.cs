@@ -32,6 +32,9 @@ namespace Host
         /// <summary>Raised when an object tells the catalog that it was added, changed, deleted or refreshed.</summary>
         public event Action<IGxObject> ObjectsChanged;
 
+        /// <summary>Asks the catalog's view for a new label of the object, which renames it (the window edits the label in the tree).</summary>
+        public Action<IGxObject> EditLabel = obj => { };
+
         /// <summary>The catalog has no document and shows no status messages.</summary>
         public IDocument Document { get { return null; } }
         public IStatusBar StatusBar { get { return null; } }

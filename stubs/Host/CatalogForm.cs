@@ -1,7 +1,8 @@
 // Stand-in for the host application (not the real program): the catalog window. A toolbar holds a
 // button for each catalog command and a drop-down for each catalog menu; the tree shows the
 // geodatabase and what the catalog extensions find in it (its selection is the application's
-// SelectedObject; a right click shows the object's context menu); a log shows what the host did.
+// SelectedObject; a right click shows the object's context menu; a label edited renames the
+// object); a log shows what the host did.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -18,7 +19,7 @@ namespace Host
         private readonly CatalogApplication _app;
         private readonly List<IMenuDef> _menus;
         private readonly ToolStrip _toolbar = new ToolStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
-        private readonly TreeView _tree = new TreeView { Name = "tree", Dock = DockStyle.Fill, HideSelection = false };
+        private readonly TreeView _tree = new TreeView { Name = "tree", Dock = DockStyle.Fill, HideSelection = false, LabelEdit = true };
         private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 160 };
         private readonly Timer _timer = new Timer { Interval = 500 };
 
@@ -44,11 +45,15 @@ namespace Host
             {
                 var button = new ToolStripDropDownButton(Program.Safe(() => menu.Caption));
                 button.DropDownItems.AddRange(MenuItems(menu));
+                button.DropDownOpening += (s, e) => { button.DropDownItems.Clear(); button.DropDownItems.AddRange(MenuItems(menu)); };
                 _toolbar.Items.Add(button);
             }
 
             _tree.AfterSelect += (s, e) => { if (e.Node.Tag != _app.SelectedObject) _app.SetLocation((IGxObject)e.Node.Tag, null); };
             _tree.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Right) ShowContextMenu(e.Node, e.Location); };
+            _tree.BeforeLabelEdit += (s, e) => e.CancelEdit = Program.Safe(() => (e.Node.Tag as IGxObjectEdit)?.CanRename()) != "True";
+            _tree.AfterLabelEdit += (s, e) => Rename(e);
+            app.EditLabel = obj => Nodes(_tree.Nodes).FirstOrDefault(n => n.Tag == obj)?.BeginEdit();
             app.SelectionChanged += obj => { _tree.SelectedNode = Nodes(_tree.Nodes).FirstOrDefault(n => n.Tag == obj); RefreshStates(); };
             app.ObjectsChanged += obj => FillTree();
             FillTree();
@@ -116,13 +121,36 @@ namespace Host
         /// <summary>The registered menu whose class id the object names as its context menu.</summary>
         public IMenuDef ContextMenuOf(IGxObject obj)
         {
-            var ui = obj as IGxObjectUI;
-            Guid id;
-            if (ui == null || !Guid.TryParse(Program.Safe(() => ui.ContextMenu?.Value), out id)) return null;
-            return _menus.FirstOrDefault(m => m.GetType().GUID == id);
+            return MenuOf(Program.Safe(() => (obj as IGxObjectUI)?.ContextMenu?.Value));
         }
 
-        /// <summary>The menu's items: each a catalog command (greyed while not Enabled, "(not here)" when the host has none of that id).</summary>
+        private IMenuDef MenuOf(string classId)
+        {
+            Guid id;
+            return Guid.TryParse(classId, out id) ? _menus.FirstOrDefault(m => m.GetType().GUID == id) : null;
+        }
+
+        /// <summary>The New menu: the items of the menu that the selected object names as its new menu (greyed when it names none that is here).</summary>
+        private ToolStripMenuItem NewMenu()
+        {
+            var selected = _app.SelectedObject as IGxObjectUI;
+            var menu = MenuOf(Program.Safe(() => selected?.NewMenu?.Value));
+            var entry = new ToolStripMenuItem("New") { Enabled = menu != null };
+            if (menu != null) entry.DropDownItems.AddRange(MenuItems(menu));
+            return entry;
+        }
+
+        /// <summary>A label edited in the tree renames its object; the node keeps the label when the object took it.</summary>
+        private void Rename(NodeLabelEditEventArgs e)
+        {
+            var obj = (IGxObject)e.Node.Tag;
+            if (e.Label == null) return;
+            try { ((IGxObjectEdit)obj).Rename(e.Label); }
+            catch (Exception ex) { Log(obj.GetType().Name + ": " + ex.Message); }
+            e.CancelEdit = Program.Safe(() => obj.Name) != e.Label;
+        }
+
+        /// <summary>The menu's items: each a catalog command (greyed while not Enabled, "(not here)" when the host has none of that id), the New menu a submenu.</summary>
         public ToolStripItem[] MenuItems(IMenuDef menu)
         {
             var items = new List<ToolStripItem>();
@@ -133,6 +161,7 @@ namespace Host
                     var def = new ItemDef();
                     menu.GetItemInfo(i, def);
                     if (def.Group) items.Add(new ToolStripSeparator());
+                    if (string.Equals(def.ID, "esriCatalogUI.FileNewMenu", StringComparison.OrdinalIgnoreCase)) { items.Add(NewMenu()); continue; }
                     var item = _app.Find(def.ID);
                     var entry = new ToolStripMenuItem(item != null ? Program.Safe(() => item.Command.Caption) : def.ID + " (not here)") { Tag = item };
                     entry.Enabled = item != null && Program.Safe(() => item.Command.Enabled) == "True";

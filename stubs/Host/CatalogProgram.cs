@@ -54,8 +54,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Starts the catalog's extensions, opens its database extensions, creates its commands and
-        /// menus with the catalog application, and puts the geodatabase at the top of the tree, selected.
+        /// Starts the catalog's extensions, opens its database extensions, creates its own commands and the
+        /// registered commands and menus with the catalog application, and puts the geodatabase at the top
+        /// of the tree, selected.
         /// </summary>
         public static List<IMenuDef> Start(CatalogApplication app, IWorkspace workspace, Action<string> log)
         {
@@ -68,6 +69,8 @@ namespace Host
                 app.DatabaseExtensions.Add(extension);
                 log("opened catalog database extension " + type.FullName);
             }
+            foreach (var command in CatalogObjectCommand.Of(app))
+                app.Commands.Add(new CommandItem(command));
             foreach (var type in Plugins.Registered(CommandCategories))
             {
                 var command = Plugins.Create(type, log) as ICommand;
