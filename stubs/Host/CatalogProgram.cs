@@ -54,24 +54,13 @@ namespace Host
         }
 
         /// <summary>
-        /// Starts the catalog's extensions, opens its database extensions, creates its commands and
-        /// menus with the catalog application, and puts the geodatabase at the top of the tree, selected.
+        /// Starts the catalog's extensions, opens its database extensions, creates its own commands and the
+        /// registered commands and menus with the catalog application, and puts the geodatabase at the top
+        /// of the tree, selected.
         /// </summary>
         public static List<IMenuDef> Start(CatalogApplication app, IWorkspace workspace, Action<string> log)
         {
-            foreach (var type in Plugins.Registered(ExtensionCategories))
-            {
-                var extension = Plugins.Create(type, log) as IExtension;
-                if (extension == null) continue;
-                try
-                {
-                    object initializationData = app;
-                    extension.Startup(ref initializationData);
-                    app.Extensions.Add(extension);
-                    log("started catalog extension " + type.FullName);
-                }
-                catch (Exception ex) { log("extension " + type.FullName + " failed to start: " + ex.Message); }
-            }
+            app.StartExtensions(ExtensionCategories, log);
             foreach (var type in Plugins.Registered(DatabaseExtensionCategories))
             {
                 var extension = Plugins.Create(type, log) as IGxDatabaseExtension;
@@ -80,6 +69,8 @@ namespace Host
                 app.DatabaseExtensions.Add(extension);
                 log("opened catalog database extension " + type.FullName);
             }
+            foreach (var command in CatalogObjectCommand.Of(app))
+                app.Commands.Add(new CommandItem(command));
             foreach (var type in Plugins.Registered(CommandCategories))
             {
                 var command = Plugins.Create(type, log) as ICommand;
@@ -111,11 +102,7 @@ namespace Host
             app.Root.Release();
             foreach (var extension in app.DatabaseExtensions)
                 (extension as IDisposable)?.Dispose();
-            foreach (var extension in app.Extensions)
-            {
-                try { extension.Shutdown(); }
-                catch (Exception ex) { log("extension " + extension.GetType().FullName + " failed to shut down: " + ex.Message); }
-            }
+            app.ShutdownExtensions(log);
         }
     }
 }
