@@ -11,34 +11,38 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Maps the tool's gap option to the core calibration type: Summation adds the gap's length,
-        /// Increment adds the increment, Ignore adds nothing.
+        /// Maps the tool's gap option to the core calibration type; Continue becomes Overshoot, and
+        /// any unknown value falls back to Interpolate.
         /// </summary>
         public static GapCalibrationType GetGapCalibrationType(EnumCalibrationGeometryGaps enumCalibrationGeometryGaps)
         {
             switch (enumCalibrationGeometryGaps)
             {
-                case EnumCalibrationGeometryGaps.Summation:
-                    return GapCalibrationType.AddingEuclideanDistance;
-                case EnumCalibrationGeometryGaps.Increment:
-                    return GapCalibrationType.AddingIncrement;
+                case EnumCalibrationGeometryGaps.Continue:
+                    return GapCalibrationType.Overshoot;
+                case EnumCalibrationGeometryGaps.Stop:
+                    return GapCalibrationType.Stop;
+                case EnumCalibrationGeometryGaps.Interpolate:
                 default:
-                    return GapCalibrationType.Ignore;
+                    return GapCalibrationType.Interpolate;
             }
         }
 
         /// <summary>
-        /// The tool's gap option for a network's gap calibration. The tool has no stepping option: a
-        /// stepping network is offered Increment, which also applies its increment at the gap.
+        /// Reverse of the mapping above; unknown values also fall back to Interpolate, so the round
+        /// trip holds for the three named cases.
         /// </summary>
         public static EnumCalibrationGeometryGaps GetGapCalibrationType(GapCalibrationType gapCalibrationType)
         {
             switch (gapCalibrationType)
             {
-                case GapCalibrationType.AddingEuclideanDistance:
-                    return EnumCalibrationGeometryGaps.Summation;
+                case GapCalibrationType.Overshoot:
+                    return EnumCalibrationGeometryGaps.Continue;
+                case GapCalibrationType.Stop:
+                    return EnumCalibrationGeometryGaps.Stop;
+                case GapCalibrationType.Interpolate:
                 default:
-                    return EnumCalibrationGeometryGaps.Increment;
+                    return EnumCalibrationGeometryGaps.Interpolate;
             }
         }
 

@@ -47,8 +47,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             LrsFeatureLayer lrsLayer = null;
             if (_advancedLrsExtension != null)
             {
-                // Only a layer registered as a Route entity counts here; such a layer is matched in
-                // GetRouteLayerList and takes the network path in IdentifyLocation instead.
+                // Only a layer registered as a Route entity counts here; a layer registered as a
+                // Centerline is matched in GetRouteLayerList instead and takes the network path in
+                // IdentifyLocation.
                 var index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(obj => obj.FeatureLayer == featureLayer && obj.EntityType == LrsEntityType.Route);
                 if (index >= 0)
                     lrsLayer = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers[index];

@@ -213,19 +213,21 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         PartialMatchForFromMeasure = LOCATING_E_FROM_PARTIAL_MATCH,
         PartialMatchForToMeasure = LOCATING_E_TO_PARTIAL_MATCH,
         PartialMatchForFromAndToMeasures = LOCATING_E_FROM_TO_PARTIAL_MATCH,
-        // The feature changed handlers' names of the locating codes.
-        CantLocRouteId = LOCATING_E_INVALIDRID,
-        MissingInput = LOCATING_E_INVALIDRID,
-        GpsNoRouteId = LOCATING_E_INVALIDRID,
-        NoRouteId = LOCATING_E_INVALIDRID,
-        GPSVertexInvalid = LOCATING_E_INVALID_XY_LOCATION,
-        NoRangesForRoute = LOCATING_E_CANT_FIND_ROUTE,
+        // The feature changed handlers' name of the code they mean.
         RouteNotFound = LOCATING_E_CANT_FIND_ROUTE,
-        NoMeasureForDateRange = LOCATING_E_CANT_FIND_ROUTE,
-        FromEventRouteNotFound = LOCATING_E_CANT_FIND_ROUTE,
-        GpsMissingRequiredOffset = LOCATING_E_CANT_FIND_PARENT_EVENT,
-        NonGeocodeableLocation = LOCATING_E_CANT_FIND_PARENT_EVENT,
-        NotInitializedTemporal = LOCATING_E_CANT_FIND_PARENT_EVENT,
+        // The feature changed handlers' own errors, each with its own text: values of their own
+        // after the measure translation codes.
+        CantLocRouteId = PartialMatchWithGaps + 1,
+        MissingInput,
+        GpsNoRouteId,
+        NoRouteId,
+        GPSVertexInvalid,
+        NoRangesForRoute,
+        NoMeasureForDateRange,
+        FromEventRouteNotFound,
+        GpsMissingRequiredOffset,
+        NonGeocodeableLocation,
+        NotInitializedTemporal,
     }
 
     /// <summary>

@@ -276,12 +276,24 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     /// </summary>
     public enum EnumCalibrationGeometryGaps
     {
+        // Other names of the Update Calibration Points tool's Summation and Increment options.
+        // Mono's ToString gives, of two names of one value, the one its binary search over the
+        // names sorted by value (declaration order kept) meets; declared first, these two leave
+        // the tool's names shown. A member added here can change which name it meets.
+        Continue = Summation,
+        Stop = Increment,
         ADDING_INCREMENT = 0,
         ADDING_EUCLIDEAN_DISTANCE = 1,
         STEPPING_INCREMENT = 2,
         Summation,
         Increment,
         Ignore,
+
+        /// <summary>
+        /// Gaps interpolated: a value of its own, which no option of the tool sets; calibrated as
+        /// Ignore.
+        /// </summary>
+        Interpolate,
     }
 
     /// <summary>
@@ -310,6 +322,28 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         Ignore,
 
+        // Settings of their own, which no network has (a network has one of the three types
+        // above): the branches that test for them are not taken.
+        /// <summary>
+        /// A network whose gaps are calibrated (as the length of an added route event asks).
+        /// </summary>
+        Active,
+
+        /// <summary>
+        /// An extension before the route's start overlaps the old measures by its length.
+        /// </summary>
+        Overlapped,
+
+        /// <summary>
+        /// A reassigned stretch takes the gap out of its own measure range.
+        /// </summary>
+        Proportional,
+
+        /// <summary>
+        /// The existing measures are kept; the gap is not taken off a section's range.
+        /// </summary>
+        KeepExistingMeasures,
+
         // Other names of the three network types, as the callers name them. Nothing shows or
         // lists this enum's names; the network's XML keeps the first name of each value.
         Square = SteppingIncrement,
@@ -330,6 +364,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         NoCalibrationPoint = AddingEuclideanDistance,
         EuclideanDistance = AddingEuclideanDistance,
         AdjustExistingMeasures = AddingEuclideanDistance,
+        // The core types of the Update Calibration Points tool's gap options by their other names
+        // (Continue, Stop, Interpolate): Summation, Increment, Ignore.
+        Overshoot = AddingEuclideanDistance,
+        Stop = AddingIncrement,
+        Interpolate = Ignore,
     }
 
     /// <summary>

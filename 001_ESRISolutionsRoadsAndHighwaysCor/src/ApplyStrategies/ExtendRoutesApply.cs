@@ -234,11 +234,13 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
 
             if (extendingAt == ExtendingAt.AtBeginning)
             {
-                // For a gap before the old start: a stepping increment ends the new piece at the old
-                // first measure, otherwise the gap (its length or the network's increment) is left
-                // open below it. E.g. from 10, gap 2 gives 10 or 8 as the end.
+                // For a gap before the old start: concatenated ends the new piece at the old first
+                // measure, overlapped pushes it past by the selected length, otherwise the gap is
+                // left open below it. E.g. from 10, length 4, gap 2 gives 10, 14 or 8 as the end.
                 if (network.GapCalibration == GapCalibrationType.Concatenated)
                     toPoint = routeFromMeasure;
+                else if (network.GapCalibration == GapCalibrationType.Overlapped)
+                    toPoint = routeFromMeasure + totalSgLength;
                 else
                     toPoint = routeFromMeasure - gapLength;
 
@@ -247,8 +249,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
 
             if (extendingAt == ExtendingAt.AtEnd)
             {
-                // Extending at the end starts past the old last measure by the gap; a stepping
-                // increment then takes the gap back off the end. E.g. last 50, gap 2, length 6 gives 52 to
+                // Extending at the end starts past the old last measure by the gap; concatenated
+                // then takes the gap back off the end. E.g. last 50, gap 2, length 6 gives 52 to
                 // 56, or 52 to 58 otherwise.
                 fromPoint = routeLastMeasure + gapLength;
                 if (network.GapCalibration == GapCalibrationType.Concatenated)

@@ -433,8 +433,8 @@ public sealed class RealignRouteApply : ITransCoreApply
         // Reset on every call because the field outlives a single apply and is read later by
         // UpdateDownstreamRealignCpValues.
         _subtractStep = false;
-        // The step is only considered when the network calibrates gaps by a stepping increment;
-        // every other setting leaves it false.
+        // The step is only considered when the network uses no gap calibration; every other
+        // setting leaves it false.
         if (_network.GapCalibration != GapCalibrationType.None)
         {
             return;

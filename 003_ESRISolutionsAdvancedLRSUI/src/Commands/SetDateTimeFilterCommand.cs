@@ -131,8 +131,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                 for (int i = 0; i < lrsFeatureLayers.Count; ++i)
                 {
                     LrsFeatureLayer lrsFeatureLayer = lrsFeatureLayers[i];
-                    // Event and bound-event (centerline) layers are skipped: a centerline layer has
-                    // no date filter; the other layers decide the common date.
+                    // Event and bound-event layers are skipped; only network layers decide the
+                    // common date.
                     if (lrsFeatureLayer.EntityType == LrsEntityType.Event ||
                         lrsFeatureLayer.EntityType == LrsEntityType.BoundEvent)
                         continue;

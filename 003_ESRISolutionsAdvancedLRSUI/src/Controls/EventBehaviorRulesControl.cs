@@ -630,7 +630,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 						var a = (ActivityTypes)t;
 						if (!ebHash.ContainsKey(a))
 						{
-							var defaultBehavior = a == ActivityTypes.CartoRealignRoute ? EventBehaviorType.HonorReferentLocation : EventBehaviorType.EventMeasureChanges;
+							var defaultBehavior = a == ActivityTypes.CartoRealignRoute ? EventBehaviorType.HonorReferentLocation : EventBehaviorType.StayPut;
 							ebHash.Add(a, defaultBehavior);
 						}
 

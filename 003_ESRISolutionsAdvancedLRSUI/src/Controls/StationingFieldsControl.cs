@@ -509,7 +509,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
         this.ResultedEvent.AheadStationField = "";
         this.ResultedEvent.BackStationField = "";
         this.ResultedEvent.StationMeasureIncreaseField = "";
-        this.ResultedEvent.ReferenceOffsetType = Solutions.AdvancedLRS.Core.EventReferenceOffsetType.NoOffset;
+        this.ResultedEvent.ReferenceOffsetType = Solutions.AdvancedLRS.Core.EventReferenceOffsetType.Undefined;
       }
 
       return true;

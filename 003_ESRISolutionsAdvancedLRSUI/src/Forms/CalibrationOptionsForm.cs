@@ -115,7 +115,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             // Item order must match GapCalibrationType's numbering, because that property and the
             // handlers cast SelectedIndex to it.
             cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.STEPPING_INCREMENT.ToString());
-            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.ADDING_INCREMENT.ToString());
+            cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.Interpolate.ToString());
             cboGapCalibrationType.Items.Add(EnumCalibrationGeometryGaps.ADDING_EUCLIDEAN_DISTANCE.ToString());
             cboGapCalibrationType.SelectedIndex = 0;
 

@@ -533,13 +533,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             GetClosestPointInfo(ext, sourceRoutePolyline, targetRoutePolyline, out extendingWithGapAt, out gapLength, out firstM);
 
             // The source is placed before the target's start, so measures are worked backwards
-            // from firstM. Example: firstM 10, gap 2, source length 5, without a stepping
-            // increment gives ToMeasure 8 and FromMeasure 3.
+            // from firstM. Example: firstM 10, gap 2, source length 5, non-fixed and
+            // non-proportional mode gives ToMeasure 8 and FromMeasure 3.
             if (extendingWithGapAt == ExtendingAt.AtBegin)
             {
                 if (network.GapCalibration == GapCalibrationType.Fixed)
                 {
                     _targetRouteParametersModel.ToMeasure = firstM;
+                }
+                else if (network.GapCalibration == GapCalibrationType.Proportional)
+                {
+                    _targetRouteParametersModel.ToMeasure = firstM + totalLengthInNetworkUnits;
                 }
                 else
                 {
@@ -549,7 +553,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             }
 
             // With a known gap start (the ToPoint M of the part before the one the source meets),
-            // the new stretch starts after the gap. A stepping increment adds no gap.
+            // the new stretch starts after the gap. Fixed calibration adds no gap.
             if (extendingWithGapAt == ExtendingAt.Middle)
             {
                 if (!gapStartM.HasValue)
@@ -563,11 +567,15 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                         gapLength = 0;
                     _targetRouteParametersModel.FromMeasure = gapStartM.Value + gapLength;
                     _targetRouteParametersModel.ToMeasure = _targetRouteParametersModel.FromMeasure + totalLengthSource;
+                    // Proportional calibration takes the gap out of the stretch's own range, so
+                    // the overall span stays From plus the source length.
+                    if (network.GapCalibration == GapCalibrationType.Proportional)
+                        _targetRouteParametersModel.ToMeasure = _targetRouteParametersModel.FromMeasure + totalLengthSource - gapLength;
                 }
             }
 
             // The source is placed after the target's end, and the gap is added first. Example:
-            // firstM 20, gap 1, length 5. A stepping increment gives From 21 and To 25; other modes give From 21
+            // firstM 20, gap 1, length 5. Fixed gives From 21 and To 25; other modes give From 21
             // and To 26.
             if (extendingWithGapAt == ExtendingAt.AtEnd)
             {
@@ -964,7 +972,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             RouteParametersController.RouteParametersModelErrors errors;
 
             errors = _sourceRouteParametersController.ValidateModel();
-            if (errors != RouteParametersController.RouteParametersModelErrors.None)
+            if (errors != RouteParametersController.RouteParametersModelErrors.Undefined)
             {
                 toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(errors);
                 return false;
@@ -982,7 +990,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 }
             }
             errors = _targetRouteParametersController.ValidateModel();
-            if (errors != RouteParametersController.RouteParametersModelErrors.None)
+            if (errors != RouteParametersController.RouteParametersModelErrors.Undefined)
             {
                 toolStripStatusLabel1.Text =
                     RouteParametersController.GetErrorMessage(errors);

@@ -599,7 +599,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
       }
 
       RouteParametersController.RouteParametersModelErrors retVal = _routeParametersController.ValidateModel();
-      if (retVal != RouteParametersController.RouteParametersModelErrors.None)
+      if (retVal != RouteParametersController.RouteParametersModelErrors.NoError)
       {
         toolStripStatusLabel1.Text = RouteParametersController.GetErrorMessage(retVal);
         return false;

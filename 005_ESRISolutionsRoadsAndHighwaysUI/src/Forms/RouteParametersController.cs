@@ -322,7 +322,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 				double extendedAtValue;
 				// if we have a gap network and the source polyline is touching another event and 
 				// it is extending from it's To Measure then subtract the extension amount from the actual source polyline length
-				if ((GeometryHelper.DoesSourceGeoTouch(ext, _routeParametersModel.RouteId,
+				if ((ext.Network.GapCalibration == GapCalibrationType.Active) &&
+					(GeometryHelper.DoesSourceGeoTouch(ext, _routeParametersModel.RouteId,
 						_routeParametersModel.EffectiveDate, out extendingType, out extendedAtValue) == ExtendingAt.Routeevent) &&
 					(extendingType == ExtendingAt.ToM))
 				{

@@ -703,7 +703,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
                 double gapCalibrationLength;
                 if (ext.Network.GapCalibration == GapCalibrationType.AdjustExistingMeasures)
                 {
-                    // With AddingEuclideanDistance the gap is the straight-line distance between
+                    // With AdjustExistingMeasures the gap is the straight-line distance between
                     // the section ends, converted to network units. Otherwise the configured gap
                     // offset is used.
                     gapCalibrationLength = activity.OrigFromPnt.GetEuclideanDistance(activity.OrigToPnt);
@@ -713,8 +713,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Utils
                 else
                     gapCalibrationLength = network.GapCalibrationOffset;
 
-                // Every gap calibration subtracts the gap from the section length.
-                double totalRange = toMeasure - fromMeasure - gapCalibrationLength;
+                double totalRange;
+                if (ext.Network.GapCalibration != GapCalibrationType.KeepExistingMeasures)
+                {
+                    // KeepExistingMeasures ignores the gap. The other settings subtract it from
+                    // the section length.
+                    totalRange = toMeasure - fromMeasure - gapCalibrationLength;
+                }
+                else
+                {
+                    totalRange = toMeasure - fromMeasure;
+                }
 
                 //The downstream range is measured starting with the fromMeasure.
                 //We have to make sure this range goes out to the end of the cps.
