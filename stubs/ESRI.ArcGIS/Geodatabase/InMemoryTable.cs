@@ -138,9 +138,12 @@ namespace ESRI.ArcGIS.Geodatabase
                     throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
                 _workspace.RecordChange(this, row.OID, _rows[row.OID]);
             }
-            // Told before the values are written, so what the editor's listeners set on the row is stored with it.
-            _workspace.OnRowEdited(row, _rows.ContainsKey(row.OID) ? esriDifferenceType.esriDifferenceTypeUpdateNoChange : esriDifferenceType.esriDifferenceTypeInsert);
+            esriDifferenceType change = _rows.ContainsKey(row.OID) ? esriDifferenceType.esriDifferenceTypeUpdateNoChange : esriDifferenceType.esriDifferenceTypeInsert;
             _rows[row.OID] = CopyValues(row.Values);
+            // Told once the row is written; what the editor's listeners set on the row then is stored
+            // with it, unless they aborted the operation (which put the row back) or deleted the row.
+            if (_workspace.OnRowEdited(row, change) && _rows.ContainsKey(row.OID))
+                _rows[row.OID] = CopyValues(row.Values);
         }
 
         /// <summary>A field that may not be null must have a value (object id and global id fields are filled here).</summary>
@@ -161,9 +164,11 @@ namespace ESRI.ArcGIS.Geodatabase
             object[] old;
             if (!_rows.TryGetValue(oid, out old))
                 throw new System.Runtime.InteropServices.COMException("The row has been deleted.", unchecked((int)0x80040218));
-            _workspace.OnRowEdited(ReadRow(oid), esriDifferenceType.esriDifferenceTypeDeleteNoChange);
+            InMemoryRow row = ReadRow(oid);
             _workspace.RecordChange(this, oid, old);
             _rows.Remove(oid);
+            // Told once the row is removed: an abort of the operation in the event puts it back.
+            _workspace.OnRowEdited(row, esriDifferenceType.esriDifferenceTypeDeleteNoChange);
         }
 
         /// <summary>Puts back a row as it was (used when edits are undone).</summary>

@@ -24,6 +24,7 @@ namespace ESRI.ArcGIS.Geodatabase
         // Rows as they were before the session (or operation) first changed them: table, object id -> values (null: the row did not exist).
         private Dictionary<Tuple<InMemoryTable, int>, object[]> _sessionChanges;
         private Dictionary<Tuple<InMemoryTable, int>, object[]> _operationChanges;
+        private int _restores;
 
         public InMemoryWorkspace()
             : this("in_memory")
@@ -251,16 +252,19 @@ namespace ESRI.ArcGIS.Geodatabase
         }
 
         /// <summary>
-        /// Raised while the workspace is being edited, during Store and Delete, before the table
-        /// is written: a row created (Insert, with its new object id), changed (UpdateNoChange) or
+        /// Raised while the workspace is being edited, during Store and Delete, once the table is
+        /// written: a row created (Insert, with its new object id), changed (UpdateNoChange) or
         /// deleted (DeleteNoChange). The host's editor listens to it.
         /// </summary>
         public event Action<IRow, esriDifferenceType> RowEdited;
 
-        internal void OnRowEdited(IRow row, esriDifferenceType change)
+        /// <summary>Raises RowEdited; false when the listeners put rows back (aborted the operation).</summary>
+        internal bool OnRowEdited(IRow row, esriDifferenceType change)
         {
+            int restores = _restores;
             if (_isBeingEdited && RowEdited != null)
                 RowEdited(row, change);
+            return restores == _restores;
         }
 
         /// <summary>Called by a table before it changes a row: keeps the row's first state for the session and the operation.</summary>
@@ -275,6 +279,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
         private void Restore(Dictionary<Tuple<InMemoryTable, int>, object[]> changes)
         {
+            _restores++;
             if (changes == null)
                 return;
             foreach (KeyValuePair<Tuple<InMemoryTable, int>, object[]> change in changes)
