@@ -1,7 +1,8 @@
 // Stand-in for the host application (not the real program): the host's editor extension, found
 // under its ProgID "esriEditor.Editor". It runs the edit session of one workspace of the
 // stand-in's in-memory geodatabase and raises the editor events for the features created, changed
-// and deleted in it (the workspace tells it, during Store and Delete). No snapping, no sketch.
+// and deleted in it (the workspace tells it, during Store and Delete, once the change is written)
+// and for the selection of the map's layers changing (the map tells it). No snapping, no sketch.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -55,6 +56,8 @@ namespace Host
             _workspace = edit;
             var memory = workspace as InMemoryWorkspace;
             if (memory != null) memory.RowEdited += RowEdited;
+            var view = MapEvents;
+            if (view != null) view.SelectionChanged += MapSelectionChanged;
             OnStartEditing?.Invoke();
         }
 
@@ -65,6 +68,8 @@ namespace Host
             _workspace.StopEditing(saveChanges);
             var memory = _workspace as InMemoryWorkspace;
             if (memory != null) memory.RowEdited -= RowEdited;
+            var view = MapEvents;
+            if (view != null) view.SelectionChanged -= MapSelectionChanged;
             _workspace = null;
             if (saveChanges) OnSaveEdits?.Invoke();
             OnStopEditing?.Invoke(saveChanges);
@@ -96,6 +101,15 @@ namespace Host
             if (change == esriDifferenceType.esriDifferenceTypeInsert) OnCreateFeature?.Invoke(obj);
             else if (change == esriDifferenceType.esriDifferenceTypeDeleteNoChange) OnDeleteFeature?.Invoke(obj);
             else OnChangeFeature?.Invoke(obj);
+        }
+
+        /// <summary>The view events of the document's map.</summary>
+        private IActiveViewEvents_Event MapEvents { get { return (_application?.Document as IMxDocument)?.FocusMap as IActiveViewEvents_Event; } }
+
+        /// <summary>While editing, the selection of the map's layers changing changes the edit selection.</summary>
+        private void MapSelectionChanged()
+        {
+            OnSelectionChanged?.Invoke();
         }
 
         /// <summary>The selected features of the map's layers over the edit workspace.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the host application (not the real program): the map's graphics (elements kept,
-// added and deleted; drawn nowhere) and the view events raised when layers are added or deleted.
+// added and deleted; drawn nowhere) and the view events raised when layers are added or deleted
+// and when a layer's selection changes.
 using System.Collections.Generic;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geometry;
@@ -19,14 +20,24 @@ namespace Host
 
         private void OnItemAdded(ILayer layer)
         {
+            var featureLayer = layer as FeatureLayerClass;
+            if (featureLayer != null) featureLayer.FeatureLayerSelectionChanged += OnSelectionChanged;
             ItemAdded?.Invoke(layer);
             ContentsChanged?.Invoke();
         }
 
         private void OnItemDeleted(ILayer layer)
         {
+            var featureLayer = layer as FeatureLayerClass;
+            if (featureLayer != null) featureLayer.FeatureLayerSelectionChanged -= OnSelectionChanged;
             ItemDeleted?.Invoke(layer);
             ContentsChanged?.Invoke();
+        }
+
+        /// <summary>A layer of the map told that its selection changed.</summary>
+        private void OnSelectionChanged()
+        {
+            SelectionChanged?.Invoke();
         }
 
         public void AddElement(IElement element, int zorder) { _elements.Add(element); }

@@ -6,7 +6,7 @@ namespace ESRI.ArcGIS.Carto
 
     /// <summary>
     /// A map layer drawing a feature class: keeps its feature class, name, visibility, definition
-    /// query, selection and layer extensions.
+    /// query, selection and layer extensions; SelectionChanged tells that its selection changed.
     /// </summary>
     public class FeatureLayerClass : IGeoFeatureLayer, IFeatureLayerDefinition2, IFeatureSelection, IDataLayer2, ILayerExtensions, ITableDefinition, IDisplayString
     {
@@ -37,7 +37,9 @@ namespace ESRI.ArcGIS.Carto
             set { _selectionSet = value; }
         }
         public void Clear() { SelectionSet = null; }
-        public void SelectionChanged() { }
+        /// <summary>Raised by SelectionChanged; the map the layer is in listens to it.</summary>
+        public event System.Action FeatureLayerSelectionChanged;
+        public void SelectionChanged() { FeatureLayerSelectionChanged?.Invoke(); }
         public ESRI.ArcGIS.esriSystem.IName DataSourceName { get; set; }
         public int ExtensionCount { get { return _extensions.Count; } }
         public object get_Extension(int index) { return _extensions[index]; }
