@@ -124,9 +124,10 @@ namespace Host
                 var featureClass = (layer as IFeatureLayer)?.FeatureClass;
                 var selection = (layer as IFeatureSelection)?.SelectionSet;
                 if (featureClass == null || selection == null || ((IDataset)featureClass).Workspace != _workspace) continue;
-                var ids = selection.IDs;
-                for (int id = ids.Next(); id >= 0; id = ids.Next())
-                    result.Add(featureClass.GetFeature(id));
+                ICursor cursor;
+                selection.Search(null, false, out cursor);
+                for (var row = cursor.NextRow(); row != null; row = cursor.NextRow())
+                    result.Add((IFeature)row);
             }
             return result;
         }
