@@ -123,7 +123,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 // class for the range lookup; without one the network feature class is built
                 // dynamically.
                 int index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => (
-                                                                                                              lrsLayer.EntityType == LrsEntityType.Event &&
+                                                                                                              lrsLayer.EntityType == LrsEntityType.RtLrsType &&
                                                                                                               lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace &&
                                                                                                               lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId &&
                                                                                                               lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId &&
