@@ -1103,6 +1103,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			string errorMessage;
 			string routeId = getRouteId();
 			bool isValid = RouteUtils.ValidateInputRouteId(_highwayDataManagementExtension, routeId, out errorMessage);
+			// The reassign target (the box whose measure graphics are hidden) may be a route still to be made.
+			if (_activityType == ActivityTypes.ReassignRoute && !IsDisplayMeasureGraphics)
+				isValid = RouteUtils.ValidateInputRouteIdReassignRoute(_highwayDataManagementExtension, routeId, out errorMessage);
 
 			RouteIdError = "";
 			if (!isValid)
