@@ -228,7 +228,9 @@ namespace ESRI.Solutions.Tests
         /// <summary>
         /// Load Routes into a network that has routes (the update controller the command picks then):
         /// the calibration options are confirmed, the calibration joins the load's edit operation, and
-        /// the reloaded route is kept with its calibration points.
+        /// the reloaded route is kept with its calibration points and calibrated by them (measures 0..100
+        /// along its length) before its events would be placed on it again. (With events on the route,
+        /// placing them stops at a first-commit Marshal.ReleaseComObject of a cursor: no COM here.)
         /// </summary>
         [Fact]
         public void LoadRoutesIntoANetworkWithRoutesKeepsThemWithCalibrationPoints()
@@ -243,8 +245,11 @@ namespace ESRI.Solutions.Tests
             var shown = LoadThroughTheForm(new UpdateRoutesController(controller.Lrs), network);
 
             Assert.Empty(shown);
-            Assert.Equal(1, _ws.OpenFeatureClass("Routes").FeatureCount(null));
+            var routes = _ws.OpenFeatureClass("Routes");
+            Assert.Equal(1, routes.FeatureCount(null));
             Assert.Equal(2, _ws.OpenFeatureClass("CalibrationPoint").FeatureCount(null));
+            var route = (IPolyline)routes.Search(null, false).NextFeature().Shape;
+            Assert.Equal(new[] { 0.0, 100.0 }, new[] { route.FromPoint.M, route.ToPoint.M });
         }
 
         /// <summary>

@@ -17,7 +17,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     /// out (from the geometry length, the route's own m-values or its from/to measure fields); an
     /// existing calibration point of the route within the search tolerance of such a location is
     /// updated when its measure differs by more than the measure tolerance, and a location with no
-    /// calibration point near it gets a new one.
+    /// calibration point near it gets a new one. The network's stored routes are then rebuilt with
+    /// the measures of their calibration points.
     /// </summary>
     public partial class CalibrationPointUpdater
     {
@@ -68,7 +69,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         #region Public Methods
 
         /// <summary>
-        /// Updates the calibration points of the network for the given routes.
+        /// Updates the calibration points of the network for the given routes, then calibrates the
+        /// network's stored routes among them with those points.
         /// </summary>
         /// <param name="calculationMethod">How the measures are worked out: M_ON_ROUTE_*, TotalRouteMeasure and TotalCalibratedRouteMeasure read the route's m-values,
         /// ATTRIBUTE_FIELDS_* and Attribute interpolate the from/to measure fields along the route, the others use the route length
@@ -248,6 +250,15 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     {
                         _stepProgressor.Step();
                     }
+                }
+
+                // The network's stored routes take their measures from the points written (a
+                // network without a route feature class has none to calibrate).
+                if (!string.IsNullOrEmpty(network.PersistedFeatureClassName))
+                {
+                    IQueryFilter routesFilter = new QueryFilterClass();
+                    routesFilter.WhereClause = routeIdsToProcess.BuildSqlInClause(network.PersistedFeatureClassRouteIdFieldName, true);
+                    new NetworkPersistenceManager(_lrs, network).RegenerateRoutesShapes(routesFilter, null, null, _messages);
                 }
 
                 saveEdits = true;
