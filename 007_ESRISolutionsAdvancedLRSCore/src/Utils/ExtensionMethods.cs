@@ -311,13 +311,15 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         }
 
         /// <summary>
-        /// The table name without its database and owner qualifiers (db.owner.table gives table).
-        /// With removeOwner false only the database is removed (owner.table).
+        /// The table name without its workspace path and its database and owner qualifiers
+        /// (db.owner.table and C:\data\x.gdb\table give table). With removeOwner false only the path
+        /// and the database are removed (owner.table).
         /// </summary>
         public static string GetLocalTableName(this string name, bool removeOwner = true)
         {
             if (string.IsNullOrEmpty(name))
                 return name;
+            name = name.Substring(name.LastIndexOfAny(new[] { '\\', '/' }) + 1);
             var parts = name.Split('.');
             if (removeOwner || parts.Length < 3)
                 return removeOwner ? parts[parts.Length - 1] : name;
