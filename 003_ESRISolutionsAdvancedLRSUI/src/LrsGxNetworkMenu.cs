@@ -57,7 +57,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             BeginGroup(); //Separator
             AddItem("esriCatalogUI.FileNewMenu");
-            if (ProductEnvironment.GetProductType() != ProductType.None)
+            if (ProductEnvironment.GetProductType() != ProductType.ArcGISPro)
             {
                 BeginGroup(); //Separator
                 AddItem("esriCatalogUI.PropertiesMenuItem");

@@ -56,7 +56,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             BeginGroup(); //Separator
             AddItem("{06cf2741-1eb9-4a7e-ab4a-483341da184d}"); //Upgrade LRS
             BeginGroup(); //Separator
-            if (ProductEnvironment.GetProductType() != ProductType.None)
+            if (ProductEnvironment.GetProductType() != ProductType.ArcGISPro)
             {
                 AddItem("esriCatalogUI.PropertiesMenuItem");
             }
