@@ -119,11 +119,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
             // dates.
             if (fromDateChanged || toDateChanged || routeIdChanged)
             {
-                // A loaded event layer on the same workspace, LRS and network supplies the feature
+                // A loaded route layer on the same workspace, LRS and network supplies the feature
                 // class for the range lookup; without one the network feature class is built
                 // dynamically.
                 int index = _advancedLrsExtension.MxDocumentEventsHandler.LrsLayers.FindIndex(lrsLayer => (
-                                                                                                              lrsLayer.EntityType == LrsEntityType.Event &&
+                                                                                                              lrsLayer.EntityType == LrsEntityType.RtLrsType &&
                                                                                                               lrsLayer.Lrs.FeatureWorkspace == _lrsFeatureLayer.Lrs.FeatureWorkspace &&
                                                                                                               lrsLayer.Lrs.LrsId == _lrsFeatureLayer.Lrs.LrsId &&
                                                                                                               lrsLayer.Network.NetworkId == _lrsFeatureLayer.Network.NetworkId &&
