@@ -59,6 +59,7 @@ namespace Host
             _map.MouseDown += (s, e) => WithTool(t => t.OnMouseDown(Button(e), Shift(), e.X, e.Y));
             _map.MouseMove += (s, e) => WithTool(t => t.OnMouseMove(Button(e), Shift(), e.X, e.Y));
             _map.MouseUp += (s, e) => WithTool(t => t.OnMouseUp(Button(e), Shift(), e.X, e.Y));
+            _map.MouseUp += (s, e) => { if (e.Button == MouseButtons.Right) WithTool(t => t.OnContextMenu(e.X, e.Y)); };
             _map.DoubleClick += (s, e) => WithTool(t => t.OnDblClick());
 
             Program.Lines.ForEach(Log);
@@ -186,13 +187,13 @@ namespace Host
             return button;
         }
 
-        /// <summary>A tool becomes the current tool; a command runs.</summary>
+        /// <summary>A tool becomes the current tool; each is clicked.</summary>
         private void RunCommand(ICommandItem item)
         {
             try
             {
                 if (item.Command is ITool) _app.CurrentTool = item;
-                else item.Command.OnClick();
+                item.Command.OnClick();
             }
             catch (Exception ex) { Log(item.Command.GetType().Name + ": " + ex.Message); }
         }
