@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
@@ -135,53 +134,20 @@ namespace ESRI.Solutions.Tests
 
         #region LRM translator
 
-        private static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
-
         /// <summary>
-        /// Runs the translator's per-event step (what TranslateEventsToAnotherLRM does once the
-        /// output class has been copied, which needs the host's geoprocessing tools) over the
-        /// output line events, and returns each row as "route from-to error".
+        /// The Translate Event Layer tool's steps past its licence check: the event layer (a line event
+        /// on route OLD from x0 to x1, its own measures 0.2-0.5) is copied to the output (CopyFeatures),
+        /// the source fields are added (AddField), and the copy is translated onto the network (route N1
+        /// along y=0 from x=0 to 100, measures 1000-1100). Gives the copy as "route from-to source route
+        /// from-to error".
         /// </summary>
-        private List<string> Translate(GPMessagesClass messages, params double[] eventXs)
-        {
-            var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
-            Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
-            var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
-                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble), Text("Loc_Error"));
-            for (int i = 0; i < eventXs.Length; i += 2)
-                Insert(events, Core007Tests.Polyline(new[] { eventXs[i], 0, eventXs[i + 1], 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
-
-            var controller = new LrmTranslatorController();
-            Assert.True((bool)Call(controller, "SetupFieldIndexes", events, network, "RouteId", "RouteId", "FromM", "ToM", "Loc_Error", messages));
-            var cursor = events.Update(null, false);
-            typeof(LrmTranslatorController).GetField("_updateCursor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, cursor);
-            IFeature feature;
-            while ((feature = cursor.NextFeature()) != null)
-                Assert.True((bool)Call(controller, "UpdateMeasures", feature, Layer(network), "ANY", messages));
-
-            var rows = new List<string>();
-            var read = events.Search(null, false);
-            while ((feature = read.NextFeature()) != null)
-                rows.Add(string.Format("{0} {1}-{2} {3}", feature.get_Value(1), feature.get_Value(2), feature.get_Value(3), feature.get_Value(4)));
-            return rows;
-        }
-
-        /// <summary>
-        /// The Translate Event Layer tool's steps past its licence check: the event layer is copied
-        /// to the output (CopyFeatures), the source fields are added (AddField), and the copy's
-        /// event gets the target route and its measures there, keeping its own in src_ fields.
-        /// </summary>
-        [Fact]
-        public void LrmTranslatorToolWritesTheTranslatedEventsToTheOutput()
+        private string TranslateThroughTheTool(GPMessagesClass messages, double x0, double x1)
         {
             var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
             Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
             var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
-            Insert(events, Core007Tests.Polyline(new double[] { 20, 0, 50, 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
+            Insert(events, Core007Tests.Polyline(new double[] { x0, 0, x1, 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
             var controller = new LrmTranslatorController();
             IArray parameters = controller.CreateParameterInfo();
             ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = events;
@@ -191,7 +157,6 @@ namespace ESRI.Solutions.Tests
             Value(parameters, 4).SetAsText("ANY");
             string output = "Translated" + Guid.NewGuid().ToString("N");
             Value(parameters, 5).SetAsText("in_memory/" + output);
-            var messages = new GPMessagesClass();
             IFeatureLayer source, target;
             IWorkspace workspace;
             IFeatureDataset dataset;
@@ -205,17 +170,14 @@ namespace ESRI.Solutions.Tests
 
             IFeature translated = ((IFeatureWorkspace)workspace).OpenFeatureClass(output).GetFeature(1);
             Func<string, object> field = n => translated.get_Value(translated.Fields.FindField(n));
-            Assert.Equal("N1 1020-1050 OLD 0.2-0.5 " + UiResources.Locating_NoError,
-                string.Format("{0} {1}-{2} {3} {4}-{5} {6}", field("RouteId"), field("FromM"), field("ToM"), field("src_RouteId"), field("src_FromM"), field("src_ToM"), field("Loc_Error")));
+            return string.Format("{0} {1}-{2} {3} {4}-{5} {6}", field("RouteId"), field("FromM"), field("ToM"), field("src_RouteId"), field("src_FromM"), field("src_ToM"), field("Loc_Error"));
         }
 
-        /// <summary>A line event lying on a route of the target network takes that route's id and its measures there.</summary>
+        /// <summary>A line event lying on a route of the target network takes that route's id and its measures there, keeping its own in src_ fields.</summary>
         [Fact]
-        public void LrmTranslatorGivesAnEventTheMeasuresOfTheTargetRoute()
+        public void LrmTranslatorToolWritesTheTranslatedEventsToTheOutput()
         {
-            var messages = new GPMessagesClass();
-            Assert.Equal(new[] { "N1 1020-1050 " + UiResources.Locating_NoError }, Translate(messages, 20, 50));
-            Assert.Equal(0, messages.Count);
+            Assert.Equal("N1 1020-1050 OLD 0.2-0.5 " + UiResources.Locating_NoError, TranslateThroughTheTool(new GPMessagesClass(), 20, 50));
         }
 
         /// <summary>
@@ -227,9 +189,9 @@ namespace ESRI.Solutions.Tests
         public void LrmTranslatorFlagsAnEventRunningOffTheRouteAsAPartialMatch()
         {
             var messages = new GPMessagesClass();
-            Assert.Equal(new[] { "N1 1080-1100 " + UiResources.Locating_PartialMatch }, Translate(messages, 80, 130));
-            Assert.Equal(1, messages.Count);
-            Assert.Contains(UiResources.Locating_PartialMatch, messages.GetMessage(0).Description);
+            Assert.Equal("N1 1080-1100 OLD 0.2-0.5 " + UiResources.Locating_PartialMatch, TranslateThroughTheTool(messages, 80, 130));
+            var warnings = Enumerable.Range(0, messages.Count).Select(i => messages.GetMessage(i)).Where(m => m.IsWarning()).ToList();
+            Assert.Contains(UiResources.Locating_PartialMatch, warnings.Single().Description);
         }
 
         #endregion

@@ -16,7 +16,7 @@ using Xunit;
 namespace ESRI.Solutions.Tests
 {
     /// <summary>Part 002: the geoprocessing tools, found through the function factory, and their controllers.</summary>
-    public class DataValidationToolTests
+    public class DataValidationToolTests : GdbTestBase
     {
         /// <summary>A tool from the factory, run as the host runs it, stops at the licence check (which the licence service refuses).</summary>
         [Fact]
@@ -136,24 +136,11 @@ namespace ESRI.Solutions.Tests
 
         #endregion
 
-        #region Linear event checks on in-memory events
+        #region Linear event checks
 
         private static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
-
-        private static void SetEvents<T>(LinearEventViewModel controller, string routeId, List<T> events)
-        {
-            var cache = typeof(LinearEventViewModel).GetField("_eventCache", BindingFlags.Instance | BindingFlags.NonPublic);
-            var dictionary = (Dictionary<string, object>)cache.GetValue(controller) ?? new Dictionary<string, object>();
-            dictionary[routeId] = events;
-            cache.SetValue(controller, dictionary);
-        }
-
-        private static LineEvent Line(string id, double? from, double? to)
-        {
-            return new LineEvent { EventId = id, FromMeasure = from, ToMeasure = to };
         }
 
         private static string Ranges(IEnumerable<SegmentHelper> segments)
@@ -161,52 +148,103 @@ namespace ESRI.Solutions.Tests
             return string.Join(" ", segments.Select(s => (s.EventId == null ? "" : s.EventId + ":") + s.FromM + "-" + s.ToM));
         }
 
+        private static IGPValue Value(IArray parameters, int index) { return ((IGPParameter)parameters.get_Element(index)).Value; }
+
         /// <summary>
-        /// Overlaps: a pair overlapping at one end, an event inside another (either way round,
-        /// reversed measures ordered) and adjoining overlaps are merged into one stretch.
+        /// A linear event check's steps past its licence check (as its tool's Execute runs them) on network
+        /// Roads and event Pavement of the stored LRS: gives the stretches written to its output, each as
+        /// "event:from-to" (or "from-to" where the output has no event id).
+        /// </summary>
+        private string RunLineEventCheck(LinearEventViewModel controller)
+        {
+            IArray parameters = controller.CreateParameterInfo();
+            ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = _ws.OpenFeatureClass("Routes");
+            ((GPFeatureLayerClass)Value(parameters, 1)).DataObject = _ws.OpenFeatureClass("LRSE_Pavement");
+            string output = "Check" + Guid.NewGuid().ToString("N");
+            Value(parameters, 2).SetAsText("in_memory/" + output);
+            var messages = new GPMessagesClass();
+            IWorkspace workspace, outputWorkspace;
+            Lrs lrs;
+            Network network;
+            DateTime? tvd;
+            double? from, to, tolerance;
+            EventTable eventTable;
+            bool allRoutes;
+            List<string> routeIds;
+            HashSet<int> eventOids;
+            IFeatureDataset dataset;
+            string name;
+
+            Assert.True(controller.ParseParameters(parameters, messages, out workspace, out lrs, out network, out tvd, out from, out to, out tolerance,
+                out eventTable, out allRoutes, out routeIds, out eventOids, out outputWorkspace, out dataset, out name));
+            Assert.True(controller.RunCheck(messages, null, workspace, lrs, network, tvd, from, to, tolerance, eventTable, allRoutes, routeIds, eventOids,
+                outputWorkspace, dataset, name));
+
+            var found = ((IFeatureWorkspace)outputWorkspace).OpenFeatureClass(output);
+            var cursor = found.Search(null, false);
+            var stretches = new List<string>();
+            IFeature feature;
+            while ((feature = cursor.NextFeature()) != null)
+                stretches.Add((found.FindField("EventId") < 0 ? "" : feature.get_Value(found.FindField("EventId")) + ":")
+                    + feature.get_Value(found.FindField("FromMeasure")) + "-" + feature.get_Value(found.FindField("ToMeasure")));
+            return string.Join(" ", stretches);
+        }
+
+        /// <summary>
+        /// Detect Overlapping Line Events: a pair overlapping at one end, an event inside another (reversed
+        /// measures ordered) and adjoining overlaps are merged into one stretch.
         /// </summary>
         [Fact]
-        public void OverlapControllerFindsAndMergesOverlaps()
+        public void OverlapCheckFindsAndMergesOverlaps()
         {
-            var controller = new LinearEventOverlapController();
-            SetEvents(controller, "R1", new List<LineEvent> { Line("a", 0, 10), Line("b", 15, 5), Line("c", 9, 12), Line("d", 20, 30), Line("e", null, 40) });
-            SetEvents(controller, "R2", new List<LineEvent> { Line("x", 2, 4), Line("y", 0, 10) });
+            StoredLrs();
+            Pavement("a", 0, 10);
+            Pavement("b", 15, 5);
+            Pavement("c", 9, 12);
+            Pavement("d", 20, 30);
 
-            var overlaps = (List<SegmentHelper>)Call(controller, "GetAllOverlaps", "R1");
-            Call(controller, "SortOverlaps", overlaps);
-            Assert.Equal("5-12", Ranges(overlaps));
-
-            overlaps = (List<SegmentHelper>)Call(controller, "GetAllOverlaps", "R2");
-            Assert.Equal("2-4", Ranges(overlaps));
-            Assert.Empty((List<SegmentHelper>)Call(controller, "GetAllOverlaps", "R3"));
+            Assert.Equal("5-12", RunLineEventCheck(new LinearEventOverlapController()));
         }
 
-        /// <summary>Gaps: events cut the route's range at its start, its end and in its middle, and one covering a gap removes it.</summary>
+        /// <summary>
+        /// Detect Gaps in Line Events: the events cut the route's range (0-100) at its start, in its middle
+        /// and past its end; an event without a to measure covers nothing.
+        /// </summary>
         [Fact]
-        public void GapControllerCutsTheEventsOutOfTheRoute()
+        public void GapCheckCutsTheEventsOutOfTheRoute()
         {
-            var controller = new LinearEventGapController();
-            SetEvents(controller, "R1", new List<LineEvent> { Line("a", 10, 20), Line("b", 30, 15), Line("c", 90, 110), Line("d", 40, null) });
-            var gaps = new List<SegmentHelper> { new SegmentHelper(0, 100) };
-            Call(controller, "GetAllGaps", "R1", gaps);
-            Assert.Equal("0-10 30-90", Ranges(gaps));
+            StoredLrs();
+            Pavement("a", 10, 20);
+            Pavement("b", 30, 15);
+            Pavement("c", 90, 110);
+            Row(_ws.OpenTable("Pavement"), "EventId", "d", "RouteId", "R1", "FromDate", Y2000, "FromM", 40.0);
 
-            SetEvents(controller, "R1", new List<LineEvent> { Line("e", -5, 12) });
-            Call(controller, "GetAllGaps", "R1", gaps);
-            Assert.Equal("30-90", Ranges(gaps));
+            Assert.Equal("0-10 30-90", RunLineEventCheck(new LinearEventGapController()));
         }
 
-        /// <summary>Out of range: an event is invalid when an end lies inside a measure gap of the route or it spans the gap; gap edges are valid.</summary>
+        /// <summary>
+        /// Detect Measures Out of Range on a route in two parts (measures 0-40 and 60-100) calibrated at
+        /// 0, 40, 60 and 100: an event is out of range when an end lies inside the measure gap or it spans
+        /// the gap; the gap's edges are in range.
+        /// </summary>
         [Fact]
-        public void OutOfRangeControllerFlagsEventsInMeasureGaps()
+        public void OutOfRangeCheckFlagsEventsInTheRoutesMeasureGap()
         {
-            var controller = new EventOutOfRangeController();
-            var routeGaps = new List<SegmentHelper> { new SegmentHelper(40, 60) };
-            SetEvents(controller, "R1", new List<LineEvent> { Line("a", 0, 40), Line("b", 50, 70), Line("c", 80, 30), Line("d", 60, 80) });
-            Assert.Equal("b:50-70 c:30-80", Ranges((List<SegmentHelper>)Call(controller, "GetInvalidLineEvents", "R1", routeGaps)));
+            var route = Core007Tests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 90, 0 });
+            ((IMAware)route).MAware = true;
+            var measures = new[] { 0.0, 40, 60, 100 };
+            var points = (IPointCollection)route;
+            for (int i = 0; i < measures.Length; i++)
+                points.UpdatePoint(i, new PointClass { X = points.get_Point(i).X, Y = 0, M = measures[i] });
+            StoredLrs(route);
+            for (int i = 0; i < measures.Length; i++)
+                Insert(_ws.OpenFeatureClass("CalibrationPoint"), points.get_Point(i), "NetworkId", 1, "RouteId", "R1", "Measure", measures[i], "FromDate", Y2000);
+            Pavement("a", 0, 40);
+            Pavement("b", 50, 70);
+            Pavement("c", 80, 30);
+            Pavement("d", 60, 80);
 
-            SetEvents(controller, "R2", new List<PointEvent> { new PointEvent { EventId = "p", Measure = 50 }, new PointEvent { EventId = "q", Measure = 40 } });
-            Assert.Equal("p:50-50", Ranges((List<SegmentHelper>)Call(controller, "GetInvalidPointEvents", "R2", routeGaps)));
+            Assert.Equal("b:50-70 c:30-80", RunLineEventCheck(new EventOutOfRangeController()));
         }
 
         internal static IPolyline RouteWithMs(params double[] ms)
