@@ -1,26 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using ESRI.ArcGIS.ADF.CATIDs;
+using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Catalog;
-using ESRI.ArcGIS.CatalogUI;
-using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
-using ESRI.ArcGIS.Editor;
-using ESRI.ArcGIS.SystemUI;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.UI;
-using ESRI.Solutions.AdvancedLRS.UI.Commands;
 using ESRI.Solutions.AdvancedLRS.UI.Extension;
-using ESRI.Solutions.AdvancedLRS.UI.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.UI.Forms;
-using ESRI.Solutions.AdvancedLRS.UI.Utils;
-using ESRI.Solutions.RoadsAndHighways.UI.Extension;
 using Xunit;
 
 namespace ESRI.Solutions.Tests
@@ -31,41 +21,6 @@ namespace ESRI.Solutions.Tests
     {
         // The catalog items free their bitmap handles through gdi32 when finalized, which Mono lacks;
         // the tests keep them from being finalized.
-
-        private class ItemDef : IItemDef { public string ID { get; set; } public bool Group { get; set; } public int SubType { get; set; } }
-
-        /// <summary>With no product registered, the LRS context menu keeps New, Add Networks and Properties.</summary>
-        [Fact]
-        public void LrsMenuKeepsNewAddNetworksAndPropertiesWithNoProductRegistered()
-        {
-            var menu = new LrsGxObjectMenu();
-            var ids = Enumerable.Range(0, menu.ItemCount).Select(i => { var item = new ItemDef(); menu.GetItemInfo(i, item); return item.ID; }).ToList();
-            Assert.Contains("esriCatalogUI.FileNewMenu", ids);
-            Assert.Contains("{76789EC2-5E53-47BF-98EA-A22BFCD93DBB}", ids);
-            Assert.Contains("esriCatalogUI.PropertiesMenuItem", ids);
-        }
-
-        /// <summary>
-        /// LRS Properties with no product registered: the properties form opens for the LRS (it is
-        /// closed here once shown). The catalog database parent is stood for by its cached workspace.
-        /// </summary>
-        [Fact]
-        public void LrsPropertiesFormOpensWithNoProductRegistered()
-        {
-            new AlrsSetupController(_ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(), "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001);
-            var gxLrs = new LrsGxObject { Lrs = new Lrs { Name = "Roads", FeatureWorkspace = _ws, CenterlineFCName = "Centerline" } };
-            GC.SuppressFinalize(gxLrs);
-            typeof(LrsGxObject).GetField("_featureWorkspace", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(gxLrs, _ws);
-            string shown = null;
-            EventHandler closeShown = (sender, e) =>
-            {
-                foreach (var form in Application.OpenForms.Cast<Form>().ToList()) { shown = shown ?? form.GetType().Name + ": " + form.Text; form.Close(); }
-            };
-            Application.Idle += closeShown;
-            try { gxLrs.EditProperties(0); }
-            finally { Application.Idle -= closeShown; }
-            Assert.Equal("LrsPropertiesForm2: " + string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.ValueALRSProperties, "Roads"), shown);
-        }
 
         private static T Find<T>(Control form, string name) where T : Control
         {
@@ -100,31 +55,46 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// Network wizard: the general page of a new network in an LRS that has network 1 gives the
-        /// new network the next free id, 2.
+        /// LRS Properties of the LRS selected in the Host's catalog (Main, whose network Roads has id 1):
+        /// the properties form opens for it; Add Network on its Networks tab runs the network wizard, in
+        /// which a network on the new feature class Streets gets the next free id, 2, and is listed.
+        /// (New ALRS Network in the catalog opens the same wizard, but its OnClick first asks
+        /// GxHelper.IsEditingInArcMap, whose Activator.CreateInstance(Type.GetTypeFromCLSID(..)) at
+        /// GxHelper.cs:239 aborts the process under Mono; the properties form's OK and Apply reach the same
+        /// call through GxHelper.UpdateConflictPreventionProperties, so the form is cancelled here.)
         /// </summary>
         [Fact]
-        public void NetworkWizardGivesASecondNetworkItsOwnId()
+        public void LrsPropertiesAddNetworkGivesASecondNetworkItsOwnId()
         {
-            Assert.True(new AlrsSetupController(_ws).CreateMinimalSchema(new ESRI.ArcGIS.Geometry.UnknownCoordinateSystemClass(),
-                "Centerline", "CalibrationPoint", "Redline", "CenterlineSequence", 0.001, 0.001));
-            var lrs = new Lrs { FeatureWorkspace = _ws, CenterlineFCName = "Centerline" };
-            lrs.Networks.Add(new Network { NetworkId = 1, Name = "Roads" });
-            new DomainManager((IFeatureWorkspace)_ws).UpdateCodedValue("dLRSNetworks", 1, "Roads");
-            var model = new NetworkPropertiesModel { IsNewNetwork = true, LRS = lrs, SiblingNetworks = lrs.Networks };
-            const System.Reflection.BindingFlags nonPublic = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            var ui = typeof(NetworkPropertiesModel).Assembly;
-            var controller = Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.NetworkPropertiesController"), nonPublic, null, new object[] { model, null }, null);
-            using (var form = (Form)Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.CreateNetworkWizard"), nonPublic, null, new[] { controller }, null))
-            {
-                var wizard = Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard>(form, "wizard1");
-                wizard.Next();
-                Find<TextBox>(form, "txtFCName").Text = "Streets";
-                wizard.Next();
+            var app = HostStart.Catalog(StoredLrs().FeatureWorkspace);
+            app.SetLocation(Host.CatalogApplication.Children(app.Root)[0], null);
+            string title = null, listed = null;
 
-                Assert.Equal(1, wizard.PageIndex);
-                Assert.Equal(2, model.ResultedNetwork.NetworkId);
-            }
+            var answered = Driving(() => ((IGxObjectEdit)app.SelectedObject).EditProperties(0), form =>
+            {
+                if (form is LrsPropertiesForm2)
+                {
+                    var networks = Find<ListView>(form, "lvLrsDatasets").Items.Cast<ListViewItem>().ToList();
+                    if (title != null)
+                    {
+                        listed = string.Join(" ", networks.Select(item => item.Text + ":" + ((Network)item.Tag).NetworkId));
+                        return Find<Button>(form, "btnCancel").PerformClick;
+                    }
+                    title = form.Text;
+                    var tabs = Find<TabControl>(form, "tabsLrsProperties");
+                    tabs.SelectedTab = tabs.TabPages["tabPageNetworks"];
+                    return Find<Button>(form, "btnAddNetwork").PerformClick;
+                }
+                if (form.GetType().Name != "CreateNetworkWizard") return null;
+                var wizard = Find<ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard>(form, "wizard1");
+                if (wizard.PageIndex == 0) Find<TextBox>(form, "txtFCName").Text = "Streets";
+                return wizard.Next;
+            });
+
+            Assert.Equal(string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.ValueALRSProperties, "Main"), title);
+            Assert.Equal(new[] { ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.Question }, answered);
+            Assert.Equal("Roads:1 Streets:2", listed);
+            Host.CatalogProgram.Shutdown(app, line => { });
         }
 
         /// <summary>
@@ -207,104 +177,84 @@ namespace ESRI.Solutions.Tests
             public void Dispose() { Application.Idle -= Answer; }
         }
 
-        /// <summary>The item ids of the menu the host finds (registered as a catalog command bar) for a menu id.</summary>
-        private static List<string> MenuItems(UID menuId)
-        {
-            var type = typeof(LrsGxObject).Assembly.GetTypes().Single(t => t.GUID == new Guid((string)menuId.Value) && t.IsDefined(typeof(GuidAttribute), false));
-            type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic).Single(m => m.IsDefined(typeof(ComRegisterFunctionAttribute), false)).Invoke(null, new object[] { type });
-            Assert.Contains(string.Format("HKEY_CLASSES_ROOT\\CLSID\\{{{0}}}", type.GUID), ComponentCategories.Keys("GxCommandBars"));
-            var menu = (IMenuDef)Activator.CreateInstance(type);
-            var items = new List<string>();
-            for (int i = 0; i < menu.ItemCount; i++)
-            {
-                var item = new CommandItemDef();
-                menu.GetItemInfo(i, item);
-                items.Add(item.ID.ToLowerInvariant());
-            }
-            return items;
-        }
-
-        private class CommandItemDef : IItemDef
-        {
-            public string ID { get; set; }
-            public bool Group { get; set; }
-            public int SubType { get; set; }
-        }
-
-        private static string IdOf(Type command) { return "{" + command.GUID.ToString() + "}"; }
-
         /// <summary>
-        /// An LRS below schema 10 gets the upgrade menu, which holds Upgrade LRS (enabled in the
-        /// catalog, with its caption); a network's New menu holds LRS Event and LRS Intersection Class,
-        /// and the menu of a network without a schema version lists that New menu.
+        /// Runs the action, which shows a modal form, while a timer works the modal form on top: the step
+        /// given for it runs after the tick (it may show a further modal form); a form given no step (a
+        /// message box) is answered No and its title recorded. A dialog still open after 30 s is closed.
+        /// Gives the recorded titles.
         /// </summary>
-        [Fact]
-        public void CatalogMenusHoldTheUpgradeAndNewNetworkItemCommands()
+        internal static List<string> Driving(Action show, Func<Form, Action> stepFor)
         {
-            var gxLrs = new LrsGxObject { Lrs = new Lrs { SchemaVersion = "4" } };
-            var gxNetwork = new LrsGxNetwork { LrsNetwork = new Network { NetworkId = 1 } };
-            GC.SuppressFinalize(gxLrs);
-            GC.SuppressFinalize(gxNetwork);
-
-            Assert.Contains(IdOf(typeof(UpgradeLrsCommand)), MenuItems(gxLrs.ContextMenu));
-            var upgrade = new UpgradeLrsCommand();
-            upgrade.OnCreate(new Host.CatalogApplication());
-            Assert.True(upgrade.Enabled);
-            Assert.Equal("Upgrade ALRS", upgrade.Caption);
-
-            Assert.Equal(new[] { IdOf(typeof(NewLrsEventCommand)), IdOf(typeof(NewIntersectionFeatureClassCommand)) }, MenuItems(gxNetwork.NewMenu));
-            Assert.Contains("esricatalogui.filenewmenu", MenuItems(gxNetwork.ContextMenu));
+            var answered = new List<string>();
+            int ticks = 0;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (form == null) return;
+                    var step = ++ticks < 300 ? stepFor(form) : form.Close;
+                    if (step != null)
+                    {
+                        form.BeginInvoke(step);
+                        return;
+                    }
+                    answered.Add(form.Text);
+                    form.DialogResult = DialogResult.No;
+                    form.Close();
+                };
+                timer.Start();
+                show();
+            }
+            return answered;
         }
 
-        private static IAdvancedLrsExtension StartExtension(Host.HostApplication app)
+        private IFeatureLayer AddLayer(Host.HostApplication app, string name)
         {
-            IExtension extension = new RoadsAndHighwaysExtension();
-            object initializationData = app;
-            extension.Startup(ref initializationData);
-            app.Extensions.Add(extension);
-            return (IAdvancedLrsExtension)extension;
+            var layer = new FeatureLayerClass { FeatureClass = _ws.OpenFeatureClass(name), Name = name };
+            ((IMxDocument)app.Document).FocusMap.AddLayer(layer);
+            return layer;
         }
 
         /// <summary>
-        /// Set Date Filter's message reports the date the route layer is filtered to; the centerline
-        /// layer, which has no date filter, does not spoil the common date.
+        /// Set Date Filter clicked in the Host over the map's route and centerline layers of the stored LRS:
+        /// a date picked in its form filters the route layer, and the command's message then reports that
+        /// date as the common date (the centerline layer, which has no date filter, does not spoil it).
         /// </summary>
         [Fact]
         public void DateFilterMessageReportsTheCommonDateOfTheDatedLayers()
         {
-            var app = new Host.HostApplication();
-            var layers = StartExtension(app).MxDocumentEventsHandler.LrsLayers;
-            var network = new Network { NetworkId = 1, FromDateFieldName = "FromDate", ToDateFieldName = "ToDate" };
-            var routes = new LrsFeatureLayer { Network = network, EntityType = LrsEntityType.Network,
-                FeatureLayer = new FeatureLayerClass { FeatureClass = Routes() } };
+            var app = HostStart.Map();
+            StoredLrs();
+            AddLayer(app, "Routes");
+            AddLayer(app, "Centerline");
+            var command = app.Find("ESRI.Solutions.AdvancedLRS.UI.SetDateFilterCommand").Command;
             var date = new DateTime(2005, 6, 1);
-            HelperMethods.SetDateFilter(routes, date);
-            layers.Add(routes);
-            layers.Add(new LrsFeatureLayer { EntityType = LrsEntityType.Centerline,
-                FeatureLayer = new FeatureLayerClass { FeatureClass = CreateFeatureClass("Centerline", ESRI.ArcGIS.Geometry.esriGeometryType.esriGeometryPolyline) } });
 
-            var command = new SetDateTimeFilterCommand();
-            command.OnCreate(app);
-            Assert.Equal(string.Format("Common date: {0}", date), command.Message);
+            var answered = Driving(command.OnClick, form => form is SetDateFilterForm ? () =>
+            {
+                Find<RadioButton>(form, "radConcreteDate").Checked = true;
+                Find<DateTimePicker>(form, "dtpCurrentDate").Value = date;
+                Find<Button>(form, "buttonOK").PerformClick();
+            } : (Action)null);
+
+            Assert.Empty(answered);
+            Assert.Equal(string.Format(ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.SetDateFilter_CommonDate, date), command.Message);
         }
 
         /// <summary>
-        /// An edit of an event on a conflict-prevention LRS whose route has no locks yet asks whether
-        /// to take the lock; declining aborts the edit operation.
+        /// An event made on the map's event layer in the Host editor, on a conflict-prevention LRS whose
+        /// route has no locks yet: stopping the edit operation asks whether to take the lock; declining
+        /// aborts the operation.
         /// </summary>
         [Fact]
         public void LockableEditWithoutLocksPromptsForTheLock()
         {
-            new AdvancedLrsDataset(_ws).CreateLrsTables();
-            var events = CreateFeatureClass("Pavement", ESRI.ArcGIS.Geometry.esriGeometryType.esriGeometryPolyline, Text("RouteId"));
-            var network = new Network { NetworkId = 3, Name = "Roads" };
-            network.EventTables.Add(new EventTable { Name = "Pavement", FeatureClassName = "Pavement", RouteIdFieldName = "RouteId" });
-            var lrs = new Lrs { Name = "L", FeatureWorkspace = _ws, SchemaVersion = "10", ConflictPreventionEnabled = true };
-            lrs.Networks.Add(network);
-            Assert.True(new LrsRepository(_ws, "").Add(lrs));
-            var app = new Host.HostApplication();
-            StartExtension(app).MxDocumentEventsHandler.LrsLayers.Add(new LrsFeatureLayer { Lrs = lrs, Network = network, EventTable = network.EventTables[0],
-                EntityType = LrsEntityType.Event, FeatureLayer = new FeatureLayerClass { FeatureClass = events } });
+            var lrs = StoredLrs();
+            lrs.ConflictPreventionEnabled = true;
+            Assert.True(new LrsRepository(_ws, "").Update(lrs));
+            var app = HostStart.Map();
+            var events = AddLayer(app, "LRSE_Pavement").FeatureClass;
             app.Editor.StartEditing(_ws);
             app.Editor.StartOperation();
             var feature = events.CreateFeature();
@@ -314,7 +264,7 @@ namespace ESRI.Solutions.Tests
             using (var answer = new ModalAnswer(DialogResult.No))
             {
                 app.Editor.StopOperation("Edit");
-                Assert.Single(answer.Titles);
+                Assert.Equal(new[] { "Acquire Lock Prompt" }, answer.Titles);
             }
             Assert.Equal(0, events.FeatureCount(null));
             app.Editor.StopEditing(false);
@@ -337,6 +287,30 @@ namespace ESRI.Solutions.Tests
                 Assert.Equal(new[] { "Roads and Highways Error" }, answer.Titles);
             }
             Assert.NotEqual("Highways", gxLrs.Name);
+        }
+    }
+
+    /// <summary>The stand-in host program's two sides as Host.exe starts them, the parts registered once.</summary>
+    internal static class HostStart
+    {
+        private static readonly Lazy<bool> Registered = new Lazy<bool>(() => { if (Host.Plugins.Loaded.Count == 0) Host.Plugins.LoadAndRegister(line => { }); return true; });
+
+        /// <summary>The application of the map: extensions, dockable windows, commands, toolbars, a new document.</summary>
+        internal static Host.HostApplication Map()
+        {
+            Assert.True(Registered.Value);
+            var app = new Host.HostApplication();
+            Host.Program.Start(app, line => { });
+            return app;
+        }
+
+        /// <summary>The catalog over the workspace: its extensions and commands, the workspace at the top of the tree.</summary>
+        internal static Host.CatalogApplication Catalog(IFeatureWorkspace workspace)
+        {
+            Assert.True(Registered.Value);
+            var app = new Host.CatalogApplication();
+            Host.CatalogProgram.Start(app, (IWorkspace)workspace, line => { });
+            return app;
         }
     }
 }

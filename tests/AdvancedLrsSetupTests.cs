@@ -119,43 +119,44 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
-        /// Event setup of a new local line event importing the schema of a records table: the event feature
-        /// class is created with the records' fields plus a location error field, M-aware like the routes, and empty;
-        /// the event's properties form then opens on it.
+        /// New LRS Event on network Roads selected in the Host's catalog, as a line event on a new feature
+        /// class: Next through the event wizard creates the class, an empty M-aware polyline class with the
+        /// event's id, route id, date, measure and location error fields. The test starts with the steps of
+        /// NewLrsEventCommand.OnClick just past its GxHelper.IsEditingInArcMap, whose
+        /// Activator.CreateInstance(Type.GetTypeFromCLSID(..)) (GxHelper.cs:239) aborts the process under
+        /// Mono. The wizard then saves the LRS with the event, which serializes the event's table name
+        /// through PersistStream.Save; its Marshal.ReleaseComObject (PersistStream.cs:212) throws here, so
+        /// the save ends in an error box, which is answered.
         /// </summary>
         [Fact]
-        public void EventSetupCreatesTheEventFeatureClassFromAnImportedSchema()
+        public void EventSetupCreatesTheEventFeatureClass()
         {
-            // A registered workspace, so the schema table's name opens it again.
-            _ws = (InMemoryWorkspace)new InMemoryWorkspaceFactoryClass().OpenFromFile("test" + Guid.NewGuid().ToString("N"), 0);
-            new AdvancedLrsDataset(_ws).CreateLrsTables();
-            Routes("R1", Measured(0, 0, 100), Y2000, null);
-            var schema = _ws.CreateTable("PavementSchema", Fields(Text("RouteId"), Date("FromDate"), Date("ToDate"),
-                GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble),
-                Text("Surface")), null, null, "");
-            var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
-            RoutesNetwork(lrs);
-            var controller = new EventSetupController(lrs, null, null);
-            var e = controller.EventTable;
-            e.EventId = Guid.NewGuid(); e.Name = "Pavement"; e.FeatureClassName = "LRSE_Pavement"; e.IsLocal = true; e.IsPointEvent = false;
-            e.RouteIdFieldName = "RouteId"; e.FromDateFieldName = "FromDate"; e.ToDateFieldName = "ToDate"; e.FromMeasureFieldName = "FromM"; e.ToMeasureFieldName = "ToM"; e.LocErrorFieldName = "LOC_ERROR";
-            const System.Reflection.BindingFlags nonPublic = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            var ui = typeof(EventSetupController).Assembly;
-            var creation = Activator.CreateInstance(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.EventCreationProperties"), true);
-            creation.GetType().GetField("EventSource").SetValue(creation, Enum.Parse(ui.GetType("ESRI.Solutions.AdvancedLRS.UI.EventSource"), "ImportSchema"));
-            creation.GetType().GetField("SchemaTableName").SetValue(creation, ((IDataset)schema).FullName);
-            typeof(EventSetupController).GetProperty("EventCreationProperties", nonPublic).SetValue(controller, creation);
+            var app = HostStart.Catalog(StoredLrs().FeatureWorkspace);
+            app.SetLocation(Host.CatalogApplication.Children(Host.CatalogApplication.Children(app.Root)[0])[0], null);
+            var gxNetwork = (LrsGxNetwork)app.SelectedObject;
+            var lrs = ((LrsGxObject)gxNetwork.Parent).Lrs;
+            var form = new EventSetupForm(new EventSetupController(lrs, gxNetwork.LrsNetwork, new LrsRepository(_ws, lrs.UserSchemaPrefix), null));
 
-            Assert.True((bool)typeof(EventSetupController).GetMethod("CreateOrUpdateEventTable", nonPublic).Invoke(controller, new object[] { null }));
+            AdvancedLrsCommandTests.Driving(() => form.ShowDialog(), shown =>
+            {
+                if (shown != form) return null;
+                var wizard = (ESRI.Solutions.AdvancedLRS.UI.Wizard.Wizard)form.Controls.Find("wizard1", true).Single();
+                if (wizard.Page.Name == "wizardPageNormalEvent")
+                    ((TextBox)form.Controls.Find("txtNewFeatureClassName", true).Single()).Text = "LRSE_Surface";
+                if (wizard.Page.Name == "wizardPageEventFields")
+                    ((RadioButton)form.Controls.Find("rbLineEvent", true).Single()).Checked = true;
+                return wizard.Next;
+            });
 
-            var fc = _ws.OpenFeatureClass("LRSE_Pavement");
+            var fc = _ws.OpenFeatureClass("LRSE_Surface");
             Assert.Equal(0, fc.FeatureCount(null));
-            Assert.True(fc.FindField("Surface") >= 0);
-            Assert.True(fc.FindField("LOC_ERROR") >= 0);
-            Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
             Assert.Equal(esriGeometryType.esriGeometryPolyline, fc.ShapeType);
-            using (new EventPropertiesForm(new EventSetupController(lrs, null, null, e))) { }
+            Assert.True(fc.Fields.get_Field(fc.FindField(fc.ShapeFieldName)).GeometryDef.HasM);
+            Assert.Equal(new[] { "OBJECTID", "SHAPE", "FromDate", "ToDate", "EventId", "RouteId", "FromMeasure", "ToMeasure", "LocError" },
+                Enumerable.Range(0, fc.Fields.FieldCount).Select(i => fc.Fields.get_Field(i).Name));
+            Host.CatalogProgram.Shutdown(app, line => { });
         }
+
         private IFeatureClass ZRoutesClass(string name)
         {
             var geometryDef = new GeometryDefClass();

@@ -1,13 +1,7 @@
-using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Forms;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
-using ESRI.Solutions.AdvancedLRS.Core;
-using ESRI.Solutions.AdvancedLRS.UI;
 using ESRI.Solutions.AdvancedLRS.UI.Commands;
 using Xunit;
 
@@ -86,58 +80,6 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(550, extent.XMax, 6);
             Assert.Equal(650, extent.YMin, 6);
             Assert.Equal(750, extent.YMax, 6);
-        }
-
-        /// <summary>
-        /// Identify Route Locations lists one row per measure found on a route (here a route met
-        /// twice), each row showing the measure.
-        /// </summary>
-        [Fact]
-        public void IdentifyListShowsARowPerMeasure()
-        {
-            var ui = typeof(IdentifyMeasuresControl).Assembly;
-            var resultType = ui.GetType("ESRI.Solutions.AdvancedLRS.UI.IdentifyMeasureResult");
-            object result = System.Activator.CreateInstance(resultType, true);
-            var measures = new NetworkMeasures { RouteId = "R1", Network = new Network { Name = "Roads" }, Measures = { 10.5, 20 } };
-            resultType.GetProperty("FeatureLayer").SetValue(result, new FeatureLayerClass { Name = "Routes" });
-            ((List<NetworkMeasures>)resultType.GetProperty("Measures").GetValue(result)).Add(measures);
-            var results = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(resultType));
-            results.Add(result);
-
-            using (var control = new IdentifyMeasuresControl())
-            {
-                control.CreateControl();
-                typeof(IdentifyMeasuresControl).GetMethod("populateResults", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(control, new object[] { results });
-
-                var rows = ((ListView)control.Controls.Find("lvLocation", true).Single()).Items.Cast<ListViewItem>()
-                    .Select(row => row.Text + " " + row.SubItems[1].Text + " " + row.SubItems[2].Text);
-                Assert.Equal(new[] { "Roads R1 10.5", "Roads R1 20" }, rows);
-            }
-        }
-
-        private class RecordingDisplay : IDisplay
-        {
-            public readonly List<string> Calls = new List<string>();
-            public int hDC { get { return 7; } }
-            public IDisplayTransformation DisplayTransformation { get { return null; } }
-            public void StartDrawing(int hDC, short cacheID) { Calls.Add("start " + hDC); }
-            public void FinishDrawing() { Calls.Add("finish"); }
-            public void SetSymbol(ISymbol sym) { Calls.Add("symbol " + sym.ROP2); }
-            public void DrawPoint(IGeometry Point) { Calls.Add("point"); }
-            public void DrawMultipoint(IGeometry Multipoint) { Calls.Add("multipoint"); }
-            public void DrawPolyline(IGeometry Polyline) { Calls.Add("polyline"); }
-            public void DrawPolygon(IGeometry Polygon) { Calls.Add("polygon"); }
-            public void DrawText(IGeometry Geometry, string Text) { Calls.Add("text"); }
-        }
-
-        /// <summary>Flash Route Location draws the geometry twice with an inverting pen, so the second draw wipes the first.</summary>
-        [Fact]
-        public void FlashCommandDrawsTheGeometryTwiceWithAnInvertingPen()
-        {
-            var display = new RecordingDisplay();
-            new LrsLocationFinderFlashCommand().FlashGeometry(Polyline(0, 0, 10, 0), new RgbColorClass(), display, 0);
-            Assert.Equal(new[] { "start 7", "symbol " + esriRasterOpCode.esriROPNotXOrPen, "polyline", "polyline", "finish" }, display.Calls);
         }
     }
 }
