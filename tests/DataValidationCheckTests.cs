@@ -4,6 +4,7 @@ using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geoprocessing;
+using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.Transportation.DataValidation.UI.Controllers;
 using Xunit;
@@ -18,9 +19,9 @@ namespace ESRI.Solutions.Tests
         /// <summary>
         /// What Execute does once licensed: the network and event feature classes are given as the tool's
         /// parameters, which parse into the LRS, network and event; the check writes its output, read
-        /// back as "route from-to" rows.
+        /// back as "event:from-to" stretches (or "from-to" where the output has no event id).
         /// </summary>
-        private List<string> RunCheck(LinearEventViewModel check)
+        private string RunCheck(LinearEventViewModel check)
         {
             IArray parameters = check.CreateParameterInfo();
             ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = _ws.OpenFeatureClass("Routes");
@@ -45,14 +46,14 @@ namespace ESRI.Solutions.Tests
             Assert.True(check.RunCheck(messages, null, workspace, lrs, network, tvd, from, to, tolerance, eventTable, allRoutes, routeIds, eventOids,
                 outputWorkspace, dataset, name), Messages(messages));
 
-            var result = new List<string>();
-            var fc = ((IFeatureWorkspace)outputWorkspace).OpenFeatureClass(name);
-            var cursor = fc.Search(null, false);
+            var found = ((IFeatureWorkspace)outputWorkspace).OpenFeatureClass(name);
+            var cursor = found.Search(null, false);
+            var stretches = new List<string>();
             IFeature feature;
             while ((feature = cursor.NextFeature()) != null)
-                result.Add(string.Format("{0} {1}-{2}", feature.get_Value(fc.FindField("RouteID")), feature.get_Value(fc.FindField("FromMeasure")), feature.get_Value(fc.FindField("ToMeasure"))));
-            result.Sort(StringComparer.Ordinal);
-            return result;
+                stretches.Add((found.FindField("EventId") < 0 ? "" : feature.get_Value(found.FindField("EventId")) + ":")
+                    + feature.get_Value(found.FindField("FromMeasure")) + "-" + feature.get_Value(found.FindField("ToMeasure")));
+            return string.Join(" ", stretches);
         }
 
         private static string Messages(IGPMessages messages)
@@ -60,31 +61,61 @@ namespace ESRI.Solutions.Tests
             return string.Join("; ", Enumerable.Range(0, messages.Count).Select(i => messages.GetMessage(i).Description));
         }
 
+        /// <summary>
+        /// Detect Overlapping Line Events: a pair overlapping at one end, an event inside another (reversed
+        /// measures ordered) and adjoining overlaps are merged into one stretch.
+        /// </summary>
         [Fact]
-        public void DetectGapsWritesTheStretchOfTheRouteWithoutEvents()
+        public void OverlapCheckFindsAndMergesOverlaps()
         {
             StoredLrs();
-            Pavement("a", 0, 30);
-            Pavement("b", 60, 100);
-            Assert.Equal(new[] { "R1 30-60" }, RunCheck(new LinearEventGapController()));
+            Pavement("a", 0, 10);
+            Pavement("b", 15, 5);
+            Pavement("c", 9, 12);
+            Pavement("d", 20, 30);
+
+            Assert.Equal("5-12", RunCheck(new LinearEventOverlapController()));
         }
 
+        /// <summary>
+        /// Detect Gaps in Line Events: the events cut the route's range (0-100) at its start, in its middle
+        /// and past its end; an event without a to measure covers nothing.
+        /// </summary>
         [Fact]
-        public void DetectOverlapsWritesTheStretchCoveredTwice()
+        public void GapCheckCutsTheEventsOutOfTheRoute()
         {
             StoredLrs();
-            Pavement("a", 0, 60);
-            Pavement("b", 40, 100);
-            Assert.Equal(new[] { "R1 40-60" }, RunCheck(new LinearEventOverlapController()));
+            Pavement("a", 10, 20);
+            Pavement("b", 30, 15);
+            Pavement("c", 90, 110);
+            Row(_ws.OpenTable("Pavement"), "EventId", "d", "RouteId", "R1", "FromDate", Y2000, "FromM", 40.0);
+
+            Assert.Equal("0-10 30-90", RunCheck(new LinearEventGapController()));
         }
 
+        /// <summary>
+        /// Detect Measures Out of Range on a route in two parts (measures 0-40 and 60-100) calibrated at
+        /// 0, 40, 60 and 100: an event is out of range when an end lies inside the measure gap or it spans
+        /// the gap; the gap's edges are in range.
+        /// </summary>
         [Fact]
-        public void DetectMeasuresOutOfRangeWritesTheEventPastTheRoutesEnd()
+        public void OutOfRangeCheckFlagsEventsInTheRoutesMeasureGap()
         {
-            StoredLrs();
-            Pavement("a", 0, 60);
-            Pavement("b", 80, 120);
-            Assert.Equal(new[] { "R1 80-120" }, RunCheck(new EventOutOfRangeController()));
+            var route = Core007Tests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 90, 0 });
+            ((IMAware)route).MAware = true;
+            var measures = new[] { 0.0, 40, 60, 100 };
+            var points = (IPointCollection)route;
+            for (int i = 0; i < measures.Length; i++)
+                points.UpdatePoint(i, new PointClass { X = points.get_Point(i).X, Y = 0, M = measures[i] });
+            StoredLrs(route);
+            for (int i = 0; i < measures.Length; i++)
+                Insert(_ws.OpenFeatureClass("CalibrationPoint"), points.get_Point(i), "NetworkId", 1, "RouteId", "R1", "Measure", measures[i], "FromDate", Y2000);
+            Pavement("a", 0, 40);
+            Pavement("b", 50, 70);
+            Pavement("c", 80, 30);
+            Pavement("d", 60, 80);
+
+            Assert.Equal("b:50-70 c:30-80", RunCheck(new EventOutOfRangeController()));
         }
 
         /// <summary>

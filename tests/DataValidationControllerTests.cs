@@ -100,20 +100,29 @@ namespace ESRI.Solutions.Tests
             Assert.True(messages.GetMessage(0).IsError());
         }
 
-        /// <summary>
-        /// The Detect Non-Monotonic Routes tool's steps past its licence check on a feature class
-        /// (no map layer, so a layer of its own with no selection): R2's falling stretch is written.
-        /// </summary>
-        [Fact]
-        public void NonMonotonicRouteDetectorWritesTheFallingStretchOfEveryRoute()
+        private static IPolyline RouteWithMs(params double[] ms)
         {
-            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", DataValidationToolTests.RouteWithMs(0, 10, 5, 20), null, null);
+            var route = new PolylineClass();
+            ((IMAware)route).MAware = true;
+            object missing = Type.Missing;
+            for (int i = 0; i < ms.Length; i++)
+                ((IPointCollection)route).AddPoint(new PointClass { X = 10 * i, Y = 0, M = ms[i] }, ref missing, ref missing);
+            return route;
+        }
+
+        /// <summary>
+        /// The Detect Non-Monotonic Routes tool's steps past its licence check on a feature class (no map
+        /// layer, so a layer of its own with no selection), with the direction given: gives the stretches
+        /// written, as "route from-to".
+        /// </summary>
+        private List<string> NonMonotonicStretches(IFeatureClass routes, string direction)
+        {
             var controller = new NonMonotonicRouteController();
             IArray parameters = controller.CreateParameterInfo();
             ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = routes;
             string output = "Bad" + Guid.NewGuid().ToString("N");
             Value(parameters, 1).SetAsText("in_memory/" + output);
-            var texts = new[] { "Any", "FromDate", "ToDate", "RouteId" };
+            var texts = new[] { direction, "FromDate", "ToDate", "RouteId" };
             for (int i = 0; i < texts.Length; i++) Value(parameters, i + 2).SetAsText(texts[i]);
             var messages = new GPMessagesClass();
             IFeatureLayer layer;
@@ -125,9 +134,27 @@ namespace ESRI.Solutions.Tests
             Assert.True(controller.RunCheck(messages, null, layer, type, from, to, routeId, workspace, dataset, name));
 
             var bad = ((IFeatureWorkspace)workspace).OpenTable(output);
-            Assert.Equal(1, bad.RowCount(null));
-            IRow row = bad.GetRow(1);
-            Assert.Equal("R2 10-5", string.Format("{0} {1}-{2}", row.get_Value(bad.FindField("RouteID")), row.get_Value(bad.FindField("FromMeasure")), row.get_Value(bad.FindField("ToMeasure"))));
+            var cursor = bad.Search(null, false);
+            var stretches = new List<string>();
+            for (IRow row = cursor.NextRow(); row != null; row = cursor.NextRow())
+                stretches.Add(string.Format("{0} {1}-{2}", row.get_Value(bad.FindField("RouteID")), row.get_Value(bad.FindField("FromMeasure")), row.get_Value(bad.FindField("ToMeasure"))));
+            return stretches;
+        }
+
+        /// <summary>
+        /// Non-monotonic routes: with no direction required (Any), the first change of M sets it and the
+        /// adjoining segments against it form one stretch (R2's 10-3, R1 is fine); a required direction
+        /// (Decreasing) flags the others; a route whose Ms never change (R3) is bad as a whole.
+        /// </summary>
+        [Fact]
+        public void NonMonotonicRouteDetectorWritesTheStretchesAgainstTheDirection()
+        {
+            var routes = Routes("R1", Measured(0, 0, 1), null, null, "R2", RouteWithMs(0, 10, 5, 3, 20, 30), null, null,
+                "R3", RouteWithMs(4, 4, 4), null, null);
+
+            Assert.Equal(new[] { "R2 10-3", "R3 4-4" }, NonMonotonicStretches(routes, "Any"));
+            Assert.Contains("R2 0-10", NonMonotonicStretches(routes, "Decreasing"));
+            Assert.Contains("R2 3-30", NonMonotonicStretches(routes, "Decreasing"));
         }
 
         #endregion
