@@ -533,10 +533,10 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                                         {
                                             PointEvent pointEditing;
                                             // A copy is made only when this is not the final
-                                            // period and the slice end is not after the event's
+                                            // period and the slice end is before the event's
                                             // retire date. Otherwise the original row is reused,
                                             // so no extra row is left behind.
-                                            if(i != timeSlices.Count-1 && GenericUtils.CompareToDates(timeSlices[i], pointRetire) != 1)
+                                            if(i != timeSlices.Count-1 && GenericUtils.CompareToDates(timeSlices[i], pointRetire) == -1)
                                             {
                                                 pointEditing = registry.AddCopy(pointEvent);
                                             }
@@ -624,7 +624,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                                         if (GenericUtils.TimeSpansOverlap(lineStart, lineRetire, timeSlices[i - 1], timeSlices[i]))
                                         {
                                             LineEvent lineEditing;
-                                            if (i != timeSlices.Count - 1 && GenericUtils.CompareToDates(timeSlices[i], lineRetire) != 1)
+                                            if (i != timeSlices.Count - 1 && GenericUtils.CompareToDates(timeSlices[i], lineRetire) == -1)
                                             {
                                                 lineEditing = registry.AddCopy(lineEvent);
                                             }
