@@ -667,7 +667,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                         dataObject.OrigToPnt = currPointOfToM;
                         newM = _rl.ToMeasure;
                         _rl.ToMeasure = Math.Round(currPointOfToM.M, ext.Network.MeasuresDisplayPrecision);
-                        toM = _rl.ToMeasure;
+                        toM = _rl.ToMeasure - _rl.FromMeasure;
                         downstreamCpValues.OldFromMeasure = _rl.ToMeasure;
                         break;
                     }
