@@ -83,11 +83,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
 
       originalCenterPolyline = (IPolyline)geometry;
       ShapeLengthType shpLenType;
-      // The out value is returned only when this check fails; otherwise the kind is Unk.
-      if (originalCenterPolyline.IsZAwareAndSimpleAndNonZero(out shpLenType))
-      {
-        return ShapeLengthType.Unk;
-      }
+      // The out value gives the kind whether the check passes (ThreeD) or fails (the reason).
+      originalCenterPolyline.IsZAwareAndSimpleAndNonZero(out shpLenType);
 
       return shpLenType;
     }
