@@ -209,7 +209,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Classes
                     FromReplaceList.Add(FromDown);
                     FromReplaceListThisRoute.Add(FromUp);
                     RealignList.Add(FromDown);
-                    ToNotReplaceListThisRoute.Add(FromDown);
+                    FromNotReplaceListThisRoute.Add(FromDown);
                 }
 
                 if (DoubleSplit)
