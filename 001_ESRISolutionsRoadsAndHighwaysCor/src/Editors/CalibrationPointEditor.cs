@@ -572,10 +572,10 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 var splitJoinDistChange = false;
                 var pReferenceSystem = _ext.PersistedNetworkFeatureClass.GetSpatialReference() as ISpatialReferenceTolerance;
 
-                // When the spatial reference reports its M tolerance as too large, that tolerance
+                // When the spatial reference reports its M tolerance as valid, that tolerance
                 // becomes the threshold for treating a gap adjustment or a loop start measure as
                 // real; otherwise the threshold stays 0.
-                if (pReferenceSystem is {MToleranceValid: esriSRToleranceEnum.esriSRToleranceIsTooLarge})
+                if (pReferenceSystem is {MToleranceValid: esriSRToleranceEnum.esriSRToleranceOK})
                     measureAdj = pReferenceSystem.MTolerance;
 
 
