@@ -149,7 +149,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 {
                     var cl = _dataObject.CenterlinesAtToPnt[0];
 
-                    if (!_splitInfo.ToPntAtBeg && !_splitInfo.ToPntAtEnd)
+                    if (cl.RoadwayId.HasValue && !_splitInfo.ToPntAtBeg && !_splitInfo.ToPntAtEnd)
                     {
                         var splitSet = SplitFeatureOnce(cl, toPnt);
                         SetSplitInfoValues(cl, routePolyline, splitSet, FromOrTo.To, false);
