@@ -87,9 +87,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.ArcGIS
 
         var dx = point1.X - point2.X;
         var dy = point1.Y - point2.Y;
-        // The type check alone decides 3D; a point class that implements IZAware with ZAware off
-        // still takes the Z path.
-        if (point1 is IZAware && point2 is IZAware)
+        // 3D is used only when both points implement IZAware and have ZAware switched on.
+        if (point1 is IZAware && ((IZAware)point1).ZAware && point2 is IZAware && ((IZAware)point2).ZAware)
         {
           double dz = point1.Z - point2.Z;
           return Math.Sqrt(dx * dx + dy * dy + dz * dz);
