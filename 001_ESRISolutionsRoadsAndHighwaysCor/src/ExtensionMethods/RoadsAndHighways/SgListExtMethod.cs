@@ -338,8 +338,6 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.RoadsAndHighways
                     if (!lastFromPointMatch & !lastToPointMatch)
                     {
                         lastToPoint = sgList[sgList.Count - 1].ToPointShpCopy();
-
-                        pntMeasList.Add(new PntMeasure { Pnt = sgList[sgList.Count - 1].FromPointShpCopy(), MeasureValue = mvaluesAlong[sgList.Count - 2] });
                     }
                     if (lastToPoint == null)
                     {
