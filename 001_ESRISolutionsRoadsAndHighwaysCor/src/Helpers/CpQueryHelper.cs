@@ -595,6 +595,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			// CalibrationPoints returned ordered by polyline distance
 			int networkid = ext.Network.NetworkId;
 			IPolyline polyline = CoreRouteUtils.GetRoutePolyline(ext.PersistedNetworkFeatureClass, ext.Lrs, ext.Network, routeid, effDate);
+			if (polyline == null)
+				return new List<CpDistance>().OrderBy(x => x.Distance);
 
 			//if we need to work on a closed route/lollipop we need to first reverse the orientation and do the query
 			//so that we are filtering points properly.
