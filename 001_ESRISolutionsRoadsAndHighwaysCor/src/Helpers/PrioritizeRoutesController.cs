@@ -57,9 +57,12 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             foreach (RoutePriorityRule rpr in Model.Network.RoutePriorityRules)
             {
                 if (rpr == null)
+                {
+                    lisRouteIdFT.Add(null);
                     continue;
-                // This holds one route-to-attributes dictionary per non-null rule, in rule order.
-                // The loop below reads it by ruleIndex.
+                }
+                // This holds one route-to-attributes dictionary per rule, in rule order, with null
+                // for a null rule. The loop below reads it by ruleIndex.
                 lisRouteIdFT.Add(QueryAttributes(rpr, maxFromToMeasures));
             }
 
@@ -78,6 +81,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 // The tie list is shared by every rule for this overlap. When one rule ends in a
                 // tie, the next rule only compares the tied indexes.
                 List<int> tieRouteIds = new List<int>();
+                HashSet<OverlappingSection> decidedSections = new HashSet<OverlappingSection>();
                 for (int ruleIndex = 0; ruleIndex < Model.Network.RoutePriorityRules.Count; ruleIndex++)
                 {
                     RoutePriorityRule rpr = Model.Network.RoutePriorityRules[ruleIndex];
@@ -109,6 +113,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                             continue;
                         }
 
+                        if (decidedSections.Contains(overlappingSection))
+                            continue;
+
                         object priorityAttributeValue = GetPriorityAttribute(lisRouteIdFT[ruleIndex], overlappingSection);
                         priorityAttributeValues[1] = priorityAttributeValue;
 
@@ -125,6 +132,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                             overlappingSection.PriorityId = Model.RouteId;
                         else if (priorityResult == 1) // Second obtains priority
                             overlappingSection.PriorityId = overlappingSection.RouteId;
+
+                        if (priorityResult == 0 || priorityResult == 1)
+                            decidedSections.Add(overlappingSection);
                     }
                 }
             }
