@@ -674,13 +674,13 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                         dict[os.RouteId] = ranges;
                     }
 
-                    if(ranges.FromMeasure > os.FromValue)
+                    if(ranges.FromMeasure > Math.Min(os.FromValue, os.ToValue))
                     {
-                        ranges.FromMeasure = os.FromValue;
+                        ranges.FromMeasure = Math.Min(os.FromValue, os.ToValue);
                     }
-                    if(ranges.ToMeasure < os.ToValue)
+                    if(ranges.ToMeasure < Math.Max(os.FromValue, os.ToValue))
                     {
-                        ranges.ToMeasure = os.ToValue;
+                        ranges.ToMeasure = Math.Max(os.FromValue, os.ToValue);
                     }
                 }
 
@@ -781,6 +781,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             foreach (OverlappingRoutesPrivate ro in routeOverlaps)
             {
                 var splitList = new List<SplitInfo>();
+                double overlapLength = 0;
 
                 foreach (OverlappingSection section in ro.OverlappingRouteSections)
                 {
@@ -813,14 +814,15 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                             }
                             if (!fromDistanceAlongTheCurve.IsNaNOrInfinity() && !toDistanceAlongTheCurve.IsNaNOrInfinity())
                             {
+                                overlapLength = Math.Max(overlapLength, routeShape.Length * Math.Abs(toDistanceAlongTheCurve - fromDistanceAlongTheCurve));
 
                                 // Keeps calibration points of this route that lie between the
                                 // section's ends both by position and by measure.
                                 List<BreakingPoint> breakingPoints = cpBreakingPoints.FindAll(bp =>
                                     bp.RouteId == section.RouteId &&
-                                    fromDistanceAlongTheCurve < bp.DistanceAsRatio &&
-                                    bp.DistanceAsRatio < toDistanceAlongTheCurve &&
-                                    (section.FromValue < bp.M && bp.M < section.ToValue));
+                                    Math.Min(fromDistanceAlongTheCurve, toDistanceAlongTheCurve) < bp.DistanceAsRatio &&
+                                    bp.DistanceAsRatio < Math.Max(fromDistanceAlongTheCurve, toDistanceAlongTheCurve) &&
+                                    (Math.Min(section.FromValue, section.ToValue) < bp.M && bp.M < Math.Max(section.FromValue, section.ToValue)));
 
                                 if (breakingPoints.Count > 0)
                                 {
@@ -844,6 +846,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                     //comparing should be same for Break ratio, as will be used to sync different route values
                     //we don't want to end up having different amount of measures translations
                     splitList.Sort((first, second) => first.BreakRatio.CompareTo(second.BreakRatio));
+                    double ratioTolerance = overlapLength > 0 ? searchTolerance / overlapLength : 0;
 
                     foreach (var section in ro.OverlappingRouteSections)
                     {
@@ -860,9 +863,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                         foreach (var split in splitList)
                         {
                             // Cuts at the ends, or within searchTolerance of the last cut, would
-                            // give empty pieces. The ratio is unitless while searchTolerance is an
-                            // XY distance, and both comparisons here use it.
-                            if (split.BreakRatio <= 0 || split.BreakRatio >= 1 || Math.Abs(split.BreakRatio - fromOfTheLast) < searchTolerance)
+                            // give empty pieces. searchTolerance is converted to a ratio of the
+                            // overlap's length so it can be compared with BreakRatio.
+                            if (split.BreakRatio <= 0 || split.BreakRatio >= 1 || Math.Abs(split.BreakRatio - fromOfTheLast) <= ratioTolerance)
                             {
                                 continue;
                             }
@@ -874,7 +877,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
                             // When the original route has a calibration point at this cut, its
                             // calibrated measure replaces the interpolated old value.
-                            var sp = splitList.Find(obj => obj.RouteId == routeId && Math.Abs(split.BreakRatio - obj.BreakRatio) < searchTolerance);
+                            var sp = splitList.Find(obj => obj.RouteId == routeId && Math.Abs(split.BreakRatio - obj.BreakRatio) <= ratioTolerance);
                             if (sp != null)
                             {
                                 toOldMeasure = sp.M;
@@ -882,7 +885,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
                             // Likewise this section's own route uses its calibration point's
                             // measure as the new value.
-                            var sp2 = splitList.Find(obj => obj.RouteId == section.RouteId && Math.Abs(split.BreakRatio - obj.BreakRatio) < searchTolerance);
+                            var sp2 = splitList.Find(obj => obj.RouteId == section.RouteId && Math.Abs(split.BreakRatio - obj.BreakRatio) <= ratioTolerance);
                             if (sp2 != null)
                             {
                                 toNewMeasure = sp2.M;
