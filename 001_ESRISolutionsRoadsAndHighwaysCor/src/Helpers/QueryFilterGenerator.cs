@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.Solutions.AdvancedLRS.Core;
 using NLog;
@@ -15,9 +16,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
 		public static IQueryFilter CpByMeasureEquals(Lrs lrs, double measure)
 		{
-			// The measure is written with the current culture's double format, so the clause
+			// The measure is written with the invariant culture's double format, so the clause
 			// compares against that exact text.
-			QueryFilter queryFilter = new QueryFilterClass { WhereClause = $"{lrs.FieldNames.CalibrationPoint.Measure} = {measure}" };
+			QueryFilter queryFilter = new QueryFilterClass { WhereClause = $"{lrs.FieldNames.CalibrationPoint.Measure} = {measure.ToString(CultureInfo.InvariantCulture)}" };
 			return queryFilter;
 		}
 
@@ -31,7 +32,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			if (sqlMeasureOperator == SqlOperator.EqualToOrGreaterThan) { mathOp = " >= "; }
 			if (sqlMeasureOperator == SqlOperator.LessThan) { mathOp = " < ";}
 			if (sqlMeasureOperator == SqlOperator.EqualToOrLessThan) { mathOp = " <= "; }
-			QueryFilter queryFilter = new QueryFilterClass { WhereClause = $"{lrs.FieldNames.CalibrationPoint.Measure}{mathOp}{measure}" };
+			QueryFilter queryFilter = new QueryFilterClass { WhereClause = $"{lrs.FieldNames.CalibrationPoint.Measure}{mathOp}{measure.ToString(CultureInfo.InvariantCulture)}" };
 			return queryFilter;
 		}
 
