@@ -140,8 +140,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 		}
 
 		/// <summary>
-		/// Returns false whenever a connection check fails; hasGaps is never set, so the method
-		/// always returns false.
+		/// Returns true whenever a connection check fails, and false when every source line
+		/// connects to its neighbours and the route.
 		/// </summary>
 		public static bool HasGaps(List<SourceGeometry> sgList, ActivityDataObject activityData)
 		{
@@ -151,12 +151,12 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 				if (!activityData.FirstSgIntersectsRoute)
 				{
 					_logger.Info("first does not intersect\n~~106~~");
-					return false;
+					return true;
 				}
 				if (!activityData.LastSgIntersectsRoute)
 				{
 					_logger.Info("last does not intersect\n~~106~~");
-					return false;
+					return true;
 				}
 			}
 			else
@@ -164,14 +164,14 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 				if (!activityData.FirstSgIntersectsRoute)
 				{
 					_logger.Info("first does not intersect\n~~106~~");
-					return false;
+					return true;
 				}
 
 				// and the last one?
 				if (!activityData.LastSgIntersectsRoute)
 				{
 					_logger.Info("last does not intersect\n~~106~~");
-					return false;
+					return true;
 				}
 
 				// source geometries must touch to remain whole
@@ -184,7 +184,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 						if (!ArcGISHelper.ComparePntToPolyline(sgList[i].ToPointShpCopy(), sgList[i + 1].GetShape())) // throw out and try a different redline
 						{
 							_logger.Info("first does not touching next\n~~106~~");
-							return false;
+							return true;
 						}
 					}
 					else if (i == sgList.Count - 1)//last feature
@@ -192,7 +192,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 						if (!ArcGISHelper.ComparePntToPolyline(sgList[i].FromPointShpCopy(), sgList[i - 1].GetShape())) // throw out and try a different redline
 						{
 							_logger.Info("last not touching prev\n~~106~~");
-							return false;
+							return true;
 						}
 					}
 					else//middle features
@@ -208,7 +208,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 						if (!touching || !touching2) // throw out and try a different redline
 						{// if both aren't touching
 							_logger.Info("middle not touching prev\next\n~~106~~");
-							return false;
+							return true;
 						}
 					}
 				}
