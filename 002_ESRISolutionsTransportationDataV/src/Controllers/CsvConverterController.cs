@@ -25,8 +25,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         private const int CSV_FILE_PARAM_INDEX = 1;
         private const int DELIMITER_INDEX = 2;
         /// <summary>
-        /// Default delimiter, used only when parameter parsing fails before the delimiter is read;
-        /// a successful parse always replaces it with the parameter's text.
+        /// Default delimiter, used when parameter parsing fails before the delimiter is read or
+        /// when the delimiter parameter is left empty.
         /// </summary>
         private const string SEPARATOR = "|";
 
@@ -117,10 +117,14 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 // Delimiter
                 gpParameter = parameters.Element[DELIMITER_INDEX] as IGPParameter;
                 gpValue = GpUtil.UnpackGPValue(gpParameter);
-                // An optional parameter left empty gives an empty string here, not the default; an
-                // empty separator is then matched by every value in the quoting check of
-                // ConvertIntoCsvFile.
+                // An optional parameter left empty gives an empty string here, so the default is
+                // used instead; an empty separator would be matched by every value in the quoting
+                // check of ConvertIntoCsvFile.
                 separator = gpValue.GetAsText();
+                if (string.IsNullOrEmpty(separator))
+                {
+                    separator = SEPARATOR;
+                }
                 gpMessages.AddMessage(string.Format(Resources.DelimiterValue, separator));
                 gpMessages.AddMessage(" ");
 
