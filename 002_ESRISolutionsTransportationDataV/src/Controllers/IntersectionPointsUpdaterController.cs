@@ -217,8 +217,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             {
                 var isWorkspaceVersioned = true;
                 var requiredParam = parameters.Element[IntersectionLayerParamIndex] as IGPParameter;
-                var lockIntersectingRoutesParam = parameters.Element[LockIntersectingRoutesParamIndex] as IGPParameterEdit;
-                var lockRoutesParam = parameters.Element[LockRoutesParamIndex] as IGPParameterEdit;
+                // The lock checkboxes are not added in Designer, so they are not read there.
+                var isDesigner = ProductEnvironment.GetProductType() == ProductType.Designer;
+                var lockIntersectingRoutesParam = isDesigner ? null : parameters.Element[LockIntersectingRoutesParamIndex] as IGPParameterEdit;
+                var lockRoutesParam = isDesigner ? null : parameters.Element[LockRoutesParamIndex] as IGPParameterEdit;
 
                 // Workspace checks run only while the intersection parameter is unvalidated, so
                 // they do not repeat on every call.
@@ -228,7 +230,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     if (intersectionClassLayerGpValue != null)
                     {
                         // Propagate the output param "dependency" to document the output connection is also the input.
-                        var outputFCParam = parameters.Element[OutputFCParamIndex] as IGPParameter;
+                        var outputFCParam = parameters.Element[parameters.Count - 1] as IGPParameter;
                         if (outputFCParam != null)
                         {
                             // A clone is packed so the output parameter does not share the input's
@@ -435,8 +437,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 DataValidationGpUtilities.ParseDateParameter(parameters.Element[StartTimeParamIndex] as IGPParameter, out startTime);
                 _messages.AddMessage(string.Format(Resources.StartTimeValue, (startTime.HasValue ? startTime.Value.ToString() : Resources.NotDefined)));
 
-                var lockRoutesValue = GpUtil.UnpackGPValue(parameters.Element[LockRoutesParamIndex]);
-                if (!lockRoutesValue.IsEmpty())
+                // The lock checkboxes are not added in Designer, so they are not read there.
+                var isDesigner = ProductEnvironment.GetProductType() == ProductType.Designer;
+                var lockRoutesValue = isDesigner ? null : GpUtil.UnpackGPValue(parameters.Element[LockRoutesParamIndex]);
+                if (lockRoutesValue != null && !lockRoutesValue.IsEmpty())
                 {
                     // A lock value entered by the user overrides the default of true.
                     lockRoutes = ((IGPBoolean)lockRoutesValue).Value;
@@ -444,7 +448,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 
                 // Intersecting routes are locked only when the routes themselves are locked. An
                 // empty value keeps the default of true.
-                if (lockRoutes)
+                if (lockRoutes && !isDesigner)
                 {
                     var lockIntersectingRoutesValue = GpUtil.UnpackGPValue(parameters.Element[LockIntersectingRoutesParamIndex]);
                     if (!lockIntersectingRoutesValue.IsEmpty())
@@ -461,7 +465,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 {
                     lockRoutes = lockIntersectingRoutes = false;
                 }
-                var processOnlyRoutesEditedByMeValue = GpUtil.UnpackGPValue(parameters.Element[OnlyCalculateEditedRoutesParamIndex]);
+                // In Designer this parameter takes the first lock position, as the lock checkboxes are absent.
+                var processOnlyRoutesEditedByMeValue = GpUtil.UnpackGPValue(parameters.Element[isDesigner ? LockRoutesParamIndex : OnlyCalculateEditedRoutesParamIndex]);
                 if (!processOnlyRoutesEditedByMeValue.IsEmpty())
                 {
                     isProcessOnlyRoutesEditedByMe = ((IGPBoolean)processOnlyRoutesEditedByMeValue).Value;
@@ -826,7 +831,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 List<NetworkRoute> editedNetworkRoutes = new List<NetworkRoute>();
                 if (isDsetEdTracked)
                 {
-                    var userName = GetUserNameFromDB(lrs, networkFeatureClass, fCreatorField.Name);
+                    var userName = fCreatorField != null ? GetUserNameFromDB(lrs, networkFeatureClass, fCreatorField.Name) : GetUserNameFromConnectionInfo(lrs);
                     _messages.AddMessage(string.Format(Resources.EditorTrackingUserName, userName));
                     // When startTime is set, the tracking time fields are used so only edits on or
                     // after that time count.
