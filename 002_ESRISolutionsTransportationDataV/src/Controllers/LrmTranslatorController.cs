@@ -685,7 +685,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     if (multiMatchMode.Equals("ALL"))
                     {
                         _insertCursor = outClass.Insert(true);
-                        releaser.ManageLifetime(_updateCursor);
+                        releaser.ManageLifetime(_insertCursor);
                         _featureBuffer = outClass.CreateFeatureBuffer();
                         releaser.ManageLifetime(_featureBuffer);
                     }
@@ -719,6 +719,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                             workspaceEditing.StopEditing(false);
                             return false;
                         }
+                    }
+
+                    if (multiMatchMode.Equals("ALL"))
+                    {
+                        _insertCursor.Flush();
                     }
                 }
 
@@ -981,7 +986,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     var routeId2 = feature.get_Value(_indexRouteID2);
                     // The comparison is exact and culture-invariant, so IDs that differ only in
                     // case do not match.
-                    if (!routeId2.IsNullOrDBNull() && eventRouteId.Equals(routeId2.ToString(), StringComparison.InvariantCulture))
+                    if (!routeId2.IsNullOrDBNull() && string.Equals(eventRouteId, routeId2.ToString(), StringComparison.InvariantCulture))
                     {
                         // A route that fully contains the event, or any ID match for a point
                         // event, wins alone and stops the search. Otherwise the first route-ID
@@ -1506,7 +1511,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     IFieldsEdit pRequiredFields = (IFieldsEdit)objDesc.RequiredFields;
                     var shapeField = ((IFields)pRequiredFields).FindGeometryField();
                     var shapeFieldName = shapeField != null ? shapeField.Name : "";
-                    ((IFieldEdit)shapeField).GeometryDef = geomDef;
+                    ((IFieldEdit)shapeField).GeometryDef_2 = geomDef;
 
                     var globalIdFieldName = string.Empty;
 
