@@ -247,6 +247,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             esriUnits sourceUOM, esriUnits targetUOM, short precision)
         {
             WorkspaceEditing editingContext = null;
+            var saveEdits = false;
 
             try
             {
@@ -301,10 +302,12 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                             // feature leaves the whole layer unchanged.
                             editingContext.StopEditOperation();
                             editingContext.StopEditing(false);
+                            editingContext = null;
                             return false;
                         }
                     }
                 }
+                saveEdits = true;
                 return true;
             }
             catch (Exception ex)
@@ -316,10 +319,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             {
                 if (editingContext != null)
                 {
-                    // Runs on every exit path; on the failure path above the session has already
-                    // been stopped without saving before this second stop is called.
+                    // Runs on every exit path that has not already stopped the session; edits are
+                    // saved only when every feature was updated.
                     editingContext.StopEditOperation();
-                    editingContext.StopEditing(true);
+                    editingContext.StopEditing(saveEdits);
                 }
             }
         }
