@@ -558,7 +558,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             // Create the output feature class
             (outputWorkspace as IFeatureWorkspace).CreateFeatureClass(
                 outputFeatureClassName, 
-                objectClassDescription.RequiredFields,
+                fields,
                 objectClassDescription.InstanceCLSID, null, 
                 esriFeatureType.esriFTSimple, geomFieldName,
                 "");
