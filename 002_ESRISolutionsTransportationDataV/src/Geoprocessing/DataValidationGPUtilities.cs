@@ -897,8 +897,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
         /// <param name="featureClassTemplateFullPath">Path to the existing feature class that will serve as a template for this new feature class.</param>
         public static void CreateFeatureClassGpWrapper(string featureClassLocation, string featureClassName, string featureClassTemplateFullPath)
         {
-            // Every failure, including an unsupported geometry, is logged and not rethrown, so
-            // callers cannot tell whether the feature class was created.
+            // Every failure, including an unsupported geometry, is logged and then rethrown, so
+            // callers can tell whether the feature class was created.
             try
             {
                 Logger.Info("Collecting parameters for create feature class tool.");
@@ -974,6 +974,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
             catch (Exception e)
             {
                 Logger.ErrorException("Error running create feature class GP tool.", e);
+                throw;
             }
         }
 
@@ -984,8 +985,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
         /// <param name="outputFeatureClassLocation">The output filepath.</param>
         public static void CopyFeaturesGpWrapper(IFeatureClass inputFeatureClassLocation, string outputFeatureClassLocation)
         {
-            // Like the other wrappers, it logs errors without rethrowing them, so the caller gets
-            // no sign that the copy failed.
+            // Like the other wrappers, it logs errors and then rethrows them, so the caller learns
+            // that the copy failed.
             try
             {
                 Logger.Info("Collecting parameters for copy features class tool.");
@@ -1008,6 +1009,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
             catch (Exception e)
             {
                 Logger.ErrorException("Error running copy features GP tool.", e);
+                throw;
             }
         }
 
@@ -1039,6 +1041,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
             catch (Exception e)
             {
                 Logger.ErrorException("Error running copy features GP tool.", e);
+                throw;
             }
         }
 
