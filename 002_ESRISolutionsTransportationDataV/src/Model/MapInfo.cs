@@ -141,7 +141,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Model
             {
                 // There may be more than one LRSs in the geodatabase so check them all.
                 // Make sure IS THE network and build network layer for it if so.
-                string layerNetworkPersistFcName = properties.ParentNetwork.PersistedFeatureClassName;
+                string layerNetworkPersistFcName = ((IDataset)fc).Name;
 
                 foreach (Lrs lrs in lrsList)
                 {
