@@ -121,10 +121,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.TempUtils
             // RouteIdNotFound.
             foreach (var measureTranslateResult in sourceRouteMeasureToMeasureTranslateResult.Values)
             {
-                var results = measureTranslateResult.Results;
+                var results = measureTranslateResult.Results ?? new List<RouteMeasureGeometry>();
 
                 // This reads Results.FirstOrDefault for every value, including keys whose route
-                // was never found, so Results must not be null at this point.
+                // was never found, so a null Results is treated as an empty list here.
                 var bestResult = results.FirstOrDefault(
                     item => item != null && item.LocatingError == LocatingError.NoLocatingError);
 
@@ -141,7 +141,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.TempUtils
                     measureTranslateResult.RouteMeasureGeometry.LocatingError = LocatingError.RouteIdNotFound;
                 }
 
-                measureTranslateResult.Results.Clear();
+                results.Clear();
 
                 measureTranslateResult.Results = null;
             }
