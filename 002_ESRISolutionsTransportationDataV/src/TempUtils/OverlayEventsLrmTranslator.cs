@@ -232,6 +232,19 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.TempUtils
                                                 eventRouteId,
                                                 returnMeasure));
                                 }
+                                else if (intersect.GeometryType == esriGeometryType.esriGeometryMultipoint)
+                                {
+                                    // Each point of a multipoint intersection gives its own measure.
+                                    IPointCollection intersectPoints = (IPointCollection)intersect;
+                                    for (int pointIndex = 0; pointIndex < intersectPoints.PointCount; pointIndex++)
+                                    {
+                                        double? returnMeasure = MeasureUtil.GetMeasure(intersectPoints.get_Point(pointIndex), targetLineShape);
+                                        returnList.Add(CreateQryRouteInfo(
+                                                    sourceRouteId,
+                                                    eventRouteId,
+                                                    returnMeasure));
+                                    }
+                                }
 
                                 targetSpatialTargetNetworkFeature = targetSpatialCursor.NextFeature();
                             }
