@@ -126,7 +126,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.TempUtils
           if (shape.IsNullOrEmpty() || !shape.IsMAware()) { continue; }
           var value = feature.get_Value(networkFC.FindField(targetNetwork.PersistedFeatureClassRouteIdFieldName));
           if (value == DBNull.Value) { continue; }
-          var routeId = (string)value;
+          var routeId = value.ToString();
           var fromDate = feature.get_Value(networkFC.FindField(targetNetwork.FromDateFieldName)).ToNullableDateTime();
           var toDate = feature.get_Value(networkFC.FindField(targetNetwork.ToDateFieldName)).ToNullableDateTime();
           // The temporal view date is the from date when present, otherwise 5 seconds before the
