@@ -1079,7 +1079,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     return null;
                 }
 
-                return null;
+                throw;
             }
         }
 
