@@ -139,8 +139,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
             catch (Exception ex)
             {
                 
-                // Exceptions are only logged at Info level and no message box is shown.
-                Logger.InfoException("OnClick() failed: " + ex.Message,ex);
+                // Exceptions are logged at Error level and reported in a message box.
+                Logger.ErrorException("OnClick() failed: " + ex.Message,ex);
+                MessageBox.Show(ex.Message,
+                                Resources.Error,
+                                MessageBoxButtons.OK,
+                                MessageBoxIcon.Error);
             }
 
         }
