@@ -216,6 +216,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                         evt => evt.ReferenceOffsetType == EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
                             {
                                 idx++;
+                                var hadFeatureClass = !string.IsNullOrEmpty(eventTable.FeatureClassName);
                                 Application.DoEvents();
                                 try
                                 {
@@ -230,11 +231,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                 }
                                 catch (Exception innerEx)
                                 {
-                                    //we want to delete incomplete event tables, so adding them regardless of failure
-                                    deleteDatasetNames.Add(eventTable.FeatureClassName);
-                                    // Cleared so the event table no longer points at a feature
-                                    // class that will be dropped.
-                                    eventTable.FeatureClassName = string.Empty;
+                                    //we want to delete incomplete event tables that this upgrade created
+                                    if (!hadFeatureClass)
+                                    {
+                                        deleteDatasetNames.Add(eventTable.FeatureClassName);
+                                        // Cleared so the event table no longer points at a feature
+                                        // class that will be dropped.
+                                        eventTable.FeatureClassName = string.Empty;
+                                    }
                                     if (!(innerEx is OperationCanceledException))
                                         MessageBox.Show(innerEx.Message, Resources.CreateEventError, MessageBoxButtons.OK,
                                             MessageBoxIcon.Warning);
@@ -266,6 +270,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                         evt => evt.ReferenceOffsetType != EventReferenceOffsetType.FromToMeasure && evt.IsLocal))
                             {
                                 idx++;
+                                var hadFeatureClass = !string.IsNullOrEmpty(eventTable.FeatureClassName);
                                 Application.DoEvents();
                                 try
                                 {
@@ -278,9 +283,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                 }
                                 catch (Exception innerEx)
                                 {
-                                    //we want to delete incomplete event tables, so adding them regardless of failure
-                                    deleteDatasetNames.Add(eventTable.FeatureClassName);
-                                    eventTable.FeatureClassName = string.Empty;
+                                    //we want to delete incomplete event tables that this upgrade created
+                                    if (!hadFeatureClass)
+                                    {
+                                        deleteDatasetNames.Add(eventTable.FeatureClassName);
+                                        eventTable.FeatureClassName = string.Empty;
+                                    }
                                     if (!(innerEx is OperationCanceledException))
                                         MessageBox.Show(innerEx.Message, Resources.CreateEventError, MessageBoxButtons.OK,
                                             MessageBoxIcon.Warning);
