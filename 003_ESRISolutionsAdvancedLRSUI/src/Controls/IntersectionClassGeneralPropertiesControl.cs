@@ -525,7 +525,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                 // If event feature class is versioned, make sure it's registered as versioned.
                 if ((LRS.FeatureWorkspace as IWorkspace).Type == esriWorkspaceType.esriRemoteDatabaseWorkspace)
                 {
-                    var intersectionFC = LRS.FeatureWorkspace.OpenFeatureClass(ResultedIntersectionClass.FeatureClassName);
+                    var intersectionFC = LRS.FeatureWorkspace.OpenFeatureClass(LRS.UserSchemaPrefix + ResultedIntersectionClass.FeatureClassName);
                     var intersectionClassVersioned = intersectionFC as IVersionedObject3;
                     if (intersectionClassVersioned != null && !intersectionClassVersioned.IsRegisteredAsVersioned)
                     {
