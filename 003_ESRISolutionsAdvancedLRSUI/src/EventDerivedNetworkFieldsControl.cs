@@ -367,15 +367,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     if (networkRouteNameField != null)
                     {
                         fieldDefinition.Description = networkRouteNameField.Type ==esriFieldType.esriFieldTypeString? string.Format(Properties.Resources.TextNumber, networkRouteNameField.Length) : networkRouteNameField.Type.FieldTypeToString();
+                        // An existing event keeps its stored route name as the single candidate when
+                        // there are no event fields.
+                        nameOfNewField = IsNewEvent ? "DerivedRouteName" : ResultedEvent.DerivedRouteNameFieldName;
+                        fieldDefinition.MappingFields = derivedFields == null ? new List<string> { nameOfNewField } : FieldNamesSelector.PopulateStringFieldsList(derivedFields, false, false, networkRouteNameField.Length);
+                        fieldDefinition.MappedField = derivedFields != null && string.IsNullOrEmpty(ResultedEvent.DerivedRouteNameFieldName)
+                                                          ? ComboBoxHelper.SelectValue(fieldDefinition.MappingFields, new[] { "DerivedRouteName", "Derived_Route_Name" })
+                                                          : IsNewEvent ? fieldDefinition.MappingFields.FirstOrDefault() : nameOfNewField;
                     }
                     fieldDefinition.DefaultValue = "DerivedRouteName";
-                    // An existing event keeps its stored route name as the single candidate when
-                    // there are no event fields.
-                    nameOfNewField = IsNewEvent ? "DerivedRouteName" : ResultedEvent.DerivedRouteNameFieldName;
-                    fieldDefinition.MappingFields = derivedFields == null ? new List<string> { nameOfNewField } : FieldNamesSelector.PopulateStringFieldsList(derivedFields, false, false, networkRouteNameField.Length);
-                    fieldDefinition.MappedField = derivedFields != null && string.IsNullOrEmpty(ResultedEvent.DerivedRouteNameFieldName)
-                                                      ? ComboBoxHelper.SelectValue(fieldDefinition.MappingFields, new[] { "DerivedRouteName", "Derived_Route_Name" })
-                                                      : IsNewEvent ? fieldDefinition.MappingFields.FirstOrDefault() : nameOfNewField;
                     result.Add(fieldDefinition);
                 }
             }
@@ -620,8 +620,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private void chkStoreFieldsFromDerivedNetwork_CheckedChanged(object sender, EventArgs e)
         {
             var isEnabled = chkStoreFieldsFromDerivedNetwork.Checked;
-            // Creating fields is only offered when existing event fields are known.
-            chkCreateDerivedFields.Enabled = isEnabled && _eventFields != null;
+            // Creating fields is only offered for a new event whose existing fields are known.
+            chkCreateDerivedFields.Enabled = isEnabled && _eventFields != null && IsNewEvent;
             dgvFields.Enabled = isEnabled;
         }
 
