@@ -1358,7 +1358,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 return false;
             }
 
-            if (CanSpanRoutes)
+            if (chkEventsSpanRoutes.Checked)
             {
                 if (ResultedEvent.ToRouteIdFieldName == ResultedEvent.RouteNameFieldName ||
                     ResultedEvent.ToRouteIdFieldName == ResultedEvent.ToRouteNameFieldName ||
