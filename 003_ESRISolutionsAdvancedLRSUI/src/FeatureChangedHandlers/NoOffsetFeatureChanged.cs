@@ -95,9 +95,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 feature.Shape = null;
                 if (_ixLocError > -1)
                 {
-                    // A blank route id records MissingInput; any other case reaching here records
-                    // RouteNotFound.
-                    LocatingError locError = routeId.IsNullOrWhiteSpace()
+                    // A blank route id or a missing measure records MissingInput; any other case
+                    // reaching here records RouteNotFound.
+                    LocatingError locError = routeId.IsNullOrWhiteSpace() || !fromMeasure.HasValue ||
+                                             (!_lrsFeatureLayer.EventTable.IsPointEvent && !toMeasure.HasValue)
                         ? LocatingError.MissingInput
                         : LocatingError.RouteNotFound;
 
