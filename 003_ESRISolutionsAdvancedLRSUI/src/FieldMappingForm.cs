@@ -89,6 +89,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 			_mappedTables.Add(GetFieldsForCenterlineSequence());
 			_mappedTables.Add(GetFieldsForRedline());
 
+			foreach (var table in _mappedTables)
+				foreach (var fieldDefinition in table.FieldNames)
+					if (string.IsNullOrEmpty(fieldDefinition.MappedField) && fieldDefinition.MappingFields.Count > 0)
+						fieldDefinition.MappedField = fieldDefinition.MappingFields[0];
+
 			cboMappedTable.Items.Clear();
 			foreach (var mappedTable in _mappedTables)
 				cboMappedTable.Items.Add(mappedTable.TableLabel);
@@ -115,7 +120,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 			};
 			var fieldsSought = new List<string> {FieldNames.CalibrationPoint.Measure};
 			// The value chosen from the candidates becomes the preselected entry in the grid. An
-			// empty result falls back to the first candidate when the grid is filled.
+			// empty result falls back to the first candidate when the form loads.
 			fieldNameTemp.MappedField = ComboBoxHelper.SelectValue(fieldNameTemp.MappingFields, fieldsSought);
 			calibrationPointFieldsList.FieldNames.Add(fieldNameTemp);
 
