@@ -370,7 +370,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         {
             _isValidated = eventLateralOffsetPropertyPage1.ValidateControl();
             // The save runs here, and _isValidated is left for wizard1_CloseFromFinish to check.
-            SaveEventAndCloseWizard();
+            if (!_isValidated || !SaveEventAndCloseWizard())
+            {
+                e.Page = wizardPageLateralOffset;
+            }
         }
 
         private void wizardPageLateralOffset_CloseFromBack(object sender, ESRI.Solutions.AdvancedLRS.UI.Wizard.PageEventArgs e)
@@ -392,8 +395,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
         #region Other Control Events
         private void wizard1_CloseFromFinish(object sender, CancelEventArgs e)
         {
-            // Finish is cancelled when the last page check failed.
-            e.Cancel = !_isValidated;
+            // Finish is cancelled when the last page check failed or the save failed.
+            e.Cancel = !_isValidated || DialogResult == DialogResult.Cancel;
             if (!e.Cancel && _eventSetupController.IsNewEvent && ResultedEvent.IsLocal)        // internal events only; for now at least need load canceled for external events
             {
                 DialogResult dr = MessageBox.Show(this, Properties.Resources.LoadEventRecordsYesNo,
@@ -405,7 +408,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                     LaunchAppendEventsGP();
                 }
             }
-            DialogResult = DialogResult.OK;
+            if (!e.Cancel)
+                DialogResult = DialogResult.OK;
         }
 
         /// <summary>
@@ -607,10 +611,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                         catch (COMException cex)
                         {
                             MessageBoxHelper.ShowErrorMesssageBox(Logger, cex, String.Format(Properties.Resources.CannotAddEventFeatureClassNameToDomainName, "dReferentMethod"));
-                            // Returning here ends the save after the event table step above has
+                            // Throwing here ends the save after the event table step above has
                             // run. The behavior rules and the LRS record below are not written,
-                            // and the finally block still hides the progress dialog.
-                            return;
+                            // the caller refreshes the LRS without a second error box, and the
+                            // finally block still hides the progress dialog.
+                            throw new OperationCanceledException(cex.Message, cex);
                         }
                     }
 
@@ -653,7 +658,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                 }
                 finally
                 {
-                    // The dialog is hidden on every exit, including the domain failure return.
+                    // The dialog is hidden on every exit, including the domain failure.
                     if (null != progDialog.ProgressDialog)
                         progDialog.ProgressDialog.HideDialog();
                 }
