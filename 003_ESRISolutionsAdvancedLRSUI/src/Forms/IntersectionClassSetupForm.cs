@@ -288,7 +288,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                                 "dReferentMethod"));
                             // This ends the save before any edit session starts. The finally still
                             // builds indexes because the schema flag is already set.
-                            return;
+                            throw new OperationCanceledException();
                         }
                     }
 
