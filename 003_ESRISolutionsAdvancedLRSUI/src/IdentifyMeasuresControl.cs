@@ -100,8 +100,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             list.Add(defaultFeatureLayer);
 
             // Index 0 of the combo is the placeholder and every later index is one visible route
-            // layer, in _featureLayers order. IdentifyLocation maps an index back with the same
-            // visibility filter, so both lists must keep the same order and filter.
+            // layer, in _featureLayers order. IdentifyLocation finds the picked layer by the item.
             list.AddRange(_featureLayers.Where(obj => obj.FeatureLayer.Visible).Select(obj => obj.FeatureLayer));
             
             cbLayers.DataSource = list;
@@ -200,11 +199,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             var routeLayers = _featureLayers.Where(fl => fl.FeatureLayer.Visible).ToList();
             var selectedLayers = new List<FeatureLayerInfo>();
-            // A combo index above 0 maps to routeLayers[index - 1]. For example, index 2 picks the
-            // second visible route layer. Index 0, or -1 when nothing is selected, means every
-            // visible route layer.
-            if (cbLayers.SelectedIndex > 0)
-                selectedLayers.Add(routeLayers[cbLayers.SelectedIndex - 1]);
+            // A combo index above 0 picks the route layer held by the selected combo item. Index 0,
+            // or -1 when nothing is selected, means every visible route layer.
+            var selectedLayerInfo = _featureLayers.FirstOrDefault(fl => fl.FeatureLayer == (cbLayers.SelectedItem as IGeoFeatureLayer));
+            if (cbLayers.SelectedIndex > 0 && selectedLayerInfo != null)
+                selectedLayers.Add(selectedLayerInfo);
             else
                 selectedLayers.AddRange(routeLayers);
             
@@ -269,7 +268,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                 // A result is listed when all layers are chosen or when its layer is the one
                 // selected in the combo.
-                if (((cbLayers.SelectedIndex <= 0) || (item.FeatureLayer == null) || (item.FeatureLayer == cbLayers.SelectedItem as IGeoFeatureLayer)))
+                if ((item.FeatureLayer != null) && ((cbLayers.SelectedIndex <= 0) || (item.FeatureLayer == cbLayers.SelectedItem as IGeoFeatureLayer)))
                 {
                     TreeNode itemNode = new TreeNode();
                     itemNode.Text = item.FeatureLayer.Name;
@@ -329,7 +328,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                         ListViewItem item = new ListViewItem(networkName);
                         item.SubItems.Add(routeMeasure.RouteId);
-                        item.SubItems.Add(routeMeasure.MeasureDisplayString[index]);
+                        item.SubItems.Add(routeMeasure.MeasureDisplayString[routeMeasure.Measures.IndexOf(measures[index])]);
                         item.SubItems.Add(routeMeasure.RouteMinMeasure.ToString());
                         item.SubItems.Add(routeMeasure.RouteMaxMeasure.ToString());
                         // A missing date shows the null marker only for a route registered in an

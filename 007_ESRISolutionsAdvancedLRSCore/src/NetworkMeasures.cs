@@ -34,12 +34,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         private List<string> _measureDisplayString;
 
         /// <summary>
-        /// Text shown for each measure, where the caller fills one (reference offsets); else the
-        /// distinct measures themselves, in ascending order, as the identify window lists them.
+        /// Text shown for each measure, in the order of Measures: what the caller fills (reference
+        /// offsets), else the measure itself.
         /// </summary>
         public List<string> MeasureDisplayString
         {
-            get { return _measureDisplayString ?? Measures.Distinct().OrderBy(m => m).Select(m => m.ToString()).ToList(); }
+            get { return _measureDisplayString ?? Measures.Select(m => m.ToString()).ToList(); }
             set { _measureDisplayString = value; }
         }
     }
