@@ -127,15 +127,14 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         }
 
         /// <summary>
-        /// One list serves every workspace, and it is loaded here only when no list exists yet.
-        /// After that, the answer reflects whichever workspace was last loaded by GetChildren.
+        /// One list serves every workspace, and it is reloaded here for the workspace asked about.
         /// </summary>
         public bool HasChildren(IWorkspace workspace)
         {
             try
             {
-                if (_children == null)
-                    LoadChildren(workspace);
+                ReleaseChildren();
+                LoadChildren(workspace);
             }
             catch (Exception exc)
             {
