@@ -80,7 +80,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             // The controller must exist before SetCurrentProperties, which uses it for the raster
             // page.
             _alrsSetupController = new AlrsSetupController(LrsWorkspace);
-            Text = string.Format(Resources.ValueALRSProperties, LRS.Name);
+            if (LRS != null)
+                Text = string.Format(Resources.ValueALRSProperties, LRS.Name);
 
             SetCurrentProperties();
             // This cast relies on LrsPropertiesTab listing the tabs in the same order as
