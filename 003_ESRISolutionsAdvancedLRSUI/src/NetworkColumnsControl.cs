@@ -111,6 +111,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 chkIncludeRouteNameColumn.Checked = false;
                 return;
             }
+            dgvRouteFields.Rows.Clear();
+            dgvRouteLineFields.Rows.Clear();
+            chkIncludeRouteNameColumn.Checked = false;
             // getting the default field mappings
             List<FieldDefinition> routeFields;
             List<FieldDefinition> lineFields;
