@@ -209,6 +209,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                         // One entry is added per feature, so a route ID can appear more than once.
                         uniqueRouteIds.Add(lineFeature.Value[index].ToNullableString());
                     }
+                    uniqueRouteIds = uniqueRouteIds.Distinct().ToList();
 
                     // The route IDs are queried in batches of 1000 to keep each IN list bounded.
                     // For example, 2500 IDs give 2 full passes plus 1 for the remainder, which
