@@ -115,7 +115,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI
         private void UpdateNewNetworkSettings()
         {
             // These comboboxes are build for each new row added, this Model check keep us from NRE when populating new rows.
-            _tableAliases.Clear();
+            if (_model == null || _model.ResultedNetwork == null || _model.IsNewNetwork)
+            {
+                _tableAliases.Clear();
+            }
             // Both cached values are cleared when there is no usable model, so rows built later
             // cannot pick up values from an earlier model.
             if (_model == null || _model.LRS == null || _model.ResultedNetwork == null)
@@ -243,6 +246,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             _isLoading = true;
             try
             {
+                this.dgvPriorityRules.Rows.Clear();
                 // For a new network only the caches are built. Existing rules and the prompt
                 // option are not loaded into the grid, and the loading flag is still reset by the
                 // finally block.
