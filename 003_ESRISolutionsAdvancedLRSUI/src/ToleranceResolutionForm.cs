@@ -76,6 +76,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 // the XY tolerance. The handler returns early unless _processEvents is true, and
                 // it ignores sender and args, so nulls are fine here.
                 txtXYTolerance_TextChanged(null, null);
+                txtMResolution.Text = ToleranceProperties.MResolution.ToString("0.###############");
             }
 
             // Init measure fields - shared with the advanced tab
@@ -104,6 +105,11 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
         private void btnOk_Click(object sender, EventArgs e)
         {
+            if (!IsValid())
+            {
+                return;
+            }
+
             DialogResult = DialogResult.OK;
             Close();
         }
