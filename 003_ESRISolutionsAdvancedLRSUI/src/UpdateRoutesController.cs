@@ -708,7 +708,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 double xyTol = 5;
                 var posTol = _lrs.CalibrationPointFeatureClass.GetSpatialReference() as ISpatialReferenceTolerance;
 
-                if (posTol != null && posTol.XYToleranceValid != esriSRToleranceEnum.esriSRToleranceOK)
+                if (posTol != null && posTol.XYToleranceValid == esriSRToleranceEnum.esriSRToleranceOK)
                 {
                     xyTol = posTol.XYTolerance;
                 }
@@ -717,7 +717,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 double mTol = .000001;
                 posTol = polylineFC.GetSpatialReference() as ISpatialReferenceTolerance;
 
-                if (posTol != null && posTol.MToleranceValid != esriSRToleranceEnum.esriSRToleranceOK)
+                if (posTol != null && posTol.MToleranceValid == esriSRToleranceEnum.esriSRToleranceOK)
                 {
                     mTol = posTol.MTolerance;
                 }
