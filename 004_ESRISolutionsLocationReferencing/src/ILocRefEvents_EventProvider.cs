@@ -124,6 +124,24 @@ namespace ESRI.Solutions.LocationReferencing.Core
 
     public void Dispose()
     {
+      bool lockTaken = false;
+      try
+      {
+        Monitor.Enter((object) this, ref lockTaken);
+        if (this.m_ConnectionPoint != null)
+        {
+          foreach (ILocRefEvents_SinkHelper sinkHelper in this.m_aEventSinkHelpers)
+            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+          Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
+          this.m_ConnectionPoint = (IConnectionPoint) null;
+          this.m_aEventSinkHelpers = (ArrayList) null;
+        }
+      }
+      finally
+      {
+        if (lockTaken)
+          Monitor.Exit((object) this);
+      }
       GC.SuppressFinalize((object) this);
     }
   }
