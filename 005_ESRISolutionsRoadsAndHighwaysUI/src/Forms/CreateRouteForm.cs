@@ -396,7 +396,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 SetStatusMsg(txtRouteID, msg); //  check if the route id exists and is valid and gets the fields in order (m-id=route id name, 1, 2)
                 return false;
             }
-            if (_routeIdValues.IsEmpty())
+            if (_routeIdValues.IsEmpty() || _network.RouteFieldNamesCount == 1)
             {
                 //parse route id anyways to get _routeIdValues because the input may have been autocompleted by the validation with a leading zero, e.g. 0
                 //even though the user entered 1
