@@ -25,7 +25,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             {
                 DataGridViewCell cell = FindPreviousCell(CurrentCell.RowIndex, CurrentCell.ColumnIndex);
 
-                // The finders skip only read-only columns, so this loop also steps past cells
+                // The finders skip only read-only and hidden columns, so this loop also steps past cells
                 // marked read-only one by one. Each step moves strictly backwards, so it ends.
                 while (cell != null && cell.ReadOnly)
                 {
@@ -73,7 +73,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
             for (int colIndx = col + 1; colIndx < Columns.Count; colIndx++)
             {
-                if (!Columns[colIndx].ReadOnly)
+                if (!Columns[colIndx].ReadOnly && Columns[colIndx].Visible)
                 {
                     foundCol = colIndx;
                     break;
@@ -90,7 +90,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     // next row
                     for (int colIndx = 0; colIndx < Columns.Count; colIndx++)
                     {
-                        if (!Columns[colIndx].ReadOnly)
+                        if (!Columns[colIndx].ReadOnly && Columns[colIndx].Visible)
                         {
                             foundCol = colIndx;
                             break;
@@ -118,7 +118,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
             for (int colIndx = col - 1; colIndx >= 0; colIndx--)
             {
-                if (!Columns[colIndx].ReadOnly)
+                if (!Columns[colIndx].ReadOnly && Columns[colIndx].Visible)
                 {
                     foundCol = colIndx;
                     break;
@@ -135,7 +135,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     // previous row
                     for (int colIndx = Columns.Count - 1; colIndx >= 0; colIndx--)
                     {
-                        if (!Columns[colIndx].ReadOnly)
+                        if (!Columns[colIndx].ReadOnly && Columns[colIndx].Visible)
                         {
                             foundCol = colIndx;
                             break;
