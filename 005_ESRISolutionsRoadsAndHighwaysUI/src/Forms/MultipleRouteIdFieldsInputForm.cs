@@ -75,6 +75,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             {
                 MsgHelper.ShowProblemMesssage(Properties.Resources.DefinedRouteIDFieldNotFound, Properties.Resources.MissingField);
                 Close();
+                return;
             }
 
             AddControls(passedInRouteIdValues, passedInRouteId);
@@ -402,6 +403,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 foreach (LabelAndInputControl control in _inputControls)
                 {
                     var field = control.Field;
+                    if (field == null)
+                        continue;
                     var fieldProperties = control.NetworkFieldProperties;
                     var inputVal = control.TextValue;
                     var inputControl = control.InputControl;
