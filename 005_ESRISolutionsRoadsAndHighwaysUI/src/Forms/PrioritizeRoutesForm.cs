@@ -71,8 +71,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             _routeLabels = GetRouteLabels();
 
             // Only overlaps with at least one section get a row.
+            var overlapIndex = -1;
             _model.IfNotNull(m => m.Overlaps).Do(overlappingRoutes =>
             {
+                overlapIndex++;
                 var routeIds = new List<string>();
                 overlappingRoutes.IfNotNull(routes => routes.OverlappingRouteSections).Do(os =>
                 {
@@ -84,6 +86,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     var rowIndex = dgvOverlappingRoutes.Rows.Add(new object[]{
                         overlappingRoutes.FromMeasure.ToString(),
                         overlappingRoutes.ToMeasure.ToString()});
+                    dgvOverlappingRoutes.Rows[rowIndex].Tag = overlapIndex;
 
                     // Rows.Add fills only the two measure cells, so the combo cell gets its items
                     // below. If that cell is not a combo cell, only this overlap's row is dropped
@@ -156,7 +159,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                     var newValue = (dgvOverlappingRoutes.Rows[e.RowIndex].Cells[RouteIdColumnIndex] as System.Windows.Forms.DataGridViewComboBoxCell)
                         .IfNotNull(routeIdCell => routeIdCell.Value.ToString());
 
-                    if (!string.IsNullOrEmpty(newValue))
+                    if (!string.IsNullOrEmpty(newValue) && dgvOverlappingRoutes.Rows[e.RowIndex].Tag is int overlapIndex)
                     {
                         // The combo holds labels, not ids, so the id is found by reverse lookup
                         // and the first key whose label matches wins.
@@ -165,7 +168,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                             if (_routeLabels.TryGetValue(key, out var value) 
                                 && value == newValue)
                             {
-                                overlaps[e.RowIndex].PriorityRouteId = key;
+                                overlaps[overlapIndex].PriorityRouteId = key;
                                 return;
                             }
                         }
@@ -187,7 +190,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             if (_model == null
                 || _model.Overlaps == null
                 || e == null
-                || e.RowIndex < 0 || e.RowIndex >= _model.Overlaps.Count)
+                || e.RowIndex < 0 || e.RowIndex >= dgvOverlappingRoutes.Rows.Count
+                || !(dgvOverlappingRoutes.Rows[e.RowIndex].Tag is int overlapIndex))
             {
                 return;
             }
@@ -199,8 +203,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             }
 
             // use the current grid range to pan and zoom and highlight
-            var fromMeasure = _model.Overlaps[e.RowIndex].FromMeasure;
-            var toMeasure = _model.Overlaps[e.RowIndex].ToMeasure;
+            var fromMeasure = _model.Overlaps[overlapIndex].FromMeasure;
+            var toMeasure = _model.Overlaps[overlapIndex].ToMeasure;
 
             LocatingError errorCode;
             EventGeometry.LocateLineEvent(polyline, fromMeasure, toMeasure, out IGeometry shape, out errorCode);
