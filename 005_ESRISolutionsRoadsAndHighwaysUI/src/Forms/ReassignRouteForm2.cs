@@ -85,7 +85,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // With no route id fields, only the optional cells are filled from networkFeature.
             if (pf != null)
             {
-                List<string> d = routeIds;
+                List<string> d = routeIds.IsEmpty() ? null : routeIds;
                 // The caller's values win. A lookup by route id runs only when none are given and
                 // the network has more than one route field name. Parsing runs only when d is
                 // still null after that.
