@@ -157,6 +157,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			if (_routeParametersModel == null)
 			{
 				_routeParametersModel = new RouteParametersModel();
+				_routeParametersModel.PropertyChanged += RouteParametersModel_PropertyChanged;
 
 				if (_network != null)
 					_routeParametersModel.PrecisionDigits = _network.MeasuresDisplayPrecision;
