@@ -270,8 +270,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 // Sorting by place, measure, then dates puts mergeable points next to each other,
                 // so comparing with the previous kept point is enough.
                 cps.Sort(comparer);
-                // This assumes at least one point reloaded. If none did, the list is empty and
-                // indexing fails.
+                // When no point reloaded there is nothing to merge.
+                if (cps.Count == 0)
+                {
+                    return;
+                }
                 var first = cps[0];
                 for (int i = 1; i < cps.Count; i++)
                 {
