@@ -301,6 +301,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                         : new DateTime?(fromDate ?? toDate.Value.AddSeconds(-5));
 
                     IGeometry newRouteShape = null;
+                    bool routeShapeBuilt = false;
                     try
                     {
                         double networkMeasureTolerance = Double.NaN;
@@ -337,10 +338,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                         {
                             newRouteShapePolyline.ReverseOrientation();
                         }
+                        routeShapeBuilt = true;
                         f.Shape = newRouteShape;
                     }
                     catch (Exception ex1)
                     {
+                        if (!routeShapeBuilt)
+                            throw;
                         try
                         {
                             (newRouteShape as IMAware).DropMs();
