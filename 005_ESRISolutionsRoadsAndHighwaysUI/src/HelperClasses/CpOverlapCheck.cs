@@ -258,7 +258,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 IRelationalOperator relationalOperator = tempRoutePolyline as IRelationalOperator;
                 List<CalibrationPoint> overlapingCps = new List<CalibrationPoint>();
 
-                foreach (CalibrationPoint point in calibrationPoints)
+                foreach (CalibrationPoint point in calibrationPoints ?? new List<CalibrationPoint>())
                 {                 
                     // Touches is needed as well as Contains, because a point at a path endpoint
                     // lies on the boundary and is not contained.
