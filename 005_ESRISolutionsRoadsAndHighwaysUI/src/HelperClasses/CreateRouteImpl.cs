@@ -672,10 +672,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             var separator = ext.Network.FieldSeparator;
             if (!string.IsNullOrWhiteSpace(separator))
             {
-                // Only the separator's first character is used; Convert.ToChar requires a string
-                // of length one. n fields need at least n-1 separators, so "A-B" passes for two
-                // fields and "AB" fails.
-                var separatorCharacter = Convert.ToChar(separator);
+                // Only the separator's first character is used. n fields need at least n-1
+                // separators, so "A-B" passes for two fields and "AB" fails.
+                var separatorCharacter = separator[0];
                 var count = routeId.Count(f => f == separatorCharacter);
                 retVal = true;
                 if (count < fieldCount - 1)
