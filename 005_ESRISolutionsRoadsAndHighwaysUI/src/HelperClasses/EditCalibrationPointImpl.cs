@@ -282,6 +282,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             // back on in the finally block, whether the create succeeds or fails.
             CenterlineEditListener.PauseListening = true;
             editor.StartOperation();
+            bool stopped = false;
 
             try
             {
@@ -295,6 +296,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 // The operation is closed with this description only after the repository add has
                 // succeeded. Any exception before this point aborts the operation instead.
                 editor.StopOperation(description);
+                stopped = true;
 
                 // The dataset's browse name is preferred for display. The configured feature class
                 // name is the fallback when the browse name is null or empty.
@@ -304,7 +306,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
 
                 // The cast to HighwayDataManagementExtension is applied without a type check, so
                 // any other extension type gives a null listener. The exception that follows is
-                // caught, and AbortOperation is then called after StopOperation has already run.
+                // caught and logged, and the already committed create is still reported as done.
                 CalibrationPointEditListener calPointEditListener = (ext as HighwayDataManagementExtension).CalibrationPointEditListener;
                 // The point goes into exactly one of the two listener lists: the downstream
                 // recalibration list when requested, otherwise the manual calibration point list.
@@ -327,8 +329,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 Logger.ErrorException(ex.Message, ex);
                 // Rolls back whatever was written inside the operation, so a failed create leaves
                 // no partial edit behind.
-                editor.AbortOperation();
-                return false;
+                if (!stopped)
+                    editor.AbortOperation();
+                return stopped;
             }
             finally
             {
@@ -358,6 +361,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             // in the finally block on every path.
             CenterlineEditListener.PauseListening = true;
             editor.StartOperation();
+            bool stopped = false;
 
             try
             {
@@ -374,6 +378,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                 string description = Resources.EditCalibrationPoint;
                 // The operation is committed only after the repository update has succeeded.
                 editor.StopOperation(description);
+                stopped = true;
 
                 string cpFcNameToDisplay = (ext.Lrs.CalibrationPointFeatureClass as ESRI.ArcGIS.Geodatabase.IDataset).BrowseName;
                 if (String.IsNullOrEmpty(cpFcNameToDisplay))
@@ -399,8 +404,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             catch (Exception ex)
             {
                 Logger.ErrorException(ex.Message, ex);
-                editor.AbortOperation();
-                return false;
+                if (!stopped)
+                    editor.AbortOperation();
+                return stopped;
             }
             finally
             {
