@@ -368,6 +368,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             catch (Exception ex)
             {
                 Logger.ErrorException(ex.Message, ex);
+                throw;
             }
         }
 
