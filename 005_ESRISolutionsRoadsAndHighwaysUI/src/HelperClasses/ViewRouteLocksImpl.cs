@@ -1918,7 +1918,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
         private void AddRouteLocksToCache(List<RouteLock> routeLocks, List<RouteHelper> lockedRoutes)
         {
             // List-changed events are suppressed during the bulk add and turned back on
-            // afterwards. The grid is redrawn when the caller's ResumeLayout runs.
+            // afterwards. A reset notification then tells the grid to show the new rows.
             _routeLocksDisplayed.RaiseListChangedEvents = false; // speeds up add in progress
             // routeLocks and lockedRoutes must be the same length and share the same order. Item i
             // of one describes item i of the other.
@@ -1937,6 +1937,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             }
 
             _routeLocksDisplayed.RaiseListChangedEvents = true;
+            _routeLocksDisplayed.ResetBindings();
         }
 
         private void GetLockOidsToRelease(List<RouteHelper> lockedRoutes, List<string> routeIds, int index, ref List<LockOidsHelper> locksToRelease, ref bool routesChanged)
