@@ -495,12 +495,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
         return;
       }
 
+      WorkspaceEditing wsEditing = null;
       try
       {
         IsPosting = true;
 
         // The check and the apply step run inside one workspace edit operation.
-        WorkspaceEditing wsEditing = new WorkspaceEditing(_editor.EditWorkspace as IWorkspaceEdit2);
+        wsEditing = new WorkspaceEditing(_editor.EditWorkspace as IWorkspaceEdit2);
         wsEditing.StartEditing(false);
         wsEditing.StartEditOperation();
         
@@ -532,6 +533,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
       catch (Exception ex)
       {
         Logger.ErrorException(ex.Message, ex);
+        // A failed apply is rolled back, so no half-applied edits stay in an open operation.
+        wsEditing?.AbortEditOperation();
         throw;
       }
       finally
@@ -577,7 +580,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
       }
       catch (Exception ex)
       {
-        Logger.InfoException("BeforeStopEditing() failed: " + ex.Message, ex);
+        Logger.ErrorException("BeforeStopEditing() failed: " + ex.Message, ex);
+        if (IsPosting)
+          throw;
       }
       finally
       {
@@ -2016,16 +2021,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
         bool routeIDChanged = ccp.IsRouteIdChanged();
         bool networkIDChanged = ccp.IsNetworkIdChanged();
         bool dateChanged = ccp.IsDateChanged();
-        // NewCalibrationPoint is dereferenced before the null check below, so deletion entries
-        // throw here.
-        int networkId = ccp.NewCalibrationPoint.NetworkId.Value;
-        string routeId = ccp.NewCalibrationPoint.RouteId;
+        // Deletion entries have no NewCalibrationPoint, so their old point gives the network and
+        // route.
+        CalibrationPoint keyCalibrationPoint = ccp.NewCalibrationPoint ?? ccp.OldCalibrationPoint;
+        int networkId = keyCalibrationPoint.NetworkId.Value;
+        string routeId = keyCalibrationPoint.RouteId;
 
         bool acceptedCP = (ccp.NewCalibrationPoint == null);
         bool deletedCP = (ccp.OldCalibrationPoint == null);
 
         Lrs lrs = null;
-        if (ccp.NewCalibrationPoint != null && !_lrsPerNetwork.TryGetValue(ccp.NewCalibrationPoint.NetworkId.Value, out lrs))
+        if (ccp.NewCalibrationPoint == null || !_lrsPerNetwork.TryGetValue(ccp.NewCalibrationPoint.NetworkId.Value, out lrs))
         {
           if (ccp.OldCalibrationPoint != null)
             _lrsPerNetwork.TryGetValue(ccp.OldCalibrationPoint.NetworkId.Value, out lrs);
