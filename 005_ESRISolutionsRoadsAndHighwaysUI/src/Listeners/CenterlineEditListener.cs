@@ -448,11 +448,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
                         }
                         else
                         {
+                            bool lockCheckWasComplete = _isLockCheckComplete;
                             performRouteLockCheck(rtLayer.Lrs, tempFeature);
-                            // This is set only after performRouteLockCheck returns. That method
-                            // throws when locks cannot be acquired, and the catch below records
-                            // the failure.
-                            _locksAcquired = true;
+                            // This is set only after performRouteLockCheck returns, and only when
+                            // that call ran the check. That method throws when locks cannot be
+                            // acquired, and the catch below records the failure.
+                            if (!lockCheckWasComplete)
+                                _locksAcquired = true;
                             Perform3dAnalystChecks(rtLayer.Lrs, tempFeature);
                             // This is set only after Perform3dAnalystChecks returns. That method
                             // throws when elevation is unavailable or the user declines to
