@@ -174,6 +174,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
                                                        OldCalibrationPoint = lastVersion.NewCalibrationPoint,
                                                        NewCalibrationPoint = currentCP
                                                    };
+                calibrationPoint.CalculateAffectedTimeRanges();
                 changedCalibrationPoints.Add(calibrationPoint);
             }
         }
