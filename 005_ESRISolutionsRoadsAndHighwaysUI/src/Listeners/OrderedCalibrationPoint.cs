@@ -18,7 +18,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
 
             int returnValue = DistanceAlongRoute.CompareTo(other.DistanceAlongRoute);
             if (0 == returnValue)
-                if (null != CalibrationPoint && CalibrationPoint.LRMMeasure != null && other.CalibrationPoint.LRMMeasure != null)
+                if (null != CalibrationPoint && CalibrationPoint.LRMMeasure != null && null != other.CalibrationPoint && other.CalibrationPoint.LRMMeasure != null)
                 {
                     double cpLrmMeasure = (double)CalibrationPoint.LRMMeasure;
                     returnValue = cpLrmMeasure.CompareTo((double)other.CalibrationPoint.LRMMeasure);
