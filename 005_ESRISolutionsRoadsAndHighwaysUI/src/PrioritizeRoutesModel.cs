@@ -540,13 +540,13 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
         return;
       }
 
-      // The tolerance stays 0 unless the spatial reference reports its XY tolerance as too large,
+      // The tolerance stays 0 unless the spatial reference reports a valid XY tolerance,
       // in which case it is twice that tolerance. The same value also serves as the ratio
       // threshold in SplitRanges.
       double searchTolerance = 0;
       var spatialReferenceTolerance = oneValidNetworkRoute.Shape.SpatialReference as ISpatialReferenceTolerance;
       if (spatialReferenceTolerance != null
-          && spatialReferenceTolerance.XYToleranceValid == esriSRToleranceEnum.esriSRToleranceIsTooLarge)
+          && spatialReferenceTolerance.XYToleranceValid == esriSRToleranceEnum.esriSRToleranceOK)
       {
         searchTolerance = 2 * spatialReferenceTolerance.XYTolerance;
       }
@@ -760,8 +760,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
             {
               // Splits at or beyond either end of the section, or within searchTolerance of the
               // previous accepted ratio, are skipped. This stops several calibration points at one
-              // position from producing zero-length translations. Because searchTolerance is
-              // usually 0, only exact duplicates are dropped.
+              // position from producing zero-length translations. When searchTolerance is
+              // 0, only exact duplicates are dropped.
               if (split.BreakRatio <= 0 || split.BreakRatio >= 1 || Math.Abs(split.BreakRatio - previousRatio) < searchTolerance)
               {
                 continue; // Invalid case or having more than one point in the same ratio split position
