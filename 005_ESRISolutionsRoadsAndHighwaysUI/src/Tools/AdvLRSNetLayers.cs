@@ -127,8 +127,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
         private void Dispose(bool disposing)
         {
-            // _application is set only in OnCreate and is set to null here, so this line expects
-            // OnCreate to have run and Dispose to have been called only once.
+            // _application is set only in OnCreate and is set to null here, so nothing is unwired
+            // when OnCreate did not assign it or Dispose has already run.
+            if (_application == null)
+            {
+                return;
+            }
             var raHExtension = _application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
             if (raHExtension != null)
             {
