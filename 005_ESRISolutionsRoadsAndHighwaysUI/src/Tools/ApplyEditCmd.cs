@@ -96,7 +96,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 return false;
             }
             // The versioning check is skipped when no LRS is loaded. The workspace check above
-            // already reads ext.Lrs, however.
+            // already fails when no LRS is loaded, however.
             if (ext.Lrs != null)
             {
                 if (ext.Lrs.CenterlineSequenceTable.IsUnversioned())
@@ -413,7 +413,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         /// <returns></returns>
         private static bool AreEditWorkspaceAndLrsWorkspaceSame(IHighwaysToolsShared ext, IEditor2 editor2)
         {
-            var featureWorkspace = ext.Lrs.FeatureWorkspace as IWorkspace;
+            var featureWorkspace = ext.Lrs == null ? null : ext.Lrs.FeatureWorkspace as IWorkspace;
             var editWorkspace = editor2.EditWorkspace;
             var editorWorkspaceIsValid = false;
             if (featureWorkspace != null)
