@@ -405,9 +405,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                     {
                         removeCenterlineFromList(f, HighwaysToolsExtension.SelectedCenterlines);
                     }
-                    // The list is created only when something must be added, so a Shift click on
-                    // empty space leaves a null list as it is.
-                    if (HighwaysToolsExtension.SelectedCenterlines == null && addGeometry.Count > 0)
+                    // The list is created when it is still null, so a Shift click on empty space
+                    // leaves an empty list rather than a null one.
+                    if (HighwaysToolsExtension.SelectedCenterlines == null)
                     {
                         HighwaysToolsExtension.SelectedCenterlines = new List<Centerline>();
                     }
