@@ -226,7 +226,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             if ((_editCalibrationPointForm == null) || (_editCalibrationPointForm.IsDisposed))
             {
                 _editCalibrationPointForm = new Forms.EditCalibrationPointForm(_application, network, adjacentRoute, routeIdFieldName, route.Shape as IPoint, false);
-                // Only a newly created form is given the route id here.
+                // The form is given the route id of the selected calibration point.
                 _editCalibrationPointForm.RouteIdText = _selectedCp.RouteId;
                 _editCalibrationPointForm.FormClosed += EditCalibrationPointForm_FormClosed;
                 // The ArcMap main window owns the modeless form, so the form stays above it.
@@ -235,6 +235,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             else
             {
                 _editCalibrationPointForm.Init(network, adjacentRoute, routeIdFieldName, route.Shape as IPoint);
+                _editCalibrationPointForm.RouteIdText = _selectedCp.RouteId;
                 _editCalibrationPointForm.Focus();
             }
 
