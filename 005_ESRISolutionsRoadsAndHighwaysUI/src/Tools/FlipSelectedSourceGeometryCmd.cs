@@ -250,6 +250,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
                 // Null signals to the finally block that the edit was abandoned.
                 WorkspaceEditing workspaceEdit = null;
+                var reversedIndexes = new List<int>();
                 try
                 {
                     workspaceEdit = new WorkspaceEditing(highwaysExt.Lrs.FeatureWorkspace as IWorkspaceEdit2);
@@ -268,20 +269,32 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                         // ReverseOrientation changes the curve in place. The shape is assigned
                         // back so the repository update sees it.
                         curve.ReverseOrientation();
+                        reversedIndexes.Add(index);
                         centerline.Shape = curve as IGeometry;
                         centerlineRepo.Update(centerline);
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
-                    // On any exception, editing stops without saving, discarding every flip in
-                    // this operation. The exception is not rethrown.
+                    // On any exception, the operation is aborted and editing stops without
+                    // saving, discarding every flip in this operation. The exception is not
+                    // rethrown.
                     if (workspaceEdit != null)
                     {
+                        workspaceEdit.AbortEditOperation();
                         workspaceEdit.StopEditing(false);
                         // Nulling this makes the finally block skip the save.
                         workspaceEdit = null;
                     }
+
+                    // The in-memory shapes are reversed back so they match the stored data.
+                    foreach (var reversedIndex in reversedIndexes)
+                    {
+                        (highwaysExt.SelectedCenterlines[reversedIndex].Shape as ICurve)?.ReverseOrientation();
+                    }
+
+                    System.Windows.Forms.MessageBox.Show(ex.Message, Resources.FlipGeometry);
+                    return;
                 }
                 finally
                 {
