@@ -127,12 +127,14 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
       {
         if (_defaultCursor != null)
         {
-          _defaultCursor.Dispose();
+          if (_defaultCursor != System.Windows.Forms.Cursors.Arrow)
+            _defaultCursor.Dispose();
           _defaultCursor = null;
         }
         if (_dragCursor != null)
         {
-          _dragCursor.Dispose();
+          if (_dragCursor != System.Windows.Forms.Cursors.Arrow)
+            _dragCursor.Dispose();
           _dragCursor = null;
         }
       }
