@@ -260,7 +260,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             _editor.StartOperation();
 
             string error;
-            if (_sci.SplitCenterline(tmpFeature, clickPoint, tmpFeatureLayer.FeatureClass, RHExtension.GetCenterlineRepository(), RHExtension.GetCenterlineSequenceRepository(), out line1, out line2, out error))
+            bool splitDone;
+            try
+            {
+              splitDone = _sci.SplitCenterline(tmpFeature, clickPoint, tmpFeatureLayer.FeatureClass, RHExtension.GetCenterlineRepository(), RHExtension.GetCenterlineSequenceRepository(), out line1, out line2, out error);
+            }
+            catch
+            {
+              _editor.AbortOperation();
+              throw;
+            }
+            if (splitDone)
             {
               // Stopping the operation with a name records the split as one undoable edit.
               _editor.StopOperation(Resources.SplitCenterline);
