@@ -959,9 +959,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                                 networkRoutes.Insert(i + 1, newRouteItem);
                                 networkRoute.FromDate = temporalRange.FromDate;
                                 networkRouteRepository.Update(networkRoute);
-                                // Sequences are looked up at the route's original start date,
-                                // which the second split below also reuses.
-                                SyncUpCenterlineSequences(lrs, network, fromDate, networkRoute, newRouteItem);
+                                // Sequences are looked up at the route's original start date;
+                                // the second split below looks them up at the current start date.
+                                SyncUpCenterlineSequences(lrs, network, fromDate, newRouteItem, networkRoute);
                             }
 
                             if (GenericUtils.CompareToDates(toDate, temporalRange.ToDate) == 1)
@@ -973,7 +973,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                                 networkRoutes.Insert(i + 1, newRouteItem);
                                 networkRoute.ToDate = temporalRange.ToDate;
                                 networkRouteRepository.Update(networkRoute);
-                                SyncUpCenterlineSequences(lrs, network, fromDate, networkRoute, newRouteItem);
+                                SyncUpCenterlineSequences(lrs, network, networkRoute.FromDate, networkRoute, newRouteItem);
                             }
                         }
                     }
