@@ -152,14 +152,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         }
 
         /// <summary>
-        /// Uses the exact measure and the shape object's own hash. Two points that Equals calls
-        /// equal within 1e-8, or that have distinct but equal shapes, can hash differently.
+        /// Uses only the route id and network, which Equals matches exactly, so points that Equals
+        /// calls equal always hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return (LRMMeasure.HasValue ? LRMMeasure.GetHashCode() : 0) ^
-                   (RouteId != null ? RouteId.GetHashCode() : 0) ^ NetworkId.GetValueOrDefault() ^
-                   (Shape != null ? Shape.GetHashCode() : 0);
+            return (RouteId != null ? RouteId.GetHashCode() : 0) ^ NetworkId.GetValueOrDefault();
         }
 
         #endregion
