@@ -168,6 +168,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         {
                             Logger.Warn("No geometry found for route:" + routeId);
                             _gpMessages.LogGPMessage(string.Format(Properties.Resources.GeometryNotFound, routeId), MessageType.Info);
+                            calibrationPointsToUpdate.Clear();
                             continue;
                         }
 
@@ -355,6 +356,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         {
                             Logger.Warn("No polyline found for route:" + routeId);
                             _gpMessages.LogGPMessage(string.Format(Properties.Resources.PolylineNotFound, routeId), MessageType.Warning);
+                            calibrationPointsToUpdate.Clear();
                             continue;
                         }
 
