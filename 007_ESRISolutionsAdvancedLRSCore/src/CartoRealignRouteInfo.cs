@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
@@ -196,9 +197,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         // A NaN bound is left out of the filter, so that side of the range is
                         // open.
                         if (!double.IsNaN(measureRange.FromMeasure))
-                            queryFilter.WhereClause += " AND " + _lrsEvent.FromMeasureFieldName + ">=" + measureRange.FromMeasure;
+                            queryFilter.WhereClause += " AND " + _lrsEvent.FromMeasureFieldName + ">=" + measureRange.FromMeasure.ToString(CultureInfo.InvariantCulture);
                         if (!double.IsNaN(measureRange.ToMeasure))
-                            queryFilter.WhereClause += " AND " + _lrsEvent.FromMeasureFieldName + "<=" + measureRange.ToMeasure;
+                            queryFilter.WhereClause += " AND " + _lrsEvent.FromMeasureFieldName + "<=" + measureRange.ToMeasure.ToString(CultureInfo.InvariantCulture);
                         // When the route has dates, the measure filter is wrapped in brackets
                         // before the date clause is added. This keeps the OR terms from binding to
                         // the date clause.
@@ -222,6 +223,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                                 feature.Shape = null;
                                 if (_idxEventFeatureClassLocError > -1)
                                     feature.set_Value(_idxEventFeatureClassLocError, Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_INVALIDMEASURE.ToString()));
+                                cursor.UpdateFeature(feature);
                             }
                             else
                             {
@@ -314,17 +316,17 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                             // end tests against FromMeasure apply.
                             queryBuilder
                                 .Append(" AND (")
-                                .Append(_lrsEvent.FromMeasureFieldName).Append(">=").Append(measureRange.FromMeasure.ToString());
+                                .Append(_lrsEvent.FromMeasureFieldName).Append(">=").Append(measureRange.FromMeasure.ToString(CultureInfo.InvariantCulture));
                             if (!double.IsNaN(measureRange.ToMeasure))
-                                queryBuilder.Append(" AND ").Append(_lrsEvent.FromMeasureFieldName).Append("<=").Append(measureRange.ToMeasure.ToString());
+                                queryBuilder.Append(" AND ").Append(_lrsEvent.FromMeasureFieldName).Append("<=").Append(measureRange.ToMeasure.ToString(CultureInfo.InvariantCulture));
                             queryBuilder
                                 .Append(" OR ")
-                                .Append(_lrsEvent.ToMeasureFieldName).Append(">=").Append(measureRange.FromMeasure.ToString());
+                                .Append(_lrsEvent.ToMeasureFieldName).Append(">=").Append(measureRange.FromMeasure.ToString(CultureInfo.InvariantCulture));
                             if (!double.IsNaN(measureRange.ToMeasure))
                             {
-                                queryBuilder.Append(" AND ").Append(_lrsEvent.ToMeasureFieldName).Append("<=").Append(measureRange.ToMeasure.ToString());
-                                queryBuilder.Append(" OR ").Append(_lrsEvent.FromMeasureFieldName).Append("<=").Append(measureRange.FromMeasure.ToString())
-                                    .Append(" AND ").Append(_lrsEvent.ToMeasureFieldName).Append(">=").Append(measureRange.ToMeasure.ToString());
+                                queryBuilder.Append(" AND ").Append(_lrsEvent.ToMeasureFieldName).Append("<=").Append(measureRange.ToMeasure.ToString(CultureInfo.InvariantCulture));
+                                queryBuilder.Append(" OR ").Append(_lrsEvent.FromMeasureFieldName).Append("<=").Append(measureRange.FromMeasure.ToString(CultureInfo.InvariantCulture))
+                                    .Append(" AND ").Append(_lrsEvent.ToMeasureFieldName).Append(">=").Append(measureRange.ToMeasure.ToString(CultureInfo.InvariantCulture));
                             }
                             queryBuilder.Append(")");
                         }
@@ -352,6 +354,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                                 feature.Shape = null;
                                 if (_idxEventFeatureClassLocError > -1)
                                     feature.set_Value(_idxEventFeatureClassLocError, Properties.Resources.ResourceManager.GetString(LocatingError.LOCATING_E_INVALIDMEASURE.ToString()));
+                                cursor.UpdateFeature(feature);
                             }
                             else
                             {
