@@ -503,6 +503,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 					// reported count tracks position in the collection.
 					if (businessObject != null)
 					{
+						BeforeInsert(businessObject);
 						PopulateRowFromValues(businessObject, row);
 						UpdateRow(row, businessObject);
 						object objOid = cursor.InsertRow(buffer);
