@@ -106,7 +106,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
             // conditions apply.
             if (!string2.IsNullOrWhiteSpace(queryCopy.WhereClause))
             {
-                queryCopy.WhereClause += " and ";
+                queryCopy.WhereClause = "(" + queryCopy.WhereClause + ") and ";
             }
 
             // Single quotes are escaped before the ID is spliced into SQL, so an ID containing a
