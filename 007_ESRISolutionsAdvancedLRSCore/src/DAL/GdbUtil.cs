@@ -261,12 +261,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 while ((domain = enumDomains.Next()) != null)
                 {
                     // Names are matched without regard to case. A domain whose name already exists
-                    // in the destination makes AddDomain throw. The outer catch then ends the
-                    // loop, so later domains are not copied.
+                    // in the destination makes AddDomain throw. That failure is logged and the
+                    // loop goes on with the remaining domains.
                     if (domainNames.Exists(name => name.IsEqual(domain.Name, StringComparison.OrdinalIgnoreCase)))
                     {
                         var newDomain = domain.Clone() as IDomain;
-                        destWorkspaceDomains.AddDomain(newDomain);
+                        try
+                        {
+                            destWorkspaceDomains.AddDomain(newDomain);
+                        }
+                        catch (Exception addEx)
+                        {
+                            Logger.InfoException("CopyDomains() failed: " + addEx.Message, addEx);
+                        }
                     }
                 }
             }
