@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using NLog;
 using System.Collections.Generic;
 using ESRI.ArcGIS.Geodatabase;
@@ -164,6 +165,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 					{
 						// With no separate display field the description is treated as the key
 						// itself, quoted only when the key field is a string.
+						if (!_isKeyFieldString)
+						{
+							decimal numericDescription;
+							if (!decimal.TryParse(description, NumberStyles.Float, CultureInfo.InvariantCulture, out numericDescription)) return null;
+							escapedDescription = numericDescription.ToString(CultureInfo.InvariantCulture);
+						}
 						queryFilter.WhereClause = _keyFieldName + "=" + escapedDescription.Enquote(_isKeyFieldString);
 					}
 					var cursor = _lookupTable.Search(queryFilter, true);
@@ -202,6 +209,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 			if (_displayFieldIndex < 0 || _displayFieldIndex == _keyFieldIndex) return keyValue;
 
 			var escapedKeyValue = keyValue.EscapeSingleQuotes();
+			if (!_isKeyFieldString)
+			{
+				decimal numericKey;
+				if (!decimal.TryParse(keyValue, NumberStyles.Float, CultureInfo.InvariantCulture, out numericKey)) return null;
+				escapedKeyValue = numericKey.ToString(CultureInfo.InvariantCulture);
+			}
 			try
 			{
 				using (var releaser = new ComReleaser())
