@@ -241,7 +241,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 // The error code is used as a resource key so a readable message is stored; if no
                 // message is found, the raw code is written.
                 error = Properties.Resources.ResourceManager.GetString(pointEvent.LocError);
-                if (string2.IsNullOrWhiteSpace(error))
+                if (string.IsNullOrWhiteSpace(error))
                     error = pointEvent.LocError;
             }
 
