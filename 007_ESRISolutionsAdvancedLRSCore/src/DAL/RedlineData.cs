@@ -145,7 +145,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 throw new ArgumentNullException("row");
             }
 
-            (row as IFeature).Shape = redline.Shape;
+            IFeature feature = row as IFeature;
+            if (feature != null)
+            {
+                feature.Shape = redline.Shape;
+            }
 
             row.SetValue(_fieldFromMeasure, redline.FromMeasure);
             row.SetValue(_fieldToMeasure, redline.ToMeasure);
