@@ -192,19 +192,22 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 "RouteId=" + routeId.EscapeSingleQuotes().Enquote();
             var routeLocks = GetMultipleAsList(queryFilter);
             var eventLocks = new List<RouteLock>();
+            int ownLockCount = 0;
             foreach (var rl in routeLocks) {
                 // This user's own event locks in the same version are set aside; they are covered
                 // by the new route lock.
                 if (rl.LockUser.IsEqual(routeLock.LockUser, StringComparison.OrdinalIgnoreCase) && 
-                    rl.LockVersion == routeLock.LockVersion && 
-                    !string.IsNullOrEmpty(rl.EventFeatureClass)) 
+                    rl.LockVersion == routeLock.LockVersion) 
                 {
-                    eventLocks.Add(rl);
+                    ownLockCount++;
+                    if (!string.IsNullOrEmpty(rl.EventFeatureClass)) {
+                        eventLocks.Add(rl);
+                    }
                 }
             }
-            // Any row besides the new lock and this user's event locks belongs to someone else or
+            // Any row not held by this user in this version belongs to someone else or
             // another version, so the new lock is removed again and acquisition fails.
-            if (routeLocks.Count - eventLocks.Count > 1) {
+            if (routeLocks.Count - ownLockCount > 0) {
                 Delete(routeLock);
                 return false;
             }
