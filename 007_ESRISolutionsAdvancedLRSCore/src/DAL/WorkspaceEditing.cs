@@ -43,8 +43,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 return false;
             }
 
-            // The ownership flags are reset on each call; if the workspace is already being
-            // edited, this instance owns nothing.
+            // A session this instance already started stays owned. Otherwise the ownership flags
+            // are reset; if the workspace is already being edited, this instance owns nothing.
+            if (_isEditSessionStartedByUs && _workspaceEdit.IsBeingEdited())
+            {
+                return true;
+            }
             _isEditSessionStartedByUs = false;
             _isEditOperationStartedByUs = false;
             if (!_workspaceEdit.IsBeingEdited())
