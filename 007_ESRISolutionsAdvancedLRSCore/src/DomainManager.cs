@@ -304,9 +304,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                 for (int j = 0; j < targetDomain.CodeCount; j++)
                 {
-                    // Equals on boxed values compares type as well, so a short code never matches
-                    // an int argument of the same number.
-                    if (Equals(targetDomain.Value[j], code))
+                    // Equals on boxed values compares type as well, so numeric codes are also
+                    // compared by value to let a short code match an int argument of the same number.
+                    if (Equals(targetDomain.Value[j], code) || IsSameNumber(targetDomain.Value[j], code))
                     {
                         return true;
                     }
@@ -321,6 +321,38 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 targetDomain.ReleaseComObject();
             }
             return false;
+        }
+
+        /// <summary>
+        /// Returns true if both values are numeric and hold the same number.
+        /// </summary>
+        private static bool IsSameNumber(object first, object second)
+        {
+            return IsNumeric(first) && IsNumeric(second) && Convert.ToDouble(first) == Convert.ToDouble(second);
+        }
+
+        /// <summary>
+        /// Returns true if the value is of a numeric type.
+        /// </summary>
+        private static bool IsNumeric(object value)
+        {
+            switch (Convert.GetTypeCode(value))
+            {
+                case TypeCode.Byte:
+                case TypeCode.SByte:
+                case TypeCode.Int16:
+                case TypeCode.UInt16:
+                case TypeCode.Int32:
+                case TypeCode.UInt32:
+                case TypeCode.Int64:
+                case TypeCode.UInt64:
+                case TypeCode.Single:
+                case TypeCode.Double:
+                case TypeCode.Decimal:
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         /// <summary>
