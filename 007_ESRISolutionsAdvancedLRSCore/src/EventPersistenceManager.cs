@@ -1263,10 +1263,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     LocatingError loc;
                     IGeometry eventGeometry;
 
-                    // These reads assume the event feature class has both date fields, because the
-                    // indices are not checked against -1 here.
-                    var fromDate = eventFeature.get_Value(_eventGeometry.EventFieldIndices.FromDateFieldIndex).ToNullableDateTime();
-                    var toDate = eventFeature.get_Value(_eventGeometry.EventFieldIndices.ToDateFieldIndex).ToNullableDateTime();
+                    // A date field missing from the event feature class leaves that date null.
+                    DateTime? fromDate = null;
+                    DateTime? toDate = null;
+
+                    if (_eventGeometry.EventFieldIndices.FromDateFieldIndex >= 0)
+                    {
+                        fromDate = eventFeature.get_Value(_eventGeometry.EventFieldIndices.FromDateFieldIndex).ToNullableDateTime();
+                    }
+
+                    if (_eventGeometry.EventFieldIndices.ToDateFieldIndex >= 0)
+                    {
+                        toDate = eventFeature.get_Value(_eventGeometry.EventFieldIndices.ToDateFieldIndex).ToNullableDateTime();
+                    }
 
                     // queryEventShape returns a cannot-find-route or route-shape-empty error when
                     // the polyline is null or empty. In those cases the clone is stored without a
