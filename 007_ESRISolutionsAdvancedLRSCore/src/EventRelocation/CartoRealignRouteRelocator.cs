@@ -489,25 +489,25 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             // compares it in the same coordinate system; with no event shape, none is set.
             inPnt.SpatialReference = record.Shape != null ? record.Shape.SpatialReference : null;
 
+            bool located = false;
             foreach (var route in routeFeatures)
             {
                 var routeShape = route.Shape as IPolyline;
                 if (!routeShape.IsNullOrEmpty())
                 {
                     var tmpPoint = routeShape.QueryClosestPoint(inPnt);
-                    if (!tmpPoint.IsNullOrEmpty())
+                    // A NaN M means the route has no measure at that spot, so the next route
+                    // version is tried.
+                    if (!tmpPoint.IsNullOrEmpty() && !double.IsNaN(tmpPoint.M))
                     {
-                        referentLocation = tmpPoint.M;
-                        // A NaN M means the route has no measure at that spot. NaN is returned
-                        // without the offset added, and the loop stops; later route versions are
-                        // not tried.
-                        if (double.IsNaN(referentLocation))
-                            break;
-                        referentLocation += referentOffset;
+                        referentLocation = tmpPoint.M + referentOffset;
+                        located = true;
                         break;
                     }
                 }
             }
+            if (!located)
+                setLocError(record, isFromLocation);
             return referentLocation;
         }
 
@@ -611,17 +611,24 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                 if (null != point)
                 {
                     var msb = new MeasureIdentifier(_parentLrs, network.MeasuresDisplayPrecision, false);
+                    bool located = false;
                     foreach (var route in routeFeatures)
                     {
                         if ((null != route.Shape) && (!route.Shape.IsEmpty))
                         {
                             // The point on the referent route is projected onto the edited route's
                             // new shape; the first route version giving a non-NaN measure wins.
-                            referentLocation = msb.GetMAtPoint(route.Shape as IPolyline, point);
-                            if (!double.IsNaN(referentLocation))
+                            var tmpMeasure = msb.GetMAtPoint(route.Shape as IPolyline, point);
+                            if (!double.IsNaN(tmpMeasure))
+                            {
+                                referentLocation = tmpMeasure;
+                                located = true;
                                 break;
+                            }
                         }
                     }
+                    if (!located)
+                        setLocError(record, isFromLocation);
                 }
                 else
                     setLocError(record, isFromLocation);
@@ -906,22 +913,23 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             }
 
             var routeShape = feat.Shape as IPoint;
+            bool located = false;
             foreach (NetworkRoute route in routeFeatures)
             {
                 var line = route.Shape as IPolyline;
                 if (!line.IsNullOrEmpty())
                 {
                     var tmpPoint = line.QueryClosestPoint(routeShape);
-                    if (!tmpPoint.IsNullOrEmpty())
+                    if (!tmpPoint.IsNullOrEmpty() && !double.IsNaN(tmpPoint.M))
                     {
-                        referentLocation = tmpPoint.M;
-                        if (double.IsNaN(referentLocation))
-                            break;
-                        referentLocation += referentOffset;
+                        referentLocation = tmpPoint.M + referentOffset;
+                        located = true;
                         break;
                     }
                 }
             }
+            if (!located)
+                setLocError(record, isFromLocation);
             return referentLocation;
         }
 
