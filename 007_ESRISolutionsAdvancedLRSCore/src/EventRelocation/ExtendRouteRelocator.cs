@@ -675,6 +675,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         }
                         
                     }
+                    else if (nonDominantFrom > evtFrom)
+                    {
+                        List<double> leadingSegment = new List<double>();
+                        leadingSegment.Add(evtFrom);
+                        leadingSegment.Add(nonDominantFrom);
+                        newStartEndValues.Add(leadingSegment);
+                    }
                 }
                 else
                 {
