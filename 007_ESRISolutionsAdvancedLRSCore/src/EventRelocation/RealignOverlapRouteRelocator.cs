@@ -84,11 +84,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                 // to calibrate event's FromMeasure *ONLY*.
             }
             // Otherwise, if true or there is no DownStreamPortion then pass the same segments along to keep behavior consistent.
-			else _downstreamPortion = _realignOverlapRouteInfo.DownStreamPortion;
+			else _downstreamPortion = _realignOverlapRouteInfo != null ? _realignOverlapRouteInfo.DownStreamPortion : null;
 
         	// Under EventCover, events on routes that the realigned part now overlaps must also be
         	// read, so their route ids join the affected set.
-        	if (RealignBehavior == EventBehaviorType.EventCover && _realignOverlapRouteInfo.TargetOverlappedRoutes != null)
+        	if (RealignBehavior == EventBehaviorType.EventCover && _realignOverlapRouteInfo != null && _realignOverlapRouteInfo.TargetOverlappedRoutes != null)
         	{
                 foreach (var targetRoutes in _realignOverlapRouteInfo.TargetOverlappedRoutes)
         		{
