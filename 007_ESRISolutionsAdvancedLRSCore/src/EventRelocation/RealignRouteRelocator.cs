@@ -815,8 +815,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         && !eventSroeAlready) // M-3D && R-2D
                     {
                         // A head is cut at the range start. When several ranges exist, the last
-                        // range does not make the head again.
-                        if (!lastSection || nonDominantSections.Count == 1)
+                        // range makes the head only when the piece starts after the range before it.
+                        if (!lastSection || nonDominantSections.Count == 1 || newFromMeasure >= nonDominantSections[i - 1][1])
                         {
                             var modEvent1 = eventRecord.OriginalRecord.Copy();
                             modEvent1.FromDate = Edit.RouteEditModel.RouteEditActivity.OperationTime;
@@ -1576,7 +1576,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             else
                             {
                                 newToMeasure = (originalRecord.ToMeasure - realignRouteInfo.RealignedPortion.OldToMeasure) * downStreamFactor +
-                                    (originalRecord.ToMeasure + realignRouteInfo.RealignedPortion.ToMeasureShift);
+                                    realignRouteInfo.RealignedPortion.NewToMeasure;
                             }
                         }
                     }
@@ -1594,7 +1594,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
 
                             if (originalRecord.ToMeasure < LastM)
                                 newToMeasure = (originalRecord.ToMeasure - realignRouteInfo.RealignedPortion.OldToMeasure) * downStreamFactor + 
-                                    (originalRecord.ToMeasure + realignRouteInfo.RealignedPortion.ToMeasureShift);
+                                    realignRouteInfo.RealignedPortion.NewToMeasure;
                         }
                     }
                     // In gapped mode the end is recomputed by gap calibration type. Then either
@@ -1637,11 +1637,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
             }
 
             // Without downstream calibration, measures are capped at the route's shifted last
-            // measure. The downstream shifts are used when both are numbers, otherwise the
-            // realigned to-shift. This stops events running past the new route end.
+            // measure. The downstream shifts are used when the downstream portion exists and both
+            // are numbers, otherwise the realigned to-shift. This stops events running past the
+            // new route end.
             if (!realignRouteInfo.IsPerformDownstreamCalibration)
             {
-                if (!Double.IsNaN(realignRouteInfo.DownStreamPortion.FromMeasureShift) && 
+                if (realignRouteInfo.DownStreamPortion != null &&
+                    !Double.IsNaN(realignRouteInfo.DownStreamPortion.FromMeasureShift) && 
                     !Double.IsNaN(realignRouteInfo.DownStreamPortion.ToMeasureShift))
                 {
                     if (newFromMeasure > LastM + realignRouteInfo.DownStreamPortion.FromMeasureShift)
