@@ -843,10 +843,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
 
                     if (!routeLastM.IsNaNOrInfinity() && !iSegment.OldToMeasure.IsNaNOrInfinity() && iSegment.OldToMeasure >= routeLastM - Context.MTolerance)
                     {
-                        // The shift at the route end also uses the from-measure difference. For
-                        // example, with OldFrom 50 and NewFrom 40, every event past the route end
+                        // The shift at the route end uses the to-measure difference. For
+                        // example, with OldTo 50 and NewTo 40, every event past the route end
                         // moves back by 10.
-                        deltaEnd = iSegment.NewFromMeasure - iSegment.OldFromMeasure;
+                        deltaEnd = iSegment.NewToMeasure - iSegment.OldToMeasure;
                         isRouteToMChanged = true;
                     }
 
