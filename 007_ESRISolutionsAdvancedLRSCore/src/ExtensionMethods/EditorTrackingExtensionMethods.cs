@@ -1,3 +1,4 @@
+using System;
 using ESRI.ArcGIS.Geodatabase;
 using NLog;
 
@@ -9,8 +10,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
 
         /// <summary>
         /// Field names are resolved through FindField, so the names stored in the schema are the
-        /// dataset's own spellings. A name that is not found, or any other error, is swallowed by
-        /// the empty catch, and tracking is left unchanged or partly set.
+        /// dataset's own spellings. A name that is not found, or any other error, is logged and
+        /// rethrown to the caller.
         /// </summary>
         public static void EnableEditorTracking(this IDataset dataset, string sCreatorField, string sCreatedField, string sEditorField, string sEditedField, bool isTimeUTC)
         {
@@ -49,8 +50,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
                 classSchemaEdit4.EditedAtFieldName = editDateField.Name;
                 classSchemaEdit4.IsTimeInUTC = isTimeUTC;
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.Error("EnableEditorTracking: editor tracking was not enabled. " + ex.Message);
+                throw;
             }
         }
 
