@@ -37,18 +37,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
 
             var relOp = (IRelationalOperator)polyline;
 
-            // The expanded envelope is a copy that is thrown away, so the tolerance has no effect
-            // and only an exact Touches test on the point is done.
-            point.Envelope.Expand(searchTolerance, searchTolerance, false);
+            // The point's envelope is expanded by the tolerance, so an end point of the line within
+            // that distance along x or y counts as touching, as does an exact Touches on the point.
+            var searchEnvelope = point.Envelope;
+            searchEnvelope.Expand(searchTolerance, searchTolerance, false);
+            var envRelOp = (IRelationalOperator)searchEnvelope;
 
-            return relOp.Touches(point);
+            return relOp.Touches(point) || !envRelOp.Disjoint(polyline.FromPoint) || !envRelOp.Disjoint(polyline.ToPoint);
         }
 
         internal static bool DuplicateExists(this IPoint point, IFeatureClass pointFeatureClass, string whereClause = null, double searchTolerance = 0)
         {
-            // With the default tolerance of 0, the buffer gives an empty shape or just the point
-            // itself.
-            var bufferPoint = ((ITopologicalOperator)point).Buffer(searchTolerance);
+            // With the default tolerance of 0, the point itself is used as the search shape.
+            var bufferPoint = searchTolerance > 0 ? ((ITopologicalOperator)point).Buffer(searchTolerance) : (IGeometry)point;
 
             ISpatialFilter sf = new SpatialFilterClass();
             sf.Geometry = bufferPoint;
