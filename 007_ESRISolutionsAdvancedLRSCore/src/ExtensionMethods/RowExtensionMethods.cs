@@ -45,14 +45,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
 			// row is returned unchanged, so calls can still be chained.
 			if (row != null && fieldInfo != null && fieldInfo.Index > -1)
 			{
-				// Guids are written as bracketed upper-case strings, but the non-nullable fallback
-				// writes a Guid struct rather than a string.
+				// Guids are written as bracketed upper-case strings, including the non-nullable
+				// fallback.
 				if (guidValue != null)
 					row.Value[fieldInfo.Index] = guidValue.Value.ToBracketedUpperCaseString();
 				else if (fieldInfo.IsNullable)
 					row.Value[fieldInfo.Index] = DBNull.Value;
 				else
-					row.Value[fieldInfo.Index] = Guid.Empty;
+					row.Value[fieldInfo.Index] = Guid.Empty.ToBracketedUpperCaseString();
 			}
 
 			return row;
