@@ -154,8 +154,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       // MemberwiseClone copies strings, numbers and the Guid; only the list needs a deep copy, so
       // the clone keeps the same IntersectionClassId.
       var clone = (IntersectionClass)MemberwiseClone();
-      // When the list is empty or null, the clone shares the original's list reference.
-      if (!IntersectingFeatureClassNames.IsEmpty())
+      // When the list is null, the clone's list is null as well.
+      if (IntersectingFeatureClassNames != null)
       {
         clone.IntersectingFeatureClassNames = new List<IntersectingFeatureClassProperties>();
         IntersectingFeatureClassNames.ForEach(obj => clone.IntersectingFeatureClassNames.Add(obj.Clone() as IntersectingFeatureClassProperties));
