@@ -209,7 +209,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 			}
 
 			/// <summary>
-			/// Measure is not copied, so a clone always has a null Measure.
+			/// Copies every field, including Measure.
 			/// </summary>
 			public object Clone()
 			{
@@ -224,7 +224,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 					RouteId = RouteId,
 					ToDate = ToDate,
 					X = X,
-					Y = Y
+					Y = Y,
+					Measure = Measure
 				};
 			}
 		}
