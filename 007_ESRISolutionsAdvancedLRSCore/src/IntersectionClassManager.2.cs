@@ -251,9 +251,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
                                                                                 toDate,
                                                                                 false);
                             var route = RouteGeometry.QueryRouteShape(_lrs, _network, routeId, toDate, _networkFeatureClass);
-                            // This assumes the returned route shape implements IMSegmentation. A
-                            // null shape or another type would fail on the next line.
+                            // This expects the returned route shape to implement IMSegmentation. A
+                            // null shape or another type is skipped.
                             var segmentation = route as IMSegmentation;
+                            if (segmentation == null) continue;
                             // The modified segment covers the whole route, from MMin to MMax, so
                             // every point event on the route is regenerated, not only those in an
                             // edited stretch.
@@ -323,7 +324,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
                     // Detaching the progressor from the cancel tracker stops the tracker from
                     // driving the step progressor while generateIntersections sets positions
                     // itself.
-                    progressDialogObjects.TrackCancel.Progressor = null;
+                    if (progressDialogObjects.TrackCancel != null)
+                        progressDialogObjects.TrackCancel.Progressor = null;
                 }
 
                 var trackCancel = progressDialogObjects != null ? progressDialogObjects.TrackCancel : null;
