@@ -423,7 +423,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 var mergeIntersectionPointsPolylines = ScratchWorkspacePath + "LInt_" + Guid.NewGuid().ToString("N");
                 // Runs Intersect with LINE output to catch stretches where the network overlaps
                 // the other layer. Crossing points are already covered by the POINT run.
-                runGPIntersectTool(gp, featureLayers, mergeIntersectionPointsPolylines, "LINE", trackCancel);
+                runGPIntersectTool(gp, intersectingPolylineLayers, mergeIntersectionPointsPolylines, "LINE", trackCancel);
                 if (trackCancel != null)
                 {
                     if (!trackCancel.Continue())
