@@ -406,7 +406,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 // source class, because the two classes can order their fields differently.
                 var fromFC_descFieldIndex = getMergedTableFieldIndex(intersectingLayer, intersectingLayer.FeatureClassProperties.DescriptionFieldName);
 
-                fromFC_descFieldIndex = fromFC.FindField(toFC.Fields.get_Field(fromFC_descFieldIndex).Name);
+                if (fromFC_descFieldIndex > -1)
+                    fromFC_descFieldIndex = fromFC.FindField(toFC.Fields.get_Field(fromFC_descFieldIndex).Name);
 
                 var fromFC_idIndex = getMergedTableFieldIndex(intersectingLayer, intersectingLayer.FeatureClassProperties.IdFieldName);
                 fromFC_idIndex = fromFC.FindField(toFC.Fields.get_Field(fromFC_idIndex).Name);
@@ -458,7 +459,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     toFeatureBuffer.set_Value(toFC_fromDateIndex, fromFC_feature.get_Value(fromFC_fromDateIndex));
                     toFeatureBuffer.set_Value(toFC_toDateIndex, fromFC_feature.get_Value(fromFC_toDateIndex));
                     toFeatureBuffer.set_Value(toFC_parentDescFieldIndex, fromFC_feature.get_Value(fromFC_parentDescFieldIndex));
-                    toFeatureBuffer.set_Value(toFC_descFieldIndex, fromFC_feature.get_Value(fromFC_descFieldIndex));
+                    if (toFC_descFieldIndex > -1)
+                        toFeatureBuffer.set_Value(toFC_descFieldIndex, fromFC_feature.get_Value(fromFC_descFieldIndex));
                     toFeatureBuffer.set_Value(toFC_idIndex, fromFC_feature.get_Value(fromFC_idIndex));                    
 
                     if (fromFC_intersectRouteIdIndex >= 0)

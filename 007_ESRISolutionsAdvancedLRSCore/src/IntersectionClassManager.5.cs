@@ -183,8 +183,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             var fromLimit = networkFromDate ?? DateTime.MinValue;
             var toLimit = networkToDate ?? DateTime.MaxValue;
 
-            var routeFromDate = intersectionRow.get_Value(intersectingLayerSameNetworkFromDateFieldIndex).ToNullableDateTime();
-            var routeToDate = intersectionRow.get_Value(intersectingLayerSameNetworkToDateFieldIndex).ToNullableDateTime();
+            var routeFromDate = intersectingLayerSameNetworkFromDateFieldIndex > -1 ? intersectionRow.get_Value(intersectingLayerSameNetworkFromDateFieldIndex).ToNullableDateTime() : null;
+            var routeToDate = intersectingLayerSameNetworkToDateFieldIndex > -1 ? intersectionRow.get_Value(intersectingLayerSameNetworkToDateFieldIndex).ToNullableDateTime() : null;
 
             if (!(((!routeFromDate.HasValue || routeFromDate.Value < toLimit) &&
                    (!routeToDate.HasValue || routeToDate.Value > fromLimit)) ||
@@ -236,8 +236,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
           var intersectingDescription =
             intersectionRow.get_Value(calcullationsParentNetworkDescriptionFieldIndex).ToNullableString();
-          var intersectedLayerDescription =
-            intersectionRow.get_Value(calculationsIntersectingLayerDescriptionFieldIndex).ToNullableString();
+          var intersectedLayerDescription = calculationsIntersectingLayerDescriptionFieldIndex > -1 ?
+            intersectionRow.get_Value(calculationsIntersectingLayerDescriptionFieldIndex).ToNullableString() : null;
           var intersectionName = intersectingDescription + intersectionNameSeparator + intersectedLayerDescription;
 
           intersectionName = appendFeatureSuffix ? intersectionName + appendString : intersectionName;
@@ -331,6 +331,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       var originalLengthFieldIndex = intersectingLayer.FeatureLayer.FeatureClass.LengthField != null ? intersectingLayer.FeatureLayer.FeatureClass.Fields.FieldIndex(intersectingLayer.FeatureLayer.FeatureClass.LengthField.Name) : -1;
       var originalAreaFieldIndex = intersectingLayer.FeatureLayer.FeatureClass.AreaField != null ? intersectingLayer.FeatureLayer.FeatureClass.Fields.FieldIndex(intersectingLayer.FeatureLayer.FeatureClass.AreaField.Name) : -1;
       var originalFieldIndex = intersectingLayer.FeatureLayer.FeatureClass.Fields.FieldIndex(fieldName);
+      if (originalFieldIndex < 0) return -1;
 
       var mergedFieldIndex = originalFieldIndex;
 
