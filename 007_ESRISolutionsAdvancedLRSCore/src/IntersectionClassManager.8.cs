@@ -81,8 +81,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     {
                         {
 
-                            // This lookup throws KeyNotFoundException if an intersection row names
-                            // a route id that has no shape in the network for this batch.
+                            // An intersection row whose route id has no shape in the network for
+                            // this batch is skipped.
                             var RouteId = feature.get_Value(routeIdIndex).ToNullableString();
                             var fromDate = feature.get_Value(fromDateIndex).ToNullableDateTime();
                             var toDate = feature.get_Value(toDateIndex).ToNullableDateTime();
@@ -92,7 +92,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                             fromDate = fromDate.HasValue ? fromDate : DateTime.MinValue;
                             toDate = toDate.HasValue ? toDate : DateTime.MaxValue;
 
-                            var temporalRanges = routeIdShapes[RouteId];
+                            Dictionary<TemporalRange, IPolyline> temporalRanges;
+                            if (!routeIdShapes.TryGetValue(RouteId, out temporalRanges))
+                                continue;
                             var recalibratedTemporalRangeFeatures = temporalRanges.Keys.ToList().FindAll(
                                 range =>
                                 {
