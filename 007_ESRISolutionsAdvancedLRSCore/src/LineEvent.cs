@@ -128,7 +128,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         public override int GetHashCode()
         {
             return FromMeasure.GetHashCode() ^ ToMeasure.GetHashCode() ^ FromDate.GetHashCode() ^ ToDate.GetHashCode() ^
-                   (RouteId != null ? RouteId.GetHashCode() : 0) ^ (EventId != null ? EventId.GetHashCode() : 0) ^ (Shape != null ? Shape.GetHashCode() : 0);
+                   (RouteId != null ? RouteId.GetHashCode() : 0) ^ (EventId != null ? EventId.GetHashCode() : 0) ^ (Shape != null ? 1 : 0);
         }
 
         #endregion
