@@ -187,8 +187,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 // Clone event and set new measurements
                 LineEvent newEv = new LineEvent(lineEvent);
                 newEv.FromDate = OperationTime;
-                // When neither end moved, the event is added twice, once here and once at the
-                // shared Add below.
+                // When neither end moved, the event is added once, in the branch below, and the
+                // shared Add is skipped.
                 if (isFromMeasurePosShifted || isToMeasurePosShifted)
                 {
                     if (isFromMeasurePosShifted)
@@ -209,6 +209,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     LineEvent ev = new LineEvent(lineEvent);
                     ev.FromDate = OperationTime;
                     NewEvents.Add(ev);
+                    continue;
                 }
 
                 NewEvents.Add(newEv);
