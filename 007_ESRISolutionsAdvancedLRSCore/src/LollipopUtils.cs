@@ -557,10 +557,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             vertexIndex = -1;
             distanceToVertex = 0;
-            // The bound uses the 2D Length even when use3D is true. On failure vertexIndex stays
+            // The bound uses the 3D Length when use3D is true. On failure vertexIndex stays
             // -1.
             if (singlePartPolyline == null || singlePartPolyline.IsEmpty || distance < 0 ||
-                distance > singlePartPolyline.Length ||
+                distance > (use3D ? (singlePartPolyline as ICurve3D).Length3D : singlePartPolyline.Length) ||
                 (singlePartPolyline as IGeometryCollection).GeometryCount > 1)
             {
                 return;
@@ -838,6 +838,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 double distance13, distance23, totalDistance;
                 GetIntermediatePointsForSelfclosingLoop(polyline, supports3d, out point13, out point23,
                                                         out distance13, out distance23, out totalDistance);
+                if (point13 == null || point23 == null || totalDistance == 0)
+                {
+                    return true;
+                }
 
                 var calibrationPointRepository = new CalibrationPointRepository(lrs, false);
                 calibrationPointRepository.TemporalViewDate = networkRoute.FromDate;
