@@ -168,6 +168,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
             catch
             {
+                throw;
             }
         }
 
