@@ -1,4 +1,5 @@
 using ESRI.ArcGIS.esriSystem;
+using ESRI.Solutions.AdvancedLRS.Core.Exceptions;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using System;
@@ -63,6 +64,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 //Create
                 networkFC = CreatePersistedNetwork(parentLrs, network, toleranceProperties);
+                if (networkFC == null)
+                {
+                    throw new LrsException(string.Format(Properties.Resources.FeatureClassNameEmpty, Properties.Resources.Network));
+                }
                 // Cancellation is checked after creation and again after population. A cancel
                 // leaves the created class in place.
                 if (progressDialogObjects?.TrackCancel != null && !progressDialogObjects.TrackCancel.Continue())
