@@ -116,17 +116,19 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     bool strictRight = overlapPortion.MeasureTranslations.Exists(ms => ms.OldToMeasure == measureTranslation.OldFromMeasure);
 
                     List<PointEvent> snappedSegmentEvents = new List<PointEvent>();
-                    snappedSegmentEvents = SelectEvents(snappedSegmentEvents, measureTranslation.OldFromMeasure, measureTranslation.OldToMeasure, !strictRight, true, true, true);
+                    snappedSegmentEvents = SelectEvents(snappedEvents, measureTranslation.OldFromMeasure, measureTranslation.OldToMeasure, !strictRight, true, true, true);
+                    if (snappedSegmentEvents == null)
+                        continue;
                     double factor = measureTranslation.GetFactor();
-                    foreach (PointEvent pointEvent in snappedEvents)
+                    foreach (PointEvent pointEvent in snappedSegmentEvents)
                     {
                         try
                         {
                             PointEvent event2Create = new PointEvent(pointEvent);
-                            // The offset is taken from the portion's old and new start, while the
-                            // scale comes from the current translation. Example: OldFromMeasure=0,
+                            // The offset is taken from the current translation's old and new start,
+                            // and the scale comes from the same translation. Example: OldFromMeasure=0,
                             // NewFromMeasure=50, factor=1 and measure 7 give 57 on NewRouteId.
-                            event2Create.Measure = ((event2Create.Measure.Value - overlapPortion.OldFromMeasure) * factor) + overlapPortion.NewFromMeasure;
+                            event2Create.Measure = ((event2Create.Measure.Value - measureTranslation.OldFromMeasure) * factor) + measureTranslation.NewFromMeasure;
                             event2Create.RouteId = overlapPortion.NewRouteId;
                             event2Create.FromDate = OperationTime;
 
