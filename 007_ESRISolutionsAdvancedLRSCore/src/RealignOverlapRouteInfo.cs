@@ -158,11 +158,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 ovelapRoute = EventBehaviorType.EventMeasureConstant;
                 realignRoute = EventBehaviorType.EventMeasureConstant;
             }
-            // The calibrate behaviour is not checked here. A table whose only non-constant
-            // behaviour is calibration is skipped when it is not featurized, even though
-            // ShouldEventsBeModifed would return true for it.
+            // A non-featurized table is skipped only when all three behaviours are constant,
+            // matching ShouldEventsBeModifed.
             if (ovelapRoute == EventBehaviorType.EventMeasureConstant
                 && realignRoute == EventBehaviorType.EventMeasureConstant
+                && calibrateRoute == EventBehaviorType.EventMeasureConstant
                 && !lrsEvent.IsFeaturized)
             {
                 return;
@@ -267,9 +267,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return;
             }
             List<LineEventTransformer> lineEventTransformers = new List<LineEventTransformer>();
+            double realignMinMeasure = Math.Min(RealignedPortion.OldFromMeasure, RealignedPortion.OldToMeasure);
+            double realignMaxMeasure = Math.Max(RealignedPortion.OldFromMeasure, RealignedPortion.OldToMeasure);
             foreach (LineEvent lineEvent in lineEvents)
             {
-                if (!IsInProcessedEvents(lrsEvent.EventId, lineEvent.ObjectId))
+                // Events lying wholly in a calibrated portion are left to the calibrated handler.
+                if (!IsInProcessedEvents(lrsEvent.EventId, lineEvent.ObjectId)
+                    && lineEvent.FromMeasure.Value < realignMaxMeasure
+                    && lineEvent.ToMeasure.Value > realignMinMeasure)
                 {
                     lineEventTransformers.Add(new LineEventTransformer(lineEvent));
                 }
