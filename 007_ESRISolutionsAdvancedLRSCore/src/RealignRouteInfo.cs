@@ -104,7 +104,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
       // When measures stay constant and there is no shape to rebuild, there is nothing to do for
       // this table.
-      if (realignBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
+      if (realignBehaviorType == EventBehaviorType.EventMeasureConstant && calibrateBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
         return;
 
       // If realignment moves measures, the calibrated stretches must move them too. Otherwise
