@@ -92,9 +92,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 reassignEventBehaviorType = EventBehaviorType.EventMeasureConstant;
             }
 
-            // A non-featurized event with constant calibration returns here, even when its
-            // reassign behavior is not constant.
-            if (changeMeasureBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
+            // A non-featurized event with constant calibration and constant reassign behavior
+            // returns here.
+            if (changeMeasureBehaviorType == EventBehaviorType.EventMeasureConstant
+                && reassignEventBehaviorType == EventBehaviorType.EventMeasureConstant
+                && !lrsEvent.IsFeaturized)
                 return;
 
             var reassignedFromRoute = RouteGeometry.QueryRouteShape(
