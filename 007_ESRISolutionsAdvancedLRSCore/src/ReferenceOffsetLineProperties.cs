@@ -69,7 +69,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
             base.Assign(src);
 
-            ReferenceOffsetEventProperties = CastToType.ReferenceOffsetEventProperties.Clone();
+            ReferenceOffsetEventProperties = CastToType.ReferenceOffsetEventProperties == null ? null : CastToType.ReferenceOffsetEventProperties.Clone();
         }
 
         public override ESRI.ArcGIS.esriSystem.IClone Clone()
@@ -313,6 +313,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                 if (value.IsNullOrDBNull() == false)
                     location.RouteID = value;
+
+                RouteIdFieldtype = inputRow.Fields.Field[RIDIndex].Type;
             }
 
             if (RouteFeatureClassRouteIdFieldType != null)
