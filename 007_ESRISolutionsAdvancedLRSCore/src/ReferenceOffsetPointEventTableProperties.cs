@@ -156,6 +156,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized)
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingCantFindLocation;
 
             // Loads parent events for the route before the lookup; rows found earlier for other
             // routes stay in the cache too.
