@@ -156,7 +156,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return esriLocatingError.esriLocatingInvalidRID;
             // The key is the value's string form, so it has to match the ToNullableString form
             // used when the cache was built.
-            string value = eventRow.get_Value(_offsetTableEventIdFieldIndex).ToString();
+            object idValue = eventRow.get_Value(_offsetTableEventIdFieldIndex);
+            if (idValue == null || idValue is DBNull)
+                return esriLocatingError.esriLocatingInvalidRID;
+            string value = idValue.ToString();
             EventPersistenceManager.XY row = this.getRow(value);
 
             if (row != null)
