@@ -98,7 +98,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       }
 
       // With measures kept and no shapes to rebuild, nothing in this table changes.
-      if (retireBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized)
+      if (retireBehaviorType == EventBehaviorType.EventMeasureConstant && !lrsEvent.IsFeaturized &&
+          (calibrateBehaviorType == EventBehaviorType.EventMeasureConstant || !IsPerformDownstreamCalibration))
         return;
 
       //Calibration behavior has to be the same as retire behavior if retire behavior is changes measure
@@ -282,6 +283,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       catch (Exception ex)
       {
         Logger.ErrorException(ex.Message, ex);
+        throw;
       }
     }
 
