@@ -1489,7 +1489,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         }
 
                         var slope = (calibrationPoints[curPointsIndex + 1].Measure - calibrationPoints[curPointsIndex].Measure) / (calibrationPoints[curPointsIndex + 1].Distance - calibrationPoints[curPointsIndex].Distance);
-                        currentPath.Point[j].M = calibrationPoints[curPointsIndex].Measure + (slope * (distance - calibrationPoints[curPointsIndex + 1].Distance));
+                        currentPath.Point[j].M = calibrationPoints[curPointsIndex].Measure + (slope * (distance - calibrationPoints[curPointsIndex].Distance));
                     }
                 }
             }
