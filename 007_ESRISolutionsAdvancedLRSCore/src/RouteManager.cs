@@ -359,7 +359,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         comReleaser.ManageLifetime(queryFilter);
                         queryFilter.WhereClause = _lrs.FieldNames.CenterlineSequence.NetworkId + " = " + _network.NetworkId;
                         queryFilter.WhereClause += " AND " +
-                            routeIds.BuildSqlInClause(i, Math.Min(i + 1000, routeIds.Count), _lrs.FieldNames.CenterlineSequence.RouteId, true);
+                            routeIds.BuildSqlInClause(i, Math.Min(i + 1000, routeIds.Count), _lrs.FieldNames.CenterlineSequence.RouteId, _lrs.CenterlineSequenceTable.Fields.IsStringFieldType(_lrs.FieldNames.CenterlineSequence.RouteId));
                         queryFilter.AddOrderByClause(_lrs.CenterlineSequenceTable,
                             _lrs.FieldNames.CenterlineSequence.RouteId + "," +
                             _lrs.FieldNames.CenterlineSequence.FromDate);
