@@ -296,7 +296,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                 if (range.FromDate > window.FromDate)
                 {
-                    yield return new TemporalRange(window.FromDate, range.FromDate);
+                    yield return new TemporalRange(window.FromDate, TimeUtils.Min(range.FromDate, window.ToDate));
                 }
 
                 // The cursor only moves forward, so a range nested in an earlier one cannot pull
