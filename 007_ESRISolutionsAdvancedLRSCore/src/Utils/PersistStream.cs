@@ -227,6 +227,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
 
             IObjectStream pObjectStream = null;
             IMemoryBlobStream pBlobStream = null;
+            GCHandle pinHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             try
             {
                 byte refType = bytes[0];
@@ -283,6 +284,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
 
                 if (pBlobStream != null)
                     Marshal.ReleaseComObject(pBlobStream);
+
+                pinHandle.Free();
             }
         }
     }
