@@ -182,7 +182,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
             foreach (RoutePriorityRule routePriorityRule in Model.Network.RoutePriorityRules)
             {
                 if (routePriorityRule == null)
+                {
+                    routesAttributesPerRoutePriorityRule.Add(null);
                     continue;
+                }
 
                 Dictionary<string, List<PriorityAttribute>> routesAttributes = QueryAttributes(routePriorityRule, maxFromToMeasures);
                 routesAttributesPerRoutePriorityRule.Add(routesAttributes);
