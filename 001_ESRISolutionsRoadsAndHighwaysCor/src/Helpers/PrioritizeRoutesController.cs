@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.Solutions.AdvancedLRS.Core;
@@ -320,15 +321,15 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 if (oldFromMeasure.IsNaNOrInfinity())
                 {
                     if (!oldToMeasure.IsNaNOrInfinity())
-                        whereClauseStr += string.Format(" AND {0}<={1}", lrsEvent.FromMeasureFieldName, oldToMeasure);
+                        whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND {0}<={1}", lrsEvent.FromMeasureFieldName, oldToMeasure);
                 }
                 else if (oldToMeasure.IsNaNOrInfinity())
                 {
-                    whereClauseStr += string.Format(" AND {0}<={1}", oldFromMeasure, lrsEvent.ToMeasureFieldName);
+                    whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND {0}<={1}", oldFromMeasure, lrsEvent.ToMeasureFieldName);
                 }
                 else
                 {
-                    whereClauseStr += string.Format(" AND ({0}<={1} AND {1}<={2} OR {1}<={0} AND {0}<={3})",
+                    whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND ({0}<={1} AND {1}<={2} OR {1}<={0} AND {0}<={3})",
                                                     oldFromMeasure, lrsEvent.FromMeasureFieldName, oldToMeasure, lrsEvent.ToMeasureFieldName);
                 }
 
