@@ -4,6 +4,7 @@ using ESRI.ArcGIS.Geodatabase;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
@@ -441,15 +442,15 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
                 if (oldFromMeasure.IsNaNOrInfinity())
                 {
                     if (!oldToMeasure.IsNaNOrInfinity())
-                        filter += " AND " + lrsEvent.FromMeasureFieldName + "<=" + oldToMeasure;
+                        filter += " AND " + lrsEvent.FromMeasureFieldName + "<=" + oldToMeasure.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (oldToMeasure.IsNaNOrInfinity())
-                    filter += " AND " + oldFromMeasure + "<=" + lrsEvent.ToMeasureFieldName;
+                    filter += " AND " + oldFromMeasure.ToString(CultureInfo.InvariantCulture) + "<=" + lrsEvent.ToMeasureFieldName;
                 else
                     filter += " AND (" +
-                              oldFromMeasure + "<=" + lrsEvent.FromMeasureFieldName + " AND " + lrsEvent.FromMeasureFieldName + "<=" + oldToMeasure +
+                              oldFromMeasure.ToString(CultureInfo.InvariantCulture) + "<=" + lrsEvent.FromMeasureFieldName + " AND " + lrsEvent.FromMeasureFieldName + "<=" + oldToMeasure.ToString(CultureInfo.InvariantCulture) +
                               " OR " +
-                              lrsEvent.FromMeasureFieldName + "<=" + oldFromMeasure + " AND " + oldFromMeasure + "<=" + lrsEvent.ToMeasureFieldName +
+                              lrsEvent.FromMeasureFieldName + "<=" + oldFromMeasure.ToString(CultureInfo.InvariantCulture) + " AND " + oldFromMeasure.ToString(CultureInfo.InvariantCulture) + "<=" + lrsEvent.ToMeasureFieldName +
                               ")";
 
                 Logger.Trace("GetLineEvents.WhereClause = " + filter);
