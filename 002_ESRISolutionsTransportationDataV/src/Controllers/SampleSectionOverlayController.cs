@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using ESRI.ArcGIS.DataManagementTools;
 using ESRI.ArcGIS.esriSystem;
@@ -372,8 +373,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         string eventRouteId = eventRow.Value[_indexRouteID].ToString();
         // Only string route IDs are quoted in the where clause. Numeric IDs are inserted bare.
         bool stringField = eventRow.Fields.Field[_indexRouteID].Type == esriFieldType.esriFieldTypeString;
-        string eventFromMeasure = eventRow.Value[_indexFromMeasure].ToString();
-        string eventToMeasure = eventRow.Value[_indexToMeasure].ToString();
+        string eventFromMeasure = Convert.ToString(eventRow.Value[_indexFromMeasure], CultureInfo.InvariantCulture);
+        string eventToMeasure = Convert.ToString(eventRow.Value[_indexToMeasure], CultureInfo.InvariantCulture);
 
         IQueryFilter qf = new QueryFilterClass();
         // The filter matches three overlap cases. The section starts inside the event, the section
@@ -407,7 +408,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             else if (overlappingSampleSectionRows.Count == 1)
             {
               // update the event measures to line up with the sample section
-              if (!UpdateEventRow(eventRow, Convert.ToDouble(eventFromMeasure), Convert.ToDouble(eventToMeasure),
+              if (!UpdateEventRow(eventRow, Convert.ToDouble(eventFromMeasure, CultureInfo.InvariantCulture), Convert.ToDouble(eventToMeasure, CultureInfo.InvariantCulture),
                 overlappingSampleSectionRows[0], gpMessages))
               {
                 return false;
@@ -416,7 +417,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             else
             {
               // our event spans more than one sample section - need to break it up!
-              if (!SplitEventRow(eventRow, Convert.ToDouble(eventFromMeasure), Convert.ToDouble(eventToMeasure), overlappingSampleSectionRows,
+              if (!SplitEventRow(eventRow, Convert.ToDouble(eventFromMeasure, CultureInfo.InvariantCulture), Convert.ToDouble(eventToMeasure, CultureInfo.InvariantCulture), overlappingSampleSectionRows,
                 gpMessages))
               {
                 return false;
