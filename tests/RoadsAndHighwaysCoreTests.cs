@@ -57,6 +57,25 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(new[] { "O'Hara" }, RouteIds(table, QueryFilterGenerator.CenterlineSeqForRoadwayId(lrs, "{G}", "O'Hara", 1)));
         }
 
+        [Fact]
+        public void CalibrationPointMeasureQueryHoldsUnderACommaDecimalCulture()
+        {
+            var lrs = new Lrs();
+            var table = _ws.CreateTable("CalibrationPoint", Fields(Text("RouteId"), GenericUtils.CreateField("Measure", esriFieldType.esriFieldTypeDouble)), null, null, "");
+            Row(table, "RouteId", "R1", "Measure", 2.5);
+            Row(table, "RouteId", "R2", "Measure", 25.0);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "R1" }, RouteIds(table, QueryFilterGenerator.CpByMeasureEquals(lrs, 2.5)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         private static List<string> RouteIds(ITable table, IQueryFilter filter)
         {
             var ids = new List<string>();
