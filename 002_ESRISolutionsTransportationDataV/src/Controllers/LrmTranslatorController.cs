@@ -1211,9 +1211,9 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     // This flag is true when the start point of the source event does not lie on
                     // the translated line, meaning that end was cut off. The flag below it does
                     // the same for the end point.
-                    bool isFromMMatched = intersect == null || intersect.IsEmpty || !(intersect is IPoint);
+                    bool isFromMMatched = intersect == null || intersect.IsEmpty;
                     intersect = eventTopo.Intersect(sourceEventPolyline.ToPoint, esriGeometryDimension.esriGeometry0Dimension);
-                    bool isToMMatched = intersect == null || intersect.IsEmpty || !(intersect is IPoint);
+                    bool isToMMatched = intersect == null || intersect.IsEmpty;
 
                     // Cut at both ends keeps the plain partial-match text. Cut at only one end
                     // names that end with the FromMeasure or ToMeasure variant.
