@@ -209,16 +209,15 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// An event running past the route's end keeps the part on the route and is flagged, with a
-        /// warning, as a partial match. (The host's point intersection gives a multipoint, never a
-        /// point, so the code's "cut at one end" variants are not reached: both ends count as cut.)
+        /// warning, as a partial match cut at its to measure.
         /// </summary>
         [Fact]
         public void LrmTranslatorFlagsAnEventRunningOffTheRouteAsAPartialMatch()
         {
             var messages = new GPMessagesClass();
-            Assert.Equal("N1 1080-1100 OLD 0.2-0.5 " + UiResources.Locating_PartialMatch, TranslateThroughTheTool(messages, 80, 130));
+            Assert.Equal("N1 1080-1100 OLD 0.2-0.5 " + UiResources.Locating_PartialMatchToMeasure, TranslateThroughTheTool(messages, 80, 130));
             var warnings = Enumerable.Range(0, messages.Count).Select(i => messages.GetMessage(i)).Where(m => m.IsWarning()).ToList();
-            Assert.Contains(UiResources.Locating_PartialMatch, warnings.Single().Description);
+            Assert.Contains(UiResources.Locating_PartialMatchToMeasure, warnings.Single().Description);
         }
 
         #endregion
