@@ -166,22 +166,23 @@ namespace ESRI.Solutions.Tests
         /// on route OLD from x0 to x1, its own measures 0.2-0.5) is copied to the output (CopyFeatures),
         /// the source fields are added (AddField), and the copy is translated onto the network (route N1
         /// along y=0 from x=0 to 100, measures 1000-1100). Gives the copy as "route from-to source route
-        /// from-to error".
+        /// from-to error". A second route (N2, measures 2000-2100) lies on N1 when its id is given.
         /// </summary>
-        private string TranslateThroughTheTool(GPMessagesClass messages, double x0, double x1)
+        private string TranslateThroughTheTool(GPMessagesClass messages, double x0, double x1, string multiMatch = "ANY", string eventRouteId = "OLD", string secondRouteId = null)
         {
             var network = CreateFeatureClass("Network", esriGeometryType.esriGeometryPolyline, Text("RouteId"));
             Insert(network, Measured(1000, 0, 100), "RouteId", "N1");
+            if (secondRouteId != null) Insert(network, Measured(2000, 0, 100), "RouteId", secondRouteId);
             var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
-            Insert(events, Core007Tests.Polyline(new double[] { x0, 0, x1, 0 }), "RouteId", "OLD", "FromM", 0.2, "ToM", 0.5);
+            Insert(events, Core007Tests.Polyline(new double[] { x0, 0, x1, 0 }), "RouteId", eventRouteId, "FromM", 0.2, "ToM", 0.5);
             var controller = new LrmTranslatorController();
             IArray parameters = controller.CreateParameterInfo();
             ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = events;
             Value(parameters, 1).SetAsText("RouteId LINE FromM ToM");
             ((GPFeatureLayerClass)Value(parameters, 2)).DataObject = network;
             Value(parameters, 3).SetAsText("RouteId");
-            Value(parameters, 4).SetAsText("ANY");
+            Value(parameters, 4).SetAsText(multiMatch);
             string output = "Translated" + Guid.NewGuid().ToString("N");
             Value(parameters, 5).SetAsText("in_memory/" + output);
             IFeatureLayer source, target;
@@ -218,6 +219,16 @@ namespace ESRI.Solutions.Tests
             Assert.Equal("N1 1080-1100 OLD 0.2-0.5 " + UiResources.Locating_PartialMatchToMeasure, TranslateThroughTheTool(messages, 80, 130));
             var warnings = Enumerable.Range(0, messages.Count).Select(i => messages.GetMessage(i)).Where(m => m.IsWarning()).ToList();
             Assert.Contains(UiResources.Locating_PartialMatchToMeasure, warnings.Single().Description);
+        }
+
+        /// <summary>
+        /// Route id multi-match: an event without a route id over two routes matches neither by id and
+        /// is written as no match; the translation goes on.
+        /// </summary>
+        [Fact]
+        public void LrmTranslatorWritesAnEventWithoutRouteIdOnTwoRoutesAsNoMatch()
+        {
+            Assert.Equal(" -  0.2-0.5 " + UiResources.Locating_NoMatch, TranslateThroughTheTool(new GPMessagesClass(), 20, 50, "ROUTE_ID", null, "N2"));
         }
 
         #endregion
