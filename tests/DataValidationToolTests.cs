@@ -103,7 +103,8 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// The tool's steps past its licence check: its parameters parse (no table is an error; the file
-        /// name gets .csv) and the table is written to that file with the default delimiter.
+        /// name gets .csv) and the table is written to that file with the default delimiter, also when
+        /// the delimiter is left empty.
         /// </summary>
         [Fact]
         public void CsvConverterToolWritesTheTableOfItsParameters()
@@ -129,6 +130,12 @@ namespace ESRI.Solutions.Tests
                 Assert.True(controller.ParseParameters(parameters, messages, out table, out filter, out separator, out file));
                 Assert.True(controller.ConvertIntoCsvFile(messages, null, table, filter, separator, file));
                 Assert.Equal(new[] { "ROUTE_ID|LANES", "R1|2" }, File.ReadAllLines(path));
+
+                // A delimiter left empty falls back to the default.
+                ((IGPParameter)parameters.get_Element(2)).Value.SetAsText("");
+                Assert.True(controller.ParseParameters(parameters, messages, out table, out filter, out separator, out file));
+                Assert.True(controller.ConvertIntoCsvFile(messages, null, table, filter, separator, file));
+                Assert.Equal(new[] { "ROUTE_ID|LANES", "R1|2", "R1|2" }, File.ReadAllLines(path));
             }
             finally { File.Delete(path); }
         }
