@@ -162,5 +162,30 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(30, shapes[10].ToPoint.X, 6);
             Assert.Equal(5, shapes[60].FromPoint.Y, 6);    // untouched
         }
+
+        [Fact]
+        public void CartoRealignKeepsTheMeasureOfAnXYReferentWhereTheRouteHasNoMeasure()
+        {
+            Setup(point: true, featurized: true);
+            foreach (var field in new[] { Text("LocError"), GenericUtils.CreateField("FromRefMethod", esriFieldType.esriFieldTypeSmallInteger), Text("FromRefLocation"), Text("FromRefOffset") })
+                _events.AddField(field);
+            _eventInfo.LocErrorFieldName = "LocError";
+            _eventInfo.FromReferentMethodFieldName = "FromRefMethod";
+            _eventInfo.FromReferentLocationFieldName = "FromRefLocation";
+            _eventInfo.FromReferentOffsetFieldName = "FromRefOffset";
+            _eventInfo.StoreReferentLocationWithEventRecords = true;
+            var r1 = _ws.OpenFeatureClass("Routes").GetFeature(1);   // R1 without measures
+            var shape = Core007Tests.Polyline(new[] { 0.0, 0, 100, 0 });
+            ((IMAware)shape).MAware = true;
+            r1.Shape = shape;
+            r1.Store();
+            Insert((IFeatureClass)_events, null, "RouteId", "R1", "FromDate", Y2000, "FromM", 20.0, "FromRefMethod", (short)0, "FromRefLocation", "20,0");
+
+            var rows = Relocate(ActivityTypes.CartoRealignRoute, new CartoRealignRouteInfo { ModifiedRoadwayIds = new List<Guid> { Guid.NewGuid() } });
+
+            Assert.Equal(new[] { "R1 2000- 20" }, rows);
+            var cursor = _events.Search(null, false);
+            Assert.Equal("FROM REFERENT NOT FOUND", cursor.NextRow().get_Value(_events.FindField("LocError")));
+        }
     }
 }
