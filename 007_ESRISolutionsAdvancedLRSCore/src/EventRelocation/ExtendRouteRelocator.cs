@@ -309,10 +309,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         }
                         else if (eventFrom < nonDominantFrom && eventTo >= nonDominantFrom && eventTo <= nonDominantTo && !eventSliced)
                         {
-                            // Across several sections, the part before a section is cut only for
-                            // sections other than the last. With a single section, that section is
-                            // also the last, so the Count == 1 test lets it be cut.
-                            if (!IsLastSection || nonDominantSections.Count == 1)
+                            // Across several sections, the part before the last section is cut
+                            // only when the record starts after the section before it. With a
+                            // single section, that section is also the last, so the Count == 1
+                            // test lets it be cut.
+                            if (!IsLastSection || nonDominantSections.Count == 1 || eventFrom >= nonDominantSections[i - 1][1])
                             {
                                 var eventTemp = item.OriginalRecord.Copy();
                                 eventTemp.FromDate = Edit.RouteEditModel.RouteEditActivity.OperationTime;
