@@ -104,6 +104,25 @@ namespace ESRI.Solutions.Tests
         }
 
         [Fact]
+        public void ExtendingUnderCoverCutsAConcurrentEventAroundEachSectionTheExtendedRouteTakes()
+        {
+            Setup(point: false);
+            Behavior(ActivityTypes.ExtendRoute, EventBehaviorType.EventCover);
+            _network.RoutePriorityRules.Add(new RoutePriorityRule { FieldName = "RouteId" });
+            Event("R2", 5, 45);
+
+            // R2 shares 10..20 and 30..40 with the extended R1, which has priority there.
+            var overlaps = new[] { 10, 30 }.Select(m => new OverlappingRoutes { OriginatingRouteId = "R1", FromMeasure = m + 20, ToMeasure = m + 30,
+                OverlappingRouteSections = { new OverlappingSection { RouteId = "R1", PriorityId = "R1", FromValue = m + 20, ToValue = m + 30 },
+                    new OverlappingSection { RouteId = "R2", PriorityId = "R1", FromValue = m, ToValue = m + 10 } } }).ToList();
+            var rows = Relocate(ActivityTypes.ExtendRoute, new ExtendRouteInfo { IsExtendAtBeginning = true, IsPerformDownstreamCalibration = true,
+                CalibratedPortion = new ModifiedSegment(0, 100, 20, 120), FirstM = 0, LastM = 100, OverlappedRoutes = overlaps,
+                NewGappedGroupsMeasures = new List<List<double>>() });
+
+            Assert.Equal(new[] { "R2 2000-2010 5-45", "R2 2010- 20-30", "R2 2010- 40-45", "R2 2010- 5-10" }, rows);
+        }
+
+        [Fact]
         public void RealigningRetiresPointsOnTheOldStretchAndRecalibratesDownstream()
         {
             Setup(point: true);
