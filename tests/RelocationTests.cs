@@ -123,6 +123,22 @@ namespace ESRI.Solutions.Tests
         }
 
         [Fact]
+        public void RealigningUnderCoverWithoutADownstreamPortionShiftsTheEventsPastTheStretch()
+        {
+            Setup(point: false);
+            Behavior(ActivityTypes.RealignRoute, EventBehaviorType.EventCover);
+            Event("R1", 10, 30);
+            Event("R1", 62, 70);
+
+            // The stretch 40..60 becomes 40..80; there is no downstream portion to calibrate.
+            var rows = Relocate(ActivityTypes.RealignRoute, new RealignRouteInfo { RealignedPortion = new ModifiedSegment(40, 60, 40, 80),
+                IsFirstPointTouches = true, IsLastPointTouches = true, FirstM = 0, LastM = 100,
+                NewGappedGroupsMeasures = new List<List<double>>(), PreviousGappedGroupsMeasures = new List<List<double>>() });
+
+            Assert.Equal(new[] { "R1 2000-2010 10-30", "R1 2000-2010 62-70", "R1 2010- 10-30", "R1 2010- 82-90" }, rows);
+        }
+
+        [Fact]
         public void RealigningRetiresPointsOnTheOldStretchAndRecalibratesDownstream()
         {
             Setup(point: true);
