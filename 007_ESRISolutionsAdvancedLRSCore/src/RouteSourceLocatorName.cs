@@ -189,6 +189,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
             catch
             {
+                throw;
             }
         }
         #endregion

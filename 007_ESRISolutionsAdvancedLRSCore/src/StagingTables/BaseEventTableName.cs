@@ -263,9 +263,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
             }
             catch (Exception ex)
             {
-                // Save errors are logged and swallowed, which can leave a partly written stream
-                // behind.
                 _logger.ErrorException(ex.Message, ex);
+                throw;
             }
         }
 
