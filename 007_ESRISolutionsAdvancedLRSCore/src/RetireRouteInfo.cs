@@ -315,6 +315,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       catch (Exception ex)
       {
         Logger.ErrorException(ex.Message, ex);
+        throw;
       }
     }
 
@@ -348,6 +349,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       catch (Exception ex)
       {
         Logger.ErrorException(ex.Message, ex);
+        throw;
       }
     }
 
@@ -380,6 +382,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       catch (Exception ex)
       {
         Logger.ErrorException(ex.Message, ex);
+        throw;
       }
     }
 
