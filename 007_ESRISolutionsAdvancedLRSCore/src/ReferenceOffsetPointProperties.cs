@@ -40,7 +40,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
       base.Assign(src);
       // The reference properties are cloned rather than shared, so changing the copy leaves the
       // source unchanged.
-      this.ReferenceOffsetEventProperties = impSrc.ReferenceOffsetEventProperties.Clone(); 
+      this.ReferenceOffsetEventProperties = impSrc.ReferenceOffsetEventProperties == null ? null : impSrc.ReferenceOffsetEventProperties.Clone(); 
     }
 
     public override IClone Clone()
@@ -227,6 +227,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
           srcFieldValue = inputRow.Value[RIDIndex];
 
         if (!srcFieldValue.IsNullOrDBNull()) location.RouteID = srcFieldValue;
+
+        RouteIdFieldtype = inputRow.Fields.Field[RIDIndex].Type;
       }
 
       if (RouteFeatureClassRouteIdFieldType != null)
