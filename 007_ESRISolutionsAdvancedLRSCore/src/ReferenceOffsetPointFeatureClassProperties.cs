@@ -147,6 +147,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized)
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingInvalidRID;
             loadEvents();
             // The event id field index is resolved once, from the first row passed in, and reused
             // for every later row.
