@@ -165,6 +165,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized) 
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingRouteMeasuresNull;
 
             // Loads the route before the field checks, so the reference events for the route are
             // cached even when the row lacks the offset fields.
