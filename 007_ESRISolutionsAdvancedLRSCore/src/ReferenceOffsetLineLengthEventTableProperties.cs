@@ -118,6 +118,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
             if (!_initialized) {
                 Initialize();
             }
+            if (!_initialized) {
+                return esriLocatingError.esriLocatingErrorTableReference;
+            }
             loadEvents(location.RouteID);
             // Both field indexes are resolved from the first event row and reused for every later
             // row. This assumes all rows share one schema.
