@@ -172,6 +172,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return esriLocatingError.esriLocatingCantFindLocation;
 
 
+            if (eventRow.Value[_offsetTableEventIdFieldIndex].IsNullOrDBNull())
+                return esriLocatingError.esriLocatingCantFindLocation;
             var eventId = eventRow.Value[_offsetTableEventIdFieldIndex].ToString();
             var eventLookup = this.getRow(eventId);
 
