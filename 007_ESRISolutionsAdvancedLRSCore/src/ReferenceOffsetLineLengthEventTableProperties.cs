@@ -133,6 +133,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
             if (_offsetTableEventIdFieldIndex < 0 || _offsetTableLengthFieldIndex < 0) {
                 return esriLocatingError.esriLocatingErrorTableReference;
             }
+            if (eventRow.Value[_offsetTableEventIdFieldIndex].IsNullOrDBNull()) {
+                return esriLocatingError.esriLocatingErrorTableReference;
+            }
             var eventId = eventRow.Value[_offsetTableEventIdFieldIndex].ToString();
             // A length that cannot be read as a number yields NaN, which leads to a
             // table-reference error below.
