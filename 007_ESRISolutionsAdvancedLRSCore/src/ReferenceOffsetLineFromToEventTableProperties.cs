@@ -194,6 +194,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return esriLocatingError.esriLocatingRouteMeasuresNull;
             }
 
+            if (eventRow.Value[_offsetTableBeginEventIdFieldIndex].IsNullOrDBNull() || eventRow.Value[_offsetTableEndEventIdFieldIndex].IsNullOrDBNull())
+            {
+                return esriLocatingError.esriLocatingRouteMeasuresNull;
+            }
+
             string beginEventId = eventRow.Value[_offsetTableBeginEventIdFieldIndex].ToString();
             double offset = eventRow.Value[_offsetTableEndOffsetFieldIndex].ToDouble();
             string endEventId = eventRow.Value[_offsetTableEndEventIdFieldIndex].ToString();
