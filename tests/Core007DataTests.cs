@@ -179,6 +179,35 @@ namespace ESRI.Solutions.Tests
             Assert.Throws<ArgumentNullException>(() => repository.GetMultipleByRouteId(1, ""));
         }
 
+        /// <summary>
+        /// A route that closes on itself gets calibration points at the vertices nearest a third and two
+        /// thirds of its length (as a new route and the centerline duplication fix add them); a loop
+        /// stored in two parts gets none, not points without a shape or measure.
+        /// </summary>
+        [Fact]
+        public void SelfClosingLoopRouteGetsTwoIntermediateCalibrationPoints()
+        {
+            var fc = CalibrationPoints();
+            var lrs = new Lrs { FeatureWorkspace = _ws, CalibrationPointFCName = "CalibrationPoint" };
+            var network = new Network { NetworkId = 1 };
+            // A 10 x 10 square from (0,0) round to (0,0), measured 0 to 40: in two parts, then in one.
+            var twoParts = Core007Tests.Polyline(new double[] { 0, 0, 10, 0, 10, 10 }, new double[] { 10, 10, 0, 10, 0, 0 });
+            var ring = Core007Tests.Polyline(new double[] { 0, 0, 10, 0, 10, 10, 0, 10, 0, 0 });
+            foreach (var loop in new[] { twoParts, ring })
+            {
+                ((IMAware)loop).MAware = true;
+                loop.FromPoint = new PointClass { X = 0, Y = 0, M = 0 };
+                loop.ToPoint = new PointClass { X = 0, Y = 0, M = 40 };
+            }
+            Assert.True(twoParts.IsSelfclosingLoop());
+
+            Assert.True(LollipopUtils.AddIntermediatePointsForSelfclosingLoop(lrs, network, new NetworkRoute { RouteId = "R1", Shape = twoParts, FromDate = Y2000 }));
+            Assert.Empty(ReadPoints(fc));
+
+            Assert.True(LollipopUtils.AddIntermediatePointsForSelfclosingLoop(lrs, network, new NetworkRoute { RouteId = "R1", Shape = ring, FromDate = Y2000 }));
+            Assert.Equal(new[] { 10.0, 30.0 }, ReadPoints(fc).Select(p => p.Item2));
+        }
+
         [Fact]
         public void ReversingARouteFlipsTheMeasuresOfItsLineEventsFromTheEditDateOn()
         {
