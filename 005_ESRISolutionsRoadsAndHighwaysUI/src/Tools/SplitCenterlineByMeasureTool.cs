@@ -251,7 +251,17 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         IGeometry selectedCenterline = tmpFeature.ShapeCopy;
 
         _editor.StartOperation();
-        if (_sci.SplitCenterline(tmpFeature, splitPoint, tmpFeatureLayer.FeatureClass, RHExtension.GetCenterlineRepository(), RHExtension.GetCenterlineSequenceRepository(), out line1, out line2, out error))
+        bool splitDone;
+        try
+        {
+          splitDone = _sci.SplitCenterline(tmpFeature, splitPoint, tmpFeatureLayer.FeatureClass, RHExtension.GetCenterlineRepository(), RHExtension.GetCenterlineSequenceRepository(), out line1, out line2, out error);
+        }
+        catch
+        {
+          _editor.AbortOperation();
+          throw;
+        }
+        if (splitDone)
         {
           _editor.StopOperation(Resources.SplitCenterlineByMeasure);
 
