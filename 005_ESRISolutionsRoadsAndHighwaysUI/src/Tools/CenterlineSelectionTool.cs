@@ -139,7 +139,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         {
             if (disposing && _toolCursor != null)
             {
-                _toolCursor.Dispose();
+                if (_toolCursor != Cursors.Arrow)
+                    _toolCursor.Dispose();
                 _toolCursor = null;
             }
             _application = null;
