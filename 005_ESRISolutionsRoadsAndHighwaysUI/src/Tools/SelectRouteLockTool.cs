@@ -106,7 +106,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             {
                 if (_toolCursor != null)
                 {
-                    _toolCursor.Dispose();
+                    if (_toolCursor != Cursors.Arrow)
+                        _toolCursor.Dispose();
                     _toolCursor = null;
                 }
             }
