@@ -182,8 +182,9 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
       }
       catch (Exception ex)
       {
-        // Failures are only logged at info level, so the user sees no message.
-        Logger.InfoException("OnClick() failed: " + ex.Message, ex);
+        // Failures are logged at Error level and reported in a message box.
+        Logger.ErrorException("OnClick() failed: " + ex.Message, ex);
+        MessageBox.Show(ex.Message, Properties.Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
     }
 
