@@ -81,9 +81,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     !info.OldToMeasure.IsNaNOrInfinity() &&
                     Math.Abs(info.OldToMeasure - LastM) <= Tolerance)
                 {
-                    // This uses the shift of the segment's from end, not of its to end. If that
-                    // segment was rescaled, the two differ.
-                    lShift = info.NewFromMeasure - info.OldFromMeasure;
+                    // This uses the shift of the segment's to end, which the route end moves by.
+                    lShift = info.NewToMeasure - info.OldToMeasure;
 
                     isLastMeasurePreserved = true;
                 }
