@@ -541,8 +541,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
       }
 
       // The tolerance stays 0 unless the spatial reference reports a valid XY tolerance,
-      // in which case it is twice that tolerance. The same value also serves as the ratio
-      // threshold in SplitRanges.
+      // in which case it is twice that tolerance. SplitRanges converts it to a ratio of the
+      // overlap's length.
       double searchTolerance = 0;
       var spatialReferenceTolerance = oneValidNetworkRoute.Shape.SpatialReference as ISpatialReferenceTolerance;
       if (spatialReferenceTolerance != null
@@ -557,7 +557,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
     }
 
     /// <summary>
-    /// This returns, for each route, the smallest FromValue and largest ToValue seen across all
+    /// This returns, for each route, the smallest and largest section measure seen across all
     /// overlaps. The priority route uses the overlap-level measures instead. Each range starts at
     /// +inf/-inf, so the first value seen always wins.
     /// </summary>
@@ -581,14 +581,14 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
             ranges[sectionsPerRoute.RouteId] = segment;
           }
 
-          if (segment.FromMeasure > sectionsPerRoute.FromValue)
+          if (segment.FromMeasure > Math.Min(sectionsPerRoute.FromValue, sectionsPerRoute.ToValue))
           {
-            segment.FromMeasure = sectionsPerRoute.FromValue;
+            segment.FromMeasure = Math.Min(sectionsPerRoute.FromValue, sectionsPerRoute.ToValue);
           }
 
-          if (segment.ToMeasure < sectionsPerRoute.ToValue)
+          if (segment.ToMeasure < Math.Max(sectionsPerRoute.FromValue, sectionsPerRoute.ToValue))
           {
-            segment.ToMeasure = sectionsPerRoute.ToValue;
+            segment.ToMeasure = Math.Max(sectionsPerRoute.FromValue, sectionsPerRoute.ToValue);
           }
         }
 
@@ -686,6 +686,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
       foreach (var overlap in routeOverlaps)
       {
         var listOfSplits = new List<SplitInfo>();
+        double overlapLength = 0;
 
         foreach (var section in overlap.OverlappingRouteSections)
         {
@@ -714,10 +715,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
               // Sections whose end points could not be placed on the route are left unsplit.
               if (!fromDistanceAlongTheCurve.IsNaNOrInfinity() && !toDistanceAlongTheCurve.IsNaNOrInfinity())
               {
+                overlapLength = Math.Max(overlapLength, networkRouteShape.Length * Math.Abs(toDistanceAlongTheCurve - fromDistanceAlongTheCurve));
                 var breakingPointsForThisSection = cpBreakingPoints.FindAll(bp => bp.RouteId == section.RouteId &&
-                  fromDistanceAlongTheCurve < bp.DistanceAsRatio &&
-                  bp.DistanceAsRatio < toDistanceAlongTheCurve &&
-                  (section.FromValue < bp.M && bp.M < section.ToValue)
+                  Math.Min(fromDistanceAlongTheCurve, toDistanceAlongTheCurve) < bp.DistanceAsRatio &&
+                  bp.DistanceAsRatio < Math.Max(fromDistanceAlongTheCurve, toDistanceAlongTheCurve) &&
+                  (Math.Min(section.FromValue, section.ToValue) < bp.M && bp.M < Math.Max(section.FromValue, section.ToValue))
                 );
 
                 if (breakingPointsForThisSection.Count > 0)
@@ -743,6 +745,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
           // therefore cut at the same relative positions, which keeps the old and new translations
           // aligned.
           listOfSplits.Sort((first, second) => first.BreakRatio.CompareTo(second.BreakRatio));
+          double ratioTolerance = overlapLength > 0 ? searchTolerance / overlapLength : 0;
 
           foreach (var section in overlap.OverlappingRouteSections)
           {
@@ -760,9 +763,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
             {
               // Splits at or beyond either end of the section, or within searchTolerance of the
               // previous accepted ratio, are skipped. This stops several calibration points at one
-              // position from producing zero-length translations. When searchTolerance is
-              // 0, only exact duplicates are dropped.
-              if (split.BreakRatio <= 0 || split.BreakRatio >= 1 || Math.Abs(split.BreakRatio - previousRatio) < searchTolerance)
+              // position from producing zero-length translations. searchTolerance is converted to
+              // a ratio of the overlap's length so it can be compared with BreakRatio.
+              if (split.BreakRatio <= 0 || split.BreakRatio >= 1 || Math.Abs(split.BreakRatio - previousRatio) <= ratioTolerance)
               {
                 continue; // Invalid case or having more than one point in the same ratio split position
               }
@@ -777,12 +780,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
               // When the priority route has its own calibration point at this position, its real
               // measure replaces the interpolated old value. Likewise, the section's own
               // calibration point replaces the interpolated new value.
-              var previouslyDeterminedPriorityRouteM = listOfSplits.Find(sp => sp.RouteId == routeId && Math.Abs(split.BreakRatio - sp.BreakRatio) < searchTolerance);
+              var previouslyDeterminedPriorityRouteM = listOfSplits.Find(sp => sp.RouteId == routeId && Math.Abs(split.BreakRatio - sp.BreakRatio) <= ratioTolerance);
               if (previouslyDeterminedPriorityRouteM != null)
               {
                 oldM = previouslyDeterminedPriorityRouteM.M;
               }
-              var previouslyDeterminedSectionM = listOfSplits.Find(sp => sp.RouteId == section.RouteId && Math.Abs(split.BreakRatio - sp.BreakRatio) < searchTolerance);
+              var previouslyDeterminedSectionM = listOfSplits.Find(sp => sp.RouteId == section.RouteId && Math.Abs(split.BreakRatio - sp.BreakRatio) <= ratioTolerance);
               if (previouslyDeterminedSectionM != null)
               {
                 newM = previouslyDeterminedSectionM.M;
