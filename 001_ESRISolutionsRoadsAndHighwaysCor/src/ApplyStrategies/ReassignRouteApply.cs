@@ -368,6 +368,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 has3DGeometry,
                 out var point1, out var point2, out var m, out var m2,
                 out var routepolylineLength);
+            if (point1 == null || point2 == null || routepolylineLength == 0)
+                return;
 
             var calibrationPointRepository = ext.GetCalibrationPointRepository();
             var calibrationPoint = new CalibrationPoint
