@@ -104,6 +104,41 @@ namespace ESRI.Solutions.Tests
         }
 
         [Fact]
+        public void ExtendingUnderCoverCutsAConcurrentEventAroundEachSectionTheExtendedRouteTakes()
+        {
+            Setup(point: false);
+            Behavior(ActivityTypes.ExtendRoute, EventBehaviorType.EventCover);
+            _network.RoutePriorityRules.Add(new RoutePriorityRule { FieldName = "RouteId" });
+            Event("R2", 5, 45);
+
+            // R2 shares 10..20 and 30..40 with the extended R1, which has priority there.
+            var overlaps = new[] { 10, 30 }.Select(m => new OverlappingRoutes { OriginatingRouteId = "R1", FromMeasure = m + 20, ToMeasure = m + 30,
+                OverlappingRouteSections = { new OverlappingSection { RouteId = "R1", PriorityId = "R1", FromValue = m + 20, ToValue = m + 30 },
+                    new OverlappingSection { RouteId = "R2", PriorityId = "R1", FromValue = m, ToValue = m + 10 } } }).ToList();
+            var rows = Relocate(ActivityTypes.ExtendRoute, new ExtendRouteInfo { IsExtendAtBeginning = true, IsPerformDownstreamCalibration = true,
+                CalibratedPortion = new ModifiedSegment(0, 100, 20, 120), FirstM = 0, LastM = 100, OverlappedRoutes = overlaps,
+                NewGappedGroupsMeasures = new List<List<double>>() });
+
+            Assert.Equal(new[] { "R2 2000-2010 5-45", "R2 2010- 20-30", "R2 2010- 40-45", "R2 2010- 5-10" }, rows);
+        }
+
+        [Fact]
+        public void RealigningUnderCoverWithoutADownstreamPortionShiftsTheEventsPastTheStretch()
+        {
+            Setup(point: false);
+            Behavior(ActivityTypes.RealignRoute, EventBehaviorType.EventCover);
+            Event("R1", 10, 30);
+            Event("R1", 62, 70);
+
+            // The stretch 40..60 becomes 40..80; there is no downstream portion to calibrate.
+            var rows = Relocate(ActivityTypes.RealignRoute, new RealignRouteInfo { RealignedPortion = new ModifiedSegment(40, 60, 40, 80),
+                IsFirstPointTouches = true, IsLastPointTouches = true, FirstM = 0, LastM = 100,
+                NewGappedGroupsMeasures = new List<List<double>>(), PreviousGappedGroupsMeasures = new List<List<double>>() });
+
+            Assert.Equal(new[] { "R1 2000-2010 10-30", "R1 2000-2010 62-70", "R1 2010- 10-30", "R1 2010- 82-90" }, rows);
+        }
+
+        [Fact]
         public void RealigningRetiresPointsOnTheOldStretchAndRecalibratesDownstream()
         {
             Setup(point: true);
@@ -161,6 +196,31 @@ namespace ESRI.Solutions.Tests
             Assert.Equal(0, shapes[10].FromPoint.Y, 6);    // now on the route
             Assert.Equal(30, shapes[10].ToPoint.X, 6);
             Assert.Equal(5, shapes[60].FromPoint.Y, 6);    // untouched
+        }
+
+        [Fact]
+        public void CartoRealignKeepsTheMeasureOfAnXYReferentWhereTheRouteHasNoMeasure()
+        {
+            Setup(point: true, featurized: true);
+            foreach (var field in new[] { Text("LocError"), GenericUtils.CreateField("FromRefMethod", esriFieldType.esriFieldTypeSmallInteger), Text("FromRefLocation"), Text("FromRefOffset") })
+                _events.AddField(field);
+            _eventInfo.LocErrorFieldName = "LocError";
+            _eventInfo.FromReferentMethodFieldName = "FromRefMethod";
+            _eventInfo.FromReferentLocationFieldName = "FromRefLocation";
+            _eventInfo.FromReferentOffsetFieldName = "FromRefOffset";
+            _eventInfo.StoreReferentLocationWithEventRecords = true;
+            var r1 = _ws.OpenFeatureClass("Routes").GetFeature(1);   // R1 without measures
+            var shape = Core007Tests.Polyline(new[] { 0.0, 0, 100, 0 });
+            ((IMAware)shape).MAware = true;
+            r1.Shape = shape;
+            r1.Store();
+            Insert((IFeatureClass)_events, null, "RouteId", "R1", "FromDate", Y2000, "FromM", 20.0, "FromRefMethod", (short)0, "FromRefLocation", "20,0");
+
+            var rows = Relocate(ActivityTypes.CartoRealignRoute, new CartoRealignRouteInfo { ModifiedRoadwayIds = new List<Guid> { Guid.NewGuid() } });
+
+            Assert.Equal(new[] { "R1 2000- 20" }, rows);
+            var cursor = _events.Search(null, false);
+            Assert.Equal("FROM REFERENT NOT FOUND", cursor.NextRow().get_Value(_events.FindField("LocError")));
         }
     }
 }

@@ -81,9 +81,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     !info.OldToMeasure.IsNaNOrInfinity() &&
                     Math.Abs(info.OldToMeasure - LastM) <= Tolerance)
                 {
-                    // This uses the shift of the segment's from end, not of its to end. If that
-                    // segment was rescaled, the two differ.
-                    lShift = info.NewFromMeasure - info.OldFromMeasure;
+                    // This uses the shift of the segment's to end, which the route end moves by.
+                    lShift = info.NewToMeasure - info.OldToMeasure;
 
                     isLastMeasurePreserved = true;
                 }
@@ -187,8 +186,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 // Clone event and set new measurements
                 LineEvent newEv = new LineEvent(lineEvent);
                 newEv.FromDate = OperationTime;
-                // When neither end moved, the event is added twice, once here and once at the
-                // shared Add below.
+                // When neither end moved, the event is added once, in the branch below, and the
+                // shared Add is skipped.
                 if (isFromMeasurePosShifted || isToMeasurePosShifted)
                 {
                     if (isFromMeasurePosShifted)
@@ -209,6 +208,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     LineEvent ev = new LineEvent(lineEvent);
                     ev.FromDate = OperationTime;
                     NewEvents.Add(ev);
+                    continue;
                 }
 
                 NewEvents.Add(newEv);

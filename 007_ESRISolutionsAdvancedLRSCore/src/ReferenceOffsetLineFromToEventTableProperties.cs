@@ -165,6 +165,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized) 
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingRouteMeasuresNull;
 
             // Loads the route before the field checks, so the reference events for the route are
             // cached even when the row lacks the offset fields.
@@ -188,6 +190,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             }
 
             if (_offsetTableBeginEventIdFieldIndex < 0 || _offsetTableEndEventIdFieldIndex < 0 || _offsetTableEndOffsetFieldIndex < 0)
+            {
+                return esriLocatingError.esriLocatingRouteMeasuresNull;
+            }
+
+            if (eventRow.Value[_offsetTableBeginEventIdFieldIndex].IsNullOrDBNull() || eventRow.Value[_offsetTableEndEventIdFieldIndex].IsNullOrDBNull())
             {
                 return esriLocatingError.esriLocatingRouteMeasuresNull;
             }

@@ -118,6 +118,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
             if (!_initialized) {
                 Initialize();
             }
+            if (!_initialized) {
+                return esriLocatingError.esriLocatingErrorTableReference;
+            }
             loadEvents(location.RouteID);
             // Both field indexes are resolved from the first event row and reused for every later
             // row. This assumes all rows share one schema.
@@ -128,6 +131,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core {
                 _offsetTableLengthFieldIndex = eventRow.Fields.FieldIndex(_eventTable.ReferenceOffsetEventLengthFieldName);
             }
             if (_offsetTableEventIdFieldIndex < 0 || _offsetTableLengthFieldIndex < 0) {
+                return esriLocatingError.esriLocatingErrorTableReference;
+            }
+            if (eventRow.Value[_offsetTableEventIdFieldIndex].IsNullOrDBNull()) {
                 return esriLocatingError.esriLocatingErrorTableReference;
             }
             var eventId = eventRow.Value[_offsetTableEventIdFieldIndex].ToString();

@@ -156,6 +156,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized)
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingCantFindLocation;
 
             // Loads parent events for the route before the lookup; rows found earlier for other
             // routes stay in the cache too.
@@ -170,6 +172,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return esriLocatingError.esriLocatingCantFindLocation;
 
 
+            if (eventRow.Value[_offsetTableEventIdFieldIndex].IsNullOrDBNull())
+                return esriLocatingError.esriLocatingCantFindLocation;
             var eventId = eventRow.Value[_offsetTableEventIdFieldIndex].ToString();
             var eventLookup = this.getRow(eventId);
 

@@ -147,6 +147,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             if (!_initialized)
                 Initialize();
+            if (!_initialized)
+                return esriLocatingError.esriLocatingInvalidRID;
             loadEvents();
             // The event id field index is resolved once, from the first row passed in, and reused
             // for every later row.
@@ -156,7 +158,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 return esriLocatingError.esriLocatingInvalidRID;
             // The key is the value's string form, so it has to match the ToNullableString form
             // used when the cache was built.
-            string value = eventRow.get_Value(_offsetTableEventIdFieldIndex).ToString();
+            object idValue = eventRow.get_Value(_offsetTableEventIdFieldIndex);
+            if (idValue == null || idValue is DBNull)
+                return esriLocatingError.esriLocatingInvalidRID;
+            string value = idValue.ToString();
             EventPersistenceManager.XY row = this.getRow(value);
 
             if (row != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.Solutions.AdvancedLRS.Core;
@@ -57,9 +58,12 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             foreach (RoutePriorityRule rpr in Model.Network.RoutePriorityRules)
             {
                 if (rpr == null)
+                {
+                    lisRouteIdFT.Add(null);
                     continue;
-                // This holds one route-to-attributes dictionary per non-null rule, in rule order.
-                // The loop below reads it by ruleIndex.
+                }
+                // This holds one route-to-attributes dictionary per rule, in rule order, with null
+                // for a null rule. The loop below reads it by ruleIndex.
                 lisRouteIdFT.Add(QueryAttributes(rpr, maxFromToMeasures));
             }
 
@@ -78,6 +82,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 // The tie list is shared by every rule for this overlap. When one rule ends in a
                 // tie, the next rule only compares the tied indexes.
                 List<int> tieRouteIds = new List<int>();
+                HashSet<OverlappingSection> decidedSections = new HashSet<OverlappingSection>();
                 for (int ruleIndex = 0; ruleIndex < Model.Network.RoutePriorityRules.Count; ruleIndex++)
                 {
                     RoutePriorityRule rpr = Model.Network.RoutePriorityRules[ruleIndex];
@@ -109,6 +114,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                             continue;
                         }
 
+                        if (decidedSections.Contains(overlappingSection))
+                            continue;
+
                         object priorityAttributeValue = GetPriorityAttribute(lisRouteIdFT[ruleIndex], overlappingSection);
                         priorityAttributeValues[1] = priorityAttributeValue;
 
@@ -125,6 +133,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                             overlappingSection.PriorityId = Model.RouteId;
                         else if (priorityResult == 1) // Second obtains priority
                             overlappingSection.PriorityId = overlappingSection.RouteId;
+
+                        if (priorityResult == 0 || priorityResult == 1)
+                            decidedSections.Add(overlappingSection);
                     }
                 }
             }
@@ -310,15 +321,15 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 if (oldFromMeasure.IsNaNOrInfinity())
                 {
                     if (!oldToMeasure.IsNaNOrInfinity())
-                        whereClauseStr += string.Format(" AND {0}<={1}", lrsEvent.FromMeasureFieldName, oldToMeasure);
+                        whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND {0}<={1}", lrsEvent.FromMeasureFieldName, oldToMeasure);
                 }
                 else if (oldToMeasure.IsNaNOrInfinity())
                 {
-                    whereClauseStr += string.Format(" AND {0}<={1}", oldFromMeasure, lrsEvent.ToMeasureFieldName);
+                    whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND {0}<={1}", oldFromMeasure, lrsEvent.ToMeasureFieldName);
                 }
                 else
                 {
-                    whereClauseStr += string.Format(" AND ({0}<={1} AND {1}<={2} OR {1}<={0} AND {0}<={3})",
+                    whereClauseStr += string.Format(CultureInfo.InvariantCulture, " AND ({0}<={1} AND {1}<={2} OR {1}<={0} AND {0}<={3})",
                                                     oldFromMeasure, lrsEvent.FromMeasureFieldName, oldToMeasure, lrsEvent.ToMeasureFieldName);
                 }
 

@@ -139,7 +139,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         {
             if (disposing && _toolCursor != null)
             {
-                _toolCursor.Dispose();
+                if (_toolCursor != Cursors.Arrow)
+                    _toolCursor.Dispose();
                 _toolCursor = null;
             }
             _application = null;
@@ -405,9 +406,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                     {
                         removeCenterlineFromList(f, HighwaysToolsExtension.SelectedCenterlines);
                     }
-                    // The list is created only when something must be added, so a Shift click on
-                    // empty space leaves a null list as it is.
-                    if (HighwaysToolsExtension.SelectedCenterlines == null && addGeometry.Count > 0)
+                    // The list is created when it is still null, so a Shift click on empty space
+                    // leaves an empty list rather than a null one.
+                    if (HighwaysToolsExtension.SelectedCenterlines == null)
                     {
                         HighwaysToolsExtension.SelectedCenterlines = new List<Centerline>();
                     }
