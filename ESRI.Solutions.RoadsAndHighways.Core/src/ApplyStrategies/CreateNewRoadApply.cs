@@ -170,9 +170,9 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                     // event's RouteName is then set to null.
                     if (ext.Network.SupportsRouteName)
                     {
-                        IFeature fsRoane = ext.PersistedNetworkFeatureClass.GetFeature(netRouteID);
-                        FieldInfo fiRoane = new FieldInfo(ext.Network.RouteNameFieldName, fsRoane.Fields);
-                        routeName = fsRoane.GetValue(fiRoane).ToNullableString();
+                        IFeature routeFeature = ext.PersistedNetworkFeatureClass.GetFeature(netRouteID);
+                        FieldInfo fiRouteName = new FieldInfo(ext.Network.RouteNameFieldName, routeFeature.Fields);
+                        routeName = routeFeature.GetValue(fiRouteName).ToNullableString();
                     }
 
                     // This runs after CreateRoute because it reads the stored route shapes for

@@ -237,7 +237,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
                 double distanceMovedAlongOrigRoute = 0;
                 double distanceFromPoint = 0;
-                bool righsser = true;
+                bool bRightSide = true;
 
                 foreach (Centerline cl in centerlines)
                 {
@@ -283,7 +283,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                         candidatePolyline.QueryFromPoint(fromCandidatePoint);
                         // Projects the centerline's start onto the original route, without
                         // extending its ends, to read the route measure there.
-                        mOriginalPL.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, fromCandidatePoint, false, intersectedPoint, ref distanceMovedAlongOrigRoute, ref distanceFromPoint, ref righsser);
+                        mOriginalPL.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, fromCandidatePoint, false, intersectedPoint, ref distanceMovedAlongOrigRoute, ref distanceFromPoint, ref bRightSide);
                         var intersectedM1 = intersectedPoint.M;
 
                         fromCandidatePoint = new PointClass();
@@ -291,7 +291,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                         // The distance moved kept for the dictionary comes from this second
                         // projection, so centerlines are later ordered by where their end point
                         // falls along the route.
-                        mOriginalPL.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, fromCandidatePoint, false, intersectedPoint, ref distanceMovedAlongOrigRoute, ref distanceFromPoint, ref righsser);
+                        mOriginalPL.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, fromCandidatePoint, false, intersectedPoint, ref distanceMovedAlongOrigRoute, ref distanceFromPoint, ref bRightSide);
                         var intersectedM2 = intersectedPoint.M;
 
                         // The centerline may be digitized against the route's direction, so its

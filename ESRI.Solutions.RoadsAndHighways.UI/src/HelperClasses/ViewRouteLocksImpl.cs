@@ -32,8 +32,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
         #region Private Members
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private const int DREI = 3;
-        private const int ZWANZIG = 20;
+        private const int MinAutoCompleteLength = 3;
+        private const int MaxListedItems = 20;
         private const int MAP_DISPLAY_LIMIT = 1000;
         private const string ROUTE_LOCK_GRAPHIC_TAG = "950C499D-C79C-414B-A685-4E4C21CFAB3B";
         private readonly IApplication _application;
@@ -331,9 +331,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
             {
                 // Suggestions start only after 3 typed characters and are limited to the first 20
                 // matches within the current view. Shorter text clears the suggestions.
-                if (txtRoute.Text.Length >= DREI)
+                if (txtRoute.Text.Length >= MinAutoCompleteLength)
                 {
-                    List<RouteLockVM> routeLocksForAutoComplete = _routeLocksDisplayed.Where(rl => rl.RouteId.StartsWith(txtRoute.Text, StringComparison.OrdinalIgnoreCase)).Take(ZWANZIG).ToList();
+                    List<RouteLockVM> routeLocksForAutoComplete = _routeLocksDisplayed.Where(rl => rl.RouteId.StartsWith(txtRoute.Text, StringComparison.OrdinalIgnoreCase)).Take(MaxListedItems).ToList();
                 
                     if (routeLocksForAutoComplete != null && routeLocksForAutoComplete.Count > 0)
                     {
@@ -1171,7 +1171,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.HelperClasses
                     string editingUsers = Environment.NewLine;
                     for (int i = 0; i < editingVersions.Count; i++)
                     {
-                        if (i >= ZWANZIG)
+                        if (i >= MaxListedItems)
                             break;
                         editingUsers += editingVersions[i] + Environment.NewLine;
                     }
