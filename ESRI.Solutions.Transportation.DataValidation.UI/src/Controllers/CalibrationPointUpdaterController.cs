@@ -361,8 +361,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             // CreateParameterInfo.
             calculationMethod = EnumCalibrationPointMeasureCalculationMethod.TotalRouteMeasure;
             updateMethod = EnumCalibrationPointUpdateMethod.MoveFeatures;
-            searchTolerance = (double) 0;
-            measureTolerance = (double) 0;
+            searchTolerance = 0;
+            measureTolerance = 0;
             fromDateFieldName = null;
             toDateFieldName = null;
             fromMeasureFieldName = null;

@@ -111,8 +111,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 if (lrsEntityType == AdvancedLRS.Core.LrsEntityType.RouteEvent && network != null && networkParam != null &&
                     !networkParam.HasBeenValidated)
                 {
-                    // Literal index 1 is the source unit, matching SourceUnitOfMeasureParamIndex.
-                    var sourceUomParam = parameters.Element[1] as IGPParameter;
+                    var sourceUomParam = parameters.Element[SourceUnitOfMeasureParamIndex] as IGPParameter;
                     if (sourceUomParam != null && sourceUomParam.HasBeenValidated)
                     {
                         var uomDomain = sourceUomParam.Domain as IGPCodedValueDomain;
@@ -166,7 +165,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             try
             {
                 // Network
-                var gpParameter = parameters.Element[0] as IGPParameter;
+                var gpParameter = parameters.Element[NetworkParamIndex] as IGPParameter;
                 var gpValue = GpUtil.UnpackGPValue(gpParameter);
                 IFeatureClass networkFeatureClass;
                 IQueryFilter networkQueryFilter;
@@ -196,20 +195,20 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 gpMessages.AddMessage(string.Format(Resources.RouteLayerName, networkLayer.Name));
 
                 // Source UOM
-                gpParameter = parameters.Element[1] as IGPParameter;
+                gpParameter = parameters.Element[SourceUnitOfMeasureParamIndex] as IGPParameter;
                 gpValue = GpUtil.UnpackGPValue(gpParameter);
                 // Unit names come back as text and are mapped to esriUnits by LrsUnits.
                 sourceUOM = AdvancedLRS.Core.LrsUnits.GetUnitValue(gpValue.GetAsText());
                 gpMessages.AddMessage(string.Format(Resources.SourceMeasureUnitName, gpValue.GetAsText()));
 
                 // Target UOM
-                gpParameter = parameters.Element[2] as IGPParameter;
+                gpParameter = parameters.Element[TargetUnitOfMeasureParamIndex] as IGPParameter;
                 gpValue = GpUtil.UnpackGPValue(gpParameter);
                 targetUOM = AdvancedLRS.Core.LrsUnits.GetUnitValue(gpValue.GetAsText());
                 gpMessages.AddMessage(string.Format(Resources.TargetMeasureUnitName, gpValue.GetAsText()));
 
                 // Precision
-                gpParameter = parameters.Element[3] as IGPParameter;
+                gpParameter = parameters.Element[PrecisionParamIndex] as IGPParameter;
                 gpValue = GpUtil.UnpackGPValue(gpParameter);
                 // Precision must parse as a short because Math.Round takes it as the digit count;
                 // a value outside 0 to 15 causes Math.Round to throw later in UpdateMValues.
