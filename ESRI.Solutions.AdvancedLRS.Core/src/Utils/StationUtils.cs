@@ -46,8 +46,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
         public static string[] ParseMeasureDecreaseValues(string values)
         {
             if (string.IsNullOrEmpty(values)) return new string[] { };
-            var processedValues = values.Split(',');
-            return processedValues;
+            return values.Split(',');
         }
     }
 }

@@ -264,8 +264,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                     }
 
                     var maxRoadCenterlineWidth = maxValues.Count > 0 ? maxValues.Max() : 4;
-                    var maxSymWidth = maxRoadCenterlineWidth + (maxRoadCenterlineWidth / 2);
-                    return maxSymWidth;
+                    return maxRoadCenterlineWidth + (maxRoadCenterlineWidth / 2);
                 }
             }
             catch (Exception)

@@ -554,8 +554,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                     " AND NetworkId=" + network.NetworkId
             };
             var repository = new EventBehaviorRepository(new AdvancedLrsDataset(lrs.FeatureWorkspace), lrs.UserSchemaPrefix);
-            List<EventBehavior> eventBehaviors = repository.GetMultipleAsList(queryFilter);
-            return eventBehaviors;
+            return repository.GetMultipleAsList(queryFilter);
         }
 
         /// <summary>
@@ -786,8 +785,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                     eventInfo.EventId.ToBracketedUpperCaseString().Enquote(true)
             };
             var repository = new EventBehaviorRepository(new AdvancedLrsDataset(lrs.FeatureWorkspace), lrs.UserSchemaPrefix);
-            IList<EventBehavior> eventBehaviors = repository.GetMultipleAsList(queryFilter);
-            return eventBehaviors;
+            return repository.GetMultipleAsList(queryFilter);
         }
 
         /// <summary>

@@ -58,8 +58,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public IClone Clone()
         {
-            GeometryDefClass copy = (GeometryDefClass)MemberwiseClone();
-            return copy;
+            return (IClone)MemberwiseClone();
         }
     }
 }

@@ -90,8 +90,7 @@ namespace ESRI.ArcGIS.Geometry
                     points.Points.Add(CurveMath.Copy(this));
                 return points;
             }
-            PointClass result = meets ? (PointClass)Clone() : new PointClass { SpatialReference = SpatialReference };
-            return result;
+            return meets ? (PointClass)Clone() : new PointClass { SpatialReference = SpatialReference };
         }
 
         public IGeometry Union(IGeometry other)
