@@ -81,7 +81,7 @@ namespace ESRI.Solutions.Tests
         {
             // A street crosses the route: generation, if not deferred, would intersect the two.
             Routes("R1", Measured(0, 0, 100), Y2000, null);
-            Insert(CreateFeatureClass("Streets", esriGeometryType.esriGeometryPolyline, Text("Name")), Core007Tests.Polyline(new double[] { 50, -50, 50, 50 }), "Name", "Main St");
+            Insert(CreateFeatureClass("Streets", esriGeometryType.esriGeometryPolyline, Text("Name")), AdvancedLrsCoreTests.Polyline(new double[] { 50, -50, 50, 50 }), "Name", "Main St");
             var lrs = new Lrs { FeatureWorkspace = _ws, SchemaVersion = "10" };
             RoutesNetwork(lrs);
             var controller = new IntersectionClassSetupController(lrs, null, null) { DeferIntersectionPointGeneration = true };

@@ -101,7 +101,7 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void OutOfRangeCheckFlagsEventsInTheRoutesMeasureGap()
         {
-            var route = Core007Tests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 90, 0 });
+            var route = AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 90, 0 });
             ((IMAware)route).MAware = true;
             var measures = new[] { 0.0, 40, 60, 100 };
             var points = (IPointCollection)route;
@@ -128,7 +128,7 @@ namespace ESRI.Solutions.Tests
         {
             StoredLrs();
             var centerlineId = Guid.NewGuid().ToString("B").ToUpper();
-            Insert(_ws.OpenFeatureClass("Centerline"), Core007Tests.Polyline(new double[] { 0, 0, 50, 0 }), "CenterlineId", centerlineId);
+            Insert(_ws.OpenFeatureClass("Centerline"), AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 50, 0 }), "CenterlineId", centerlineId);
             Row(_ws.OpenTable("CenterlineSequence"), "CenterlineId", centerlineId, "NetworkId", 1, "RouteId", "R1", "FromDate", Y2000);
             var points = _ws.OpenFeatureClass("CalibrationPoint");
             Insert(points, new ESRI.ArcGIS.Geometry.PointClass { X = 0, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 10.0, "FromDate", Y2000);

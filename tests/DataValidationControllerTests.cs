@@ -91,7 +91,7 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void MValueConverterDiscardsAllEditsWhenARouteIsNotMAware()
         {
-            var routes = Routes("R1", Measured(1, 0, 1), null, null, "R2", Core007Tests.Polyline(new double[] { 0, 0, 5, 0 }), null, null);
+            var routes = Routes("R1", Measured(1, 0, 1), null, null, "R2", AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 5, 0 }), null, null);
             var messages = new GPMessagesClass();
 
             Assert.False(new MValueConverterController().ProcessShapes(messages, null, Layer(routes), esriUnits.esriMiles, esriUnits.esriKilometers, 3));
@@ -175,7 +175,7 @@ namespace ESRI.Solutions.Tests
             if (secondRouteId != null) Insert(network, Measured(2000, 0, 100), "RouteId", secondRouteId);
             var events = CreateFeatureClass("Events", esriGeometryType.esriGeometryPolyline, Text("RouteId"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
-            Insert(events, Core007Tests.Polyline(new double[] { x0, 0, x1, 0 }), "RouteId", eventRouteId, "FromM", 0.2, "ToM", 0.5);
+            Insert(events, AdvancedLrsCoreTests.Polyline(new double[] { x0, 0, x1, 0 }), "RouteId", eventRouteId, "FromM", 0.2, "ToM", 0.5);
             var controller = new LrmTranslatorController();
             IArray parameters = controller.CreateParameterInfo();
             ((GPFeatureLayerClass)Value(parameters, 0)).DataObject = events;
@@ -257,7 +257,7 @@ namespace ESRI.Solutions.Tests
             {
                 _ws = new InMemoryWorkspace("test" + Guid.NewGuid().ToString("N"));
                 var cps = CalibrationPoints();
-                UpdateCalibrationPoints(MetersNetwork(), Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 80, 0 }), null, null),
+                UpdateCalibrationPoints(MetersNetwork(), Routes("R1", AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 40, 0 }, new double[] { 50, 0, 80, 0 }), null, null),
                     new GPMessagesClass(), gaps: gap.Item1, increment: 5);
 
                 Assert.Equal(new[] { 0.0, 40, gap.Item2, gap.Item2 + 30 }, ReadPoints(cps).Select(c => c.Item2));
@@ -271,7 +271,7 @@ namespace ESRI.Solutions.Tests
             var cps = CalibrationPoints();
             var routes = CreateFeatureClass("Routes", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Date("FromDate"), Date("ToDate"),
                 GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble), GenericUtils.CreateField("ToM", esriFieldType.esriFieldTypeDouble));
-            Insert(routes, Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromDate", Y2000, "FromM", 1000.0, "ToM", 2000.0);
+            Insert(routes, AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromDate", Y2000, "FromM", 1000.0, "ToM", 2000.0);
 
             UpdateCalibrationPoints(MetersNetwork(), routes, new GPMessagesClass(), EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D, fromMeasureField: "FromM", toMeasureField: "ToM");
 
@@ -285,7 +285,7 @@ namespace ESRI.Solutions.Tests
         {
             var cps = CalibrationPoints();
             var routes = CreateFeatureClass("Routes", esriGeometryType.esriGeometryPolyline, Text("RouteId"), Date("FromDate"), Date("ToDate"), Text("FromM"), Text("ToM"));
-            Insert(routes, Core007Tests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromM", "start", "ToM", "end");
+            Insert(routes, AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 100, 0 }), "RouteId", "R1", "FromM", "start", "ToM", "end");
             var messages = new GPMessagesClass();
 
             UpdateCalibrationPoints(MetersNetwork(), routes, messages, EnumCalibrationPointMeasureCalculationMethod.ATTRIBUTE_FIELDS_2D, fromMeasureField: "FromM", toMeasureField: "ToM");
@@ -304,7 +304,7 @@ namespace ESRI.Solutions.Tests
         {
             var cps = CalibrationPoints();
             Insert(cps, new PointClass { X = 0.5, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 7.0);
-            var routes = Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null);
+            var routes = Routes("R1", AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 30, 0, 30, 40 }), null, null);
             var messages = new GPMessagesClass();
 
             UpdateCalibrationPoints(new Network { NetworkId = 1, UnitsOfMeasure = (int)esriUnits.esriMeters, MeasuresDisplayPrecision = 3 }, routes, messages);
@@ -328,7 +328,7 @@ namespace ESRI.Solutions.Tests
             Insert(cps, new PointClass { X = 0, Y = 0 }, "NetworkId", 1, "RouteId", "R1", "Measure", 7.0);
             var messages = new GPMessagesClass();
 
-            UpdateCalibrationPoints(new Network { NetworkId = 1, IsDerived = true }, Routes("R1", Core007Tests.Polyline(new double[] { 0, 0, 30, 0 }), null, null), messages);
+            UpdateCalibrationPoints(new Network { NetworkId = 1, IsDerived = true }, Routes("R1", AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 30, 0 }), null, null), messages);
 
             Assert.Equal(new[] { 7.0 }, ReadPoints(cps).Select(c => c.Item2));
             Assert.Equal(UiResources.InvalidNetwork, messages.GetMessage(0).Description);

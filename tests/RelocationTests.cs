@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ESRI.Solutions.Tests
 {
-    /// <summary>Part 007: event relocation after each route edit other than reverse (which Core007DataTests covers), run through the controller.</summary>
+    /// <summary>Part 007: event relocation after each route edit other than reverse (which AdvancedLrsCoreDataTests covers), run through the controller.</summary>
     public class RelocationTests : GdbTestBase
     {
         private Lrs _lrs;
@@ -210,7 +210,7 @@ namespace ESRI.Solutions.Tests
             _eventInfo.FromReferentOffsetFieldName = "FromRefOffset";
             _eventInfo.StoreReferentLocationWithEventRecords = true;
             var r1 = _ws.OpenFeatureClass("Routes").GetFeature(1);   // R1 without measures
-            var shape = Core007Tests.Polyline(new[] { 0.0, 0, 100, 0 });
+            var shape = AdvancedLrsCoreTests.Polyline(new[] { 0.0, 0, 100, 0 });
             ((IMAware)shape).MAware = true;
             r1.Shape = shape;
             r1.Store();

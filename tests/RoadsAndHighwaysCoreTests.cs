@@ -30,7 +30,7 @@ namespace ESRI.Solutions.Tests
         [Fact]
         public void PointsFallOnAGapOnlyAtTheEndsOfAGapInEitherOrder()
         {
-            var route = Core007Tests.Polyline(new double[] { 0, 0, 10, 0 }, new double[] { 20, 0, 30, 0 });
+            var route = AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 10, 0 }, new double[] { 20, 0, 30, 0 });
             IPoint gapStart = new PointClass { X = 10, Y = 0 }, gapEnd = new PointClass { X = 20, Y = 0 };
             bool reverse;
 
@@ -39,7 +39,7 @@ namespace ESRI.Solutions.Tests
             Assert.True(CpQueryHelper.PointsFallOnAGap(route, gapEnd, gapStart, out reverse));
             Assert.True(reverse);
             Assert.False(CpQueryHelper.PointsFallOnAGap(route, gapStart, new PointClass { X = 30, Y = 0 }, out reverse));
-            Assert.False(CpQueryHelper.PointsFallOnAGap(Core007Tests.Polyline(new double[] { 0, 0, 30, 0 }), gapStart, gapEnd, out reverse));
+            Assert.False(CpQueryHelper.PointsFallOnAGap(AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 30, 0 }), gapStart, gapEnd, out reverse));
         }
 
         [Fact]

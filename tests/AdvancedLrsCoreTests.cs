@@ -9,7 +9,7 @@ using Xunit;
 namespace ESRI.Solutions.Tests
 {
     /// <summary>Part 007: route calibration, lollipop detection and the date/tolerance rules they rest on.</summary>
-    public class Core007Tests
+    public class AdvancedLrsCoreTests
     {
         // A polyline with one part per array of (x, y) pairs.
         internal static IPolyline Polyline(params double[][] parts)

@@ -65,7 +65,7 @@ namespace ESRI.Solutions.Tests
 
         protected static IPolyline Measured(double m0, double x0, double x1)
         {
-            var line = Core007Tests.Polyline(new[] { x0, 0, x1, 0 });
+            var line = AdvancedLrsCoreTests.Polyline(new[] { x0, 0, x1, 0 });
             ((IMAware)line).MAware = true;
             var pc = (IPointCollection)line;
             pc.UpdatePoint(0, new PointClass { X = x0, Y = 0, M = m0 });
@@ -127,7 +127,7 @@ namespace ESRI.Solutions.Tests
     }
 
     /// <summary>Part 007 over the in-memory workspace: measure identification, calibration point reads, event relocation.</summary>
-    public class Core007DataTests : GdbTestBase
+    public class AdvancedLrsCoreDataTests : GdbTestBase
     {
         [Fact]
         public void IdentifyMeasureFindsTheRouteActiveAtTheViewDate()
@@ -191,8 +191,8 @@ namespace ESRI.Solutions.Tests
             var lrs = new Lrs { FeatureWorkspace = _ws, CalibrationPointFCName = "CalibrationPoint" };
             var network = new Network { NetworkId = 1 };
             // A 10 x 10 square from (0,0) round to (0,0), measured 0 to 40: in two parts, then in one.
-            var twoParts = Core007Tests.Polyline(new double[] { 0, 0, 10, 0, 10, 10 }, new double[] { 10, 10, 0, 10, 0, 0 });
-            var ring = Core007Tests.Polyline(new double[] { 0, 0, 10, 0, 10, 10, 0, 10, 0, 0 });
+            var twoParts = AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 10, 0, 10, 10 }, new double[] { 10, 10, 0, 10, 0, 0 });
+            var ring = AdvancedLrsCoreTests.Polyline(new double[] { 0, 0, 10, 0, 10, 10, 0, 10, 0, 0 });
             foreach (var loop in new[] { twoParts, ring })
             {
                 ((IMAware)loop).MAware = true;
