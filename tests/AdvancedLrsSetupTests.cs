@@ -231,7 +231,7 @@ namespace ESRI.Solutions.Tests
         /// the calibration options are confirmed, the calibration joins the load's edit operation, and
         /// the reloaded route is kept with its calibration points and calibrated by them (measures 0..100
         /// along its length) before its events would be placed on it again. (With events on the route,
-        /// placing them stops at a first-commit Marshal.ReleaseComObject of a cursor: no COM here.)
+        /// placing them stops at a Marshal.ReleaseComObject of a cursor: no COM here.)
         /// </summary>
         [Fact]
         public void LoadRoutesIntoANetworkWithRoutesKeepsThemWithCalibrationPoints()
