@@ -158,7 +158,7 @@ namespace ESRI.ArcGIS.Geoprocessing
             {
                 IFeatureWorkspace fws = null;
                 if (string.Equals(dir, _inMemory.PathName, StringComparison.OrdinalIgnoreCase))
-                    fws = (object)_inMemory as IFeatureWorkspace;
+                    fws = _inMemory;
                 else
                 {
                     var factory = new InMemoryWorkspaceFactoryClass();
