@@ -368,11 +368,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (capturedPolyline.FromPoint.TouchesPoint(targetRoutePolyline.ToPoint) &&
                     capturedPolyline.ToPoint.TouchesPoint(targetRoutePolyline.FromPoint))
                 {
-                    double trFromTo1 =
+                    double capturedLengthInNetworkUnits =
                         GeometryHelper.TranslateValueToNetworkUnits(network, networkFeatureClass,
                             capturedPolyline.Length);
                     _targetRouteParametersModel.FromMeasure = Math.Max(pointTargetIntersection.M, pointTargetMax.M);
-                    _targetRouteParametersModel.ToMeasure = _targetRouteParametersModel.FromMeasure + trFromTo1;
+                    _targetRouteParametersModel.ToMeasure = _targetRouteParametersModel.FromMeasure + capturedLengthInNetworkUnits;
                     return;
                 }
                 // For ordinary crossings the target measures are the target's Ms at the lowest and

@@ -81,24 +81,24 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
             // If subtypes, setup the remaining cells
             // if multi-part and no routeIds then parse
-            ICollection<IField> pf = _ext.GetRouteIdFields();
+            ICollection<IField> routeIdFields = _ext.GetRouteIdFields();
             // With no route id fields, only the optional cells are filled from networkFeature.
-            if (pf != null)
+            if (routeIdFields != null)
             {
-                List<string> d = routeIds.IsEmpty() ? null : routeIds;
+                List<string> routeIdValues = routeIds.IsEmpty() ? null : routeIds;
                 // The caller's values win. A lookup by route id runs only when none are given and
-                // the network has more than one route field name. Parsing runs only when d is
+                // the network has more than one route field name. Parsing runs only when routeIdValues is
                 // still null after that.
-                if (d.IsEmpty() && _network.GetRouteFieldNames().Count > 1)
+                if (routeIdValues.IsEmpty() && _network.GetRouteFieldNames().Count > 1)
                 {
-                    d = RouteUtils.GetRouteIds(_lrs, _network, _ext.PersistedNetworkFeatureClass, _ext.TemporalDate, routeId);
+                    routeIdValues = RouteUtils.GetRouteIds(_lrs, _network, _ext.PersistedNetworkFeatureClass, _ext.TemporalDate, routeId);
                 }
-                if (d == null)
+                if (routeIdValues == null)
                 {
-                    d = _network.ParseRouteId(routeId, pf);
+                    routeIdValues = _network.ParseRouteId(routeId, routeIdFields);
                 }
 
-                var routeIdFieldsAndValues = LrsRouteUtils.GetRouteIdFieldNamesAndValues(pf, d);
+                var routeIdFieldsAndValues = LrsRouteUtils.GetRouteIdFieldNamesAndValues(routeIdFields, routeIdValues);
                 // Route id cells and subtype-dependent cells get the same field/value pairs, id
                 // cells first.
                 _cri.UpdateRouteIdCells(this.dgvRouteFields, routeIdFieldsAndValues);
@@ -299,9 +299,9 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 }
             }
 
-            var e2 = this._ext.RedlineSelected;
+            var redline = this._ext.RedlineSelected;
             // A new dictionary on every OK, so values from an earlier OK never carry over.
-            e2.OptionalRouteAttributes = new Dictionary<string, object>();
+            redline.OptionalRouteAttributes = new Dictionary<string, object>();
             for (int i = 0; i < dgvRouteFields.RowCount; i++)
             {
                 DataGridViewCell dgvc = this.dgvRouteFields[1, i];
@@ -311,14 +311,14 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 {
                     object cellValue = _cri.GetCellValue(dgvc);
                     var fld = dgvc.Tag as IField;
-                    if (fld != null && !e2.OptionalRouteAttributes.ContainsKey(fld.Name))
+                    if (fld != null && !redline.OptionalRouteAttributes.ContainsKey(fld.Name))
                     {
-                        e2.OptionalRouteAttributes.Add(fld.Name, cellValue);
+                        redline.OptionalRouteAttributes.Add(fld.Name, cellValue);
                     }
                 }
             }
             // The attributes are set on RedlineSelected before it is stored as RedlineSelected2.
-            this._ext.RedlineSelected2 = e2;
+            this._ext.RedlineSelected2 = redline;
 
             this.DialogResult = DialogResult.OK;
             this.Close();
@@ -343,8 +343,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 if (nr != null)
                 {
                     // We need a list of the route id values.
-                    ICollection<IField> pf = _ext.GetRouteIdFields();
-                    if (pf != null)
+                    ICollection<IField> routeIdFields = _ext.GetRouteIdFields();
+                    if (routeIdFields != null)
                     {
                         var routeIdValues = e.RouteIdValues;
                         if (routeIdValues.IsEmpty())
@@ -355,11 +355,11 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                             }
                             if (routeIdValues == null)
                             {
-                                routeIdValues = _network.ParseRouteId(rid, pf);
+                                routeIdValues = _network.ParseRouteId(rid, routeIdFields);
                             }
                         }
 
-                        var routeIdFieldsAndValues = LrsRouteUtils.GetRouteIdFieldNamesAndValues(pf, routeIdValues);
+                        var routeIdFieldsAndValues = LrsRouteUtils.GetRouteIdFieldNamesAndValues(routeIdFields, routeIdValues);
                         _cri.ResetSubtypeDependentCells(this.dgvRouteFields, routeIdFieldsAndValues);
                     }
                     // The ObjectId from the repository fetches the full feature from _mres for the

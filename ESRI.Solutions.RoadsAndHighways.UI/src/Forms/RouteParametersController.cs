@@ -91,10 +91,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 				return;
 			// Only HighwayDataManagementExtension exposes a selected redline. With any other
 			// extension the model is left unchanged.
-			var mapInEditModeExt = _application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
-			if (mapInEditModeExt == null)
+			var highwayDataManagementExt = _application.GetHighwaysToolsSharedExt() as HighwayDataManagementExtension;
+			if (highwayDataManagementExt == null)
 				return;
-			var redline = mapInEditModeExt.RedlineSelected;
+			var redline = highwayDataManagementExt.RedlineSelected;
 			// With no redline, every field is reset to its unset marker: null date, empty ID, NaN
 			// measures. ValidateModel reports these as not set.
 			if (redline == null)

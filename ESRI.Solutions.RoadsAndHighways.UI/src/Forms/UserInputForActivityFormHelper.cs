@@ -850,7 +850,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
             selectedRedline.RouteId = sourceRouteParametersModel.RouteId; 
 
-            ICollection<IField> rfldsFields = hwDataManagmentExt.GetRouteIdFields();
+            ICollection<IField> routeIdFields = hwDataManagmentExt.GetRouteIdFields();
             // Route ids are looked up in the network only when the route id is made of more than
             // one field and the caller supplied none. Otherwise the id is split by the network's
             // field rules.
@@ -860,7 +860,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             }
             if(routeIds == null)
             {
-                routeIds = network.ParseRouteId(sourceRouteParametersModel.RouteId, rfldsFields);
+                routeIds = network.ParseRouteId(sourceRouteParametersModel.RouteId, routeIdFields);
             }
             selectedRedline.SetRouteIdAsList(routeIds);
 

@@ -115,10 +115,10 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
         public void Apply()
         {
             _ext = _application.GetHighwaysToolsSharedExt();
-            var daterDlg = _ext as HighwayDataManagementExtension;
+            var highwayDataManagementExt = _ext as HighwayDataManagementExtension;
             // Returns at once when the extension is not the data management extension, or when an
             // activity form is already shown, so only one activity form is open at a time.
-            if (daterDlg == null || daterDlg.ActivityFormIsVisible)
+            if (highwayDataManagementExt == null || highwayDataManagementExt.ActivityFormIsVisible)
                 return;
 
             if (AppLevelValidation(_application))

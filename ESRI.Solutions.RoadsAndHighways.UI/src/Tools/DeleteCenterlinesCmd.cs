@@ -145,7 +145,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             // handling; the previous values are kept so the finally block restores them rather
             // than forcing them back to false.
             var pauseValue = CenterlineEditListener.PauseListening;
-            var pauseKeyuValue = MxEditorEventsHandler.PauseListening;
+            var mxEditorPauseValue = MxEditorEventsHandler.PauseListening;
             CenterlineEditListener.PauseListening = true;
             MxEditorEventsHandler.PauseListening = true;
             try
@@ -301,7 +301,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             finally
             {
                 CenterlineEditListener.PauseListening = pauseValue;
-                MxEditorEventsHandler.PauseListening = pauseKeyuValue;
+                MxEditorEventsHandler.PauseListening = mxEditorPauseValue;
             }
         }
 

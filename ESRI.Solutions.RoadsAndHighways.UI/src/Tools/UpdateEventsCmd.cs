@@ -213,7 +213,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             IEditor editor = _application.GetEditor();
             IFeatureWorkspace ws = editor.EditWorkspace as IFeatureWorkspace;
             IWorkspaceEdit2 wse = ws as IWorkspaceEdit2;
-            bool includesCarto = false;
+            bool operationStartedHere = false;
 
             try
             {
@@ -223,12 +223,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 Listeners.CenterlineEditListener.PauseListening = true;
 
                 // Starts an edit operation only when none is open, so all writes of this apply
-                // land in one undo step named by customUndoRedoOpName; includesCarto records that
+                // land in one undo step named by customUndoRedoOpName; operationStartedHere records that
                 // this command owns the operation and must stop it.
                 if (editor != null && wse != null && wse.IsBeingEdited() && !wse.IsInEditOperation)
                 {
                     editor.StartOperation();// keep entire apply edit operation separate from user actions
-                    includesCarto = true;
+                    operationStartedHere = true;
                 }
 
                 HighwayDataManagementExtension ext = (HighwayDataManagementExtension) _ext;
@@ -247,7 +247,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 string msg = string.Format(Resources.CPChangesVerified, Math.Round(timeDiff, 1));
                 Logger.Info(msg);
                
-                double cartsTimeDiff = 0;
+                double intersectionsTimeDiff = 0;
 
                 // Read after calibration sync, so carto realign logs reflect the log as it stands
                 // then; intersections are refreshed only when at least one such log exists.
@@ -267,8 +267,8 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
                     before = DateTime.Now;
                     updateIntersections(progressDialogObjects, ws, cartoEditLogs, out lrsCollection);
-                    cartsTimeDiff = (DateTime.Now - before).TotalSeconds;
-                    msg = string.Format(Resources.IntersectionsUpdated, Math.Round(cartsTimeDiff, 1));
+                    intersectionsTimeDiff = (DateTime.Now - before).TotalSeconds;
+                    msg = string.Format(Resources.IntersectionsUpdated, Math.Round(intersectionsTimeDiff, 1));
                     Logger.Info(msg);
 
                     if (operationStack != null)
@@ -297,7 +297,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
                 // Stops the operation only if this command started it; an operation opened by the
                 // caller is left for the caller to close.
-                if (editor != null && wse != null && wse.IsBeingEdited() && wse.IsInEditOperation && includesCarto)
+                if (editor != null && wse != null && wse.IsBeingEdited() && wse.IsInEditOperation && operationStartedHere)
                     editor.StopOperation(customUndoRedoOpName);// keep entire apply edit operation separate from user actions
 
                 isSuccessful = true;
@@ -306,7 +306,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 msg = string.Format(Resources.EditsApplied, Math.Round(eventUpdateTimeDiff, 1));
                 Logger.Info(msg);
 
-                msg = String.Format(Resources.BuildLrsSuccessMsg, Math.Round(eventUpdateTimeDiff + timeDiff + cartsTimeDiff, 1));
+                msg = String.Format(Resources.BuildLrsSuccessMsg, Math.Round(eventUpdateTimeDiff + timeDiff + intersectionsTimeDiff, 1));
                 Logger.Info(msg);
 
                 // Reports "no edits applied" only when the log was empty or had no LRS ids; a
