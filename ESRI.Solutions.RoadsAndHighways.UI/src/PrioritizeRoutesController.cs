@@ -727,9 +727,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
                 }
             }
 
-            List<string> unique = uniqueIds.ToList();
-
-            return unique;
+            return uniqueIds.ToList();
         }
 
         /// <summary>

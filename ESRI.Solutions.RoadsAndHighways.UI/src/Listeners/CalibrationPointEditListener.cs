@@ -319,7 +319,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
                   if (editLog.ObjectId > 0)
                   {
                     // NetworkId.Value throws when the log has no network id.
-                    if (((int)editLog.NetworkId.Value) == networkID)
+                    if (editLog.NetworkId.Value == networkID)
                     {
                       if (logRepository.GetSingleByObjectId(editLog.ObjectId) == null)
                       {
@@ -441,7 +441,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Listeners
                   {
                     if (editLog.ObjectId > 0)
                     {
-                      if ((int)editLog.NetworkId.Value == networkID)
+                      if (editLog.NetworkId.Value == networkID)
                       {
                         // A log is restored only if it is not already present and its row still
                         // exists in the edit log table.

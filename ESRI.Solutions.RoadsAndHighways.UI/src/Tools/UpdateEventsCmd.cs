@@ -455,23 +455,23 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             {
                 if (cartoRealignEditLog.LrsId != null)
                 {
-                    if (cartoRealignEditLog.NetworkId != null && !string.IsNullOrWhiteSpace((string)cartoRealignEditLog.RouteId))
+                    if (cartoRealignEditLog.NetworkId != null && !string.IsNullOrWhiteSpace(cartoRealignEditLog.RouteId))
                     {
                         if (lrsRoutesHash.ContainsKey((Guid)cartoRealignEditLog.LrsId))
                         {
                             if (lrsRoutesHash[(Guid)cartoRealignEditLog.LrsId].ContainsKey((int)cartoRealignEditLog.NetworkId))
                             {
-                                lrsRoutesHash[(Guid)cartoRealignEditLog.LrsId][(int)cartoRealignEditLog.NetworkId].Add((string)cartoRealignEditLog.RouteId);
+                                lrsRoutesHash[(Guid)cartoRealignEditLog.LrsId][(int)cartoRealignEditLog.NetworkId].Add(cartoRealignEditLog.RouteId);
                             }
                             else
                             {
-                                lrsRoutesHash[(Guid)cartoRealignEditLog.LrsId].Add((int)cartoRealignEditLog.NetworkId, new HashSet<string>() { (string)cartoRealignEditLog.RouteId });
+                                lrsRoutesHash[(Guid)cartoRealignEditLog.LrsId].Add((int)cartoRealignEditLog.NetworkId, new HashSet<string>() { cartoRealignEditLog.RouteId });
                             }
                         }
                         else
                         {
                             var networkIdToRouteIdsHash = new Dictionary<int, HashSet<string>>();
-                            networkIdToRouteIdsHash.Add((int)cartoRealignEditLog.NetworkId, new HashSet<string>() { (string)cartoRealignEditLog.RouteId });
+                            networkIdToRouteIdsHash.Add((int)cartoRealignEditLog.NetworkId, new HashSet<string>() { cartoRealignEditLog.RouteId });
                             lrsRoutesHash.Add((Guid)cartoRealignEditLog.LrsId, networkIdToRouteIdsHash);
                         }
                     }
