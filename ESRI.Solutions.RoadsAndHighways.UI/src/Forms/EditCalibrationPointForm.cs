@@ -193,7 +193,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             
             // Populate the tooltips
             string fieldSeparator;
-            if (string2.IsNullOrWhiteSpace(_network.FieldSeparator))
+            if (string.IsNullOrWhiteSpace(_network.FieldSeparator))
             {
                 fieldSeparator = Resources.NoSeparator;
             }
@@ -307,7 +307,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
             // Drops the last character of the label text, e.g. "Start Date:" gives "Start Date",
             // for use in error messages.
             string shortName = lblStartDate.Text.Substring(0, lblStartDate.Text.Length - 1);
-            if (!string2.IsNullOrWhiteSpace(txtStartDate.Text))
+            if (!string.IsNullOrWhiteSpace(txtStartDate.Text))
             {
                 if (!GlobalizationHelper.TryParse(txtStartDate.Text, out dateTime))
                 {
@@ -318,7 +318,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
                 startDate = dateTime;
             }
 
-            if (!string2.IsNullOrWhiteSpace(txtRetireDate.Text))
+            if (!string.IsNullOrWhiteSpace(txtRetireDate.Text))
             {
                 if (!GlobalizationHelper.TryParse(txtRetireDate.Text, out dateTime))
                 {
@@ -443,7 +443,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         private void txtStartDate_TextChanged(object sender, EventArgs e)
         {
             DateTime dateTime;
-            if (!string2.IsNullOrWhiteSpace(txtStartDate.Text) && (!GlobalizationHelper.TryParse(txtStartDate.Text, out dateTime)))
+            if (!string.IsNullOrWhiteSpace(txtStartDate.Text) && (!GlobalizationHelper.TryParse(txtStartDate.Text, out dateTime)))
             {
                 SetStatusMsg((TextBox)sender,
                 string.Format(LrsUIResources.InvalidDateFormat, GlobalizationHelper.GetDateFormat()));
@@ -456,7 +456,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         private void txtRetireDate_TextChanged(object sender, EventArgs e)
         {
             DateTime dateTime;
-            if (!string2.IsNullOrWhiteSpace(txtRetireDate.Text) && (!GlobalizationHelper.TryParse(txtRetireDate.Text, out dateTime)))
+            if (!string.IsNullOrWhiteSpace(txtRetireDate.Text) && (!GlobalizationHelper.TryParse(txtRetireDate.Text, out dateTime)))
             {
                 SetStatusMsg((TextBox)sender,
                 string.Format(LrsUIResources.InvalidDateFormat, GlobalizationHelper.GetDateFormat()));

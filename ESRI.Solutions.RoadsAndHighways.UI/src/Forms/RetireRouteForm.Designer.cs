@@ -310,7 +310,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
         case "IsRecalibrateRouteDownstream":
           break;
         case "IsUseWholeRoute":
-          if (!string2.IsNullOrWhiteSpace(_routeParametersModel.RouteId))
+          if (!string.IsNullOrWhiteSpace(_routeParametersModel.RouteId))
           {
             double measureStart;
             double measureEnd;

@@ -227,7 +227,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 				if (_network != null)
 				{
 					string separatorText = Resources.NoSeparator;
-					if (!string2.IsNullOrWhiteSpace(_network.FieldSeparator))
+					if (!string.IsNullOrWhiteSpace(_network.FieldSeparator))
 					{
 						separatorText = string.Format(Resources.SeparatorValue, _network.FieldSeparator);
 					}
@@ -1084,7 +1084,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 			_processEvents = false;
 			string routeId = getRouteId();
-			if (!string2.IsNullOrWhiteSpace(routeId))
+			if (!string.IsNullOrWhiteSpace(routeId))
 			{
 				_validationError = string.Empty;
 				// A blank ID does not reach the model, so clearing the box keeps the previously
@@ -1396,7 +1396,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 			}
 
 			string routeId = getRouteId();
-			if (string2.IsNullOrWhiteSpace(routeId))
+			if (string.IsNullOrWhiteSpace(routeId))
 			{
 				_validationError = Resources.RouteIdRequiredToIdentifyMeasureValue;
 				OnValidationChangedEvent();
@@ -1650,7 +1650,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 				if (extObj != null)
 				{
-					if (string2.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
+					if (string.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
 					{
 						double toMeasure;
 						double fromMeasure;
@@ -1688,7 +1688,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 				if (extObj != null)
 				{
-					if (string2.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
+					if (string.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
 					{
 						double toMeasure;
 						double fromMeasure;
@@ -1725,7 +1725,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 				if (extObj != null)
 				{
-					if (string2.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
+					if (string.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
 					{
 						double toMeasure;
 						double fromMeasure;
@@ -1762,7 +1762,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Forms
 
 				if (extObj != null)
 				{
-					if (string2.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
+					if (string.IsNullOrWhiteSpace(_routeParametersModel.RouteId) == false)
 					{
 						double toMeasure;
 						double fromMeasure;

@@ -394,7 +394,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
 
                     // Sequence rows with a blank route id are dropped, so they neither drive the
                     // grouping nor get deleted.
-                    centerlineSequenceSegmentList.RemoveAll( clSeq => string2.IsNullOrWhiteSpace( clSeq.RouteId ) );
+                    centerlineSequenceSegmentList.RemoveAll( clSeq => string.IsNullOrWhiteSpace( clSeq.RouteId ) );
                     centerlineSequenceList.AddRange( centerlineSequenceSegmentList );
 
                     roadwayIdsSegment.Clear();
