@@ -57,8 +57,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             if (sgList.Count > 1 && _network.GapCalibration == GapCalibrationType.Square && !dataObject.IsFirstPointTouches)
                 fromMeasure -= _network.GapCalibrationOffset;
             var thelocations = GetMsAlong(sgList, toM, fromMeasure.ToString(), toM.ToString());
-            var hereYouGo = sgList.CreateOrderListNewAndExtend(fromM, toM, thelocations);
-            var orderedListOfCps = RemoveDuplicateCps(hereYouGo);
+            var orderedCpsWithDups = sgList.CreateOrderListNewAndExtend(fromM, toM, thelocations);
+            var orderedListOfCps = RemoveDuplicateCps(orderedCpsWithDups);
             AdjustMsForGaps(orderedListOfCps, sgList);
 
             var oldRoutePolyline = CoreRouteUtils.GetRoutePolyline(_ext.PersistedNetworkFeatureClass, _ext.Lrs, _ext.Network, routeId, _ext.TemporalDate);
@@ -190,8 +190,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 thelocations = GetMsAlong(sourceGeometries, toM, fromM.ToString(), toM.ToString()); 
             }
 
-            var hereYouGo = sourceGeometries.CreateOrderListNewAndExtend(fromM, toM, thelocations);
-            var orderedListOfCpsX = RemoveDuplicateCps(hereYouGo);
+            var orderedCpsWithDups = sourceGeometries.CreateOrderListNewAndExtend(fromM, toM, thelocations);
+            var orderedListOfCpsX = RemoveDuplicateCps(orderedCpsWithDups);
             AdjustMsForGaps(orderedListOfCpsX, sourceGeometries);
 
             for (var i = 0; i < orderedListOfCpsX.Count; i++)
@@ -306,8 +306,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             if (sgList.Count > 1)
             {
                 //add one at each and every endpoint
-                var hereYouGo = GetMsAlong(sgList, toM, fromM.ToString(), toM.ToString());
-                var orderedListOfCps = sgList.CreateOrderListNewAndExtend(fromM, toM, hereYouGo);
+                var thelocations = GetMsAlong(sgList, toM, fromM.ToString(), toM.ToString());
+                var orderedListOfCps = sgList.CreateOrderListNewAndExtend(fromM, toM, thelocations);
                 var listWithoutDups = RemoveDuplicateCps(orderedListOfCps);
                 AdjustMsForGaps(listWithoutDups, sgList);
 
@@ -468,8 +468,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         toPoint = startAndEndPts.EndPt;
                 }
 
-                var hereYouGo = GetMsAlong(sgList, toM, fromM.ToString(), toM.ToString());
-                var orderedListOfCps = sgList.CreateOrderListNewAndExtend(fromM, toM, hereYouGo);
+                var thelocations = GetMsAlong(sgList, toM, fromM.ToString(), toM.ToString());
+                var orderedListOfCps = sgList.CreateOrderListNewAndExtend(fromM, toM, thelocations);
                 var listWithoutDups = RemoveDuplicateCps(orderedListOfCps);
                 AdjustMsForGaps(listWithoutDups, sgList);
 
@@ -1904,11 +1904,11 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
         public void ProportionallyMoveCalPoints(List<CpFeatureAndRatio> cpcllist, IPolyline origSubPolyline)
         {
             //Calculate current and new percent distance along
-            foreach (var calctCL in cpcllist)
+            foreach (var cpAndRatio in cpcllist)
             {
                 // The ratio is normalised, 0 to 1, along the old subcurve and is reapplied to the
                 // same fraction of the new line.
-                calctCL.DistanceAlongRatio = origSubPolyline.DistanceOfPntAlong((IPoint)calctCL.CpFeature.Shape, true);
+                cpAndRatio.DistanceAlongRatio = origSubPolyline.DistanceOfPntAlong((IPoint)cpAndRatio.CpFeature.Shape, true);
             }
 
             //new Realign polyline

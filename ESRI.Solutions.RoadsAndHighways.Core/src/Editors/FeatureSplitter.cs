@@ -325,8 +325,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 while ((feature = splitSet.Next() as IFeature) != null)
                 {
                     var pld = feature.Shape as IPolyline;
-                    var udraw = IsNewPolyUpOrDwStm(centerlinePolyline, pld, routePolyline);
-                    if (udraw == UpOrDwStm.Unk)
+                    var upOrDown = IsNewPolyUpOrDwStm(centerlinePolyline, pld, routePolyline);
+                    if (upOrDown == UpOrDwStm.Unk)
                     {
                         guid = GetRoadwayIdValue(feature, _lrs);
                         break;
@@ -677,26 +677,26 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 var guid = GetRoadwayIdValue(feat, _lrs);
 
                 var pld = feat.Shape as IPolyline;
-                var udraw = IsNewPolyUpOrDwStm(cl.Shape as IPolyline, pld, routePolyline);
+                var upOrDown = IsNewPolyUpOrDwStm(cl.Shape as IPolyline, pld, routePolyline);
 
                 // When deleteExtra is set, in a double split, the outer pieces are put in
                 // deleteList, downstream of the from point and upstream of the to point; only the
                 // inner halves are recorded.
                 if (deleteExtra)
                 {
-                    if (udraw == UpOrDwStm.Down && fromOrTo == FromOrTo.From)
+                    if (upOrDown == UpOrDwStm.Down && fromOrTo == FromOrTo.From)
                     {
                         deleteList.Add(feat);
                     }
-                    else if (udraw == UpOrDwStm.Up && fromOrTo == FromOrTo.To)
+                    else if (upOrDown == UpOrDwStm.Up && fromOrTo == FromOrTo.To)
                     {
                         deleteList.Add(feat);
                     }
-                    else if (udraw == UpOrDwStm.Up && fromOrTo == FromOrTo.From)
+                    else if (upOrDown == UpOrDwStm.Up && fromOrTo == FromOrTo.From)
                     {
                         _splitInfo.FromUp = guid;
                     }
-                    else if (udraw == UpOrDwStm.Down && fromOrTo == FromOrTo.To)
+                    else if (upOrDown == UpOrDwStm.Down && fromOrTo == FromOrTo.To)
                     {
                         _splitInfo.ToDown = guid;
                     }
@@ -705,11 +705,11 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 {
                     if (fromOrTo == FromOrTo.From)
                     {
-                        if (udraw == UpOrDwStm.Up)
+                        if (upOrDown == UpOrDwStm.Up)
                         {
                             _splitInfo.FromUp = guid;
                         }
-                        else if (udraw == UpOrDwStm.Down)
+                        else if (upOrDown == UpOrDwStm.Down)
                         {
                             _splitInfo.FromDown = guid;
                         }
@@ -717,11 +717,11 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
 
                     if (fromOrTo == FromOrTo.To)
                     {
-                        if (udraw == UpOrDwStm.Up)
+                        if (upOrDown == UpOrDwStm.Up)
                         {
                             _splitInfo.ToUp = guid;
                         }
-                        else if (udraw == UpOrDwStm.Down)
+                        else if (upOrDown == UpOrDwStm.Down)
                         {
                             _splitInfo.ToDown = guid;
                         }

@@ -586,8 +586,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 {
                     if (cpList != null && cpList.Count > 0)
                     {
-                        Segment routeSegment; bool rangeELEXIST = range.TryGetValue(route, out routeSegment);
-                        if(rangeELEXIST)
+                        Segment routeSegment; bool rangeExists = range.TryGetValue(route, out routeSegment);
+                        if(rangeExists)
                         {
                             if (routeSegment != null)
                             {
