@@ -21,28 +21,28 @@ namespace ESRI.Solutions.LocationReferencing.Core
 
     private void Init()
     {
-      IConnectionPoint point = (IConnectionPoint) null;
+      IConnectionPoint point = null;
       Guid eventsGuid = new Guid(new byte[16]
       {
-        (byte) 88,
-        (byte) 50,
-        (byte) 102,
-        (byte) 66,
-        (byte) 142,
-        (byte) 223,
-        (byte) 253,
-        (byte) 78,
-        (byte) 158,
-        (byte) 64,
-        (byte) 11,
-        (byte) 51,
-        (byte) 190,
-        (byte) 214,
-        (byte) 203,
-        (byte) 89
+        88,
+        50,
+        102,
+        66,
+        142,
+        223,
+        253,
+        78,
+        158,
+        64,
+        11,
+        51,
+        190,
+        214,
+        203,
+        89
       });
       ((IConnectionPointContainer) this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref eventsGuid, out point);
-      this.m_ConnectionPoint = (IConnectionPoint) point;
+      this.m_ConnectionPoint = point;
       this.m_aEventSinkHelpers = new ArrayList();
     }
 
@@ -53,7 +53,7 @@ namespace ESRI.Solutions.LocationReferencing.Core
         bool lockTaken = false;
         try
         {
-          Monitor.Enter((object) this, ref lockTaken);
+          Monitor.Enter(this, ref lockTaken);
           // Init runs on the first add, and again after the last remove has released the
           // connection point and nulled the helper list.
           if (this.m_ConnectionPoint == null)
@@ -62,15 +62,15 @@ namespace ESRI.Solutions.LocationReferencing.Core
           int pdwCookie = 0;
           // The cookie from Advise is the handle Unadvise needs later, so it is stored on the
           // helper that was advised.
-          this.m_ConnectionPoint.Advise((object) locRefEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(locRefEventsSinkHelper, out pdwCookie);
           locRefEventsSinkHelper.m_dwCookie = pdwCookie;
           locRefEventsSinkHelper.m_OnEditListenerFlagChangedDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) locRefEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(locRefEventsSinkHelper);
         }
         finally
         {
           if (lockTaken)
-            Monitor.Exit((object) this);
+            Monitor.Exit(this);
         }
       }
       remove
@@ -78,7 +78,7 @@ namespace ESRI.Solutions.LocationReferencing.Core
         bool lockTaken = false;
         try
         {
-          Monitor.Enter((object) this, ref lockTaken);
+          Monitor.Enter(this, ref lockTaken);
           if (this.m_aEventSinkHelpers != null)
           {
             int count = this.m_aEventSinkHelpers.Count;
@@ -90,7 +90,7 @@ namespace ESRI.Solutions.LocationReferencing.Core
               ILocRefEvents_SinkHelper sinkHelper = (ILocRefEvents_SinkHelper) this.m_aEventSinkHelpers[index];
               // Delegate Equals compares target and method, so a handler added twice needs two
               // removes; each remove drops only the first match.
-              if (sinkHelper.m_OnEditListenerFlagChangedDelegate != null && sinkHelper.m_OnEditListenerFlagChangedDelegate.Equals((object) value))
+              if (sinkHelper.m_OnEditListenerFlagChangedDelegate != null && sinkHelper.m_OnEditListenerFlagChangedDelegate.Equals(value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -98,9 +98,9 @@ namespace ESRI.Solutions.LocationReferencing.Core
                 // release the connection point and clear state so the next add starts over.
                 if (count > 1)
                   break;
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               else
@@ -112,14 +112,14 @@ namespace ESRI.Solutions.LocationReferencing.Core
         finally
         {
           if (lockTaken)
-            Monitor.Exit((object) this);
+            Monitor.Exit(this);
         }
       }
     }
 
     public ILocRefEvents_EventProvider(object connectionPointContainer)
     {
-      this.m_wkConnectionPointContainer = new WeakReference((object) (IConnectionPointContainer) connectionPointContainer, false);
+      this.m_wkConnectionPointContainer = new WeakReference((IConnectionPointContainer) connectionPointContainer, false);
     }
 
     public void Dispose()
@@ -127,22 +127,22 @@ namespace ESRI.Solutions.LocationReferencing.Core
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint != null)
         {
           foreach (ILocRefEvents_SinkHelper sinkHelper in this.m_aEventSinkHelpers)
             this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
-          Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-          this.m_ConnectionPoint = (IConnectionPoint) null;
-          this.m_aEventSinkHelpers = (ArrayList) null;
+          Marshal.ReleaseComObject(this.m_ConnectionPoint);
+          this.m_ConnectionPoint = null;
+          this.m_aEventSinkHelpers = null;
         }
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -25,7 +25,7 @@ namespace ESRI.Solutions.LocationReferencing.Core
     internal ILocRefEvents_SinkHelper()
     {
       this.m_dwCookie = 0;
-      this.m_OnEditListenerFlagChangedDelegate = (ILocRefEvents_OnEditListenerFlagChangedEventHandler) null;
+      this.m_OnEditListenerFlagChangedDelegate = null;
     }
   }
 }
