@@ -393,7 +393,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
             // The inner loop is whichever part the lollipop test reports as not first.
             if (LollipopUtils.IsLollipop(networkRoute.Shape as IPolyline, out outerLoopPart, out innerLoopPart, out outerFirst))
             {
-                IPolyline innerLoop = outerFirst ? innerLoopPart : (IPolyline)outerLoopPart;
+                IPolyline innerLoop = outerFirst ? innerLoopPart : outerLoopPart;
 
                 //  Get CPs for route to ensure that new known CP is added while lollipop geometry is still valid
                 CalibrationPointRepository calPointRepo = ext.GetCalibrationPointRepository();

@@ -79,7 +79,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 var nt = new NetworkRouteRepository(ext.Lrs, ext.NetworkId, false) {TemporalViewDate = ext.TemporalDate};
                 // The route is read as of TemporalDate, so the retire acts on the route version
                 // visible at that date.
-                var nr = (NetworkRoute)nt.GetSingleByRouteId(_rl.RouteId, true);
+                var nr = nt.GetSingleByRouteId(_rl.RouteId, true);
 
                 // Nothing has been edited yet, so failing here needs no rollback.
                 if (nr == null)

@@ -64,7 +64,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ApplyStrategies
                 // Get current route info from table
                 var nt = new NetworkRouteRepository(ext.Lrs, ext.NetworkId, false) {TemporalViewDate = ext.TemporalDate};
 
-                var nr = (NetworkRoute)nt.GetSingleByRouteId(_rl.RouteId, true);
+                var nr = nt.GetSingleByRouteId(_rl.RouteId, true);
 
                 if (nr == null)
                 {

@@ -620,7 +620,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                         // location. It is still retired below, so it is not re-added at the new
                         // measure.
                         var isLoopStartCp = isSelfclosingLoop && extendingAt == ExtendingAt.AtBeginning &&
-                            ((IPoint)newRoutePolyline.FromPoint).IsEqualByLocation((IPoint)calibrationPoint.Shape) &&
+                            newRoutePolyline.FromPoint.IsEqualByLocation((IPoint)calibrationPoint.Shape) &&
                             Math.Abs(newRoutePolyline.FromPoint.M - calibrationPoint.LRMMeasure.Value) < measureAdj;
 
                         if (!isLoopStartCp)
@@ -1074,7 +1074,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
 
                 // Worked example: with SplitToMeasure 1200, ToMeasure 1000 and a gap of 10, diff
                 // is 190, so a downstream point at 1500 becomes 1310.
-                var diff = (double)_rl.SplitToMeasure - (double)_rl.ToMeasure - gapLength;
+                var diff = _rl.SplitToMeasure - _rl.ToMeasure - gapLength;
                 var firstTime = 0;
                 foreach (var cpd in newShortList)
                 {
@@ -1120,7 +1120,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                     }
                     var calPntNew = new CalibrationPoint(calPnt)
                     {
-                        LRMMeasure = Math.Round((double)realMValueOnFirstCp, _network.MeasuresDisplayPrecision),
+                        LRMMeasure = Math.Round(realMValueOnFirstCp, _network.MeasuresDisplayPrecision),
                         FromDate = _rl.EffectiveDate,
                         ToDate = calPnt.ToDate 
                     };
@@ -1198,7 +1198,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                     calibrationPointsinBounds.Where(cp => !loopCpsToRetire.Exists((o) => o.ObjectId == cp.ObjectId)).ToList();
             var relOp = newRoutePolyline as IRelationalOperator;
 
-            var workspace = (_ext.PersistedNetworkFeatureClass as IDataset).Workspace as IWorkspace;
+            var workspace = (_ext.PersistedNetworkFeatureClass as IDataset).Workspace;
             var dbmsType = workspace.GetDBMSType();
 
             if (originalCalibrationPoints != null)
@@ -1417,7 +1417,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
 
             //clone of the endpoint in redline spatial reference (updown dwn spatial reference is often different than
             //template database spatial reference, so treated separately)
-            var retPoint = point.Clone() as IPoint;
+            var retPoint = point.Clone();
             
             //add the z aware if has z, make the z the domain z value
             if(retPoint is IZAware userPointZAwareness)
@@ -1757,7 +1757,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             // The cast throws for points that do not implement IZAware.
             if (isCalPntLyerZAware == false && ((IZAware) point).ZAware)
             {
-                var redlineClone = point.Clone() as IPoint;
+                var redlineClone = point.Clone();
                 (redlineClone as IZAware).ZAware = false;
                 resultPoint = redlineClone;
             }
@@ -1765,7 +1765,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             //else if this is zaware but the point is not, make the z zero
             if (isCalPntLyerZAware && ((IZAware) point).ZAware == false)
             {
-                var redlineClone = point.Clone() as IPoint;
+                var redlineClone = point.Clone();
                 (redlineClone as IZAware).ZAware = true;
                 if ((redlineClone as IZAware).ZSimple == false)
                     redlineClone.Z = 0.0;
@@ -1823,7 +1823,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             {
                 dupList = new List<CalibrationPoint>(
                     cpRep.GetMultipleByRouteId(networkId, routeId, 
-                        (IQueryFilter) QueryFilterGenerator.CpByMeasureEquals(lrs, mValue)));
+                        QueryFilterGenerator.CpByMeasureEquals(lrs, mValue)));
             }
 
             if (dupCompare == DupCompare.LocationOnly)
@@ -1958,7 +1958,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                     // still sees it.
                     _repository.UpdateToDateOnCalPoint(betFt.Cp, _rl.EffectiveDate);
                     _rl.AddToModifiedCalibrationPoints(betFt.Cp);
-                    betFt.NewPoint = pt.Clone() as IPoint;
+                    betFt.NewPoint = pt.Clone();
                 }
             }
         }
@@ -1968,7 +1968,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             if (sourceGeoList == null)
                 return;
 
-            var singleShp = sourceGeoList.GetSingleShp(_ext.Lrs.CenterlineFeatureClass) as IPolyline;
+            var singleShp = sourceGeoList.GetSingleShp(_ext.Lrs.CenterlineFeatureClass);
             //get dist along from updown route for new point that was pseudo transfer
             foreach (var cpd in betweenFromAndTo)
                 cpd.DistanceAlongSg = singleShp.DistanceOfPntAlong(cpd.NewPoint, false);

@@ -274,7 +274,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 {
                     sc1.AddSegment(sc.get_Segment(i), ref oMissing, ref oMissing);
                 }
-                ((IGeometry)polyline1).Simplify(true, true);
+                polyline1.Simplify(true, true);
 
                 polyline2 = new PolylineClass();
                 var sc2 = polyline2 as ISegmentCollection;
@@ -285,7 +285,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 {
                     sc2.AddSegment(sc.get_Segment(i), ref oMissing, ref oMissing);
                 }
-                ((IGeometry)polyline2).Simplify(true, true);
+                polyline2.Simplify(true, true);
 
             }
             catch (Exception exc)
@@ -331,7 +331,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                                 object after = Type.Missing;
                                 sc1.AddSegment(sc.get_Segment(j), ref before, ref after);
                             }
-                            ((IGeometry)sp).Simplify(true, true);
+                            sp.Simplify(true, true);
 
                             splitLines.Add(sp);
                         }

@@ -1059,7 +1059,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                     isLollipopShaftPath = !isLollipopShaftPath;
 
                     // clone object and reverse orientation.
-                    newClPolyline = newClPolyline.Clone() as IPolyline;
+                    newClPolyline = newClPolyline.Clone();
                     newClPolyline.ReverseOrientation();
                 }
             }
@@ -1134,7 +1134,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 return;
             }
 
-            var traceSegment = routePolyline.Clone() as IPolyline;
+            var traceSegment = routePolyline.Clone();
             var traceSegmentSegmentCollection = traceSegment as ISegmentCollection;
             // Only the first segment of the route is kept, to read measures where the route leaves
             // its start point.
@@ -1145,7 +1145,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             // route comes back to the same point.
             if (intersectPolyline.IsNullOrEmpty())
             {
-                traceSegment = routePolyline.Clone() as IPolyline;
+                traceSegment = routePolyline.Clone();
                 traceSegmentSegmentCollection = traceSegment as ISegmentCollection;
                 traceSegmentSegmentCollection.RemoveSegments(0, traceSegmentSegmentCollection.SegmentCount - 1, false);
                 intersectPolyline = (traceSegment as ITopologicalOperator).Intersect(centerlinePolyline, esriGeometryDimension.esriGeometry1Dimension) as IPolyline;

@@ -25,8 +25,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
         public static ISpatialFilter CreateIntersectSpatialQuery(IGeometry geometry, string shapeFieldName)
         {
             // GeometryField is set exactly as given, null included.
-            ISpatialFilter spatialQuery = new SpatialFilterClass { Geometry = geometry, GeometryField = shapeFieldName, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects };
-            return spatialQuery as ISpatialFilter;
+            return new SpatialFilterClass { Geometry = geometry, GeometryField = shapeFieldName, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects };
         }
 
         /// <summary>
@@ -93,7 +92,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
             var sourcePolyLine = polyline as IPolyline6;
             var sourcePointToComare = point as IPoint;
 
-            if (sourcePointToComare.IsEqualByLocation(sourcePolyLine.FromPoint as IPoint))
+            if (sourcePointToComare.IsEqualByLocation(sourcePolyLine.FromPoint))
             {
                 return true;
             }
@@ -172,7 +171,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
             // On failure MakeZAware has already shown the error and returns null, and that value
             // is used as the filter geometry.
-            geometryZAware = MakeZAware(polygon as IPolygon, featureClass);
+            geometryZAware = MakeZAware(polygon, featureClass);
 
             ISpatialFilter spatialFilter = new SpatialFilterClass
             {
@@ -182,7 +181,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 WhereClause = whereClause
             };
 
-            return (IQueryFilter)spatialFilter;
+            return spatialFilter;
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 					// Make sure the point didn't disappear from the query
 					if ((polyline != null) && (cpPoint != null))
 					{
-						if (!(RouteGeometry.GetPathByPoint(polyline, fromPnt, (((IFeatureClass)ext.PersistedNetworkFeatureClass).GetSpatialReference() as ISpatialReferenceTolerance).XYTolerance) as IRelationalOperator).Disjoint(cpPoint))
+						if (!(RouteGeometry.GetPathByPoint(polyline, fromPnt, (ext.PersistedNetworkFeatureClass.GetSpatialReference() as ISpatialReferenceTolerance).XYTolerance) as IRelationalOperator).Disjoint(cpPoint))
 						{
 							upStreamM = prevCpDist.Cp.LRMMeasure;
 						}
@@ -304,14 +304,14 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 		private static Double GetCpsPolylineCenterM(IPoint pnt, IPolyline polyline, IHighwaysToolsShared ext, string routeid, DateTime? effDate, double tolerance)
 		{
 			double val = Double.NaN;
-			IPolyline emptyPolyline = polyline.Clone() as IPolyline;
+			IPolyline emptyPolyline = polyline.Clone();
 			emptyPolyline.SetEmpty();
 			IGeometryCollection gc = (IGeometryCollection)polyline;
 			// Each path is tested on its own; when the point touches several paths, the last one
 			// wins. NaN means the point is on no path.
 			for (int i = 0; i < gc.GeometryCount; i++)
 			{
-				IPolyline test = emptyPolyline.Clone() as IPolyline;
+				IPolyline test = emptyPolyline.Clone();
 				IPath path = gc.Geometry[i] as IPath;
 				IGeometryCollection gc1 = (IGeometryCollection)test;
 				gc1.AddGeometry(path);
@@ -603,8 +603,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 			if (polyline.IsSelfclosingLoop() && (polyline.FromPoint.M > polyline.ToPoint.M))
 				polyline.ReverseOrientation();
 
-			double xyTolerance = (((IFeatureClass)ext.PersistedNetworkFeatureClass).GetSpatialReference() as ISpatialReferenceTolerance).XYTolerance;
-			double mTolerance = (((IFeatureClass)ext.PersistedNetworkFeatureClass).GetSpatialReference() as ISpatialReferenceTolerance).MTolerance;
+			double xyTolerance = (ext.PersistedNetworkFeatureClass.GetSpatialReference() as ISpatialReferenceTolerance).XYTolerance;
+			double mTolerance = (ext.PersistedNetworkFeatureClass.GetSpatialReference() as ISpatialReferenceTolerance).MTolerance;
 			List<CpDistance> cpDistanceList = new List<CpDistance>();
 			foreach (CalibrationPoint calPoint in cpList)
 			{
@@ -746,8 +746,8 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
 
 				// Clones are compared, so the caller's point objects are not passed into the
 				// relational test.
-				point1 = point1.Clone() as IPoint;
-				point2 = point2.Clone() as IPoint;
+				point1 = point1.Clone();
+				point2 = point2.Clone();
 
 				areEqual = (point1 as IRelationalOperator).Equals(point2);
 

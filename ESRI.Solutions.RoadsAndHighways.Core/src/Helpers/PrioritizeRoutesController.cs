@@ -353,7 +353,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Helpers
                 Logger.ErrorException("lineEventRepository.GetMultipleAsList(lineQueryFilter)->" + ex.Message, ex);
             }
 
-            ((IQueryFilter) lineQueryFilter).ReleaseComObject();
+            lineQueryFilter.ReleaseComObject();
             if (lineEvents != null)
             {
                 // The list is walked backwards so that RemoveAt does not shift elements that have

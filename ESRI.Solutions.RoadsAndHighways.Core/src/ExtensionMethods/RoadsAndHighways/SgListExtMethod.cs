@@ -653,7 +653,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.ExtensionMethods.RoadsAndHighways
                             // so any curve becomes its chord.
                             ILine pLine = new LineClass();
                             pLine.PutCoords(pSegmentCollection.get_Segment(i).FromPoint, pSegmentCollection.get_Segment(i).ToPoint);
-                            pPath.AddSegment(pLine as ISegment, ref missing, ref missing);
+                            pPath.AddSegment(pLine, ref missing, ref missing);
                         }
                         polyLineColl.AddGeometry(pPath as IGeometry, ref missing, ref missing);
                     }
