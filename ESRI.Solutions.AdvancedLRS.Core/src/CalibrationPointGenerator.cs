@@ -462,17 +462,17 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                                     closestPoint.SetEmpty();
                                     double distanceAlong = 0;
-                                    double distanceFromBeg = 0;
+                                    double distanceFromCurve = 0;
                                     bool dummy = false;
                                     if (use3DMethod && !double.IsNaN(((IPoint)cp.Shape).Z))
                                     {
-                                        ((ICurve3D)routePolyline).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromBeg);
+                                        ((ICurve3D)routePolyline).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromCurve);
                                     }
                                     else
                                     {
                                         // With asRatio true, distanceAlong is the fraction 0 to 1
                                         // along the polyline.
-                                        routePolyline.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromBeg, ref dummy);
+                                        routePolyline.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromCurve, ref dummy);
                                     }
 
                                     if (!closestPoint.IsNullOrEmpty())
@@ -499,17 +499,17 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                                     }
                                     closestPoint.SetEmpty();
                                     double distanceAlong = 0;
-                                    double distanceFromBeg = 0;
+                                    double distanceFromCurve = 0;
                                     bool dummy = false;
                                     // The 3D query is used only when 3D was asked for, the
                                     // geometry supports Z, and the point has a Z.
                                     if (use3D && routeGeometriesToProcess[indexOfClosestRoutePolyline].Supports3D() && !double.IsNaN(((IPoint)cp.Shape).Z))
                                     {
-                                        ((ICurve3D)routeGeometriesToProcess[indexOfClosestRoutePolyline]).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromBeg);
+                                        ((ICurve3D)routeGeometriesToProcess[indexOfClosestRoutePolyline]).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromCurve);
                                     }
                                     else
                                     {
-                                        routeGeometriesToProcess[indexOfClosestRoutePolyline].QueryPointAndDistance(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromBeg, ref dummy);
+                                        routeGeometriesToProcess[indexOfClosestRoutePolyline].QueryPointAndDistance(esriSegmentExtension.esriNoExtension, (IPoint)cp.Shape, true, closestPoint, ref distanceAlong, ref distanceFromCurve, ref dummy);
                                     }
 
                                     if (!closestPoint.IsNullOrEmpty())
@@ -788,18 +788,18 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 }
                 closestPoint.SetEmpty();
                 double distanceAlong = 0;
-                double distanceFromBeg = 0;
+                double distanceFromCurve = 0;
                 bool dummy = false;
                 // The sixth argument of QueryPointAndDistance receives the distance from the
                 // curve, not along it. That is the value being minimised here.
-                routeGeometries[i].QueryPointAndDistance(esriSegmentExtension.esriNoExtension, point, true, closestPoint, ref distanceAlong, ref distanceFromBeg, ref dummy);
+                routeGeometries[i].QueryPointAndDistance(esriSegmentExtension.esriNoExtension, point, true, closestPoint, ref distanceAlong, ref distanceFromCurve, ref dummy);
 
                 if (!closestPoint.IsNullOrEmpty())
                 {
-                    if (distanceFromBeg < minDist)
+                    if (distanceFromCurve < minDist)
                     {
                         idx = i;
-                        minDist = distanceFromBeg;
+                        minDist = distanceFromCurve;
                     }
                 }
             }

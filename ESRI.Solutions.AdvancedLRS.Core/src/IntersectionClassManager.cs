@@ -532,7 +532,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 #endregion
 
                 #region Collection of edited routes
-                var top = new Timer("IdentifyRoutesToProcess", true);
+                var identifyRoutesTimer = new Timer("IdentifyRoutesToProcess", true);
 
                 // get list of intersecting FCs from existing intersectionfc
                 var intersectingLayers = getIntersectingLayers(_intersectionClass.IntersectingFeatureClassNames, gpMessages);
@@ -558,7 +558,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 if (!selectedRouteIds.IsEmpty())
                 {
                     //Get routes intersecting selected routes from all intersection layers.
-                    var ritTop = new Timer("getRoutesIntersectingSelectedRoutes", true);
+                    var routesIntersectingTimer = new Timer("getRoutesIntersectingSelectedRoutes", true);
                     var routesIntersectingSelection = getRoutesIntersectingSelectedRoutes
                         (intersectingLayers, selectedRouteIds, startDate, trackCancel, geoprocessor);
 
@@ -566,11 +566,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     routesIntersectingSelection.UnionWith(selectedRouteIds);
                     selectedRouteIds = routesIntersectingSelection.ToList();
 
-                    ritTop.Stop(true);
+                    routesIntersectingTimer.Stop(true);
                     Logger.Info("All Selected routes:" + selectedRouteIds.AsCommaSeparatedString(true, true));
                 }
 
-                top.Stop(true);
+                identifyRoutesTimer.Stop(true);
                 #endregion
 
                 // Create a new featureclass for our intersection results, just like when we're generating new intersections, but then we'll use that featureclass to update our existing one.

@@ -107,10 +107,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     ((IZAware)point).ZAware = true;
                     ((IZAware)clickPoint).ZAware = true;
                     double distAlong = 0;
-                    double ffset = 0;
+                    double distanceFromCurve = 0;
                     if (_use3D && clickPoint.Z != 0 && !double.IsNaN(clickPoint.Z))
                     {                    
-                        ((ICurve3D)networkMeasureatClickPoint.RouteGeometry).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, clickPoint, false, point, ref distAlong, ref ffset);
+                        ((ICurve3D)networkMeasureatClickPoint.RouteGeometry).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, clickPoint, false, point, ref distAlong, ref distanceFromCurve);
                         
                     }
                     else {

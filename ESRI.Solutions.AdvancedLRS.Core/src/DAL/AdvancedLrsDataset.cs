@@ -437,8 +437,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                 schemaLock.ChangeSchemaLock(esriSchemaLock.esriExclusiveSchemaLock);
 
                 // Add the global id
-                IClassSchemaEdit3 classSchemaEven3 = (IClassSchemaEdit3)table;
-                classSchemaEven3.AddGlobalID(globalIdFieldName);
+                IClassSchemaEdit3 classSchemaEdit3 = (IClassSchemaEdit3)table;
+                classSchemaEdit3.AddGlobalID(globalIdFieldName);
             }
             catch (COMException e)
             {

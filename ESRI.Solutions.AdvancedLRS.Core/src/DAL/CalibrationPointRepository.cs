@@ -58,7 +58,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
         public Dictionary<string, List<CalibrationPoint>> GetAllAsDictionaryList(
             int networkId, bool applyTemporalViewDate = true, string optionalWhereClause = null)
         {
-            List<CalibrationPoint> mysCalibrationPoint;
+            List<CalibrationPoint> calibrationPoints;
             using (var comReleaser = new ComReleaser())
             {
                 IQueryFilter queryFilter = new QueryFilterClass();
@@ -77,14 +77,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 
                 // The query filter is used inside the ComReleaser block, so it is released as soon
                 // as the results are read.
-                mysCalibrationPoint = GetMultipleAsList(queryFilter, applyTemporalViewDate, null, 100);
+                calibrationPoints = GetMultipleAsList(queryFilter, applyTemporalViewDate, null, 100);
             }
 
             var calibrationPointByRouteId = new Dictionary<string, List<CalibrationPoint>>();
 
-            if (mysCalibrationPoint != null)
+            if (calibrationPoints != null)
             {
-                foreach (var calibrationPoint in mysCalibrationPoint)
+                foreach (var calibrationPoint in calibrationPoints)
                 {
                     // Points are grouped by RouteId and keep their query order within each group.
                     if (calibrationPoint == null) continue;

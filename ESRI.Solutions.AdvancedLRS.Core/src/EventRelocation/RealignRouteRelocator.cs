@@ -778,7 +778,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                     continue;
                 }
 
-                bool eventSroeAlready = false;
+                bool eventCopiedAlready = false;
 
                 // With no ranges, the whole new extent survives as one copy.
                 if (nonDominantSections == null || nonDominantSections.Count == 0)
@@ -789,7 +789,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                     modEvent2.FromMeasure = newFromMeasure;
                     modEvent2.ToMeasure = newToMeasure;
                     lastEventRetired = true;
-                    eventSroeAlready = true;
+                    eventCopiedAlready = true;
                     continue;
                 }
 
@@ -808,11 +808,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                         modEvent2.FromMeasure = newFromMeasure;
                         modEvent2.ToMeasure = newToMeasure;
                         lastEventRetired = true;
-                        eventSroeAlready = true;
+                        eventCopiedAlready = true;
                         break;
                     }
                     else if (newFromMeasure < nonDominantFromMeasure && newToMeasure >= nonDominantFromMeasure && newToMeasure <= nonDominantToMeasure
-                        && !eventSroeAlready) // M-3D && R-2D
+                        && !eventCopiedAlready) // M-3D && R-2D
                     {
                         // A head is cut at the range start. When several ranges exist, the last
                         // range makes the head only when the piece starts after the range before it.
@@ -823,14 +823,14 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             modEvent1.FromMeasure = newFromMeasure;
                             modEvent1.ToMeasure = nonDominantFromMeasure;
                             lastEventRetired = true;
-                            eventSroeAlready = true;
+                            eventCopiedAlready = true;
                             break;
                         }
                     }
                     else if (newFromMeasure >= nonDominantFromMeasure && newToMeasure <= nonDominantToMeasure) // R-1D
                     {
                         lastEventRetired = true;
-                        eventSroeAlready = true;
+                        eventCopiedAlready = true;
                         break;
                     }
                     else if (newFromMeasure >= nonDominantFromMeasure && newFromMeasure <= nonDominantToMeasure && newToMeasure >= nonDominantToMeasure) //R-3D && M-4D
@@ -844,7 +844,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             modEvent2.FromMeasure = nonDominantToMeasure;
                             modEvent2.ToMeasure = newToMeasure;
                             lastEventRetired = true;
-                            eventSroeAlready = true;
+                            eventCopiedAlready = true;
                             break;
                         }
                     }
@@ -852,7 +852,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                     {
                         // The piece spans the range. The head is made once, and the tail only on
                         // the last range.
-                        if (!eventSroeAlready)
+                        if (!eventCopiedAlready)
                         {
                             if (!lastSection || nonDominantSections.Count == 1)
                             {
@@ -862,7 +862,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                                 modEvent2.FromMeasure = newFromMeasure;
                                 modEvent2.ToMeasure = nonDominantFromMeasure;
                                 lastEventRetired = true;
-                                eventSroeAlready = true;
+                                eventCopiedAlready = true;
                             }
                         }
 
@@ -873,7 +873,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             modEvent2.FromMeasure = nonDominantToMeasure;
                             modEvent2.ToMeasure = newToMeasure;
                             lastEventRetired = true;
-                            eventSroeAlready = true;
+                            eventCopiedAlready = true;
                         }
                     }
 
@@ -889,12 +889,12 @@ namespace ESRI.Solutions.AdvancedLRS.Core.EventRelocation
                             modEvent2.FromMeasure = newFromMeasure;
                             modEvent2.ToMeasure = newToMeasure;
                             lastEventRetired = true;
-                            eventSroeAlready = true;
+                            eventCopiedAlready = true;
                         }
                     }
                 }
 
-                if (!eventSroeAlready)
+                if (!eventCopiedAlready)
                     lastEventRetired = true;
             }
 
