@@ -29,14 +29,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     public object Clone()
     {
       // Every property is a string, so copying the members is a full copy.
-      var clone = new IntersectingFeatureClassProperties
+      return new IntersectingFeatureClassProperties
       {
         FeatureClassName = FeatureClassName,
         IdFieldName = IdFieldName,
         DescriptionFieldName = DescriptionFieldName,
         NameSeparator = NameSeparator
       };
-      return clone;
     }
 
     #endregion ICloneable Members

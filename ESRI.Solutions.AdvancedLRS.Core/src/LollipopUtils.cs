@@ -221,7 +221,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     return true;
                 }
 
-                (polylineClone as IPolyline).FinalReleaseComObject();
+                polylineClone.FinalReleaseComObject();
 
                 return false;
             }
@@ -294,7 +294,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     return bSplit;
                 }
 
-                (polylineClone as IPolyline).FinalReleaseComObject();
+                polylineClone.FinalReleaseComObject();
 
                 IPoint point1 = pointCollection.Point[pointCollection.PointCount - 1];
                 polylineClone = polyline.Clone<IPolyline>();
@@ -324,7 +324,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     return bSplit;
                 }
 
-                (polylineClone as IPolyline).FinalReleaseComObject();
+                polylineClone.FinalReleaseComObject();
                 return false;
             }
             catch (Exception ex)

@@ -1014,7 +1014,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             pointSp.SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects;
             pointSp.WhereClause = referenceOffsetProperties.WhereClause;
 
-            IFeatureCursor pointCursor = ((IFeatureCursor)referenceOffsetProperties.PointFeatureClass.Search(pointSp, true));
+            IFeatureCursor pointCursor = referenceOffsetProperties.PointFeatureClass.Search(pointSp, true);
 
             IFeature calPointFeature;
 

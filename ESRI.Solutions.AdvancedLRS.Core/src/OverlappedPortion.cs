@@ -34,8 +34,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             // Empty or single-item lists are left unchanged.
             for (int x = 0; x < portions.Count - 1; x++)
             {
-                OverlappedPortion op1 = (OverlappedPortion)portions[x];
-                OverlappedPortion op2 = (OverlappedPortion)portions[x + 1];
+                OverlappedPortion op1 = portions[x];
+                OverlappedPortion op2 = portions[x + 1];
                 // Portions merge only when the new route id matches and both the old and new
                 // measures join within tolerance.
                 if ((op1.NewRouteId == op2.NewRouteId) &&

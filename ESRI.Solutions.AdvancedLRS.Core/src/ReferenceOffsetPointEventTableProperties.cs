@@ -218,7 +218,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         public void GetSizeMax(out _ULARGE_INTEGER pcbSize)
         {
             pcbSize = new _ULARGE_INTEGER();
-            pcbSize.QuadPart = (ulong)1000;
+            pcbSize.QuadPart = 1000;
         }
 
         public void IsDirty()

@@ -531,7 +531,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
         public IReferenceOffsetEventProperties Clone()
         {
-            var novEventProperties = new ReferenceOffsetPointGPSProperties
+            return new ReferenceOffsetPointGPSProperties
                 {
                     LrsId = this.LrsId,
                     LrsWorkspaceName = this.LrsWorkspaceName, 
@@ -542,8 +542,6 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     TemporalViewDate = this.TemporalViewDate,
                     TimeZoneId = this.TimeZoneId
                 };
-
-            return novEventProperties;
         }
 
         public bool Equals(IReferenceOffsetEventProperties other)

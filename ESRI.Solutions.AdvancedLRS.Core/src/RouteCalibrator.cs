@@ -474,7 +474,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             {
                 // The split is made on a clone so that the route geometry is not given extra
                 // vertices.
-                var lollipopPoly = polyline.Clone() as IPolyline;
+                var lollipopPoly = polyline.Clone();
                 var point = CreatePoint(points[i]);
                 bool splitHappened;
                 int newPartIndex;
@@ -686,7 +686,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             try
             {
                 // Stick
-                var lollipopPoly = stickPolyline.Clone() as IPolyline;
+                var lollipopPoly = stickPolyline.Clone();
                 // we need measure of the closest CP at the end of stick, reverse orientation for easy calc
                 lollipopPoly.ReverseOrientation();
                 CalibrationPointLight stickCp;
@@ -698,7 +698,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 }
 
                 // Loop
-                lollipopPoly = loopPolyline.Clone() as IPolyline;
+                lollipopPoly = loopPolyline.Clone();
                 CalibrationPointLight loopCp;
                 double loopDist;
                 GetClosestCpForLoop(lollipopPoly, calibrationPoints, use3D, out loopCp, out loopDist);
@@ -727,7 +727,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             try
             {
                 // Loop
-                var lollipopPoly = loopPolyline.Clone() as IPolyline;
+                var lollipopPoly = loopPolyline.Clone();
                 // we need measure of the closest CP at the end of loop, reverse orientation for easy calc
                 lollipopPoly.ReverseOrientation();
                 CalibrationPointLight loopCp;
@@ -776,7 +776,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     polyline.QueryPointAndDistance(cpPoint, false, out cutPoint, out dist);
                     if (use3D)
                     {
-                        cpPoint = cutPoint.Clone() as IPoint;
+                        cpPoint = cutPoint.Clone();
                         ((ICurve3D)polyline).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, cpPoint, false, cutPoint, ref dist, ref distanceM);
                     }
 
@@ -800,7 +800,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             closestCp = null;
             distance = double.MaxValue;
 
-            IPolyline clipPoly = polyline.Clone() as IPolyline;
+            IPolyline clipPoly = polyline.Clone();
             var segmentCollection = clipPoly as ISegmentCollection;
             // Leaves only the final segment.
             segmentCollection.RemoveSegments(0, segmentCollection.SegmentCount - 1, false);
@@ -809,7 +809,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 ? (segmentCollection.Segment[0] as ICurve3D).Length3D
                 : segmentCollection.Segment[0].Length;
 
-            var restPolyLine = polyline.Clone() as IPolyline;
+            var restPolyLine = polyline.Clone();
             segmentCollection = restPolyLine as ISegmentCollection;
             segmentCollection.RemoveSegments(segmentCollection.SegmentCount - 1, 1, false);
             segmentCollection.SegmentsChanged();
@@ -840,7 +840,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     restPolyLine.QueryPointAndDistance(cpPoint, false, out cutPoint, out dist);
                     if (use3D)
                     {
-                        cpPoint = cutPoint.Clone() as IPoint;
+                        cpPoint = cutPoint.Clone();
                         ((ICurve3D)restPolyLine).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, cpPoint, false, cutPoint, ref dist, ref distanceM);
                     }
 
@@ -858,7 +858,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                     clipPoly.QueryPointAndDistance(cpPoint, false, out cutPoint, out dist);
                     if (use3D)
                     {
-                        cpPoint = cutPoint.Clone() as IPoint;
+                        cpPoint = cutPoint.Clone();
                         ((ICurve3D)clipPoly).QueryPointAndDistance3D(esriSegmentExtension.esriNoExtension, cpPoint, false, cutPoint, ref dist, ref distanceM);
                     }
 
@@ -1214,7 +1214,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                     // We should change distance for all CPs that locate on first firstPair.FirstCalibrationPoint.Distance == 0
                     var startPoint = routePolyline.FromPoint;
-                    var tmpPoint = startPoint.Clone() as IPoint;
+                    var tmpPoint = startPoint.Clone();
                     foreach (var cp in points)
                     {
                         if (cp.Distance > 0)
@@ -1447,7 +1447,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 calibrationPoints.Add(secondCalibrationPoint);
 
                 // We need to stick with the closed loop doing: we need to save the point we will remove later
-                _auxiliaryVertex = _outPoint.Clone() as IPoint;
+                _auxiliaryVertex = _outPoint.Clone();
             }
             else if (thereIsACalibrationPointAtPolylineLength)
             {
@@ -1511,7 +1511,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 calibrationPoints.Insert(0, secondCalibrationPoint);
 
                 // We need to stick with the closed loop doing: we need to save the point we will remove later
-                _auxiliaryVertex = _outPoint.Clone() as IPoint;
+                _auxiliaryVertex = _outPoint.Clone();
             }
         }
 

@@ -194,7 +194,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
                 // The cursor is a recycling cursor, so each feature object is reused. ShapeCopy
                 // keeps each line independent of the next NextFeature call.
-                var featureCursor = (IFeatureCursor) networkFeatureClass.Search(queryFilter, true);
+                var featureCursor = networkFeatureClass.Search(queryFilter, true);
                 helper.ManageLifetime(featureCursor);
 
                 IFeature feature;

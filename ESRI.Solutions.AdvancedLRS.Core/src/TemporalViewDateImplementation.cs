@@ -96,10 +96,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             // The database CURRENT_TIMESTAMP is used only when no view date was supplied and the
             // caller asks for it; a fixed view date always wins.
-            string whereClause = !_temporalViewDate.HasValue && useTimeIndependentNow
+            return !_temporalViewDate.HasValue && useTimeIndependentNow
                                      ? GenerateTimeIndependentWhereClause()
                                      : GenerateTimeDependentWhereClause();
-            return whereClause;
         }
 
         /// <summary>

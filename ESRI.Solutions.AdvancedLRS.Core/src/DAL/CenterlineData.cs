@@ -336,7 +336,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 			if (point.IsNullOrEmpty())
 			{
 				var polylineSegments = routePolyline as IGeometryCollection;
-				IPolyline partialPolyline = routePolyline.Clone() as IPolyline;
+				IPolyline partialPolyline = routePolyline.Clone();
 				double LastMeasure = double.MaxValue;
 				double nMaxPath = double.MinValue;
 				IPoint ToPointLarge = null;

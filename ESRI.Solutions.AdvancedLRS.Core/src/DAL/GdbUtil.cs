@@ -265,7 +265,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                     // loop goes on with the remaining domains.
                     if (domainNames.Exists(name => name.IsEqual(domain.Name, StringComparison.OrdinalIgnoreCase)))
                     {
-                        var newDomain = domain.Clone() as IDomain;
+                        var newDomain = domain.Clone();
                         try
                         {
                             destWorkspaceDomains.AddDomain(newDomain);
@@ -303,7 +303,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
                     // copied domain takes the mapped name in the destination.
                     if (domainNamesMap.ContainsKey(domain.Name))
                     {
-                        var newDomain = domain.Clone() as IDomain;
+                        var newDomain = domain.Clone();
 
                         newDomain.Name = domainNamesMap[domain.Name];
                         destWorkspaceDomains.AddDomain(newDomain);

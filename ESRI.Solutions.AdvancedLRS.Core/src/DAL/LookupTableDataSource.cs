@@ -105,11 +105,11 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 							string displayValue;
 							if (_displayFieldIndex >= 0)
 							{
-								displayValue = ((object)row.Value[_displayFieldIndex]).ToNullableString();
+								displayValue = row.Value[_displayFieldIndex].ToNullableString();
 							}
 							else
 							{
-								displayValue = ((object)keyValue).ToNullableString();
+								displayValue = keyValue.ToNullableString();
 							}
 							// The SQL LIKE result is filtered again here so that only display
 							// values starting with the typed text, case-insensitively, are kept.
@@ -180,7 +180,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 					{
 						try
 						{
-							var keyValue = ((object)row.Value[_keyFieldIndex]).ToNullableString();
+							var keyValue = row.Value[_keyFieldIndex].ToNullableString();
 							if (keyValue == null) continue;
 							// The first non-null key wins; if several rows share the description,
 							// the others are ignored.
@@ -234,7 +234,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 						{
 							// Only the display field is requested, so this read relies on the
 							// display index matching the table field layout.
-							var displayValue = ((object)row.Value[_displayFieldIndex]).ToNullableString();
+							var displayValue = row.Value[_displayFieldIndex].ToNullableString();
 							if (displayValue == null) continue;
 							return displayValue;
 						}
