@@ -323,7 +323,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         {
                             var networkId = row.get_Value(networkIdIndex).ToNullableString();
                             // Blank ids are dropped so they cannot appear as results.
-                            if (!string2.IsNullOrWhiteSpace(networkId))
+                            if (!string.IsNullOrWhiteSpace(networkId))
                                 results.Add(networkId);
                         }
                     }
@@ -368,7 +368,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         while ((feature = featureCursor.NextFeature()) != null)
                         {
                             var intersectionFeatureId = feature.get_Value(intersectionFeatureShapeIndex).ToNullableString();
-                            if (!string2.IsNullOrWhiteSpace(intersectionFeatureId))
+                            if (!string.IsNullOrWhiteSpace(intersectionFeatureId))
                                 intersectionFeatureIds.Add(intersectionFeatureId);
                         }
                     }
@@ -400,7 +400,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         while ((feature = featureCursor.NextFeature()) != null)
                         {
                             var networkId = feature.get_Value(routeIdIndex).ToNullableString();
-                            if (!string2.IsNullOrWhiteSpace(networkId))
+                            if (!string.IsNullOrWhiteSpace(networkId))
                                 results.Add(networkId);
                         }
                     }
@@ -446,7 +446,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                         while ((feature = featureCursor.NextFeature()) != null)
                         {
                             var networkId = feature.get_Value(routeIdIndex).ToNullableString();
-                            if (!string2.IsNullOrWhiteSpace(networkId))
+                            if (!string.IsNullOrWhiteSpace(networkId))
                                 results.Add(networkId);
                         }
                     }

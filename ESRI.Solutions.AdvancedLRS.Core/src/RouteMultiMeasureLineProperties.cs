@@ -11,7 +11,6 @@ using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using static ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods.FieldExtensionMethods;
 using static ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods.QueryExtensionMethods;
 using NLog;
-using GuidEx = System.Runtime.InteropServices.GuidAttribute;
 using Type = System.Type;
 using Object = System.Object;
 
@@ -23,7 +22,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     /// class identity.
     /// </summary>
     [ComVisible(true),
-    GuidEx("416293B0-61FB-4C76-94FD-F3D927F6A803")]
+    Guid("416293B0-61FB-4C76-94FD-F3D927F6A803")]
     public class RouteMultiMeasureLineProperties : IRouteMultiMeasureEventProperties, IREPropertiesImpl, IRouteMeasureLineProperties
     {
         private static Logger _logger = LogManager.GetCurrentClassLogger();

@@ -838,7 +838,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             List<string> strWords = new List<string>(tmpWhere.Split(_strsplit, StringSplitOptions.None));
             int qryFieldCnt = strWords.Count;
 
-            if (!string2.IsNullOrWhiteSpace(this.ErrorFieldName) && this.AddErrorField)
+            if (!string.IsNullOrWhiteSpace(this.ErrorFieldName) && this.AddErrorField)
             {
                 if (tmpWhere.ToUpper().Contains(this.ErrorFieldName.ToUpper()))
                 {
@@ -954,7 +954,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 pEvtFilter.AddField(this.MeasureFieldName);
             }
 
-            if (!string2.IsNullOrWhiteSpace(this.LateralOffsetFieldName)
+            if (!string.IsNullOrWhiteSpace(this.LateralOffsetFieldName)
                 && !strWords.Contains(this.LateralOffsetFieldName)
                 && this.LateralOffsetIndex > -1
                 )
@@ -962,7 +962,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 pEvtFilter.AddField(this.LateralOffsetFieldName);
             }
 
-            if (!string2.IsNullOrWhiteSpace(this.LateralOffsetDirectionFieldName)
+            if (!string.IsNullOrWhiteSpace(this.LateralOffsetDirectionFieldName)
                 && !strWords.Contains(this.LateralOffsetDirectionFieldName)
                 && this.LateralOffsetDirectionFieldIndex > -1
                 )
@@ -1066,7 +1066,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         /// </summary>
         private static void ReplaceAccessDateQuery(ref string whereClause)
         {
-            if (string2.IsNullOrWhiteSpace(whereClause))
+            if (string.IsNullOrWhiteSpace(whereClause))
                 return;
             bool lastCharMatch = false;
             string workString = whereClause;

@@ -121,7 +121,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 RouteWhereClause = val as string;
                 val = PersistStream.Load(strm);
                 Guid lrsId;
-                if (Guid2.TryParse(val.ToString(), out lrsId))
+                if (Guid.TryParse(val.ToString(), out lrsId))
                 {
                     LRSId = lrsId;
                 }

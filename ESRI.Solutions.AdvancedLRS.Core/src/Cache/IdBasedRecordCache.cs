@@ -4,7 +4,6 @@ using System.Linq;
 using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using NLog;
-using string2 = ESRI.Solutions.AdvancedLRS.Core.Utils.string2;
 
 namespace ESRI.Solutions.AdvancedLRS.Core.Cache
 {
@@ -58,7 +57,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Cache
                 var end = Math.Min(start + MaxRecordsToCache, idList.Count);
                 string whereClause = idList.BuildSqlInClause(start, end, IdFieldName, IsStringId);
 
-                if (string2.IsNullOrWhiteSpace(whereClause))
+                if (string.IsNullOrWhiteSpace(whereClause))
                 {
                     Logger.Warn("Skipping an empty where clause query when caching records.");
                     continue;

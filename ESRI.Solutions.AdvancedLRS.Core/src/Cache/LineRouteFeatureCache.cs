@@ -6,7 +6,6 @@ using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Properties;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using NLog;
-using string2 = ESRI.Solutions.AdvancedLRS.Core.Utils.string2;
 
 namespace ESRI.Solutions.AdvancedLRS.Core.Cache
 {

@@ -104,7 +104,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
             
             // An existing clause is kept and the route condition is appended with "and", so both
             // conditions apply.
-            if (!string2.IsNullOrWhiteSpace(queryCopy.WhereClause))
+            if (!string.IsNullOrWhiteSpace(queryCopy.WhereClause))
             {
                 queryCopy.WhereClause = "(" + queryCopy.WhereClause + ") and ";
             }
@@ -210,7 +210,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
             // Only fields that exist are requested, with the shape field appended, e.g.
             // "OBJECTID,NetworkId,RouteId,SHAPE".
             var subFields = FieldInfo.GetPresentFields(new[] { _fieldObjectId, _fieldNetworkId, _fieldRouteId, _fieldMeasure, _fieldFromDate, _fieldToDate });
-            if (!string2.IsNullOrWhiteSpace(_shapeFieldName))
+            if (!string.IsNullOrWhiteSpace(_shapeFieldName))
             {
                 if (!string.IsNullOrEmpty(subFields)) subFields += ",";
                 subFields += _shapeFieldName;
@@ -221,7 +221,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
         protected override void SetSubFields(string subFields)
         {
             // An empty or "*" subfield list means all fields, which includes the shape.
-            if (string2.IsNullOrWhiteSpace(subFields) || subFields.Trim() == "*")
+            if (string.IsNullOrWhiteSpace(subFields) || subFields.Trim() == "*")
             {
                 _isShapeRequested = true;
                 return;

@@ -98,7 +98,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 				// is appended.
 				var queryFilter = queryOrSpatialFilter.GetCloneOrDefault();
 				releaser.ManageLifetime(queryFilter);
-				if (!string2.IsNullOrWhiteSpace(queryFilter.WhereClause))
+				if (!string.IsNullOrWhiteSpace(queryFilter.WhereClause))
 				{
 					// Any existing clause is ANDed with the roadway condition, which is wrapped in
 					// parentheses so an OR in the caller's clause cannot override it.
@@ -489,7 +489,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 		{
 			string subFields = FieldInfo.GetPresentFields(_fieldObjectId, _fieldRoadwayId);
 
-			if (!string2.IsNullOrWhiteSpace(_shapeFieldName))
+			if (!string.IsNullOrWhiteSpace(_shapeFieldName))
 			{
 				if (!string.IsNullOrEmpty(subFields))
 				{
@@ -504,7 +504,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 		{
 			// An empty list or * means all fields, so the shape is still read. Otherwise the shape
 			// is read only when its field is listed, ignoring case and spaces.
-			if (string2.IsNullOrWhiteSpace(subFields) || subFields.Trim() == "*")
+			if (string.IsNullOrWhiteSpace(subFields) || subFields.Trim() == "*")
 			{
 				_isShapeRequested = true;
 				return;

@@ -5,7 +5,6 @@ using ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods;
 using ESRI.Solutions.AdvancedLRS.Core.Properties;
 using ESRI.Solutions.AdvancedLRS.Core.Utils;
 using ExtensionMethods = ESRI.Solutions.AdvancedLRS.Core.Utils.ExtensionMethods;
-using string2 = ESRI.Solutions.AdvancedLRS.Core.Utils.string2;
 
 namespace ESRI.Solutions.AdvancedLRS.Core.DAL
 {
@@ -210,7 +209,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.DAL
             string result = FieldInfo.GetPresentFields(_fieldObjectId, _fieldRouteId, _fieldFromDate, _fieldToDate, _fieldIntersectionId, _fieldIntersectionName,
                                                 _fieldFeatureId,
                                                 _fieldFeatureClassName, _fieldMeasure);
-            if (!string2.IsNullOrWhiteSpace(_shapeFieldName))
+            if (!string.IsNullOrWhiteSpace(_shapeFieldName))
             {
                 if (!string.IsNullOrEmpty(result))
                 {

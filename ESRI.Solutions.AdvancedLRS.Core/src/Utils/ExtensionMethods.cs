@@ -294,7 +294,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.Utils
 
         public static bool IsNullOrWhiteSpace(this string value)
         {
-            return string2.IsNullOrWhiteSpace(value);
+            return string.IsNullOrWhiteSpace(value);
         }
 
         public static string EscapeSingleQuotes(this string value)
