@@ -271,7 +271,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 // LOCK_ROUTES resets and disables the dependent option.
                 if (lockRoutesParam != null && lockIntersectingRoutesParam != null && isWorkspaceVersioned)
                 {
-                    var lockRoutes = (bool)(GpUtil.UnpackGPValue(lockRoutesParam) as IGPBoolean).Value;
+                    var lockRoutes = (GpUtil.UnpackGPValue(lockRoutesParam) as IGPBoolean).Value;
                     if (!lockRoutes)
                     {
                         var defaultGpValue = new GPBooleanClass { Value = false };

@@ -132,7 +132,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                                     _eventCache.Add(selectedRouteIds[i], new List<LineEvent>());
                             }
                         }
-                        temporalImpl.AddTemporalFilter((IQueryFilter) filter, false);
+                        temporalImpl.AddTemporalFilter(filter, false);
 
 
                         // The progressor is set up once, before the first batch. With a single
@@ -325,7 +325,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 TemporalViewDateImplementation temporalImpl = new TemporalViewDateImplementation(
                                                                                                 eventTable.FromDateFieldName, eventTable.ToDateFieldName, tvd,
                                                                                                 (eventFC as IDataset).Workspace);                                
-                temporalImpl.AddTemporalFilter((IQueryFilter)filter, false);
+                temporalImpl.AddTemporalFilter(filter, false);
 
                 // ShapeCopy gives each event its own geometry, so the union does not depend on the
                 // cursor's row buffer.

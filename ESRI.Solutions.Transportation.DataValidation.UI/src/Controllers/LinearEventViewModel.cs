@@ -610,7 +610,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     feature.set_Value(_outputFromMeasureIndex, measure1);
                     feature.set_Value(_outputToMeasureIndex, measure2);
 
-                    feature.Shape = polyline as IGeometry;
+                    feature.Shape = polyline;
                     feature.Store();
                 }
             }

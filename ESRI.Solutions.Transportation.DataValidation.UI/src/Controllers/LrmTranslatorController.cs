@@ -1123,7 +1123,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 }
                 else
                 {
-                    intersectSegment = (IGeometry)eventTopo.Intersect(routePolyline, esriGeometryDimension.esriGeometry1Dimension);
+                    intersectSegment = eventTopo.Intersect(routePolyline, esriGeometryDimension.esriGeometry1Dimension);
                 }
 
                 IPolyline intersectedPolyline;
@@ -1249,7 +1249,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 var fromMeasure = double.IsNaN(intersectedPolyline.FromPoint.M) ? DBNull.Value : (object)intersectedPolyline.FromPoint.M;
                 var toMeasure = double.IsNaN(intersectedPolyline.ToPoint.M) ? DBNull.Value : (object)intersectedPolyline.ToPoint.M;
                 var routeId = routeFeature.get_Value(_indexRouteID2);
-                if (!UpdateFeatureInDB(eventFeature, intersectedPolyline as IGeometry, fromMeasure, toMeasure, routeId, locError, gpMessages, isNew))
+                if (!UpdateFeatureInDB(eventFeature, intersectedPolyline, fromMeasure, toMeasure, routeId, locError, gpMessages, isNew))
                 {
                     return false;
                 }
@@ -1509,7 +1509,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 
                     // define up the required fields
                     IFieldsEdit pRequiredFields = (IFieldsEdit)objDesc.RequiredFields;
-                    var shapeField = ((IFields)pRequiredFields).FindGeometryField();
+                    var shapeField = pRequiredFields.FindGeometryField();
                     var shapeFieldName = shapeField != null ? shapeField.Name : "";
                     ((IFieldEdit)shapeField).GeometryDef_2 = geomDef;
 

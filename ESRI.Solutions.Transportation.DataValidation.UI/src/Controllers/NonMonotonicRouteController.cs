@@ -665,7 +665,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
           // so that the length and temporal extent include it.
           newLine.PutCoords(polylineSegmentCollection.get_Segment(firstSegIdx).ToPoint,
                             polylineSegmentCollection.get_Segment(firstSegIdx).ToPoint);
-          segments.AddSegment((ISegment)newLine, ref missing, ref missing);
+          segments.AddSegment(newLine, ref missing, ref missing);
           badSegments.Add(new SegmentHelper(segments,
                                             polylineSegmentCollection.get_Segment(firstSegIdx).ToPoint.M,
                                             polylineSegmentCollection.get_Segment(secondSegIdx).FromPoint.M));

@@ -610,9 +610,9 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 						if (editLog.RouteEditModel != null && editLog.RouteEditModel.RouteEditActivity is ReassignRouteInfo)
 						{
 							var reassignTarget = editLog.RouteEditModel.RouteEditActivity as ReassignRouteInfo;
-							if (!string.IsNullOrEmpty(((RouteEditActivityInfo) reassignTarget).NewRouteId))
+							if (!string.IsNullOrEmpty(reassignTarget.NewRouteId))
 							{
-								routeIDs.Add(((RouteEditActivityInfo) reassignTarget).NewRouteId);
+								routeIDs.Add(reassignTarget.NewRouteId);
 							}
 						}
 					}
