@@ -679,7 +679,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             {
                 if (param.DataType.ValidateValue(fcGpValue, param.Domain).ErrorCode != 0)
                 {
-                    messages.ReplaceError(0, 0, Properties.Resources.NotAPolylineFeatureClass);
+                    messages.ReplaceError(ParameterIndexRouteFeatureClass, 0, Properties.Resources.NotAPolylineFeatureClass);
                 }
                 if ((((IGPParameter) paramvalues.get_Element(ParameterIndexRouteIdField)).Value.GetAsText()).IsNullOrWhiteSpace())
                 {

@@ -173,7 +173,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 if (wkid1 != wkid2)
                 {
                     // The error is attached to the target network parameter (index 2).
-                    messages.ReplaceError(2, 0, Properties.Resources.DifferentSpatialReferences);
+                    messages.ReplaceError(TARGET_NETWORK_PARAM_INDEX, 0, Properties.Resources.DifferentSpatialReferences);
                 }
             }
             catch (Exception ex)

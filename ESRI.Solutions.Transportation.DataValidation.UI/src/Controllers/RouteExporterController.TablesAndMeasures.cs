@@ -169,7 +169,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 				fieldEdit.Name_2 = LRM_TRANSLATIONS_FIELD_NAME;
 				fieldEdit.Type_2 = esriFieldType.esriFieldTypeString;
 				// The translations list is stored as a single string, limited to 100 characters.
-				fieldEdit.Length_2 = 100;
+				fieldEdit.Length_2 = LRM_TRANSLATIONS_FIELD_LENGTH;
 				fieldsEdit.AddField(field);
 
 				IFeatureWorkspace featWorkspace = workspace as IFeatureWorkspace;
@@ -207,8 +207,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 				fieldEdit = field as IFieldEdit;
 				fieldEdit.Name_2 = NETWORK_NAME_FIELD_NAME;
 				fieldEdit.Type_2 = esriFieldType.esriFieldTypeString;
-				const int nameLength = 100;
-				fieldEdit.Length_2 = nameLength;
+				fieldEdit.Length_2 = NETWORK_NAME_FIELD_LENGTH;
 				fieldsEdit.AddField(field);
 
 				field = new FieldClass();
