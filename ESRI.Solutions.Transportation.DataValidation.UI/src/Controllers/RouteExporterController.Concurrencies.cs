@@ -29,12 +29,12 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 return true;
 
             DateTime now = DateTime.Now;
-            object obj1 = srcFeature.get_Value(_networkRouteIdIndex);
+            object routeIdValue = srcFeature.get_Value(_networkRouteIdIndex);
             // Features without a route id or without geometry are skipped without writing
             // anything, yet the method still reports success.
-            if (((obj1 == DBNull.Value) || (obj1 == null)) || ((srcFeature.Shape == null) || (srcFeature.Shape.IsEmpty)))
+            if (((routeIdValue == DBNull.Value) || (routeIdValue == null)) || ((srcFeature.Shape == null) || (srcFeature.Shape.IsEmpty)))
                 return true;
-            string routeId = obj1.ToString();
+            string routeId = routeIdValue.ToString();
             DateTime? startDate = srcFeature.get_Value(_networkFromDateIndex).ToNullableDateTime();
             DateTime? endDate = srcFeature.get_Value(_networkToDateIndex).ToNullableDateTime();
 
@@ -170,7 +170,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
 
             // Time spent here is added to a running total that is shared with
             // ExportAllConcurrenciesHelper.
-            _timeElapsed2 += (DateTime.Now - now);
+            _concurrenciesElapsed += (DateTime.Now - now);
             return true;
         }
 
@@ -268,7 +268,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 }
             }
 
-            _timeElapsed2 += (DateTime.Now - now);
+            _concurrenciesElapsed += (DateTime.Now - now);
             return true;
         }
     }

@@ -53,7 +53,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         public bool ExportRoutes(ITrackCancel trackCancel, Lrs lrs, Network network, string exportFile, string format,
                                  int? wkid, short? precision, List<int> lrmTranslations)
         {
-            DateTime startTime1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             try
             {
@@ -297,22 +297,22 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 // The per-stage times add up across all routes in the helpers; only the total is
                 // measured here.
                 TimeSpan timeElapsed = TimeSpan.Zero;
-                timeElapsed = DateTime.Now - startTime1;
+                timeElapsed = DateTime.Now - startTime;
                 Logger.Debug(string.Format("ExportRoutes(): export routes and gaps: {0}:{1}:{2}",
-                                           _timeElapsed1.Hours.ToString("00"), _timeElapsed1.Minutes.ToString("00"),
-                                           _timeElapsed1.Seconds.ToString("00")));
+                                           _routesAndGapsElapsed.Hours.ToString("00"), _routesAndGapsElapsed.Minutes.ToString("00"),
+                                           _routesAndGapsElapsed.Seconds.ToString("00")));
                 Logger.Debug(string.Format("ExportRoutes(): export concurrencies: {0}:{1}:{2}",
-                                           _timeElapsed2.Hours.ToString("00"), _timeElapsed2.Minutes.ToString("00"),
-                                           _timeElapsed2.Seconds.ToString("00")));
+                                           _concurrenciesElapsed.Hours.ToString("00"), _concurrenciesElapsed.Minutes.ToString("00"),
+                                           _concurrenciesElapsed.Seconds.ToString("00")));
                 Logger.Debug(string.Format("ExportRoutes(): export lrm translations: {0}:{1}:{2}",
-                                           _timeElapsed3.Hours.ToString("00"), _timeElapsed3.Minutes.ToString("00"),
-                                           _timeElapsed3.Seconds.ToString("00")));
+                                           _lrmTranslationsElapsed.Hours.ToString("00"), _lrmTranslationsElapsed.Minutes.ToString("00"),
+                                           _lrmTranslationsElapsed.Seconds.ToString("00")));
                 Logger.Debug(string.Format("ExportRoutes(): caching batches of route data: {0}:{1}:{2}",
-                                           _timeElapsed4.Hours.ToString("00"), _timeElapsed4.Minutes.ToString("00"),
-                                           _timeElapsed4.Seconds.ToString("00")));
+                                           _routeDataCachingElapsed.Hours.ToString("00"), _routeDataCachingElapsed.Minutes.ToString("00"),
+                                           _routeDataCachingElapsed.Seconds.ToString("00")));
                 Logger.Debug(string.Format("ExportRoutes(): export changes in translated network(s): {0}:{1}:{2}",
-                                           _timeElapsed5.Hours.ToString("00"), _timeElapsed5.Minutes.ToString("00"),
-                                           _timeElapsed5.Seconds.ToString("00")));
+                                           _translatedNetworkChangesElapsed.Hours.ToString("00"), _translatedNetworkChangesElapsed.Minutes.ToString("00"),
+                                           _translatedNetworkChangesElapsed.Seconds.ToString("00")));
                 Logger.Debug(string.Format("ExportRoutes(): total time elapsed: {0}:{1}:{2}",
                                            timeElapsed.Hours.ToString("00"), timeElapsed.Minutes.ToString("00"),
                                            timeElapsed.Seconds.ToString("00")));
@@ -647,7 +647,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             }
 
             // Adds to the route and gap stage time reported when the export ends.
-            _timeElapsed1 = _timeElapsed1 + (DateTime.Now - startTime);
+            _routesAndGapsElapsed = _routesAndGapsElapsed + (DateTime.Now - startTime);
             return true;
         }
     }

@@ -200,7 +200,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             _networkFromDateIndex = _networkFC.FindField(network.FromDateFieldName);
             _networkToDateIndex = _networkFC.FindField(network.ToDateFieldName);
 
-            _timeElapsed5 += (DateTime.Now - operationStart);
+            _translatedNetworkChangesElapsed += (DateTime.Now - operationStart);
             return true;
         }
 

@@ -377,7 +377,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                                 if (_lrmTranslationRecords.Exists(r => LrmTranslationRecord.Compare(r, lrmTranslationRecord)))
                                 {
                                     // Add time spans
-                                    _timeElapsed3 += DateTime.Now - dtNow;
+                                    _lrmTranslationsElapsed += DateTime.Now - dtNow;
 
                                     return true;
                                 }
@@ -431,7 +431,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
             }
 
             // Add time spans
-            _timeElapsed3 += DateTime.Now - dtNow;
+            _lrmTranslationsElapsed += DateTime.Now - dtNow;
 
             return true;
         }

@@ -398,7 +398,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                 }
             }
             // Elapsed time accumulates across iterations.
-            _timeElapsed4 += (DateTime.Now - startTime);
+            _routeDataCachingElapsed += (DateTime.Now - startTime);
         }
 
         private bool MakeSpatialReference(IGeometryDef geometryDef, int? wkid)
@@ -524,7 +524,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                     };
                 }
             }
-            _timeElapsed2 += (DateTime.Now - startTime);
+            _concurrenciesElapsed += (DateTime.Now - startTime);
             return true;
         }
     }

@@ -186,11 +186,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         private ExportMode _exportMode;
 
         // Timing info for diagnostic output
-        private TimeSpan _timeElapsed1 = TimeSpan.Zero;
-        private TimeSpan _timeElapsed2 = TimeSpan.Zero;
-        private TimeSpan _timeElapsed3 = TimeSpan.Zero;
-        private TimeSpan _timeElapsed4 = TimeSpan.Zero;
-        private TimeSpan _timeElapsed5 = TimeSpan.Zero;
+        private TimeSpan _routesAndGapsElapsed = TimeSpan.Zero;
+        private TimeSpan _concurrenciesElapsed = TimeSpan.Zero;
+        private TimeSpan _lrmTranslationsElapsed = TimeSpan.Zero;
+        private TimeSpan _routeDataCachingElapsed = TimeSpan.Zero;
+        private TimeSpan _translatedNetworkChangesElapsed = TimeSpan.Zero;
 
         public RouteExporterController(IGPMessages gpMessages) => _gpMessages = gpMessages;
 

@@ -1055,12 +1055,12 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Geoprocessing
         /// </summary>
         public static void CheckOverwriteOutput(IGPEnvironmentManager envMgr, IGPValue gpValue, string message = null)
         {
-            var seoProcessor = envMgr as IGeoProcessorSettings;
+            var gpSettings = envMgr as IGeoProcessorSettings;
             // If the cast fails, the existing output is left as it is and no error is raised. Any
             // conflict then shows up later, when the tool writes its output.
-            if (seoProcessor != null && GpUtil.Exists(gpValue))
+            if (gpSettings != null && GpUtil.Exists(gpValue))
             {
-                if (seoProcessor.OverwriteOutput)
+                if (gpSettings.OverwriteOutput)
                 {
                     try
                     {
