@@ -68,22 +68,22 @@ namespace ESRI.Solutions.Transportation.DataValidation.Core
 		/// </summary>
 		public int Compare(SegmentHelper x, SegmentHelper y)
 		{
-			double xx = double.NaN;
+			double xFromM = double.NaN;
 			if(x != null)
 			{
-				xx = x.FromM;
+				xFromM = x.FromM;
 			}
-			double yy = double.NaN;
+			double yFromM = double.NaN;
 			if (y != null)
 			{
-				yy = y.FromM;
+				yFromM = y.FromM;
 			}
 			if (x == null && y == null)
 			{
 				return 0;
 			}
 
-			return xx.CompareTo(yy);
+			return xFromM.CompareTo(yFromM);
 		}
 
 		#endregion
