@@ -151,7 +151,6 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                         // it will return 0 for a tostate).
                         Boolean processingLollipop = LollipopUtils.IsLollipop(matchingShape as IPolyline);
 
-                        //Added for BUG-000117195
                         if (!processingLollipop && matchingShape != null && !matchingShape.IsNullOrEmpty() && (matchingShape as IRelationalOperator).Equals(srcFeature.Shape))
                         {
                             // The intersection equals the source but was not seen as a lollipop,
@@ -173,7 +172,6 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                         GetGaps(matchingFeatures[j].Shape as IPolyline, lrs, lrm, matchingFeatures[j].get_Value(lrmRouteFieldIdx).ToNullableString(),
                             matchingFeatures[j].get_Value(fromDateFieldIndex).ToNullableDateTime(), matchingFeatures[j].get_Value(toDateFieldIndex).ToNullableDateTime(), out devGaps);
 
-                        //Added for BUG-000118142
                         IPolyline srcInter = srcFeature.Shape as IPolyline;
                         // The clone is reused as an empty container for each split segment below,
                         // so the source shape itself is never modified.
@@ -185,7 +183,6 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
                         IGeometryCollection gapSplits = SplitRoutePolylineAtCalibrationPoints(srcFeature.Shape as IPolyline, matchingFeatures[j].Shape as IPolyline,
                             network.NetworkId, routeId, lrm.NetworkId, matchingFeatures[j].get_Value(lrmRouteFieldIdx).ToNullableString(), srcFromDate, srcToDate) as IGeometryCollection;
                         // split at intersection points as well
-                        //Modified this for BUG-000078465
                         gapSplits = SplitRoutePolylineAtIntersectionPoints(gapSplits as IPolyline, matchingShape as IPolyline) as IGeometryCollection;
 
                         for (Int32 k = 0; k < gapSplits.GeometryCount; k++)
