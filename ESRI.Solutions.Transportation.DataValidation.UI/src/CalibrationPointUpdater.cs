@@ -75,26 +75,26 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 			// added to the message by the controller.
 			if (!_calibrationPointController.ParseParameters(paramvalues, 
 														 message,
-														 out IFeatureClass pRouteFC,				// eParameterIndex.InputRouteFeatures
-														 out string routeIdField,					// eParameterIndex.RouteIdentifierField
-														 out string routeMeasField,				// eParameterIndex.RouteMeasureField
-														 out string fromDateField,					// eParameterIndex.FromDateField
-														 out List<string> routeIds,					// eParameterIndex.InputRoutes
-														 out IFeatureClass calibrationPointFC,					// eParameterIndex.InputCalibrationPoints
-														 out DateTime? calibrationFromDate,											// eParameterIndex.FromDate
-														 out string calibRouteIdFld,				// eParameterIndex.CalibrationPointRouteIdField
+														 out IFeatureClass pRouteFC,
+														 out string routeIdField,
+														 out string fromDateFieldName,
+														 out string toDateFieldName,
+														 out List<string> routeIds,
+														 out IFeatureClass calibrationPointFC,
+														 out DateTime? temporalDate,
+														 out string routeWhereClause,
 														 out Lrs pLrs,
-														 out Network calibrationNetwork,			// eParameterIndex.Network
-														 out EnumCalibrationPointMeasureCalculationMethod calibMeasCalcMethod,// eParameterIndex.CalibrationPointMeasureCalculationMethod
-														 out EnumCalibrationPointUpdateMethod calibPointUpdateMethod, // eParameterIndex.CalibrationPointUpdateMethod
-														 out double measMinAdjustmentAmt,			// eParameterIndex.MeasureMinimumAdjustment
-														 out double measMaxAdjustmentAmt,			// eParameterIndex.MeasureMaximumAdjustment
-														 out string sModificationUser,				// eParameterIndex.LastModificationUser
-														 out string sAuditDescription,				// eParameterIndex.AuditDescription
-														 out esriUnits esriUnit,					// eParameterIndex.UnitLinearMeasure
-														 out EnumCalibrationDirection calibAdjustDirection, // eParameterIndex.CalibrationPointAdjustmentDirection
-														 out EnumCalibrationGeometryGaps gapTreatment, // eParameterIndex.CalibrationPointGapTreatment
-														 out double maxDistToAdjustCalibrationPoint) // eParameterIndex.MaximumDistanceToAdjustCalibrationPoint
+														 out Network calibrationNetwork,
+														 out EnumCalibrationPointMeasureCalculationMethod calibMeasCalcMethod,
+														 out EnumCalibrationPointUpdateMethod calibPointUpdateMethod,
+														 out double searchTolerance,
+														 out double measureTolerance,
+														 out string fromMeasureFieldName,
+														 out string toMeasureFieldName,
+														 out esriUnits esriUnit,
+														 out EnumCalibrationDirection calibAdjustDirection,
+														 out EnumCalibrationGeometryGaps gapTreatment,
+														 out double gapMeasureIncrement)
 			)
 			{
 				return;
@@ -105,23 +105,23 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 			// calibrationPointFC is parsed but not passed on.
 			_calibrationPointController.UpdateCalibrationPoints(pRouteFC,
 			                                                     routeIdField,
-			                                                     routeMeasField,
-			                                                     fromDateField,
+			                                                     fromDateFieldName,
+			                                                     toDateFieldName,
 			                                                     routeIds,
-			                                                     calibrationFromDate,
-			                                                     calibRouteIdFld,
+			                                                     temporalDate,
+			                                                     routeWhereClause,
 			                                                     pLrs,
 			                                                     calibrationNetwork,
 			                                                     calibMeasCalcMethod,
 			                                                     calibPointUpdateMethod,
-			                                                     measMinAdjustmentAmt,
-			                                                     measMaxAdjustmentAmt,
-			                                                     sModificationUser,
-			                                                     sAuditDescription,
+			                                                     searchTolerance,
+			                                                     measureTolerance,
+			                                                     fromMeasureFieldName,
+			                                                     toMeasureFieldName,
 			                                                     esriUnit,
 			                                                     calibAdjustDirection,
 			                                                     gapTreatment,
-			                                                     maxDistToAdjustCalibrationPoint,
+			                                                     gapMeasureIncrement,
 			                                                     trackCancel,
 			                                                     message);
 		}

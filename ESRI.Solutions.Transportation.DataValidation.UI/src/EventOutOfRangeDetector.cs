@@ -61,22 +61,22 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             // Nullable values let an absent date or threshold stay distinct from zero; they are
             // passed through to RunCheck unchanged.
             DateTime? asOfDate;
-            double? fromMeasureThreshold, toMeasureThreshold, maxGap;
+            double? fromMeasure, toMeasure, tolerance;
             EventTable eventTable;
-            bool requireFromMeasure;
-            List<string> attributes;
-            HashSet<int> errorsToCheck;
-            IWorkspace outputDetailWorkspace;
-            IFeatureDataset outputDetailFeatureDataset;
-            string outputDetailWithXYLocation;
+            bool allRoutes;
+            List<string> selectedRouteIds;
+            HashSet<int> selectedEventOids;
+            IWorkspace outputWorkspace;
+            IFeatureDataset outputFeatureDataset;
+            string outputFeatureClassName;
             // All fourteen outputs are used only when this returns true.
             if (!checker.ParseParameters(paramvalues, message,
                                          out eventWorkspace, out eventLrs, out inputNetwork, out asOfDate,
-                                         out fromMeasureThreshold, out toMeasureThreshold, out maxGap,
-                                         out eventTable, out requireFromMeasure, out attributes,
-                                         out errorsToCheck,
-                                         out outputDetailWorkspace,
-                                         out outputDetailFeatureDataset, out outputDetailWithXYLocation))
+                                         out fromMeasure, out toMeasure, out tolerance,
+                                         out eventTable, out allRoutes, out selectedRouteIds,
+                                         out selectedEventOids,
+                                         out outputWorkspace,
+                                         out outputFeatureDataset, out outputFeatureClassName))
             {
                 message.AddError(0, Resources.CannotParseParameters);
                 return;
@@ -85,11 +85,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             // Arguments keep the ParseParameters order; the two signatures must change together.
             var success = checker.RunCheck(message, trackCancel,
                                            eventWorkspace, eventLrs, inputNetwork, asOfDate,
-                                           fromMeasureThreshold, toMeasureThreshold, maxGap,
-                                           eventTable, requireFromMeasure, attributes, 
-                                           errorsToCheck,
-                                           outputDetailWorkspace, 
-                                           outputDetailFeatureDataset, outputDetailWithXYLocation);
+                                           fromMeasure, toMeasure, tolerance,
+                                           eventTable, allRoutes, selectedRouteIds, 
+                                           selectedEventOids,
+                                           outputWorkspace, 
+                                           outputFeatureDataset, outputFeatureClassName);
             if (!success)
             {
                 message.AddError(0, Resources.CannotDetectMeasuresOutOfRange);

@@ -97,33 +97,33 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 				Network network = null;
 				IntersectionClass intersectionClass = null;
 
-				DateTime? editDate;
+				DateTime? startTime;
 
-				List<string> routeIdsAndMinMeasures;
+				List<string> routeIdsToProcess;
 
-				bool assignNodeId;
-				bool useMinMeas;
-				bool restrictToSelectedRouteIds;
+				bool lockRoutes;
+				bool lockIntersectingRoutes;
+				bool isProcessOnlyRoutesEditedByMe;
 
 				if (!controller.ParseParameters(paramvalues,
 					out lrs,
 					out network,
 					out intersectionClass,
-					out routeIdsAndMinMeasures,
-					out editDate,
-					out assignNodeId,
-					out useMinMeas,
-					out restrictToSelectedRouteIds))
+					out routeIdsToProcess,
+					out startTime,
+					out lockRoutes,
+					out lockIntersectingRoutes,
+					out isProcessOnlyRoutesEditedByMe))
 				{
 					return;
 				}
 
-				// An empty route list has two meanings. If restricted to selected routes, there is
-				// nothing to do and the tool stops. Otherwise it warns and continues with the
+				// An empty route list has two meanings. If only routes edited by me are processed,
+				// there is nothing to do and the tool stops. Otherwise it warns and continues with the
 				// empty list.
-				if (routeIdsAndMinMeasures.IsEmpty())
+				if (routeIdsToProcess.IsEmpty())
 				{
-					if (restrictToSelectedRouteIds)
+					if (isProcessOnlyRoutesEditedByMe)
 					{
 					  message.AddWarning(Resources.NoRoutesToProcess);
 						return;
@@ -137,10 +137,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 					lrs,
 					network,
 					intersectionClass,
-					routeIdsAndMinMeasures,
-					editDate,
-					assignNodeId,
-					useMinMeas))
+					routeIdsToProcess,
+					startTime,
+					lockRoutes,
+					lockIntersectingRoutes))
 				{
 					return;
 				}

@@ -57,24 +57,24 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             }
             var translator = new LrmTranslatorController();
             IFeatureLayer fromEventsLayer, toNetworkLayer;
-            string eventTableName;
+            string outputPath;
             IWorkspace outputWorkspace;
             IFeatureDataset outputFeatureDataset;
-            string translatedEventsName, eventRoutes;
-            string outputLRM, unmatchedEvents;
-            string outputMeasureUnitFactorField;
-            string originalFromMeasureFieldName, originalToMeasureFieldName;
-            int linearUnitIdOfMeasure, linearUnitIdOfShape;
+            string outputWorkspacePath, outputFeatureClassName;
+            string routeIdField, routeId2Field;
+            string fromMeasureField;
+            string toMeasureField, multiMatchMode;
+            int eventRouteIdFieldLength, networkRouteIdFieldLength;
 
-            // The out values, from the two layers through both linear unit ids, are valid only
+            // The out values, from the two layers through both route id field lengths, are valid only
             // when this returns true.
             if (!translator.ParseParameters(paramvalues, message, out fromEventsLayer, out toNetworkLayer, 
-                                            out eventTableName, 
+                                            out outputPath, 
                                             out outputWorkspace, out outputFeatureDataset, 
-                                            out translatedEventsName, out eventRoutes, out outputLRM, out unmatchedEvents,
-                                            out outputMeasureUnitFactorField, 
-                                            out originalFromMeasureFieldName, out originalToMeasureFieldName,
-                                            out linearUnitIdOfMeasure, out linearUnitIdOfShape))
+                                            out outputWorkspacePath, out outputFeatureClassName, out routeIdField, out routeId2Field,
+                                            out fromMeasureField, 
+                                            out toMeasureField, out multiMatchMode,
+                                            out eventRouteIdFieldLength, out networkRouteIdFieldLength))
             {
                 message.AddError(0, Resources.CannotParseParameters);
                 return;
@@ -84,12 +84,12 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             // must be added to the other in the same place.
             var success = translator.TranslateEventsToAnotherLRM(message, trackCancel,
                                                                 fromEventsLayer, toNetworkLayer,
-                                                                eventTableName, 
+                                                                outputPath, 
                                                                 outputWorkspace, outputFeatureDataset,
-                                                                translatedEventsName, eventRoutes, outputLRM, unmatchedEvents,
-                                                                outputMeasureUnitFactorField,
-                                                                originalFromMeasureFieldName, originalToMeasureFieldName,
-                                                                linearUnitIdOfMeasure, linearUnitIdOfShape);
+                                                                outputWorkspacePath, outputFeatureClassName, routeIdField, routeId2Field,
+                                                                fromMeasureField,
+                                                                toMeasureField, multiMatchMode,
+                                                                eventRouteIdFieldLength, networkRouteIdFieldLength);
 
             if (!success)
             {

@@ -84,17 +84,17 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             NonMonotonicRouteController controller = new NonMonotonicRouteController();
 
             IFeatureLayer sourceFeatureLayer;
-            String sourceNetworkLayerName;
-            String sourceRouteIdFieldName;
-            String fromMeasureFieldName;
-            String toMeasureFieldName;
+            String monotonicityType;
+            String fromDateField;
+            String toDateField;
+            String routeIdField;
             IWorkspace targetWorkspace;
             IFeatureDataset targetFeatureDataset;
             String targetFcName;
             // ParseParameters fills every out value; when it returns false they must not be used,
             // so the tool reports an error and stops here.
             if (!controller.ParseParameters(paramvalues, message,
-                out sourceFeatureLayer, out sourceNetworkLayerName, out sourceRouteIdFieldName, out fromMeasureFieldName, out toMeasureFieldName,
+                out sourceFeatureLayer, out monotonicityType, out fromDateField, out toDateField, out routeIdField,
                 out targetWorkspace, out targetFeatureDataset, out targetFcName))
             {
                 message.AddError(0, Properties.Resources.CannotParseParameters);
@@ -103,7 +103,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 
             // RunCheck does the detection and writes the output feature class; a false result adds
             // a generic error after whatever messages the controller already added.
-            if (!controller.RunCheck(message, trackCancel, sourceFeatureLayer, sourceNetworkLayerName, sourceRouteIdFieldName, fromMeasureFieldName, toMeasureFieldName,
+            if (!controller.RunCheck(message, trackCancel, sourceFeatureLayer, monotonicityType, fromDateField, toDateField, routeIdField,
             targetWorkspace, targetFeatureDataset, targetFcName))
             {
                 message.AddError(0, Properties.Resources.CannotNonMonotonicRoutes);

@@ -75,32 +75,32 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 			Lrs lrs;
 			Network network;
 			EventTable eventTable;
-			DateTime? fromDate;
-			DateTime? toDate;
-			DateTime? lastEditDate;
+			DateTime? lastInvokedTime;
+			DateTime? lastLrsTime;
+			DateTime? lrsTime;
 			EventRelocationExportFormat outputFormat;
-			bool exportOnlyEventsWithCalculatedGeometry;
-			string lrsOutputDataPath;
-			IWorkspace lrsInMemoryWorkspace;
-			string lrsMemoryItemsName;
-			ISpatialReference routeCalculationSpatialReference;
+			bool includeEventGeometry;
+			string exportFile;
+			IWorkspace outputWorkspace;
+			string outputFeatureClassName;
+			ISpatialReference outSR;
 
 			// The environment manager is passed into parsing, and several outputs, such as the
-			// in-memory workspace and spatial reference, come from parsing.
+			// output workspace and spatial reference, come from parsing.
 			if (!controller.ParseParameters(paramvalues, 
 				envMgr,
 				out lrs, 
 				out network, 
 				out eventTable, 
-				out fromDate, 
-				out toDate, 
-				out lastEditDate,
+				out lastInvokedTime, 
+				out lastLrsTime, 
+				out lrsTime,
 				out outputFormat, 
-				out exportOnlyEventsWithCalculatedGeometry, 
-				out lrsOutputDataPath, 
-				out lrsInMemoryWorkspace, 
-				out lrsMemoryItemsName, 
-				out routeCalculationSpatialReference))
+				out includeEventGeometry, 
+				out exportFile, 
+				out outputWorkspace, 
+				out outputFeatureClassName, 
+				out outSR))
 			{
 				// If parsing fails the tool returns with no message of its own, relying on the
 				// controller to report.
@@ -114,15 +114,15 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 				lrs, 
 				network, 
 				eventTable, 
-				fromDate, 
-				toDate, 
-				lastEditDate, 
+				lastInvokedTime, 
+				lastLrsTime, 
+				lrsTime, 
 				outputFormat,
-				exportOnlyEventsWithCalculatedGeometry, 
-				lrsOutputDataPath, 
-				lrsInMemoryWorkspace, 
-				lrsMemoryItemsName, 
-				routeCalculationSpatialReference);
+				includeEventGeometry, 
+				exportFile, 
+				outputWorkspace, 
+				outputFeatureClassName, 
+				outSR);
 		}
 	}
 }

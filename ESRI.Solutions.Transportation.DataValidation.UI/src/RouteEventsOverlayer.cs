@@ -86,7 +86,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 			IList<string> selectedEventStringList;
 			IList<EventFeatureClassLrsProperties> eventFeatureClassLrsList;
 			IWorkspace outputWorkspace;
-			IFeatureDataset eventFeatureDataSet;
+			IFeatureDataset outputFeatureDataset;
 			string outputFeatureClassName;
 			IGPValue disolveFieldsParamValue;
 			bool continueToProcess;
@@ -101,7 +101,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 				out selectedEventStringList,
 				out eventFeatureClassLrsList,
 				out outputWorkspace,
-				out eventFeatureDataSet,
+				out outputFeatureDataset,
 				out outputFeatureClassName,
 				out disolveFieldsParamValue,
 				out continueToProcess))
@@ -124,7 +124,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 				selectedEventStringList,
 				eventFeatureClassLrsList,
 				outputWorkspace,
-				eventFeatureDataSet,
+				outputFeatureDataset,
 				outputFeatureClassName,
 				disolveFieldsParamValue,
 				continueToProcess))

@@ -64,17 +64,17 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 
 			Lrs lrs;
 			Network network;
-			string outWorksapce;
-			DateTime? dtFromDate;
-			DateTime? dtToDate;
-			DateTime? dtNetworkFromDate;
-			string outFeatureClass;
+			string exportFile;
+			DateTime? lastInvokedTime;
+			DateTime? lastLrsTime;
+			DateTime? lrsTime;
+			string format;
 			int? targetSRID;
 			short? measurePrecision;
-			List<int> exportTypes;
+			List<int> lrmTranslations;
 
-			if (!controller.ParseParameters(paramvalues, out lrs, out network, out outWorksapce, out dtFromDate, out dtToDate, out dtNetworkFromDate,
-				out outFeatureClass, out targetSRID, out measurePrecision, out exportTypes))
+			if (!controller.ParseParameters(paramvalues, out lrs, out network, out exportFile, out lastInvokedTime, out lastLrsTime, out lrsTime,
+				out format, out targetSRID, out measurePrecision, out lrmTranslations))
 			{
 				message.AddError(0, Resources.CannotParseParameters);
 				return;
@@ -82,10 +82,10 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 
 			// The date settings are applied to lrs before export, and this must happen before
 			// ExportRoutes reads it.
-			controller.SetDateTimes(lrs, dtFromDate, dtToDate, dtNetworkFromDate);
+			controller.SetDateTimes(lrs, lastInvokedTime, lastLrsTime, lrsTime);
 
 			// If the export fails, a generic error is added and no success message is written.
-			if (!controller.ExportRoutes(trackCancel, lrs, network, outWorksapce, outFeatureClass, targetSRID, measurePrecision, exportTypes))
+			if (!controller.ExportRoutes(trackCancel, lrs, network, exportFile, format, targetSRID, measurePrecision, lrmTranslations))
 			{
 				message.AddError(0, Resources.CannotExportRoutes);
 				return;

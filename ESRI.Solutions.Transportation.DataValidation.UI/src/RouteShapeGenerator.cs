@@ -62,11 +62,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 
 			try
 			{
-				string pRouteMeasureSource;
+				string networkQueryDefinitionExpression;
 				Lrs lrs;
 				Network network;
 
-                if (!controller.ParseParameters(paramValues, messages, out theInputRouteLayer, out pRouteMeasureSource, out lrs, out network))
+                if (!controller.ParseParameters(paramValues, messages, out theInputRouteLayer, out networkQueryDefinitionExpression, out lrs, out network))
 				{
 					string msg = Resources.CannotParseParameters;
 					Logger.Error(msg);
@@ -76,7 +76,7 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
 					return;
 				}
 
-                if (!controller.RegenerateRouteShapes(messages, trackCancel, theInputRouteLayer, pRouteMeasureSource, lrs, network))
+                if (!controller.RegenerateRouteShapes(messages, trackCancel, theInputRouteLayer, networkQueryDefinitionExpression, lrs, network))
 				{
 					string msg = Resources.CannotGenerateRouteShapes;
 					Logger.Error(msg);

@@ -61,17 +61,17 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             var sampleSectionOverlayer = new SampleSectionOverlayController();
             ITable layerTable;
             IQueryFilter queryFilter;
-            IFeatureClass targetFeatureClass;
-            string fromMeasureField, toMeasureField, fromRouteField, toRouteField;
-            string fromDateField, toDateField, attributes, outputFeatureClass;
+            IFeatureClass sampleSectionFC;
+            string eventRouteIdFieldName, eventFromMeasureFieldName, eventToMeasureFieldName, sampleSectionRouteIdFieldName;
+            string sampleSectionFromMeasureFieldName, sampleSectionToMeasureFieldName, outputPath, outputTableName;
             IWorkspace outputWorkspace;
             // All twelve outputs are only meaningful when this returns true; on false none of them
             // are used.
-            if (!sampleSectionOverlayer.ParseParameters(paramvalues, message, out layerTable, out queryFilter, out targetFeatureClass,
-                                                        out fromMeasureField, out toMeasureField, out fromRouteField, out toRouteField,
-                                                        out fromDateField, out toDateField,
-                                                        out attributes,
-                                                        out outputWorkspace, out outputFeatureClass))
+            if (!sampleSectionOverlayer.ParseParameters(paramvalues, message, out layerTable, out queryFilter, out sampleSectionFC,
+                                                        out eventRouteIdFieldName, out eventFromMeasureFieldName, out eventToMeasureFieldName, out sampleSectionRouteIdFieldName,
+                                                        out sampleSectionFromMeasureFieldName, out sampleSectionToMeasureFieldName,
+                                                        out outputPath,
+                                                        out outputWorkspace, out outputTableName))
             {
                 message.AddError(0, Resources.CannotParseParameters);
                 return;
@@ -80,11 +80,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             // The parsed values are passed in the same order ParseParameters produced them; both
             // signatures must change together.
             var success = sampleSectionOverlayer.DoOverlay(message, trackCancel,
-                                                           layerTable, queryFilter, targetFeatureClass,
-                                                           fromMeasureField, toMeasureField, fromRouteField, toRouteField,
-                                                           fromDateField, toDateField, 
-                                                           attributes,
-                                                           outputWorkspace, outputFeatureClass);
+                                                           layerTable, queryFilter, sampleSectionFC,
+                                                           eventRouteIdFieldName, eventFromMeasureFieldName, eventToMeasureFieldName, sampleSectionRouteIdFieldName,
+                                                           sampleSectionFromMeasureFieldName, sampleSectionToMeasureFieldName, 
+                                                           outputPath,
+                                                           outputWorkspace, outputTableName);
 
             if (!success)
             {

@@ -56,19 +56,19 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI
             var converter = new CsvConverterController();
             ITable layerTable;
             IQueryFilter queryFilter;
-            string fieldNames;
+            string separator;
             string outFilePath;
 
-            // The table, filter, field names and output path are used only when parsing returns
+            // The table, filter, separator and output path are used only when parsing returns
             // true.
-            if (!converter.ParseParameters(paramvalues, message, out layerTable, out queryFilter, out fieldNames, out outFilePath))
+            if (!converter.ParseParameters(paramvalues, message, out layerTable, out queryFilter, out separator, out outFilePath))
             {
                 message.AddError(0, Resources.CannotParseParameters);
                 return;
             }
 
             var success = converter.ConvertIntoCsvFile(message, trackCancel, 
-                                                        layerTable, queryFilter, fieldNames, outFilePath);
+                                                        layerTable, queryFilter, separator, outFilePath);
             
             if (!success)
             {
