@@ -61,9 +61,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
             // Shows a default Z factor of 1 as "1.0" in the current culture. SetCurrentProperties
             // replaces it when the LRS uses an elevation raster.
-            const double x = 1;
-            string y = x.ToString("#.0");
-            txtZFactor.Text = y;
+            const double defaultZFactor = 1;
+            txtZFactor.Text = defaultZFactor.ToString("#.0");
 
             // Remove Raster tab for desktop
             if (ProductEnvironment.GetProductType() == ProductType.Desktop)

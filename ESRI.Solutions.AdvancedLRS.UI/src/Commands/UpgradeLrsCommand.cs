@@ -105,8 +105,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
             IGxObject selectedItem = null;
             // Doubles as the save-edits argument to StopEditing and as the rollback trigger; any
             // failure path must set it to false.
-            var flag = true;
-            // Datasets created during the upgrade, dropped in the finally block when flag is
+            var succeeded = true;
+            // Datasets created during the upgrade, dropped in the finally block when succeeded is
             // false.
             List<string> deleteDatasetNames = new List<string>();
             // Set only when version 7 fills DefaultVersionName, so conflict-prevention settings
@@ -138,7 +138,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                     MessageBox.Show(
                         Resources.StopEditBeforeUpgrade,
                         Resources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    flag = false;
+                    succeeded = false;
                     return;
                 }
                 var lrsRepo = new LrsRepository(ls.FeatureWorkspace, lrs.UserSchemaPrefix);
@@ -180,7 +180,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                     MessageBox.Show(innerEx.Message, Resources.CreateNetworkError, MessageBoxButtons.OK,
                                         MessageBoxIcon.Warning);
 
-                                flag = false;
+                                succeeded = false;
                                 return;
                             }
                             finally
@@ -242,7 +242,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                     if (!(innerEx is OperationCanceledException))
                                         MessageBox.Show(innerEx.Message, Resources.CreateEventError, MessageBoxButtons.OK,
                                             MessageBoxIcon.Warning);
-                                    flag = false;
+                                    succeeded = false;
                                     return;
                                 }
                             }
@@ -292,7 +292,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                                     if (!(innerEx is OperationCanceledException))
                                         MessageBox.Show(innerEx.Message, Resources.CreateEventError, MessageBoxButtons.OK,
                                             MessageBoxIcon.Warning);
-                                    flag = false;
+                                    succeeded = false;
                                     return;
                                 }
                             }
@@ -371,7 +371,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                             // reopened around AddFieldToTable. StopEditing here saves earlier
                             // steps, so a later failure cannot undo them.
                             we.StopEditOperation();
-                            we.StopEditing(flag);
+                            we.StopEditing(succeeded);
                             //Add field to table.
                             // Call the method that will add the field to the Lrs_Edit_Log Feature Class/Table.
                             GdbUtil.AddFieldToTable(editLogTable, ref newField);
@@ -390,7 +390,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
             }
             catch (Exception ex)
             {
-                flag = false;
+                succeeded = false;
                 // An error cancels the post-upgrade properties dialog, even if version 7 filled
                 // DefaultVersionName.
                 revertVersion = false;
@@ -398,7 +398,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                 {
                     // Discards the session without saving; clearing we keeps the finally block
                     // from stopping it a second time.
-                    we.StopEditing(flag);
+                    we.StopEditing(succeeded);
                     we = null;
                 }
                 MessageBoxHelper.ShowErrorMesssageBox(Logger, ex);
@@ -410,10 +410,10 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Commands
                     if (po != null)
                         po.StepProgressor.Message = Resources.CommittingEdits;
                     we.StopEditOperation();
-                    we.StopEditing(flag);
+                    we.StopEditing(succeeded);
                     selectedItem.Refresh();
                 }
-                if (!flag)
+                if (!succeeded)
                 {
                     // Drops every dataset the upgrade recorded. The catch has already discarded
                     // the edits, so nothing partly upgraded is saved.

@@ -965,8 +965,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                         foreach (EventTable evn in network.EventTables)
                             if (!string.IsNullOrEmpty(evn.FeatureClassName) && evn.FeatureClassName.IsEqual(featureClassName)) return true;
 
-					    foreach (IntersectionClass evn in network.IntersectionClasses)
-					        if (evn.FeatureClassName.IsEqual(featureClassName)) return true;
+					    foreach (IntersectionClass intersectionClass in network.IntersectionClasses)
+					        if (intersectionClass.FeatureClassName.IsEqual(featureClassName)) return true;
 					}
 				}
 			}
@@ -984,8 +984,8 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
                         if (!string.IsNullOrEmpty(evn.FeatureClassName) && evn.FeatureClassName.IsEqual(featureClassName))
                             return true;
 
-                    foreach (IntersectionClass evn in network.IntersectionClasses)
-                        if (evn.FeatureClassName.IsEqual(featureClassName)) return true;
+                    foreach (IntersectionClass intersectionClass in network.IntersectionClasses)
+                        if (intersectionClass.FeatureClassName.IsEqual(featureClassName)) return true;
                 }
             }
 
