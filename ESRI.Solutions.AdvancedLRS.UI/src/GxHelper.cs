@@ -355,7 +355,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                 // The event feature class is rebuilt with the current event definition; only its
                 // name is assigned to the layer, so the layer reopens from the new source.
-                var eventFeatureClass = DynamicFeatureClass.GetEventFeatureClass(lrs, network, eventTable, eventTable.Name, tvd, (TimeZoneInfo)null, null);
+                var eventFeatureClass = DynamicFeatureClass.GetEventFeatureClass(lrs, network, eventTable, eventTable.Name, tvd, null, null);
                 var eventFcFullName = ((IDataset)eventFeatureClass).FullName;
                 ((IDataLayer2)eventLayer).DataSourceName = eventFcFullName;
             }

@@ -527,8 +527,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 if (_identifyDialog == null)
                 {
                     Type identifyDialogType = Type.GetTypeFromProgID("esriCartoUI.IdentifyDialog");
-                    object s = Activator.CreateInstance(identifyDialogType);
-                    _identifyDialog = s as IIdentifyDialog;
+                    _identifyDialog = Activator.CreateInstance(identifyDialogType) as IIdentifyDialog;
                 }
 
                 _identifyDialog.Map = map;

@@ -86,8 +86,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             // constructed before the host passes any objects in; the extension may be null, and
             // Applies and SetObjects return early when it is.
             var type = Type.GetTypeFromCLSID(typeof(AppRefClass).GUID);
-            var obj = Activator.CreateInstance(type);
-            _application = obj as IApplication;
+            _application = Activator.CreateInstance(type) as IApplication;
             _advancedLrsExtension = _application.GetAdvancedLrsExtension();
         }
 

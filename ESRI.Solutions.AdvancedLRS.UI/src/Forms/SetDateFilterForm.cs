@@ -188,7 +188,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                 // selected again on the rebuilt layer.
                 int[] oids = getSelectedOIDs(lrsLayer.FeatureLayer as IFeatureSelection);
                 var route = (lrsLayer.FeatureLayer.FeatureClass as IRouteEventSource).RouteLocator.RouteFeatureClass;
-                IFeatureClass historicEventFC = DynamicFeatureClass.GetEventFeatureClass(lrsLayer.Lrs, lrsLayer.Network, lrsLayer.EventTable, lrsLayer.EventTable.Name, tvd, (TimeZoneInfo)null, (string)null);
+                IFeatureClass historicEventFC = DynamicFeatureClass.GetEventFeatureClass(lrsLayer.Lrs, lrsLayer.Network, lrsLayer.EventTable, lrsLayer.EventTable.Name, tvd, null, null);
                 // Data layers are disconnected and reconnected by name. Other layers get the
                 // feature class assigned directly.
                 if (lrsLayer.FeatureLayer as IDataLayer2 != null)
