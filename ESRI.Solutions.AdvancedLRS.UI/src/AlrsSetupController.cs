@@ -1566,7 +1566,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 }
               
                 var pFieldChecker = new FieldChecker();
-                pFieldChecker.ValidateWorkspace = workspace as IWorkspace;
+                pFieldChecker.ValidateWorkspace = workspace;
                 IEnumFieldError fieldErrors;
                 IFields pFinalFields;
                 pFieldChecker.Validate(requiredFields, out fieldErrors, out pFinalFields);
