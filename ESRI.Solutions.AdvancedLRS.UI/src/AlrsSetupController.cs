@@ -518,13 +518,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             }
 
             // An SMTP server needs a sender address. An address can be given without a server.
-            if (!string2.IsNullOrWhiteSpace(smtpServerName) && string2.IsNullOrWhiteSpace(emailId))
+            if (!string.IsNullOrWhiteSpace(smtpServerName) && string.IsNullOrWhiteSpace(emailId))
             {
                 _validationErrorMsg = Properties.Resources.InvalidEmailID;
                 return false;
             }
 
-            if (!string2.IsNullOrWhiteSpace(emailId))
+            if (!string.IsNullOrWhiteSpace(emailId))
             {
                 try
                 {

@@ -1820,7 +1820,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
             // String values headed for a GUID field must parse as a GUID, or the whole insert
             // stops with an exception.
             if (networkFeatureBuffer.Fields.get_Field(destinationFieldIndex).Type == esriFieldType.esriFieldTypeGUID &&
-                attributeValue != DBNull.Value && attributeValue is string && !Guid2.TryParse(attributeValue.ToString(), out newVal))
+                attributeValue != DBNull.Value && attributeValue is string && !Guid.TryParse(attributeValue.ToString(), out newVal))
             {
               throw new Exception(String.Format(Properties.Resources.UnableToConvertToGUID, attributeValue.ToString()));
             }

@@ -541,13 +541,13 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                 }
                 // An SMTP server needs a sender address. A sender address is checked for format
                 // whenever it is filled in, even without a server.
-                if (!string2.IsNullOrWhiteSpace(txtSMTPServer.Text) && string2.IsNullOrWhiteSpace(txtEmailId.Text))
+                if (!string.IsNullOrWhiteSpace(txtSMTPServer.Text) && string.IsNullOrWhiteSpace(txtEmailId.Text))
                 {
                     System.Windows.Forms.MessageBox.Show(string.Format(Resources.NotificationsValue, Resources.InvalidEmailID),
                                                         Resources.SaveALRSError, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                if (!string2.IsNullOrWhiteSpace(txtEmailId.Text))
+                if (!string.IsNullOrWhiteSpace(txtEmailId.Text))
                 {
                     try
                     {

@@ -242,7 +242,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Extension
 
                     // An existing definition query is kept. The date filter is applied only when
                     // the query is blank.
-                    if (string2.IsNullOrWhiteSpace((lyr.FeatureLayer as IFeatureLayerDefinition).DefinitionExpression))
+                    if (string.IsNullOrWhiteSpace((lyr.FeatureLayer as IFeatureLayerDefinition).DefinitionExpression))
                         HelperMethods.SetDateFilter(lyr, tvdOfMxd);
 
                     //Dynsegged Event Layers with unsaved table must me minscale'd and invisible 

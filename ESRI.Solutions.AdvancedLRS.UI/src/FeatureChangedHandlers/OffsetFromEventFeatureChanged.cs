@@ -177,12 +177,12 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 if (!string.IsNullOrEmpty(_lrsFeatureLayer.EventTable.ReferenceOffsetEventLengthFieldName))
                     isLineEventWithValidOffsetAndLength = lengthVal.HasValue && !Double.IsNaN(lengthVal.Value);
                 else
-                    isLineEventWithValidOffsetAndLength = !string2.IsNullOrWhiteSpace(toRefId) && toOffsetVal.HasValue && !Double.IsNaN(toOffsetVal.Value);
+                    isLineEventWithValidOffsetAndLength = !string.IsNullOrWhiteSpace(toRefId) && toOffsetVal.HasValue && !Double.IsNaN(toOffsetVal.Value);
             }
 
             // check all required input
-            if (string2.IsNullOrWhiteSpace(refId) ||
-                string2.IsNullOrWhiteSpace(routeId) ||
+            if (string.IsNullOrWhiteSpace(refId) ||
+                string.IsNullOrWhiteSpace(routeId) ||
                 _offsetParentEvent == null ||
                 _offsetTable == null ||
                 !isLineEventWithValidOffsetAndLength)
@@ -190,7 +190,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.FeatureChangedHandlers
                 ((IFeature)_row).Shape = null;
                 if (_ixLocError > -1)
                 {
-                    var locError = (string2.IsNullOrWhiteSpace(routeId)) ? LocatingError.GpsNoRouteId : LocatingError.GpsMissingRequiredOffset;
+                    var locError = (string.IsNullOrWhiteSpace(routeId)) ? LocatingError.GpsNoRouteId : LocatingError.GpsMissingRequiredOffset;
                     _row.set_Value(_ixLocError, Resources.ResourceManager.GetString(locError.ToString()));
                 }
                 return;

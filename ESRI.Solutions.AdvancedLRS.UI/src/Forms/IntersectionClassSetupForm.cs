@@ -89,7 +89,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
                     {
                         // For a new class, a feature class name that is already set marks the
                         // input as an existing feature class.
-                        _intersectionClassSetupController.IsNewInputAFeatureClass = !ESRI.Solutions.AdvancedLRS.Core.Utils.string2.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
+                        _intersectionClassSetupController.IsNewInputAFeatureClass = !string.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
 
                         _intersectionClassSetupController.RegenerateIntersections = intersectionClassGeneralPropertyPage1.RegenerateFeatureShapes;
                     }
@@ -382,7 +382,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
             // as well.
             if (_intersectionClassSetupController != null && _intersectionClassSetupController.IsNewIntersectionClass)
             {
-                _intersectionClassSetupController.IsNewInputAFeatureClass = !ESRI.Solutions.AdvancedLRS.Core.Utils.string2.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
+                _intersectionClassSetupController.IsNewInputAFeatureClass = !string.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
             }
         }
 
@@ -398,7 +398,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Forms
 
                 // A new class that already names a feature class is treated as featurized.
                 intersectionIntersectionPropertyPage1.IsIntersectionClassFeaturized = _intersectionClassSetupController.IsNewIntersectionClass &&
-                                                                                      !ESRI.Solutions.AdvancedLRS.Core.Utils.string2.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
+                                                                                      !string.IsNullOrWhiteSpace(_intersectionClassSetupController.IntersectionClass.FeatureClassName);
 
                 intersectionIntersectionPropertyPage1.RegenerateIntersections = intersectionClassGeneralPropertyPage1.RegenerateFeatureShapes;
             }

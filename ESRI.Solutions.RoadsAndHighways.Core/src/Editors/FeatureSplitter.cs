@@ -1315,7 +1315,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
             }
 
             var idString = id.ToString();
-            if (!string.IsNullOrEmpty(idString) && Guid2.TryParse(idString, out var theIdGuid))
+            if (!string.IsNullOrEmpty(idString) && Guid.TryParse(idString, out var theIdGuid))
             {
                 return theIdGuid;
             }
