@@ -159,7 +159,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             // The key is the value's string form, so it has to match the ToNullableString form
             // used when the cache was built.
             object idValue = eventRow.get_Value(_offsetTableEventIdFieldIndex);
-            if (idValue == null || idValue is DBNull)
+            if (idValue.IsNullOrDBNull())
                 return esriLocatingError.esriLocatingInvalidRID;
             string value = idValue.ToString();
             EventPersistenceManager.XY row = this.getRow(value);

@@ -319,6 +319,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
                     // example, {5, 2, 5} gives the two rows 2 and 5.
                     measures = measures.Distinct().ToList();
                     measures.Sort();
+                    var measureDisplayStrings = routeMeasure.MeasureDisplayString;
 
                     for (int index = 0; index < measures.Count; index++)
                     {
@@ -328,7 +329,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
                         ListViewItem item = new ListViewItem(networkName);
                         item.SubItems.Add(routeMeasure.RouteId);
-                        item.SubItems.Add(routeMeasure.MeasureDisplayString[routeMeasure.Measures.IndexOf(measures[index])]);
+                        item.SubItems.Add(measureDisplayStrings[routeMeasure.Measures.IndexOf(measures[index])]);
                         item.SubItems.Add(routeMeasure.RouteMinMeasure.ToString());
                         item.SubItems.Add(routeMeasure.RouteMaxMeasure.ToString());
                         // A missing date shows the null marker only for a route registered in an
