@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.RoadsAndHighways.Core.Editors;
 using ESRI.Solutions.RoadsAndHighways.Core.Helpers;
 using Xunit;
 
@@ -74,6 +76,55 @@ namespace ESRI.Solutions.Tests
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        /// <summary>
+        /// Route R1 lies on y=0 with M = x, digitised from x 30 down to x 0 (against its measures); the section runs
+        /// from the measure fromM down to toM along it. Its centerlines, listed from the section's start to its end, run
+        /// from x ends[0] to ends[1], then ends[2] to ends[3] (either way round). The cut gives the pieces inside the
+        /// section as middle pieces and the rest as outer pieces. (The split of a SelectedRouteHelper goes on to replace
+        /// the rows, which stops here at a Marshal.ReleaseComObject of a row: no COM here.)
+        /// </summary>
+        [Theory]
+        [InlineData(20, 10, 30, 15, 15, 0)]
+        [InlineData(30, 10, 30, 15, 15, 0)]
+        public void CenterlineSplitterCutsTheSectionOfAReversedRoute(double fromM, double toM, params double[] ends)
+        {
+            var descending = Measured(0, 0, 30);
+            descending.ReverseOrientation();
+            var lrs = StoredLrs(descending);
+            var centerlines = new List<Centerline>();
+            for (int i = 0; i < ends.Length; i += 2)
+            {
+                var shape = Measured(0, 0, 1);
+                ((IPointCollection)shape).UpdatePoint(0, new PointClass { X = ends[i], Y = 0, M = ends[i] });
+                ((IPointCollection)shape).UpdatePoint(1, new PointClass { X = ends[i + 1], Y = 0, M = ends[i + 1] });
+                centerlines.Add(new Centerline { Shape = shape, RoadwayId = Guid.NewGuid() });
+            }
+            List<Centerline> outer, middle;
+
+            Assert.True(CenterlineSplitter.SplitCenterlines(lrs, centerlines, descending, new PointClass { X = fromM, Y = 0 }, new PointClass { X = toM, Y = 0 },
+                fromM, toM, out outer, out middle));
+
+            var inside = new List<Tuple<double, double>>();
+            var outside = new List<Tuple<double, double>>();
+            for (int i = 0; i < ends.Length; i += 2)
+            {
+                double low = Math.Min(ends[i], ends[i + 1]), high = Math.Max(ends[i], ends[i + 1]);
+                if (Math.Max(low, toM) < Math.Min(high, fromM))
+                    inside.Add(Tuple.Create(Math.Max(low, toM), Math.Min(high, fromM)));
+                if (low < toM)
+                    outside.Add(Tuple.Create(low, toM));
+                if (high > fromM)
+                    outside.Add(Tuple.Create(fromM, high));
+            }
+            Assert.Equal(inside.OrderBy(r => r.Item1), middle.Select(cl => XRange(cl.Shape)).OrderBy(r => r.Item1));
+            Assert.Equal(outside.OrderBy(r => r.Item1), outer.Select(cl => XRange(cl.Shape)).OrderBy(r => r.Item1));
+        }
+
+        private static Tuple<double, double> XRange(IGeometry shape)
+        {
+            return Tuple.Create(Math.Round(shape.Envelope.XMin, 6), Math.Round(shape.Envelope.XMax, 6));
         }
 
         private static List<string> RouteIds(ITable table, IQueryFilter filter)
