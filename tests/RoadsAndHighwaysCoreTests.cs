@@ -88,6 +88,10 @@ namespace ESRI.Solutions.Tests
         [Theory]
         [InlineData(20, 10, 30, 15, 15, 0)]
         [InlineData(30, 10, 30, 15, 15, 0)]
+        [InlineData(20, 10, 15, 30, 0, 15)]
+        [InlineData(20, 10, 0, 30)]
+        [InlineData(20, 10, 30, 0)]
+        [InlineData(20, 0, 30, 15, 0, 15)]
         public void CenterlineSplitterCutsTheSectionOfAReversedRoute(double fromM, double toM, params double[] ends)
         {
             var descending = Measured(0, 0, 30);

@@ -207,7 +207,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 }
                 else
                 {
-                    cl.Shape = (m == null || m >= fromM) ? p1 : p2;
+                    cl.Shape = (m == null || m < toM) ? p1 : p2;
                 }
                 if (!cl.Shape.IsEmpty)
                 {
