@@ -80,10 +80,11 @@ namespace ESRI.Solutions.Tests
 
         /// <summary>
         /// Route R1 lies on y=0 with M = x, digitised from x 30 down to x 0 (against its measures); the section runs
-        /// from the measure fromM down to toM along it. Its centerlines, listed from the section's start to its end, run
-        /// from x ends[0] to ends[1], then ends[2] to ends[3] (either way round). The cut gives the pieces inside the
-        /// section as middle pieces and the rest as outer pieces. (The split of a SelectedRouteHelper goes on to replace
-        /// the rows, which stops here at a Marshal.ReleaseComObject of a row: no COM here.)
+        /// from the measure fromM to toM along it (down on the reversed rows, up on the others). Its centerlines, listed
+        /// from the section's start to its end, run from x ends[0] to ends[1], then ends[2] to ends[3] (either way round).
+        /// The cut gives the pieces inside the section as middle pieces and the rest as outer pieces; a section that ends
+        /// at the start of its last centerline keeps that whole line. (The split of a SelectedRouteHelper goes on to
+        /// replace the rows, which stops here at a Marshal.ReleaseComObject of a row: no COM here.)
         /// </summary>
         [Theory]
         [InlineData(20, 10, 30, 15, 15, 0)]
@@ -92,7 +93,9 @@ namespace ESRI.Solutions.Tests
         [InlineData(20, 10, 0, 30)]
         [InlineData(20, 10, 30, 0)]
         [InlineData(20, 0, 30, 15, 0, 15)]
-        public void CenterlineSplitterCutsTheSectionOfAReversedRoute(double fromM, double toM, params double[] ends)
+        [InlineData(10, 30, 0, 15, 30, 15)]
+        [InlineData(10, 30, 30, 0)]
+        public void CenterlineSplitterKeepsThePiecesInsideTheSectionAsMiddle(double fromM, double toM, params double[] ends)
         {
             var descending = Measured(0, 0, 30);
             descending.ReverseOrientation();
@@ -110,17 +113,18 @@ namespace ESRI.Solutions.Tests
             Assert.True(CenterlineSplitter.SplitCenterlines(lrs, centerlines, descending, new PointClass { X = fromM, Y = 0 }, new PointClass { X = toM, Y = 0 },
                 fromM, toM, out outer, out middle));
 
+            double lowM = Math.Min(fromM, toM), highM = Math.Max(fromM, toM);
             var inside = new List<Tuple<double, double>>();
             var outside = new List<Tuple<double, double>>();
             for (int i = 0; i < ends.Length; i += 2)
             {
                 double low = Math.Min(ends[i], ends[i + 1]), high = Math.Max(ends[i], ends[i + 1]);
-                if (Math.Max(low, toM) < Math.Min(high, fromM))
-                    inside.Add(Tuple.Create(Math.Max(low, toM), Math.Min(high, fromM)));
-                if (low < toM)
-                    outside.Add(Tuple.Create(low, toM));
-                if (high > fromM)
-                    outside.Add(Tuple.Create(fromM, high));
+                if (Math.Max(low, lowM) < Math.Min(high, highM))
+                    inside.Add(Tuple.Create(Math.Max(low, lowM), Math.Min(high, highM)));
+                if (low < lowM)
+                    outside.Add(Tuple.Create(low, lowM));
+                if (high > highM)
+                    outside.Add(Tuple.Create(highM, high));
             }
             Assert.Equal(inside.OrderBy(r => r.Item1), middle.Select(cl => XRange(cl.Shape)).OrderBy(r => r.Item1));
             Assert.Equal(outside.OrderBy(r => r.Item1), outer.Select(cl => XRange(cl.Shape)).OrderBy(r => r.Item1));

@@ -203,7 +203,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 cl = new Centerline(centerlines[centerlines.Count - 1]);
                 if (!reversed)
                 {
-                    cl.Shape = (m == null || m <= toM) ? p2 : p1;
+                    cl.Shape = (m != null && m <= toM) ? p2 : p1;
                 }
                 else
                 {
