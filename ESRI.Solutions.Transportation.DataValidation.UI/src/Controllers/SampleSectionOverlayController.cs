@@ -349,6 +349,11 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
       catch (Exception ex)
       {
         Logger.InfoException("DoOverlay() failed: " + ex.Message, ex);
+        // An exception inside the edit session stops it without saving, as a failed row does.
+        if (workspaceEditing != null)
+        {
+          workspaceEditing.StopEditing(false);
+        }
         return false;
       }
       finally
@@ -356,8 +361,8 @@ namespace ESRI.Solutions.Transportation.DataValidation.UI.Controllers
         // stop editing
         if (workspaceEditing != null)
         {
-          // Reached on success and on every return path after editing started. Here the edits are
-          // saved.
+          // Reached on every return path after editing started. The edits are saved only when no
+          // failure path has already stopped editing without saving.
           workspaceEditing.StopEditOperation();
           workspaceEditing.StopEditing(true);
         }
