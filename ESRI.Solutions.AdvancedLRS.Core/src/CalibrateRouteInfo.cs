@@ -184,9 +184,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (pointEvents == null || pointEvents.Count == 0)
                 return;
 
-            // A failure is logged and swallowed, so one event table's error does not stop the
-            // remaining event tables from being processed; events already written before the
-            // failure stay changed.
+            // A failure is logged and rethrown, so the caller aborts the edit operation and no
+            // event stays half updated.
             try
             {
                 switch (calibrateBehaviorType)
@@ -208,6 +207,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             catch (System.Exception ex)
             {
                 Logger.ErrorException(ex.Message, ex);
+                throw;
             }
         }
 
@@ -237,8 +237,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             if (lineEvents == null || lineEvents.Count == 0)
                 return;
 
-            // As with point events, exceptions are logged rather than rethrown, so the caller sees
-            // no failure.
+            // As with point events, exceptions are logged and rethrown, so the caller sees the
+            // failure.
             try
             {
                 switch (calibrateBehaviorType)
@@ -264,6 +264,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
             catch (System.Exception ex)
             {
                 Logger.ErrorException(ex.Message, ex);
+                throw;
             }
         }
 
