@@ -134,9 +134,10 @@ namespace ESRI.Solutions.AdvancedLRS.Core.ExtensionMethods
 			}
 			catch (Exception exc)
 			{
-				// Failures are logged as warnings and swallowed, so callers cannot tell whether
-				// any rows were removed.
+				// Failures are logged as warnings and rethrown, so callers do not go on as if the
+				// rows were removed.
 				Logger.Warn("Unable to truncate " + ((IDataset)table).Name + Environment.NewLine + exc.Message);
+				throw;
 			}
 		}
 
