@@ -4,6 +4,7 @@ using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Location;
 using ESRI.Solutions.AdvancedLRS.Core;
 using ESRI.Solutions.AdvancedLRS.Core.DAL;
 using ESRI.Solutions.AdvancedLRS.Core.EventRelocation;
@@ -145,6 +146,47 @@ namespace ESRI.Solutions.Tests
 
             Assert.Equal("R1", routeId);
             Assert.Equal(30, measure, 6);
+        }
+
+        /// <summary>
+        /// The route locator places event rows with event properties not yet attached to the event
+        /// table: the properties attach to the fields of the first row they read (point and line
+        /// events), and a reference offset point event takes the route of its row and passes its view
+        /// date on to the reference it is placed from.
+        /// </summary>
+        [Fact]
+        public void EventPropertiesAttachToTheFieldsOfTheFirstRowTheyLocate()
+        {
+            var signs = new EventTable { EventId = Guid.NewGuid(), Name = "Signs", TableName = "Signs", IsLocal = true, IsPointEvent = true, EventIdFieldName = "EventId",
+                RouteIdFieldName = "RouteId", FromDateFieldName = "FromDate", ToDateFieldName = "ToDate", FromMeasureFieldName = "FromM" };
+            var signOffsets = new EventTable { EventId = Guid.NewGuid(), Name = "SignOffsets", TableName = "SignOffsets", IsLocal = true, IsPointEvent = true,
+                EventIdFieldName = "EventId", RouteIdFieldName = "RouteId", GPSReferenceOffsetFieldName = "Offset", ReferenceOffsetParentEventId = signs.EventId,
+                ReferenceOffsetParentTableEventIdFieldName = "EventId", ReferenceOffsetEventIdFieldName = "SignId" };
+            var lrs = StoredLrs(null, signs, signOffsets);
+            Pavement("P1", 10, 20);
+            var locator = (RouteMultiMeasureLocator)new RouteMultiMeasureLocatorName { RouteFeatureClassName = ((IDataset)_ws.OpenFeatureClass("Routes")).FullName, RouteIDFieldName = "RouteId" }.Open();
+            IGeometry shape;
+            esriLocatingError error;
+
+            locator.LocateRow(new RouteMultiMeasurePointProperties { EventRouteIDFieldName = "RouteId", MeasureFieldName = "FromM" }, _ws.OpenTable("Pavement").GetRow(1), out shape, out error);
+            Assert.Equal(esriLocatingError.esriLocatingOK, error);
+            Assert.Equal(10, ((IPoint)shape).X, 6);
+
+            locator.LocateRow(new RouteMultiMeasureLineProperties { EventRouteIDFieldName = "RouteId", FromMeasureFieldName = "FromM", ToMeasureFieldName = "ToM" }, _ws.OpenTable("Pavement").GetRow(1), out shape, out error);
+            Assert.Equal(esriLocatingError.esriLocatingOK, error);
+            Assert.Equal(10, ((IPolyline)shape).Length, 6);
+
+            // Sign S1 stood at measure 30 from 2000 to 2020; its offset event is 5 past it, viewed at 2010.
+            Row(_ws.CreateTable("Signs", Fields(Text("EventId"), Text("RouteId"), Date("FromDate"), Date("ToDate"), GenericUtils.CreateField("FromM", esriFieldType.esriFieldTypeDouble)), null, null, ""),
+                "EventId", "S1", "RouteId", "R1", "FromDate", Y2000, "ToDate", Y2020, "FromM", 30.0);
+            var offsets = _ws.CreateTable("SignOffsets", Fields(Text("EventId"), Text("RouteId"), Text("SignId"), GenericUtils.CreateField("Offset", esriFieldType.esriFieldTypeDouble)), null, null, "");
+            Row(offsets, "EventId", "O1", "RouteId", "R1", "SignId", "S1", "Offset", 5.0);
+            var reference = new ReferenceOffsetPointEventTableProperties { LrsId = lrs.LrsId, NetworkId = 1, EventId = signOffsets.EventId, LrsWorkspaceName = ((IDataset)_ws).FullName };
+            var offsetProperties = new ReferenceOffsetPointProperties { ReferenceOffsetEventProperties = reference, EventRouteIDFieldName = "RouteId", MeasureFieldName = "Offset", TemporalViewDate = Y2010 };
+            IRouteLocation location;
+            offsetProperties.GetLocation(offsets.GetRow(1), out location, out error);
+            Assert.Equal("R1", location.RouteID);
+            Assert.Equal(Y2010, reference.TemporalViewDate);
         }
 
         /// <summary>

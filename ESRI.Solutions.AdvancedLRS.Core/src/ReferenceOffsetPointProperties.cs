@@ -351,7 +351,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core
     // _EventIdIndex variable is used by Shapefiles only and refers to the index of the field that stores the event id field
     // In shapefiles the event id and route id are always stored in the same field: RID
     // For all other stand alone tables and feature classes the _EventIdIndex & _RIDIndex variables will be the same
-    protected int _EventIdIndex { get; set; }
+    protected int _EventIdIndex { get; set; } = -1;
 
     public override void AddLocationFields(IQueryFilter pEvtFilter)
     {

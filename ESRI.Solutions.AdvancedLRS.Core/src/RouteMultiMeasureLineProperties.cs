@@ -40,6 +40,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core
         {
             TimeZoneOffset = TimeZoneHelper.GetTimeZoneOffset(TimeZoneInfo.Local);
             TimeZoneId = TimeZoneInfo.Local.Id;
+            // No fields are attached yet, so the first row located attaches them.
+            RIDIndex = -1;
         }
 
         #endregion
