@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.Solutions.AdvancedLRS.Core;
+using ESRI.Solutions.AdvancedLRS.Core.StagingTables;
 using Xunit;
 
 namespace ESRI.Solutions.Tests
@@ -34,6 +36,27 @@ namespace ESRI.Solutions.Tests
         private static double MAt(IGeometry route, double x, double y)
         {
             return new MeasureIdentifier(null).GetMAtPoint((IPolyline)route, new PointClass { X = x, Y = y });
+        }
+
+        /// <summary>
+        /// An event table name written to a stream (as a map document keeps the event table of an event
+        /// layer) reads back with the settings it was saved with, its user schema prefix included.
+        /// </summary>
+        [Theory]
+        [InlineData("gis.")]
+        [InlineData(null)]
+        public void EventTableNameReadsBackWhatItWasSavedWith(string userSchemaPrefix)
+        {
+            var name = new BaseEventTableName { LrsId = Guid.NewGuid(), NetworkId = 2, EventId = Guid.NewGuid(), FromDateFieldName = "FromDate", ToDateFieldName = "ToDate",
+                TemporalViewDate = new DateTime(2010, 1, 1), UserSchemaPrefix = userSchemaPrefix };
+            var stream = new MemoryBlobStreamClass();
+            new ObjectStreamClass { Stream = stream }.SaveObject(name);
+            stream.Seek(0, 0, IntPtr.Zero);
+            var unknown = new Guid("00000000-0000-0000-C000-000000000046");
+            var loaded = (BaseEventTableName)new ObjectStreamClass { Stream = stream }.LoadObject(ref unknown, null);
+
+            Assert.Equal(new object[] { name.LrsId, 2, name.EventId, "FromDate", "ToDate", new DateTime(2010, 1, 1), userSchemaPrefix },
+                new object[] { loaded.LrsId, loaded.NetworkId, loaded.EventId, loaded.FromDateFieldName, loaded.ToDateFieldName, loaded.TemporalViewDate, loaded.UserSchemaPrefix });
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
         private DateTime? _temporalViewDate;
         private BaseEventTable _baseMergedTable;
         private bool _versionChanged = false;
-        private int CurrentVersion = 1;
+        private int CurrentVersion = 2;
 
         /// <summary>
         /// These are the properties that work with Clone, Assign and IsEqual.
@@ -170,8 +170,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
 
                 object data = null;
 
-                // The first stream value is the version written by Save; it is read only to
-                // consume it, and a stream without it leaves every property unchanged.
+                // The first stream value is the version written by Save; it tells whether the
+                // user schema prefix follows (version 2 on), and a stream without it leaves every
+                // property unchanged.
                 data = PersistStream.Load(stream);
                 if (data == null) return;
 
@@ -192,9 +193,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
                 WorkspaceName = obj as IWorkspaceName;
 
                 // The reads must follow the exact order Save writes: version, workspace name,
-                // LrsId, NetworkId, EventId, from-date field, to-date field, view date. Adding or
-                // reordering a field needs a matching change in both methods and a new
-                // CurrentVersion.
+                // LrsId, NetworkId, EventId, from-date field, to-date field, view date, user schema
+                // prefix. Adding or reordering a field needs a matching change in both methods and
+                // a new CurrentVersion.
                 data = PersistStream.Load(stream);
                 LrsId = data.ToGuid();
 
@@ -216,6 +217,13 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
                 if (DateTime.TryParse(data.ToString(), out DateTime temporalViewDate) && temporalViewDate != DateTime.MinValue)
                     TemporalViewDate = temporalViewDate;
 
+                // Version 1 streams end before the prefix; an empty one is read back as no prefix.
+                if (objectStreamVersion > 1)
+                {
+                    data = PersistStream.Load(stream);
+                    if (!string.IsNullOrEmpty(data?.ToString()))
+                        UserSchemaPrefix = data.ToString();
+                }
             }
             catch (Exception ex)
             {
@@ -260,6 +268,8 @@ namespace ESRI.Solutions.AdvancedLRS.Core.StagingTables
                     PersistStream.Save(stream, TemporalViewDate.Value);
                 else
                     PersistStream.Save(stream, DateTime.MinValue);
+
+                PersistStream.Save(stream, UserSchemaPrefix ?? "");
             }
             catch (Exception ex)
             {
