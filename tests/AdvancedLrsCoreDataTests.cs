@@ -149,6 +149,29 @@ namespace ESRI.Solutions.Tests
         }
 
         /// <summary>
+        /// The route locations an identify gives (one per route under the click) sort by their measure.
+        /// </summary>
+        [Fact]
+        public void IdentifiedRouteLocationsSortByTheirMeasure()
+        {
+            var routes = Routes("R1", Measured(0, 0, 100), Y2000, null, "R2", Measured(500, 0, 100), Y2000, null, "R3", Measured(1000, 0, 100), Y2000, null);
+            var envelope = new EnvelopeClass();
+            envelope.PutCoords(29, -1, 31, 1);
+            CreateFeatureClass("Centerline", esriGeometryType.esriGeometryPolyline);
+            var results = new MeasureIdentifier(new Lrs { FeatureWorkspace = _ws, CenterlineFCName = "Centerline" })
+                .Identify(new Network { PersistedFeatureClassRouteIdFieldName = "RouteId" }, routes, envelope, "", null, false, true);
+
+            var locations = new List<RouteMultiMeasurePointLocation>();
+            IRouteLocation location;
+            IGeometry shape;
+            for (results.Next(out location, out shape); location != null; results.Next(out location, out shape))
+                locations.Add((RouteMultiMeasurePointLocation)location);
+            locations.Sort();
+
+            Assert.Equal(new[] { 30.0, 530.0, 1030.0 }, locations.Select(l => Math.Round(l.Measure, 6)));
+        }
+
+        /// <summary>
         /// The route locator places event rows with event properties not yet attached to the event
         /// table: the properties attach to the fields of the first row they read (point and line
         /// events), and a reference offset point event takes the route of its row and passes its view

@@ -22,9 +22,9 @@ namespace ESRI.Solutions.AdvancedLRS.Core
 
         #region Methods
         /// <summary>
-        /// A null other returns -1, so this instance comes first. When this NetworkMeasure is null,
-        /// it returns 0 if the other's is also null, and otherwise 1. Equal network measures return
-        /// 0, and every other case returns 1.
+        /// A null other returns -1, so this instance comes first. Locations without a NetworkMeasure
+        /// come after those with one. Equal network measures return 0; otherwise the locations order
+        /// by ascending measure.
         /// </summary>
         public int CompareTo(RouteMultiMeasurePointLocation other)
         {
@@ -40,11 +40,15 @@ namespace ESRI.Solutions.AdvancedLRS.Core
                 }
                 return 0;
             }
+            if (other.NetworkMeasure == null)
+            {
+                return -1;
+            }
             if (this.NetworkMeasure.Equals(other.NetworkMeasure))
             {
                 return 0;
             }
-            return 1;
+            return this.Measure.CompareTo(other.Measure);
         } 
         #endregion
 
