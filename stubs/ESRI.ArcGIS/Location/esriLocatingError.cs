@@ -15,7 +15,8 @@ namespace ESRI.ArcGIS.Location
         esriLocatingErrorInvalidRID = 9,
         esriLocatingErrorInvalidRouteID = 10,
         esriLocatingErrorLocateFailure = 11,
-        esriLocatingErrorNone = 12,
+        // Other names of no error, as the parts use them interchangeably.
+        esriLocatingErrorNone = esriLocatingOK,
         esriLocatingErrorTableReference = 13,
         esriLocatingFromPartialMatch = 14,
         esriLocatingFromToPartialMatch = 15,
@@ -24,12 +25,12 @@ namespace ESRI.ArcGIS.Location
         esriLocatingInvalidMeasures = 18,
         esriLocatingInvalidRID = 19,
         esriLocatingMissingInputValue = 20,
-        esriLocatingNoError = 21,
+        esriLocatingNoError = esriLocatingOK,
         esriLocatingNullRouteID = 22,
         esriLocatingNullRouteMeasure = 23,
         esriLocatingRouteMeasuresNull = 24,
         esriLocatingRouteShapeEmpty = 25,
-        esriLocatingSuccess = 26,
+        esriLocatingSuccess = esriLocatingOK,
         esriLocatingToPartialMatch = 27,
     }
 }
