@@ -314,31 +314,39 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
             using (var comLifetimeManager = new ComReleaser())
             {
                 _editor.StartOperation();
-                foreach (var singleoidsToDelete in oidsToDelete)
+                try
                 {
-                    var lrs = singleoidsToDelete.Key;
-                    var features = singleoidsToDelete.Value;
-
-                    if (features == null || features.Count == 0)
-                        continue;
-                    var iterationCount = (int)Math.Ceiling(features.Count / (double)_numItemsPerLoop);
-                    for (int i = 0; i < iterationCount; i++)
+                    foreach (var singleoidsToDelete in oidsToDelete)
                     {
-                        var objIds = features.Skip(i * _numItemsPerLoop).
-                                              Take(_numItemsPerLoop).ToList();
+                        var lrs = singleoidsToDelete.Key;
+                        var features = singleoidsToDelete.Value;
 
-                        var oidQueryFilter = new QueryFilter();
-                        comLifetimeManager.ManageLifetime(oidQueryFilter);
+                        if (features == null || features.Count == 0)
+                            continue;
+                        var iterationCount = (int)Math.Ceiling(features.Count / (double)_numItemsPerLoop);
+                        for (int i = 0; i < iterationCount; i++)
+                        {
+                            var objIds = features.Skip(i * _numItemsPerLoop).
+                                                  Take(_numItemsPerLoop).ToList();
 
-                        // OIDs are listed in the where clause, e.g. "OBJECTID in (12,15,40)"; the
-                        // batch size keeps each clause to at most 500 ids.
-                        oidQueryFilter.WhereClause = lrs.CenterlineFeatureClass.OIDFieldName + " in (" + objIds.ToList().AsCommaSeparatedString(isStringType: false) + ")";
+                            var oidQueryFilter = new QueryFilter();
+                            comLifetimeManager.ManageLifetime(oidQueryFilter);
 
-                        ((ITable)lrs.CenterlineFeatureClass).DeleteSearchedRows(oidQueryFilter);
-                        objIds.Clear();
+                            // OIDs are listed in the where clause, e.g. "OBJECTID in (12,15,40)"; the
+                            // batch size keeps each clause to at most 500 ids.
+                            oidQueryFilter.WhereClause = lrs.CenterlineFeatureClass.OIDFieldName + " in (" + objIds.ToList().AsCommaSeparatedString(isStringType: false) + ")";
+
+                            ((ITable)lrs.CenterlineFeatureClass).DeleteSearchedRows(oidQueryFilter);
+                            objIds.Clear();
+                        }
                     }
                 }
-                // If a delete throws, this is skipped and the operation is left open.
+                catch
+                {
+                    // A delete that throws (a locked row, say) takes the whole operation back.
+                    _editor.AbortOperation();
+                    throw;
+                }
                 _editor.StopOperation(Properties.Resources.DeleteCenterlines);
             }
         }
