@@ -669,12 +669,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
 
                 if (isRuleHighest)
                 {
-                    if (compareValueToAttributeValue > 0)
+                    if (compareValueToAttributeValue < 0)
                         compareValue = priorityAttributeValues[i];
                 }
                 else
                 {
-                    if (compareValueToAttributeValue < 0)
+                    if (compareValueToAttributeValue > 0)
                         compareValue = priorityAttributeValues[i];
                 }
             }
