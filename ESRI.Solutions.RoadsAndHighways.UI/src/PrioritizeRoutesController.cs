@@ -509,7 +509,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
                 queryFilter.WhereClause = Model.Network.PersistedFeatureClassRouteIdFieldName + "='" + (routeId ?? string.Empty).Replace("'", "''") + "'";
 
                 NetworkRouteRepository networkRouteRepo =
-                    new NetworkRouteRepository(Model.LRS, Model.Network.NetworkId);
+                    new NetworkRouteRepository(Model.LRS, Model.Network.NetworkId, true);
 
                 networkRouteRepo.TemporalViewDate = Model.TemporalViewDate;
                 List<NetworkRoute> networkRoutes = networkRouteRepo.GetMultipleAsList(queryFilter);
