@@ -609,77 +609,86 @@ namespace ESRI.Solutions.RoadsAndHighways.UI.Tools
                 return;
 
             _editor.StartOperation();
-            CenterlineRepository centerlineRepository = new CenterlineRepository( lrs, false );
-            HashSet<int> oidsToDelete = new HashSet<int>();
-            HashSet<int> centerlineSequenceOIDsToDelete = new HashSet<int>();
-
-            foreach( HashSet<Guid> commonRoadwayIdSet in commonRoadwayIds )
+            try
             {
-                List<Guid> roadwayIds = commonRoadwayIdSet.ToList();
+                CenterlineRepository centerlineRepository = new CenterlineRepository( lrs, false );
+                HashSet<int> oidsToDelete = new HashSet<int>();
+                HashSet<int> centerlineSequenceOIDsToDelete = new HashSet<int>();
 
-                // A set holding only emptyRoadwayIdGuid still gets merged. It stands for every
-                // selected centerline without a roadway id, and there may be several of them, but
-                // a single set entry.
-                if( ( roadwayIds.Count > 1 ) || ( ( roadwayIds.Count == 1 ) && roadwayIds[0] == emptyRoadwayIdGuid ) )
+                foreach( HashSet<Guid> commonRoadwayIdSet in commonRoadwayIds )
                 {
-                    Centerline centerlineForGeometryAndAttribs = null;
+                    List<Guid> roadwayIds = commonRoadwayIdSet.ToList();
 
-                    // fetch all geometries that match corresponding roadway ids
-                    List<IPolyline> polylineList = new List<IPolyline>();
-                    List<int> sameRoadwayIdCenterline = centerlines.Where( cl => roadwayIds.Contains( cl.Value ) ).Select( p => p.Key ).ToList();
-                    for( int i = 0 ; i < sameRoadwayIdCenterline.Count ; i++ )
+                    // A set holding only emptyRoadwayIdGuid still gets merged. It stands for every
+                    // selected centerline without a roadway id, and there may be several of them, but
+                    // a single set entry.
+                    if( ( roadwayIds.Count > 1 ) || ( ( roadwayIds.Count == 1 ) && roadwayIds[0] == emptyRoadwayIdGuid ) )
                     {
-                        int oid = sameRoadwayIdCenterline[i];
-                        Centerline centerline = centerlineRepository.GetSingleByObjectId( oid );
-                        // The first object id in the list keeps its row, attributes and roadway id
-                        // and receives the unioned shape. Every other object id in the set is
-                        // deleted below.
-                        if( i == 0 )
-                            centerlineForGeometryAndAttribs = centerline;
+                        Centerline centerlineForGeometryAndAttribs = null;
 
-                        if( ( centerline.Shape != null ) && !centerline.Shape.IsEmpty )
-                            polylineList.Add( centerline.Shape as IPolyline );
-                    }
-
-                    // union the polylines
-                    IGeometry mergedPolyline = RouteGeometry.UnionPolylinesFast( polylineList,
-                                ( (IGeoDataset)lrs.CenterlineFeatureClass ).SpatialReference, true, true );
-
-                    // update centerline polyline with the cascaded polyline
-                    centerlineForGeometryAndAttribs.Shape = mergedPolyline;
-                    centerlineRepository.Update( centerlineForGeometryAndAttribs );
-
-                    // except for one record with which we had started with, all other records have to be deleted
-                    sameRoadwayIdCenterline.Remove( centerlineForGeometryAndAttribs.ObjectId );
-                    oidsToDelete.UnionWith( sameRoadwayIdCenterline );
-
-                    // delete all centerline sequences that reference a centerline other than the retained one
-                    foreach( Guid roadwayId in roadwayIds )
-                    {
-                        // When the retained centerline has no roadway id, no sequence rows are
-                        // marked for deletion.
-                        if( centerlineForGeometryAndAttribs.RoadwayId != null )
+                        // fetch all geometries that match corresponding roadway ids
+                        List<IPolyline> polylineList = new List<IPolyline>();
+                        List<int> sameRoadwayIdCenterline = centerlines.Where( cl => roadwayIds.Contains( cl.Value ) ).Select( p => p.Key ).ToList();
+                        for( int i = 0 ; i < sameRoadwayIdCenterline.Count ; i++ )
                         {
-                            // this centerline sequence row holds reference for some other centerline row
-                            if( roadwayId != centerlineForGeometryAndAttribs.RoadwayId.Value )
+                            int oid = sameRoadwayIdCenterline[i];
+                            Centerline centerline = centerlineRepository.GetSingleByObjectId( oid );
+                            // The first object id in the list keeps its row, attributes and roadway id
+                            // and receives the unioned shape. Every other object id in the set is
+                            // deleted below.
+                            if( i == 0 )
+                                centerlineForGeometryAndAttribs = centerline;
+
+                            if( ( centerline.Shape != null ) && !centerline.Shape.IsEmpty )
+                                polylineList.Add( centerline.Shape as IPolyline );
+                        }
+
+                        // union the polylines
+                        IGeometry mergedPolyline = RouteGeometry.UnionPolylinesFast( polylineList,
+                                    ( (IGeoDataset)lrs.CenterlineFeatureClass ).SpatialReference, true, true );
+
+                        // update centerline polyline with the cascaded polyline
+                        centerlineForGeometryAndAttribs.Shape = mergedPolyline;
+                        centerlineRepository.Update( centerlineForGeometryAndAttribs );
+
+                        // except for one record with which we had started with, all other records have to be deleted
+                        sameRoadwayIdCenterline.Remove( centerlineForGeometryAndAttribs.ObjectId );
+                        oidsToDelete.UnionWith( sameRoadwayIdCenterline );
+
+                        // delete all centerline sequences that reference a centerline other than the retained one
+                        foreach( Guid roadwayId in roadwayIds )
+                        {
+                            // When the retained centerline has no roadway id, no sequence rows are
+                            // marked for deletion.
+                            if( centerlineForGeometryAndAttribs.RoadwayId != null )
                             {
-                                List<CenterlineSequence> centerlineSeqListToBeDeleted = centerlineSequenceList.Where( obj => ( obj.RoadwayId != null ) &&
-                                        ( obj.RoadwayId.Value == roadwayId ) ).ToList();
-                                if( !centerlineSeqListToBeDeleted.IsEmpty() )
+                                // this centerline sequence row holds reference for some other centerline row
+                                if( roadwayId != centerlineForGeometryAndAttribs.RoadwayId.Value )
                                 {
-                                    centerlineSeqListToBeDeleted.ForEach( clSeq => centerlineSequenceOIDsToDelete.Add( clSeq.ObjectId ) );
+                                    List<CenterlineSequence> centerlineSeqListToBeDeleted = centerlineSequenceList.Where( obj => ( obj.RoadwayId != null ) &&
+                                            ( obj.RoadwayId.Value == roadwayId ) ).ToList();
+                                    if( !centerlineSeqListToBeDeleted.IsEmpty() )
+                                    {
+                                        centerlineSeqListToBeDeleted.ForEach( clSeq => centerlineSequenceOIDsToDelete.Add( clSeq.ObjectId ) );
+                                    }
                                 }
                             }
                         }
                     }
                 }
-            }
 
-            // Sequence rows are deleted before the centerline rows. Both run inside the single
-            // edit operation opened above, so one undo reverts the update and the deletes
-            // together.
-            this.deleteRedundantCenterlineSequences( lrs, centerlineSequenceOIDsToDelete );
-            this.deleteRedundantCenterlines( lrs, oidsToDelete );
+                // Sequence rows are deleted before the centerline rows. Both run inside the single
+                // edit operation opened above, so one undo reverts the update and the deletes
+                // together.
+                this.deleteRedundantCenterlineSequences( lrs, centerlineSequenceOIDsToDelete );
+                this.deleteRedundantCenterlines( lrs, oidsToDelete );
+            }
+            catch
+            {
+                // A write that throws (a locked row, say) takes the whole operation back.
+                _editor.AbortOperation();
+                throw;
+            }
 
             _editor.StopOperation( Properties.Resources.MergeCenterlines );
         }
