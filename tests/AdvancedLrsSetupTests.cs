@@ -302,5 +302,32 @@ namespace ESRI.Solutions.Tests
                     list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(item => item.Text));
             }
         }
+
+        /// <summary>
+        /// The rules asked for a table other than the one shown are that table's own: the row the user
+        /// changed on screen (Calibrate Route to Move, first table) goes into the shown table only.
+        /// </summary>
+        [Fact]
+        public void EventBehaviorRulesOfAnotherTableKeepTheirOwnRules()
+        {
+            new AdvancedLrsDataset(_ws).CreateLrsTables();
+            var lrs = new Lrs { FeatureWorkspace = _ws, Networks = { new Network { NetworkId = 1, Name = "Roads",
+                EventTables = new List<EventTable> { new EventTable { EventId = Guid.NewGuid(), Name = "Shown" }, new EventTable { EventId = Guid.NewGuid(), Name = "Other" } } } } };
+            using (var form = new Form())
+            using (var control = new ESRI.Solutions.AdvancedLRS.UI.Controls.EventBehaviorRulesControl { LRS = lrs, StoreReferentEvents = true })
+            {
+                form.Controls.Add(control);
+                form.Show();
+                control.LoadControl();
+                var list = (ListView)control.Controls.Find("behaviorRulesList", true).Single();
+                var row = list.Items.Cast<ListViewItem>().Single(item => item.Text == "CalibrateRoute").Bounds;
+                typeof(Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, row.X + 200, row.Y + 2, 0) });
+                ((ComboBox)control.Controls.Find("cbListViewCombo", true).Single()).SelectedItem = ESRI.Solutions.AdvancedLRS.UI.Properties.Resources.Move;
+
+                Assert.Equal(EventBehaviorType.StayPut, control.GetEventBehaviorRules(1)[ActivityTypes.CalibrateRoute]);
+                Assert.Equal(EventBehaviorType.Move, control.GetEventBehaviorRules(0)[ActivityTypes.CalibrateRoute]);
+            }
+        }
     }
 }

@@ -528,7 +528,7 @@ namespace ESRI.Solutions.AdvancedLRS.UI.Controls
 			{
 				if (eventIndex < cboEventLayer.Items.Count)
 				{
-					UpdateEventBehaviorCache(eventIndex);
+					UpdateEventBehaviorCache(cboEventLayer.SelectedIndex);
 					return _cachedEventBehaviors[eventIndex];
 				}
 			}
