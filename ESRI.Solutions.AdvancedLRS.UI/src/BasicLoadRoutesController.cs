@@ -472,13 +472,15 @@ namespace ESRI.Solutions.AdvancedLRS.UI
 
         string calGaps = EnumCalibrationGeometryGaps.STEPPING_INCREMENT.ToString();
 
+        // The tool's own gap options, as it picks them for a network: Increment adds the increment,
+        // Summation the gap's length.
         if (network.GapCalibration == GapCalibrationType.USE_CURVATURE)
         {
-          calGaps = EnumCalibrationGeometryGaps.ADDING_INCREMENT.ToString();
+          calGaps = EnumCalibrationGeometryGaps.Increment.ToString();
         }
         else if (network.GapCalibration == GapCalibrationType.EXTRAPOLATE_TO_MEAN)
         {
-          calGaps = EnumCalibrationGeometryGaps.ADDING_EUCLIDEAN_DISTANCE.ToString();
+          calGaps = EnumCalibrationGeometryGaps.Summation.ToString();
         }
 
         // The dates are passed as a pair or not at all. If one date field is missing, both are
