@@ -509,7 +509,7 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
                 queryFilter.WhereClause = Model.Network.PersistedFeatureClassRouteIdFieldName + "='" + (routeId ?? string.Empty).Replace("'", "''") + "'";
 
                 NetworkRouteRepository networkRouteRepo =
-                    new NetworkRouteRepository(Model.LRS, Model.Network.NetworkId);
+                    new NetworkRouteRepository(Model.LRS, Model.Network.NetworkId, true);
 
                 networkRouteRepo.TemporalViewDate = Model.TemporalViewDate;
                 List<NetworkRoute> networkRoutes = networkRouteRepo.GetMultipleAsList(queryFilter);
@@ -669,12 +669,12 @@ namespace ESRI.Solutions.RoadsAndHighways.UI
 
                 if (isRuleHighest)
                 {
-                    if (compareValueToAttributeValue > 0)
+                    if (compareValueToAttributeValue < 0)
                         compareValue = priorityAttributeValues[i];
                 }
                 else
                 {
-                    if (compareValueToAttributeValue < 0)
+                    if (compareValueToAttributeValue > 0)
                         compareValue = priorityAttributeValues[i];
                 }
             }

@@ -148,7 +148,7 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 }
                 else
                 {
-                    cl.Shape = (m == null || m >= toM) ? p2 : p1;
+                    cl.Shape = (m == null || m >= fromM) ? p1 : p2;
                 }
                 if (!cl.Shape.IsEmpty)
                 {
@@ -203,11 +203,11 @@ namespace ESRI.Solutions.RoadsAndHighways.Core.Editors
                 cl = new Centerline(centerlines[centerlines.Count - 1]);
                 if (!reversed)
                 {
-                    cl.Shape = (m == null || m <= toM) ? p2 : p1;
+                    cl.Shape = (m != null && m <= toM) ? p2 : p1;
                 }
                 else
                 {
-                    cl.Shape = (m == null || m >= fromM) ? p1 : p2;
+                    cl.Shape = (m == null || m < toM) ? p1 : p2;
                 }
                 if (!cl.Shape.IsEmpty)
                 {
